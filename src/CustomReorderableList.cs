@@ -1,0 +1,8 @@
+using UnityEngine;
+
+[System.Serializable]
+public class CustomReorderableList
+{
+    public bool boolValue;
+    public string stringvalue;
+}

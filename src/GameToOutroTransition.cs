@@ -1,0 +1,12 @@
+using System;
+using UnityEngine;
+using DG.Tweening;
+using Random = UnityEngine.Random;
+using UnityEngine.UI;
+
+/// <summary>
+/// This component has no members and does nothing beyond being attachable to a game object.
+/// </summary>
+public class GameToOutroTransition : MonoBehaviour
+{
+}

@@ -1,0 +1,26 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Bookkeeping for one container transform during load; childCount and sceneIDX start at -1 until a
+/// load fills them in.
+/// </summary>
+public class LoadContainer
+{
+    /// <summary>
+    /// transform of container
+    /// </summary>
+    public Transform locationTransform;
+    /// <summary>
+    /// New childcount for container transform
+    /// </summary>
+    public int childCount = -1;
+    /// <summary>
+    /// ID of scene
+    /// </summary>
+    public int sceneIDX = -1;
+    /// <summary>
+    /// List of SiblingIDX that were skipped and are supposed to get created by a script
+    /// </summary>
+    public List<int> SkippedSiblingsList = new List<int>();
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Material Reference
+/// </summary>
+public class MaterialReference : MonoBehaviour
+{
+    public Material material;
+}

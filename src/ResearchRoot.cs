@@ -1,0 +1,10 @@
+using com.ootii.Messages;
+using I2.Loc;
+using UnityEngine;
+using DG.Tweening;
+
+/// <summary>
+/// A tree root with no members of its own. Everything comes from BaseResearchNode.
+/// </summary>
+public class ResearchRoot : BaseResearchNode {
+}
