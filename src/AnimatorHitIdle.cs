@@ -1,6 +1,4 @@
 using UnityEngine;
-using GameEngine.CommandSystem;
-using DG.Tweening;
 
 public class AnimatorHitIdle : StateMachineBehaviour
 {

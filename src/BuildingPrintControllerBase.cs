@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using AL.SoundManager;
-using Memory;
 using Extensions.UnityEngine;
 using IStructureTypePrintData = PlayerStructures.IStructureTypePrintData;
 

@@ -1,5 +1,5 @@
 using UnityEngine;
-using Updater;
+using static Updater;
 using AL.SoundManager;
 using Extensions.UnityEngine;
 

@@ -1,6 +1,6 @@
 using UnityEngine;
 using AL.SoundManager;
-using Updater;
+using static Updater;
 using Extensions.UnityEngine;
 
 /// <summary>

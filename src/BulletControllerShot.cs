@@ -1,6 +1,6 @@
 using UnityEngine;
 using AL.SoundManager;
-using Updater;
+using static Updater;
 
 /// <summary>
 /// Single area shot: hits once at start seconds after Init and is deactivated after activeTime.

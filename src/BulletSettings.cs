@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.Serialization;
 using System.Collections.Generic;
-using GameEngine.CommandSystem;
 
 public class BulletSettings : BaseSettings
 {

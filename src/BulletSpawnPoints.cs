@@ -1,7 +1,6 @@
 using System;
 using System.Text.RegularExpressions;
 using Extensions.UnityEngine;
-using MathExt.PathFinding;
 using UnityEngine;
 using Random = System.Random;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using ch.sycoforge.Decal.Projectors;	
 
 /// <summary>
 /// On mouse release, projects a random explosion decal where the cursor meets terrain.

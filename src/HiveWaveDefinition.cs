@@ -3,7 +3,6 @@ using System;
 using System.Text;
 using System.Collections.Generic;
 using System.Linq;
-using FullSerializer;
 
 
 /// <summary>

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using DG.Tweening;
 using System.Collections;
 using System.Reflection;
 using I2.Loc;

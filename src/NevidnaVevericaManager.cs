@@ -1,6 +1,5 @@
 using System;
 using Extensions.UnityEngine;
-using Game;
 using UnityEngine;
 using UnityEngine.AI;
 

@@ -1,9 +1,6 @@
 using UnityEngine;
 using System;
-using Extensions.CollectionExtensions;
 using Extensions.UnityEngine;
-using SaveLoadFiles;
-using GameLogicNameSpace;
 using AL.SoundManager;
 
 public class ObliteratorController : BuildingController

@@ -1,4 +1,3 @@
-using GameEngine.Gameplay;
 using System;
 using UnityEngine;
 

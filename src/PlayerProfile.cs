@@ -1,4 +1,3 @@
-using AL.Grid;
 using System.Collections.Generic;
 using System;
 using System.Runtime.Serialization;

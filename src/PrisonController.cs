@@ -1,6 +1,4 @@
 using UnityEngine;
-using Pathfinding;
-using Pathfinding.RVO;
 using System;
 using System.Collections.Generic;
 

@@ -4,7 +4,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.AI;
 using AL.SoundManager;
-using AL.Utility;
 
 
 /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using I2.Loc;
-using com.ootii.Messages;
 using Extensions.System;
 
 /// <summary>

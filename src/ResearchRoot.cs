@@ -1,7 +1,5 @@
-using com.ootii.Messages;
 using I2.Loc;
 using UnityEngine;
-using DG.Tweening;
 
 /// <summary>
 /// A tree root with no members of its own. Everything comes from BaseResearchNode.

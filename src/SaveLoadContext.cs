@@ -390,7 +390,7 @@ public class SaveLoadContext : ISaveLoadContext
                     SLM.LogError("Creating new instance (current type != saved type): " + ActiveObjectContainer.ObjectTypeString + "/" + ActiveObjectContainer.ObjectID + "/" + ActiveObjectContainer.ComponentName + ": " + SavedFieldData.parameterType, ActiveObjectReference);
                     try
                     {
-                        ValueObject = Activator.CreateInstance(SavedFieldData.ParameterType);
+                        ValueObject = System.Activator.CreateInstance(SavedFieldData.ParameterType);
                     }
                     catch
                     {
@@ -422,7 +422,7 @@ public class SaveLoadContext : ISaveLoadContext
 			{
 				try
 				{
-					ValueObject = Activator.CreateInstance(SavedFieldData.ParameterType);
+					ValueObject = System.Activator.CreateInstance(SavedFieldData.ParameterType);
 				}
 				catch
 				{
@@ -435,7 +435,7 @@ public class SaveLoadContext : ISaveLoadContext
             }
             else
             {
-                ValueObject = Activator.CreateInstance(FieldType);
+                ValueObject = System.Activator.CreateInstance(FieldType);
             }
             // Registering the new or reused instance under its reference ID lets later fields that
             // hold the same ID get the same object back, so shared references stay shared after
@@ -452,7 +452,7 @@ public class SaveLoadContext : ISaveLoadContext
         // LoadStructData then fills.
         _SLCM.SetSavedObjectReferenceItem(referenceID, structContainer);
 
-        ValueObject = Activator.CreateInstance(FieldType);
+        ValueObject = System.Activator.CreateInstance(FieldType);
     }
 
     private void LoadCollectionData(int referenceID)

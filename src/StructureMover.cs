@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using AL.ProjectUtils;
 using AL.SoundManager;
 using UnityEngine;
 using UnityEngine.AI;

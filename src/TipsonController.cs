@@ -1,7 +1,5 @@
-using DG.Tweening;
 using System;
 using UnityEngine;
-using UnityEngine.Experimental.Director;
 using UnityEngine.UI;
 
 /// <summary>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Extensions.UnityEngine;
 using Extensions.UnityEngine.Object;
-using Bradevio;
 using UnityEngine;
 using UnityEngine.Serialization;
 using Random = UnityEngine.Random;

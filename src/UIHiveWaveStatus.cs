@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using DG.Tweening;
 
 /// <summary>
 /// One panel per lair wave; a state machine driven by the wave's events moves it from countdown

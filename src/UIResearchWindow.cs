@@ -6,9 +6,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using AL.SoundManager;
-using ArabicSupport;
 using TMPro;
-using TMPro.SpriteAssetUtilities;
 
 public class UIResearchWindow : MonoBehaviour
 {

@@ -1,7 +1,4 @@
 using System;
-using AL.UI;
-using AL.UI.Input;
-using Extensions.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.EventSystems;
-using AL.Grid;
 
 public class UISceneInputUtilMoving {
     public delegate bool CanLandDelegate(IMover mover, Vector3 position, out Vector3 landPosition, out bool overlappingMover,
