@@ -15,7 +15,7 @@ namespace UnityEngine
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object waitFor;          // what the top routine yielded last
         internal int readyFrame;          // a plain yield resumes no earlier than this frame
-        internal float resumeAt;          // WaitForSeconds: scaled time to resume at
+        internal double resumeAt;         // WaitForSeconds: scaled time to resume at
         internal bool done;
         internal Coroutine() { }
     }

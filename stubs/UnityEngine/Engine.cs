@@ -17,6 +17,7 @@ namespace UnityEngine
         static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
         static readonly List<KeyValuePair<Object, double>> destroyQueue = new List<KeyValuePair<Object, double>>();
         static readonly List<Component> deferred = new List<Component>();
+        static readonly HashSet<Component> deferredSet = new HashSet<Component>(RefEq.Instance);
         static int deferDepth;
         static bool compactDue;
         internal static bool quit;
@@ -34,6 +35,14 @@ namespace UnityEngine
             public double at;
             public float repeat;
             public bool cancelled;
+        }
+
+        // Compares by reference (Object's own Equals treats every destroyed object as null).
+        internal sealed class RefEq : IEqualityComparer<object>
+        {
+            public static readonly RefEq Instance = new RefEq();
+            public new bool Equals(object a, object b) { return ReferenceEquals(a, b); }
+            public int GetHashCode(object o) { return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(o); }
         }
 
         enum Phase { Fixed, Update, EndOfFrame }
@@ -108,6 +117,7 @@ namespace UnityEngine
             if (--deferDepth > 0) return;
             var list = deferred.ToArray();
             deferred.Clear();
+            deferredSet.Clear();
             foreach (var c in list) Refresh(c);
         }
 
@@ -123,7 +133,7 @@ namespace UnityEngine
             var b = c as Behaviour;
             if (c.gameObject_.activeInHierarchy)
             {
-                if (deferDepth > 0) { if (!deferred.Contains(c)) deferred.Add(c); return; }
+                if (deferDepth > 0) { if (deferredSet.Add(c)) deferred.Add(c); return; }
                 if (!c.awoken)
                 {
                     c.awoken = true;
@@ -241,7 +251,7 @@ namespace UnityEngine
                 co.waitFor = y;
                 co.readyFrame = Time.frameCount + 1;
                 var ws = y as WaitForSeconds;
-                if (ws != null) co.resumeAt = (float)(Time.timeValue + ws.seconds);
+                if (ws != null) co.resumeAt = Time.timeValue + ws.seconds;
                 return;
             }
         }
@@ -262,7 +272,7 @@ namespace UnityEngine
             if (y is Coroutine) return ((Coroutine)y).done;
             if (y is AsyncOperation) return ((AsyncOperation)y).isDone;
             if (Time.frameCount < co.readyFrame) return false;
-            if (y is WaitForSeconds) return Time.timeValue >= co.resumeAt;
+            if (y is WaitForSeconds) return Time.timeValue + 1e-5 >= co.resumeAt;
             if (y is CustomYieldInstruction)
             {
                 try { return !((CustomYieldInstruction)y).keepWaiting; }
@@ -403,6 +413,7 @@ namespace UnityEngine
             invokes.Clear();
             destroyQueue.Clear();
             deferred.Clear();
+            deferredSet.Clear();
             deferDepth = 0;
             quit = false;
             Time.Reset();
