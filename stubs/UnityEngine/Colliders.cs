@@ -1,6 +1,6 @@
-// Stand-in for the Unity engine: Collider and its shapes (sphere, box, capsule, mesh bounds, terrain), Rigidbody.
+// Stand-in for the Unity engine: Collider and its shapes (sphere, box, capsule, terrain; MeshCollider.cs), Rigidbody.
 // Colliders are plain geometry that the queries in Physics.cs test against; a Rigidbody keeps its values and only
-// carries a body that was given a velocity along it (see Physics.FixedStep). No collision response.
+// carries a body that was given a velocity along it (see Physics.Simulate). No collision response.
 using System;
 
 namespace UnityEngine
@@ -145,30 +145,6 @@ namespace UnityEngine
         {
             volume = PhysicsVolume.Box(transform.TransformPoint(m_Center), transform.rotation,
                                        Vector3.Scale(Abs(m_Size), Abs(transform.lossyScale)) * 0.5f);
-            return true;
-        }
-    }
-
-    /// <summary>Tested as the box of its mesh's bounds (convex or not).</summary>
-    public class MeshCollider : Collider
-    {
-        [SerializeField] private Mesh m_Mesh;
-        [SerializeField] private bool m_Convex;
-
-        public Mesh sharedMesh { get { return m_Mesh; } set { m_Mesh = value; } }
-
-        public bool convex { get { return m_Convex; } set { m_Convex = value; } }
-
-        internal override bool GetVolume(out PhysicsVolume volume)
-        {
-            if (m_Mesh == null)
-            {
-                volume = default(PhysicsVolume);
-                return false;
-            }
-            Bounds b = m_Mesh.bounds;
-            volume = PhysicsVolume.Box(transform.TransformPoint(b.center), transform.rotation,
-                                       Vector3.Scale(b.extents, Abs(transform.lossyScale)));
             return true;
         }
     }
