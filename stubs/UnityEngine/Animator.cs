@@ -1,10 +1,11 @@
 // Stand-in for the Unity engine: Animator and its controller, states and parameters, StateMachineBehaviour,
-// AnimationClip. No pose is animated. Parameters are kept and returned; each layer has a current state whose
-// normalised time runs with the animator's speed; Play/CrossFade switch states at the animator's next update (the
-// frame's, or Update(dt)), calling the state's behaviours (OnStateEnter/Update/Exit) as Unity does. A controller holds
-// what Unity's controller asset would: parameters with defaults, states with lengths, a state that follows when one
-// ends, transitions taken when a trigger or bool is set, and the state behaviours. The start builds these with
-// AddParameter/AddState/AddTransition; without a controller a played state is kept with a length of one second.
+// AnimationClip and its AnimationEvents. No pose is animated. Parameters are kept and returned; each layer has a
+// current state whose normalised time runs with the animator's speed; Play/CrossFade switch states at the animator's
+// next update (the frame's, or Update(dt)), calling the state's behaviours (OnStateEnter/Update/Exit) and the clip's
+// events as Unity does. A controller holds what Unity's controller asset would: parameters with defaults, states with
+// clips, a state that follows when one ends, transitions taken when a trigger or bool is set, and the state
+// behaviours. The start builds these with AddParameter/AddState/AddTransition (and AnimationClip.AddEvent); without
+// a controller a played state is kept with a length of one second.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -78,14 +79,60 @@ namespace UnityEngine
     {
     }
 
+    /// <summary>A call of functionName on the animated object's scripts when the clip passes time (seconds).</summary>
+    public sealed class AnimationEvent
+    {
+        public string functionName { get; set; }
+        public float time { get; set; }
+        public float floatParameter { get; set; }
+        public int intParameter { get; set; }
+        public string stringParameter { get; set; }
+        public Object objectReferenceParameter { get; set; }
+
+        /// <summary>The parameter for a method taking one of the given type, as Unity chooses it.</summary>
+        internal object ArgumentFor(Type type)
+        {
+            if (type == typeof(float))
+                return floatParameter;
+            if (type == typeof(int))
+                return intParameter;
+            if (type.IsEnum)
+                return Enum.ToObject(type, intParameter);
+            if (type == typeof(string))
+                return stringParameter;
+            if (type == typeof(AnimationEvent))
+                return this;
+            return objectReferenceParameter;
+        }
+    }
+
     public class AnimationClip : Motion
     {
         private float m_Length = 1f;
+        private readonly List<AnimationEvent> m_Events = new List<AnimationEvent>();
 
         /// <summary>Seconds; settable here, as the start has no curves to derive it from.</summary>
         public float length { get { return m_Length; } set { m_Length = value; } }
 
         public bool isLooping { get; set; }
+
+        public AnimationEvent[] events
+        {
+            get { return m_Events.ToArray(); }
+            set
+            {
+                m_Events.Clear();
+                if (value != null)
+                    m_Events.AddRange(value);
+            }
+        }
+
+        public void AddEvent(AnimationEvent evt)
+        {
+            m_Events.Add(evt);
+        }
+
+        internal List<AnimationEvent> Events { get { return m_Events; } }
     }
 
     public class StateMachineBehaviour : ScriptableObject
@@ -190,6 +237,7 @@ namespace UnityEngine
         {
             public RuntimeAnimatorController.State state;
             public float time;
+            public float eventSeconds;      // how far into the clip its events have fired
             public float weight;
             public RuntimeAnimatorController.State pending;
             public float pendingTime;
@@ -452,6 +500,7 @@ namespace UnityEngine
                 if (layer.state == null)
                     continue;
                 layer.time += deltaTime * m_Speed / StateLength(layer.state);
+                FireEvents(layer);
                 if (layer.state.next != null && layer.time >= 1f)
                 {
                     RuntimeAnimatorController.State next = m_Controller.Find(i, StringToHash(layer.state.next));
@@ -510,8 +559,49 @@ namespace UnityEngine
             }
             layer.state = state;
             layer.time = normalizedTime;
+            // Events at the very point the state starts from fire too.
+            layer.eventSeconds = normalizedTime * StateLength(state) - 1e-5f;
             foreach (StateMachineBehaviour b in StateBehaviours(state))
                 b.OnStateEnter(this, Info(state, normalizedTime), layerIndex);
+        }
+
+        /// <summary>Calls the clip's events passed since the last update (each lap again when the clip loops).</summary>
+        private void FireEvents(Layer layer)
+        {
+            RuntimeAnimatorController.State state = layer.state;
+            float from = layer.eventSeconds, to = layer.time * StateLength(state);
+            layer.eventSeconds = to;
+            if (state.clip == null || state.clip.Events.Count == 0 || to <= from)
+                return;
+            float length = StateLength(state);
+            foreach (AnimationEvent e in state.clip.Events.ToArray())
+            {
+                int first = state.clip.isLooping ? Mathf.Max(0, Mathf.CeilToInt((from - e.time) / length)) : 0;
+                int last = state.clip.isLooping ? Mathf.FloorToInt((to - e.time) / length) : 0;
+                for (int lap = first; lap <= last; lap++)
+                {
+                    float at = e.time + lap * length;
+                    if (at > from && at <= to)
+                        FireEvent(e);
+                }
+            }
+        }
+
+        /// <summary>Sends the event to each script on the animator's object that has the function.</summary>
+        private void FireEvent(AnimationEvent e)
+        {
+            bool received = false;
+            foreach (MonoBehaviour script in GetComponents<MonoBehaviour>())
+            {
+                System.Reflection.MethodInfo method = Engine.FindMethod(script.GetType(), e.functionName);
+                if (method == null)
+                    continue;
+                received = true;
+                System.Reflection.ParameterInfo[] ps = method.GetParameters();
+                Engine.SendMessage(script, e.functionName, ps.Length == 1 ? e.ArgumentFor(ps[0].ParameterType) : null);
+            }
+            if (!received)
+                Debug.LogError("AnimationEvent '" + e.functionName + "' on '" + name + "' has no receiver.");
         }
 
         private AnimatorStateInfo Info(RuntimeAnimatorController.State state, float time)
