@@ -85,7 +85,7 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(string methodName, object value)
         {
-            var m = Engine.FindMethod(GetType(), methodName);
+            var m = Engine.FindMethod(GetType(), methodName, -1);
             if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
             var routine = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value });
             return StartCoroutine(routine);

@@ -76,23 +76,29 @@ namespace UnityEngine
 
         static readonly Dictionary<Type, Dictionary<string, MethodInfo>> methodCache = new Dictionary<Type, Dictionary<string, MethodInfo>>();
 
-        internal static MethodInfo FindMethod(Type type, string name)
+        // arity 0: a parameterless method (the engine's messages, Invoke); 1: one parameter; -1: either (SendMessage).
+        internal static MethodInfo FindMethod(Type type, string name, int arity = 0)
         {
             Dictionary<string, MethodInfo> byName;
             if (!methodCache.TryGetValue(type, out byName)) methodCache[type] = byName = new Dictionary<string, MethodInfo>();
             MethodInfo found;
-            if (byName.TryGetValue(name, out found)) return found;
+            var key = arity + name;
+            if (byName.TryGetValue(key, out found)) return found;
             for (var t = type; t != null && !IsCoreType(t) && found == null; t = t.BaseType)
                 foreach (var m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (m.Name == name && m.GetParameters().Length <= 1 && !m.ContainsGenericParameters && (found == null || m.GetParameters().Length == 0)) found = m;
-            byName[name] = found;
+                {
+                    int n = m.GetParameters().Length;
+                    if (m.Name != name || m.ContainsGenericParameters || (arity >= 0 ? n != arity : n > 1)) continue;
+                    if (found == null || n == 0) found = m;
+                }
+            byName[key] = found;
             return found;
         }
 
         // Calls a message method if the target has one; returns whether it has. Exceptions are logged.
-        internal static bool SendMessage(object target, string name, object arg = null)
+        internal static bool SendMessage(object target, string name, object arg = null, int arity = 0)
         {
-            var m = FindMethod(target.GetType(), name);
+            var m = FindMethod(target.GetType(), name, arity);
             if (m == null) return false;
             var ps = m.GetParameters();
             object[] args = ps.Length == 0 ? null : new[] { arg ?? (ps[0].ParameterType.IsValueType ? Activator.CreateInstance(ps[0].ParameterType) : null) };
@@ -400,7 +406,7 @@ namespace UnityEngine
         internal static void SendToAll(string message, object arg)
         {
             foreach (var c in components.ToArray())
-                if (!c.destroyed && c.enableCalled && c is MonoBehaviour) SendMessage(c, message, arg);
+                if (!c.destroyed && c.enableCalled && c is MonoBehaviour) SendMessage(c, message, arg, 1);
         }
 
         internal static void Reset()

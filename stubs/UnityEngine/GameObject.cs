@@ -235,7 +235,7 @@ namespace UnityEngine
         {
             bool received = false;
             foreach (var c in components.ToArray())
-                if (!c.destroyed && c is MonoBehaviour) received |= Engine.SendMessage(c, methodName, value);
+                if (!c.destroyed && c is MonoBehaviour) received |= Engine.SendMessage(c, methodName, value, -1);
             if (!received && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }
@@ -246,7 +246,7 @@ namespace UnityEngine
 
         public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
         {
-            foreach (var mb in GetComponentsInChildren<MonoBehaviour>()) Engine.SendMessage(mb, methodName, parameter);
+            foreach (var mb in GetComponentsInChildren<MonoBehaviour>()) Engine.SendMessage(mb, methodName, parameter, -1);
         }
 
         // ---- finding ----
