@@ -217,8 +217,8 @@ namespace UnityEngine
             TerrainData data = Data;
             if (data == null)
                 return false;
-            // Only the part of the ray inside the terrain's box is searched: it marches in steps of half a height-map
-            // cell and narrows the first crossing down.
+            // Only the part of the ray inside the terrain's box is searched: it marches in steps that cross half a
+            // height-map cell (one step for a vertical ray) and narrows the first crossing down.
             PhysicsVolume box;
             GetVolume(out box);
             float t0, t1;
@@ -226,7 +226,8 @@ namespace UnityEngine
                 return false;
             Vector3 size = data.size;
             float cell = Mathf.Max(0.01f, Mathf.Min(size.x, size.z) / Mathf.Max(1, data.heightmapResolution - 1));
-            float step = cell * 0.5f;
+            float across = new Vector2(direction.x, direction.z).magnitude;
+            float step = across > 1e-6f ? Mathf.Max(cell * 0.5f / across, 1e-4f) : Mathf.Max(t1 - t0, 1e-4f);
             float y;
             if (t0 <= 0f && SurfaceY(origin.x, origin.z, out y) && origin.y - inflate <= y)
                 return inflate > 0f;    // starts inside: a ray misses, a sphere cast touches at once
