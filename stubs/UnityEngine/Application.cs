@@ -22,6 +22,8 @@ namespace UnityEngine
 
         internal static bool quitRequested;
 
+        static Application() { Reset(); }
+
         public static bool isPlaying { get { return true; } }
         public static bool isEditor { get { return false; } }
         public static bool isFocused { get; internal set; }

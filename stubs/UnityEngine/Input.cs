@@ -60,6 +60,8 @@ namespace UnityEngine
         internal static Object texture;
         internal static Vector2 hotspot;
 
+        static Cursor() { Reset(); }
+
         public static void SetCursor(Object texture, Vector2 hotspot, CursorMode cursorMode)
         {
             Cursor.texture = texture;
