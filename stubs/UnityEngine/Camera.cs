@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine: Camera, with the real projection math (perspective and orthographic) between
-// world, viewport and screen space. Nothing is drawn: Render() only raises the render callbacks and updates the
-// culling groups that target the camera.
+// world, viewport and screen space. Nothing is drawn: rendering (each frame while enabled, or Render()) only raises
+// the render callbacks and updates the culling groups that target the camera.
 using System.Linq;
 
 namespace UnityEngine
@@ -108,6 +108,12 @@ namespace UnityEngine
                 onPreRender(this);
             if (onPostRender != null)
                 onPostRender(this);
+        }
+
+        // Unity renders each enabled camera once a frame after the LateUpdates; here the camera's own LateUpdate does.
+        void LateUpdate()
+        {
+            Render();
         }
 
         // ---- projection math ----

@@ -57,9 +57,14 @@ namespace UnityEngine
         Dictionary<int, object> _properties = new Dictionary<int, object>();
         List<string> _keywords = new List<string>();
         int _renderQueue = -1;
+        // Instantiate copies the fields and so shares the property store: the copy makes its own before it writes.
+        int _storeOwner;
 
         // The renderer or filter that made this copy for itself (see Renderer.material).
         internal Object instanceOwner;
+
+        // For Instantiate.
+        Material() { }
 
         public Material(Shader shader)
         {
@@ -90,6 +95,17 @@ namespace UnityEngine
             _properties = new Dictionary<int, object>(source._properties);
             _keywords = new List<string>(source._keywords);
             _renderQueue = source._renderQueue;
+            _storeOwner = GetInstanceID();
+        }
+
+        Dictionary<int, object> Store()
+        {
+            if (_storeOwner != GetInstanceID())
+            {
+                _properties = new Dictionary<int, object>(_properties);
+                _storeOwner = GetInstanceID();
+            }
+            return _properties;
         }
 
         public bool HasProperty(string name) { return HasProperty(Shader.PropertyToID(name)); }
@@ -111,7 +127,7 @@ namespace UnityEngine
         }
 
         // Floats and ints share a slot, as in Unity.
-        public void SetFloat(int nameID, float value) { _properties[nameID] = value; }
+        public void SetFloat(int nameID, float value) { Store()[nameID] = value; }
         public void SetFloat(string name, float value) { SetFloat(Shader.PropertyToID(name), value); }
         public float GetFloat(int nameID) { return Get(nameID, 0f); }
         public float GetFloat(string name) { return GetFloat(Shader.PropertyToID(name)); }
@@ -122,7 +138,7 @@ namespace UnityEngine
         public int GetInt(string name) { return (int)GetFloat(name); }
 
         // Colors and vectors share a slot as well.
-        public void SetColor(int nameID, Color value) { _properties[nameID] = new Vector4(value.r, value.g, value.b, value.a); }
+        public void SetColor(int nameID, Color value) { Store()[nameID] = new Vector4(value.r, value.g, value.b, value.a); }
         public void SetColor(string name, Color value) { SetColor(Shader.PropertyToID(name), value); }
 
         /// <summary>Black with zero alpha when never set.</summary>
@@ -134,12 +150,12 @@ namespace UnityEngine
 
         public Color GetColor(string name) { return GetColor(Shader.PropertyToID(name)); }
 
-        public void SetVector(int nameID, Vector4 value) { _properties[nameID] = value; }
+        public void SetVector(int nameID, Vector4 value) { Store()[nameID] = value; }
         public void SetVector(string name, Vector4 value) { SetVector(Shader.PropertyToID(name), value); }
         public Vector4 GetVector(int nameID) { return Get(nameID, Vector4.zero); }
         public Vector4 GetVector(string name) { return GetVector(Shader.PropertyToID(name)); }
 
-        public void SetTexture(int nameID, Texture value) { _properties[nameID] = new TextureSlot(value); }
+        public void SetTexture(int nameID, Texture value) { Store()[nameID] = new TextureSlot(value); }
         public void SetTexture(string name, Texture value) { SetTexture(Shader.PropertyToID(name), value); }
 
         public Texture GetTexture(int nameID)
