@@ -5,8 +5,12 @@ using UnityEngine;
 /// Bookkeeping for one container transform during load; childCount and sceneIDX start at -1 until a
 /// load fills them in.
 /// </summary>
-public class LoadContainer
+public class LoadContainer : MonoBehaviour
 {
+    /// <summary>
+    /// transform of the instance made for the container (its components are found on it)
+    /// </summary>
+    public Transform instanceReference;
     /// <summary>
     /// transform of container
     /// </summary>

@@ -53,7 +53,31 @@ public class OC : ISerializable
         /// same as skipOnLoadAutoSet, but sets flag to keep on loading scene
 
         /// </summary>
-        SkipOnLoadAutoSetKeep
+        SkipOnLoadAutoSetKeep,
+        /// <summary>
+        /// set while loading: the saved object was not found in the loaded scenes, so nothing is
+        /// loaded into it
+        /// </summary>
+        SkipOnLoadDisable
+    }
+
+    /// <summary>
+    /// What kind of value a container holds
+    /// </summary>
+    public enum EOCType
+    {
+        /// <summary>
+        /// an object: a component or a class instance
+        /// </summary>
+        Container,
+        /// <summary>
+        /// an array or collection, whose fields are its elements
+        /// </summary>
+        Array,
+        /// <summary>
+        /// a struct value
+        /// </summary>
+        Struct
     }
     #endregion
     #region Dynamic
@@ -63,6 +87,11 @@ public class OC : ISerializable
     /// </summary>
     int _parentContainerListIDX = -1;
     int _siblingContainerListIDX = -1;
+    /// <summary>
+    /// Set by the context manager while loading, to the index in its reference list of the game
+    /// object this container's component was found on or instantiated as; -1 until then.
+    /// </summary>
+    int _objectParentIDX = -1;
     #endregion
     #region Serialized variables
     string _objectType = string.Empty;
@@ -283,8 +312,68 @@ public class OC : ISerializable
     /// needed to declare that the SiblingIDX were shifted
     /// </summary>
     public int SiblingContainerListIDX { get { return _siblingContainerListIDX; } }
+    /// <summary>
+    /// Index, in the context manager's reference list, of the game object this container's
+    /// component was found on (or instantiated as) while loading; -1 when none was found, and
+    /// for containers that were never placed in a scene (collections, class instances, structs).
+    /// </summary>
+    public int ObjectParentIDX { get { return _objectParentIDX; } set { _objectParentIDX = value; } }
+    /// <summary>
+    /// Index of the parent the load passes still connect this container to; -1 when there is
+    /// none: a prefab instance (its instantiator has placed it already), a container whose object
+    /// was not found, or one that was never placed in a scene.
+    /// </summary>
+    public int ParentIDX { get { return _isPrefab ? -1 : _objectParentIDX; } }
+    /// <summary>
+    /// True for the container of a component saved in place in a scene (found again by its
+    /// location when loading); false for prefab instances and for values never placed in a scene.
+    /// A component container without a parent is not loaded.
+    /// </summary>
+    public bool IsComponentContainer
+    {
+        get
+        {
+            return !_isPrefab && _locationID != -2 && ObjectType != null
+                && typeof(Component).IsAssignableFrom(ObjectType) && !IsTransformContainer;
+        }
+    }
+    /// <summary>
+    /// True for the container of a Transform
+    /// </summary>
+    public bool IsTransformContainer { get { return ObjectType != null && typeof(Transform).IsAssignableFrom(ObjectType); } }
+    /// <summary>
+    /// True for the container of a struct value
+    /// </summary>
+    public bool IsStructContainer { get { return ObjectType != null && ObjectType.IsValueType; } }
+    /// <summary>
+    /// What kind of value this container holds
+    /// </summary>
+    public EOCType ContainerType
+    {
+        get
+        {
+            Type type = ObjectType;
+            if (type != null && type.IsValueType) return EOCType.Struct;
+            if (type != null && type != typeof(string) && typeof(System.Collections.IEnumerable).IsAssignableFrom(type)) return EOCType.Array;
+            return EOCType.Container;
+        }
+    }
+    /// <summary>
+    /// Declared type of the field that refers to this container (a referenced value is saved
+    /// under the type of its field)
+    /// </summary>
+    public Type FieldType { get { return ObjectType; } }
     #endregion
     #region Functions
+    /// <summary>
+    /// Key under which the container of this object's parent is looked up while loading: the
+    /// parent's container list index, or an empty string when it is not known (it is not saved,
+    /// so a loaded container has none).
+    /// </summary>
+    public string GetParentIDSearchKey()
+    {
+        return _parentContainerListIDX < 0 ? string.Empty : _parentContainerListIDX.ToString();
+    }
     #region Serialization
     /// <summary>
     /// Serialize object

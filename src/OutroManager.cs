@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using Extensions.UnityEngine;
 using UnityEngine.PostProcessing;
 
 public class OutroManager : MonoBehaviour

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using Extensions.UnityEngine;
 
 /// <summary>
 /// A building that owns one trap, which it deploys, docks and relays events for, and which can

@@ -7,7 +7,11 @@ public class RepairSettings : BuildingSettings
     public enum RepairStrategy
     {
         WirelessFirst,
-        WirelessAll
+        WirelessAll,
+        /// <summary>
+        /// No wireless repair: structures are only repaired physically.
+        /// </summary>
+        PhysicalOnly
     }
 
     [SerializeField, Header("Repair Sounds")] private AudioClip _activeSound;

@@ -979,7 +979,7 @@ public class SaveLoadContext : ISaveLoadContext
     /// <param name="variable">Variable name to save/load</param>
     public void Field(string variable)
     {
-        if (_SLCM.CTXState == SaveLoadContextManager.EContextState.Save)
+        if (_SLCM.CTXState == SaveLoadContextManager.ECTXState.Saving)
         {
             // When the object is marked to be skipped on load, its field data is not saved. For
             // this reason SkipOnLoad should be called before any field is saved.
@@ -1002,7 +1002,7 @@ public class SaveLoadContext : ISaveLoadContext
 	/// <param name="saveScale">[Transform] Save the scale</param>
 	public void Trans(string customName, Transform reference, bool savePosition = true, bool saveRotation = false, bool saveScale = false)
     {
-		if (_SLCM.CTXState == SaveLoadContextManager.EContextState.Save)
+		if (_SLCM.CTXState == SaveLoadContextManager.ECTXState.Saving)
         {
 			if (ActiveObjectContainer.SkipOnLoad != OC.EOCSkipOnLoad.DoNotSkip) return;
 			if(savePosition)
@@ -1058,7 +1058,7 @@ public class SaveLoadContext : ISaveLoadContext
     /// <param name="parameterValue">The variable to save</param>
     public object Custom<T>(string customName, T parameterValue)
     {
-        if (_SLCM.CTXState == SaveLoadContextManager.EContextState.Save)
+        if (_SLCM.CTXState == SaveLoadContextManager.ECTXState.Saving)
         {
             if (ActiveObjectContainer.SkipOnLoad != OC.EOCSkipOnLoad.DoNotSkip) return null;
             Type parameterType;
@@ -1085,7 +1085,7 @@ public class SaveLoadContext : ISaveLoadContext
 
     public object Custom(string customName)
     {
-        if (_SLCM.CTXState == SaveLoadContextManager.EContextState.Save)
+        if (_SLCM.CTXState == SaveLoadContextManager.ECTXState.Saving)
         {
             if (ActiveObjectContainer.SkipOnLoad != OC.EOCSkipOnLoad.DoNotSkip) return null;
             // Custom without a value cannot save anything, so in save mode it only reports the
@@ -1111,7 +1111,7 @@ public class SaveLoadContext : ISaveLoadContext
     /// </summary>
     public void AllFieldsAndProperties()
     {
-        if (_SLCM.CTXState == SaveLoadContextManager.EContextState.Save)
+        if (_SLCM.CTXState == SaveLoadContextManager.ECTXState.Saving)
         {
             if (ActiveObjectContainer.SkipOnLoad != OC.EOCSkipOnLoad.DoNotSkip) return;
             SaveAllFieldsAndProperties();
@@ -1127,7 +1127,7 @@ public class SaveLoadContext : ISaveLoadContext
     /// </summary>
     public void AllFields()
     {
-        if (_SLCM.CTXState == SaveLoadContextManager.EContextState.Save)
+        if (_SLCM.CTXState == SaveLoadContextManager.ECTXState.Saving)
         {
             if (ActiveObjectContainer.SkipOnLoad != OC.EOCSkipOnLoad.DoNotSkip) return;
             SaveAllFields();
@@ -1152,7 +1152,7 @@ public class SaveLoadContext : ISaveLoadContext
     /// <param name="condition">Skip condition</param>
     public void SkipOnLoad(bool condition = true, bool keepObject = false)
     {
-        if (_SLCM.CTXState == SaveLoadContextManager.EContextState.Save)
+        if (_SLCM.CTXState == SaveLoadContextManager.ECTXState.Saving)
         {
 			// Auto-set skip states are left untouched, so a skip call from the object's own code
 			// cannot override them.
@@ -1163,7 +1163,7 @@ public class SaveLoadContext : ISaveLoadContext
 				{
 					// With keepObject the object is skipped but kept, and without it the plain
 					// skip state is used. A false condition undoes an earlier skip call.
-					ActiveObjectContainer.SkipOnLoad = keepObject ? OC.EOCSkipOnLoad.SkipOnLoadKeep : OC.EOCSkipOnLoad.SkipOnLoad;
+					ActiveObjectContainer.SkipOnLoad = keepObject ? OC.EOCSkipOnLoad.SkipOnLoadSetKeep : OC.EOCSkipOnLoad.SkipOnLoadSet;
 				}
 				else
 				{

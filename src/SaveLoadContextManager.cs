@@ -197,6 +197,7 @@ public partial class SaveLoadContextManager : ISerializable
         Transform childTransform;
         object fieldValue = null;
         Dictionary<int, LoadContainer> skipableLocationsDictionary = new Dictionary<int, LoadContainer>();
+        LocateObjectsToLoad();
         for (; passCount < 3; passCount++)
         {
             for (int i = 0; i < _ObjectList.Count; i++)
@@ -322,7 +323,7 @@ public partial class SaveLoadContextManager : ISerializable
                                 {
                                     SceneManager.SetActiveScene(GetSceneFromID(activeObjectContainer.LocationID));
                                     go = UnityEngine.Object.Instantiate(Resources.Load(activeObjectContainer.PrefabName, activeObjectContainer.ObjectType)) as GameObject;
-                                    activeObjectContainer.SkipOnLoad = OC.EOCSkipOnLoad.SkipOnLoadKeep;
+                                    activeObjectContainer.SkipOnLoad = OC.EOCSkipOnLoad.SkipOnLoadSetKeep;
                                 }
 
                                 // save reference to instantiated object
@@ -613,6 +614,8 @@ public partial class SaveLoadContextManager : ISerializable
                 }
             }
         }
+        IEnumerator loadSavedContent = LoadSavedContent(yieldTime);
+        while (loadSavedContent.MoveNext()) yield return loadSavedContent.Current;
         LoadingProgress = 1f;
     }
     Dictionary<int, Scene> _SceneDictionary = new Dictionary<int, Scene>();
@@ -695,7 +698,7 @@ public partial class SaveLoadContextManager : ISerializable
         {
             activeObjectContainer = _ObjectList[i];
             activeObjectReference = _SavedObjectsReferenceList[i];
-            if (activeObjectContainer.SkipOnLoad != OC.EOCSkipOnLoad.SkipOnLoadEnable)
+            if (activeObjectContainer.SkipOnLoad != OC.EOCSkipOnLoad.DoNotSkip)
             {
                 continue;
             }
@@ -793,14 +796,14 @@ public partial class SaveLoadContextManager : ISerializable
     }
     void HandleSkipOnLoadParentComponents(OC ActiveObjectContainer)
     {
-        if (ActiveObjectContainer.SkipOnLoad == OC.EOCSkipOnLoad.SkipOnLoadEnable && ActiveObjectContainer.ParentContainerListIDX > -1)
+        if (ActiveObjectContainer.SkipOnLoad == OC.EOCSkipOnLoad.DoNotSkip && ActiveObjectContainer.ParentContainerListIDX > -1)
         {
             int[] parentContainerList = checkContainerIDXList[ActiveObjectContainer.ParentContainerListIDX];
             OC tmpOC = null;
             for (int j = 0; j < parentContainerList.Length; j++)
             {
                 tmpOC = _ObjectList[parentContainerList[j]];
-                if (tmpOC.SkipOnLoad != OC.EOCSkipOnLoad.SkipOnLoadEnable && tmpOC.IsPrefab)
+                if (tmpOC.SkipOnLoad != OC.EOCSkipOnLoad.DoNotSkip && tmpOC.IsPrefab)
                 {
                     if (tmpOC.SkipOnLoad == OC.EOCSkipOnLoad.SkipOnLoadSet || tmpOC.SkipOnLoad == OC.EOCSkipOnLoad.SkipOnLoadAutoSet)
                     {
@@ -817,7 +820,7 @@ public partial class SaveLoadContextManager : ISerializable
 
     void HandleSkipOnLoadSiblingComponents(OC ActiveObjectContainer)
     {
-        if (ActiveObjectContainer.IsPrefab && ActiveObjectContainer.SkipOnLoad != OC.EOCSkipOnLoad.SkipOnLoadEnable && ActiveObjectContainer.SiblingContainerListIDX > -1)
+        if (ActiveObjectContainer.IsPrefab && ActiveObjectContainer.SkipOnLoad != OC.EOCSkipOnLoad.DoNotSkip && ActiveObjectContainer.SiblingContainerListIDX > -1)
         {
             int[] siblingContainerList = checkContainerIDXList[ActiveObjectContainer.SiblingContainerListIDX];
             OC siblingOC;
@@ -829,7 +832,7 @@ public partial class SaveLoadContextManager : ISerializable
             for (int j = 0; j < siblingContainerList.Length; j++)
             {
                 siblingOC = _ObjectList[siblingContainerList[j]];
-                if (siblingOC.SkipOnLoad == OC.EOCSkipOnLoad.SkipOnLoadEnable)
+                if (siblingOC.SkipOnLoad == OC.EOCSkipOnLoad.DoNotSkip)
                 {
                     siblingOC.SkipOnLoad = newLoadState;
                 }
@@ -844,7 +847,7 @@ public partial class SaveLoadContextManager : ISerializable
         {
             idx = AddReferenceToList(obj, FieldType);
         }
-        if (idx != -1 && _ObjectList[idx].SkipOnLoad != OC.EOCSkipOnLoad.SkipOnLoadEnable)
+        if (idx != -1 && _ObjectList[idx].SkipOnLoad != OC.EOCSkipOnLoad.DoNotSkip)
         {
             SLM.LogError(string.Format("Reference set to object with SkipOnLoad: {0}/{1}", _ObjectList[idx].ObjectID, _ObjectList[idx].ComponentName));
         }

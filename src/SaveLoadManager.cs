@@ -692,4 +692,74 @@ public class SaveLoadManager : MonoBehaviour
             Debug.Log(message);
     }
     #endregion
+
+    #region Components and prefab links
+    /// <summary>
+    /// Returns the component of the given type on the transform's game object, adding one when
+    /// it has none; null for a missing transform or a type that is not a component.
+    /// </summary>
+    public static object GetSaveAndLoadMonoInterface(Transform transform, Type type)
+    {
+        return transform != null ? GetSaveAndLoadMonoInterface(transform.gameObject, type) : null;
+    }
+
+    /// <summary>
+    /// Returns the component of the given type on the game object, adding one when it has none;
+    /// null for a missing game object or a type that is not a component.
+    /// </summary>
+    public static object GetSaveAndLoadMonoInterface(GameObject go, Type type)
+    {
+        if (go == null || type == null || !typeof(Component).IsAssignableFrom(type))
+        {
+            return null;
+        }
+        Component component = go.GetComponent(type);
+        if (component == null && !type.IsAbstract)
+        {
+            component = go.AddComponent(type);
+        }
+        return component;
+    }
+
+    static Dictionary<string, UnityEngine.Object> _prefabLinks = new Dictionary<string, UnityEngine.Object>();
+
+    /// <summary>
+    /// Links an asset (a prefab, or a component of one) under a link string and returns the link,
+    /// which CreateLinkToPrefab(string) turns back into the asset; null for anything that is not
+    /// an engine object.
+    /// </summary>
+    public static string CreateLinkToPrefab(object asset)
+    {
+        UnityEngine.Object unityObject = asset as UnityEngine.Object;
+        if (unityObject == null)
+        {
+            return null;
+        }
+        string link = unityObject.GetType().FullName + "~" + unityObject.name;
+        _prefabLinks[link] = unityObject;
+        return link;
+    }
+
+    /// <summary>
+    /// Returns the asset of a link string: an asset linked earlier, or the resource of that path
+    /// (the link's name part). Null when there is none.
+    /// </summary>
+    public static object CreateLinkToPrefab(string link)
+    {
+        if (string.IsNullOrEmpty(link))
+        {
+            return null;
+        }
+        UnityEngine.Object linked;
+        if (_prefabLinks.TryGetValue(link, out linked) && linked != null)
+        {
+            return linked;
+        }
+        int separator = link.IndexOf('~');
+        string path = separator < 0 ? link : link.Substring(separator + 1);
+        Type type = separator < 0 ? null : Type.GetType(link.Substring(0, separator));
+        UnityEngine.Object loaded = type != null && typeof(UnityEngine.Object).IsAssignableFrom(type) ? Resources.Load(path, type) : Resources.Load(path);
+        return loaded;
+    }
+    #endregion
 }

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using Extensions.UnityEngine;
 
 /// <summary>
 /// Stores ten control groups and four camera positions, handles per-frame shortcut keys and saves

@@ -625,7 +625,7 @@ public class SuperUserTerminalCommands : TerminalCommands {
 			} else if (parameters.Length == 2) {
 				// A busy or already-deployed printamp returns Success with a message, not an
 				// error, so scripts do not treat it as a failed command.
-				if (techCenterController.DeployState != TechCenterController.EDeployState.Ready) {
+				if (techCenterController.DeployState != TechCenterController.EDeployState.NotDeployed) {
 					outputOrError = "Printamp amplification is deploying or is already deployed.";
 					return TerminalCommandReturnValue.Success;
 				}

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Extensions.UnityEngine;
-using Extensions.UnityEngine.Object;
 using UnityEngine;
 using UnityEngine.Serialization;
 using Random = UnityEngine.Random;

@@ -396,7 +396,7 @@ public class UIBuildingPrintList : UIUnitControlBlock
 
         var queueReasonError = building.CanAddToPrintQueueReason(printButton.data);
 
-        if(queueReasonError == BuildingPrintControllerBase.ECanAddToPrintQueueReason.Success)
+        if(queueReasonError == BuildingPrintControllerBase.ECanAddToPrintQueueReason.Yes)
         {
             building.AddToPrintQueue(printButton.data, out var element);
 
