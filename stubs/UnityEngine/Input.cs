@@ -99,6 +99,27 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int button) { return down.Contains(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonUp(int button) { return up.Contains(KeyCode.Mouse0 + button); }
 
+        // The virtual buttons of Unity's default input settings.
+        static readonly Dictionary<string, KeyCode[]> buttons = new Dictionary<string, KeyCode[]>
+        {
+            { "Fire1", new[] { KeyCode.LeftControl, KeyCode.Mouse0 } }, { "Fire2", new[] { KeyCode.LeftAlt, KeyCode.Mouse1 } },
+            { "Fire3", new[] { KeyCode.LeftShift, KeyCode.Mouse2 } }, { "Jump", new[] { KeyCode.Space } },
+            { "Submit", new[] { KeyCode.Return, KeyCode.KeypadEnter, KeyCode.JoystickButton0 } },
+            { "Cancel", new[] { KeyCode.Escape, KeyCode.JoystickButton1 } }
+        };
+
+        static bool AnyOf(HashSet<KeyCode> set, string buttonName)
+        {
+            KeyCode[] keys;
+            if (!buttons.TryGetValue(buttonName, out keys)) throw new ArgumentException("Input Button " + buttonName + " is not setup.");
+            foreach (var k in keys) if (set.Contains(k)) return true;
+            return false;
+        }
+
+        public static bool GetButton(string buttonName) { return AnyOf(held, buttonName); }
+        public static bool GetButtonDown(string buttonName) { return AnyOf(down, buttonName); }
+        public static bool GetButtonUp(string buttonName) { return AnyOf(up, buttonName); }
+
         public static float GetAxis(string axisName)
         {
             float v;
