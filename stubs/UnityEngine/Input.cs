@@ -57,12 +57,12 @@ namespace UnityEngine
         public static bool visible { get; set; }
         public static CursorLockMode lockState { get; set; }
         // The cursor image the game set last (nothing draws it).
-        internal static Object texture;
+        internal static Texture2D texture;
         internal static Vector2 hotspot;
 
         static Cursor() { Reset(); }
 
-        public static void SetCursor(Object texture, Vector2 hotspot, CursorMode cursorMode)
+        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode)
         {
             Cursor.texture = texture;
             Cursor.hotspot = hotspot;
