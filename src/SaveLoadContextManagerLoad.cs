@@ -42,6 +42,8 @@ public partial class SaveLoadContextManager
         _instanceKeys.Clear();
         _SceneDictionary.Clear();
         CheckDuplicateRoots();
+        // Instances are made in their saved scenes; the active scene is put back afterwards.
+        Scene activeScene = SceneManager.GetActiveScene();
 
         // Prefab instances first, so that the components saved on them and below them are looked
         // for in the new instances.
@@ -74,6 +76,10 @@ public partial class SaveLoadContextManager
                 ApplyPrefabState(oc, instance);
             }
             ConnectLocatedObject(i, oc, instance.gameObject);
+        }
+        if (activeScene.IsValid())
+        {
+            SceneManager.SetActiveScene(activeScene);
         }
 
         // Then the components saved in place in the scenes.
