@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Extensions.UnityEngine;
-using Extensions.System;
 
 /// <summary>
 /// The root of the settings hierarchy. Init instantiates the prefabs, then indexes the instances by

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Extensions.System;
 using Extensions.System.Collections.Generic;
 using UnityEngine;
 

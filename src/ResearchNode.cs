@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using I2.Loc;
-using Extensions.System;
 
 /// <summary>
 /// A research node in the tree. Its cost is scaled by difficulty in Init, and its state and queue
