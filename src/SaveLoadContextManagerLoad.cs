@@ -28,6 +28,11 @@ public partial class SaveLoadContextManager
     /// prefab object (other components saved on it are found on the instance).
     /// </summary>
     Dictionary<string, Transform> _instanceKeys = new Dictionary<string, Transform>();
+    /// <summary>
+    /// The ISaveLoadInstantiator components of the loaded scenes, found at the first prefab
+    /// instance of a load.
+    /// </summary>
+    List<MonoBehaviour> _instantiators;
 
     /// <summary>
     /// Finds the game object of every component saved in a scene, and makes the saved prefab
@@ -40,6 +45,7 @@ public partial class SaveLoadContextManager
         _locatedPaths.Clear();
         _instancePaths.Clear();
         _instanceKeys.Clear();
+        _instantiators = null;
         _SceneDictionary.Clear();
         CheckDuplicateRoots();
         // Instances are made in their saved scenes; the active scene is put back afterwards.
@@ -189,7 +195,7 @@ public partial class SaveLoadContextManager
     /// The instantiator on or above the parent, else the first one in the object's scene, else the
     /// first one anywhere; null when there is none.
     /// </summary>
-    static ISaveLoadInstantiator FindInstantiator(Transform parent, Scene scene)
+    ISaveLoadInstantiator FindInstantiator(Transform parent, Scene scene)
     {
         if (parent != null)
         {
@@ -199,22 +205,33 @@ public partial class SaveLoadContextManager
                 return above;
             }
         }
-        ISaveLoadInstantiator anywhere = null;
-        MonoBehaviour[] behaviours = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>();
-        for (int i = 0; i < behaviours.Length; i++)
+        if (_instantiators == null)
         {
-            ISaveLoadInstantiator instantiator = behaviours[i] as ISaveLoadInstantiator;
-            if (instantiator == null)
+            // Looked up once a load: the instantiators are part of the scenes, not of the save.
+            _instantiators = new List<MonoBehaviour>();
+            MonoBehaviour[] behaviours = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>();
+            for (int i = 0; i < behaviours.Length; i++)
+            {
+                if (behaviours[i] is ISaveLoadInstantiator)
+                {
+                    _instantiators.Add(behaviours[i]);
+                }
+            }
+        }
+        ISaveLoadInstantiator anywhere = null;
+        for (int i = 0; i < _instantiators.Count; i++)
+        {
+            if (_instantiators[i] == null)
             {
                 continue;
             }
-            if (scene.IsValid() && behaviours[i].gameObject.scene == scene)
+            if (scene.IsValid() && _instantiators[i].gameObject.scene == scene)
             {
-                return instantiator;
+                return (ISaveLoadInstantiator)_instantiators[i];
             }
             if (anywhere == null)
             {
-                anywhere = instantiator;
+                anywhere = (ISaveLoadInstantiator)_instantiators[i];
             }
         }
         return anywhere;
