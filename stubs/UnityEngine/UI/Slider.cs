@@ -68,7 +68,7 @@ namespace UnityEngine.UI
 
         public virtual float value
         {
-            get { return m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; }
+            get { return m_WholeNumbers ? (float)Math.Round(m_Value) : m_Value; }
             set { Set(value); }
         }
 
@@ -88,7 +88,7 @@ namespace UnityEngine.UI
         private float ClampValue(float input)
         {
             float v = Mathf.Clamp(input, minValue, maxValue);
-            if (wholeNumbers) v = Mathf.Round(v);
+            if (wholeNumbers) v = (float)Math.Round(v);
             return v;
         }
 
@@ -203,7 +203,7 @@ namespace UnityEngine.UI
             get
             {
                 float v = m_Value;
-                if (m_NumberOfSteps > 1) v = Mathf.Round(v * (m_NumberOfSteps - 1)) / (m_NumberOfSteps - 1);
+                if (m_NumberOfSteps > 1) v = (float)Math.Round(v * (m_NumberOfSteps - 1)) / (m_NumberOfSteps - 1);
                 return v;
             }
             set { Set(value); }
