@@ -1,7 +1,9 @@
 // Stand-in for the Unity engine: UnityEngine.Events (UnityEvent with 0-3 arguments, UnityAction). Only the
 // runtime listeners exist (no persistent calls from scene files); Invoke calls them in the order they were added.
+// As in Unity, runtime listeners belong to the event object and are not copied when a GameObject is instantiated.
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 
 namespace UnityEngine.Events
 {
@@ -13,18 +15,28 @@ namespace UnityEngine.Events
     [Serializable]
     public abstract class UnityEventBase
     {
-        // The listeners as added; Invoke works on a copy so a listener may add or remove listeners.
-        [NonSerialized] private List<Delegate> listeners;
+        // The listeners of each event as added, kept outside the object so that a field-by-field copy of it (Instantiate)
+        // starts without them. Invoke works on a copy so a listener may add or remove listeners.
+        private static readonly ConditionalWeakTable<UnityEventBase, List<Delegate>> s_Listeners = new ConditionalWeakTable<UnityEventBase, List<Delegate>>();
+
+        private List<Delegate> listeners
+        {
+            get
+            {
+                List<Delegate> l;
+                return s_Listeners.TryGetValue(this, out l) ? l : null;
+            }
+        }
 
         protected void AddCall(Delegate call)
         {
             if (call == null) return;
-            if (listeners == null) listeners = new List<Delegate>();
-            listeners.Add(call);
+            s_Listeners.GetValue(this, e => new List<Delegate>()).Add(call);
         }
 
         protected void RemoveCall(Delegate call)
         {
+            var listeners = this.listeners;
             if (call == null || listeners == null) return;
             // Every registration of the same target and method goes, as in Unity.
             listeners.RemoveAll(d => d.Method == call.Method && Equals(d.Target, call.Target));
@@ -32,18 +44,24 @@ namespace UnityEngine.Events
 
         protected Delegate[] Calls()
         {
+            var listeners = this.listeners;
             return listeners == null ? new Delegate[0] : listeners.ToArray();
         }
 
         public void RemoveAllListeners()
         {
+            var listeners = this.listeners;
             if (listeners != null) listeners.Clear();
         }
 
         // Persistent (inspector) calls do not exist here.
         public int GetPersistentEventCount() { return 0; }
 
-        public override string ToString() { return base.ToString() + " (" + (listeners == null ? 0 : listeners.Count) + " listeners)"; }
+        public override string ToString()
+        {
+            var listeners = this.listeners;
+            return base.ToString() + " (" + (listeners == null ? 0 : listeners.Count) + " listeners)";
+        }
     }
 
     [Serializable]

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: the UI module types of UnityEngine (Canvas, CanvasGroup, CanvasRenderer, RectOffset,
 // UIVertex, ICanvasRaycastFilter) and RectTransformUtility, whose screen/rect conversions do the real math from the
 // RectTransform's rect and world placement and the camera's projection. Canvas and CanvasRenderer keep what is set.
+using System;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine
@@ -132,6 +133,7 @@ namespace UnityEngine
         }
     }
 
+    [Serializable]
     public class RectOffset
     {
         public int left { get; set; }

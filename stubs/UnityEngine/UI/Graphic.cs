@@ -16,7 +16,8 @@ namespace UnityEngine.UI
         [SerializeField] private bool m_RaycastTarget = true;
 
         [NonSerialized] private CanvasRenderer m_CanvasRenderer;
-        [NonSerialized] private VertexHelper m_VertexHelper;
+        // Scratch geometry shared by all graphics, filled by each rebuild.
+        private static readonly VertexHelper s_VertexHelper = new VertexHelper();
         [NonSerialized] private bool m_Rebuilding;
 
         public virtual Color color
@@ -67,16 +68,6 @@ namespace UnityEngine.UI
             }
         }
 
-        // The geometry of the last rebuild.
-        public VertexHelper vertices
-        {
-            get
-            {
-                if (m_VertexHelper == null) m_VertexHelper = new VertexHelper();
-                return m_VertexHelper;
-            }
-        }
-
         public virtual void SetAllDirty()
         {
             SetVerticesDirty();
@@ -102,7 +93,7 @@ namespace UnityEngine.UI
         protected virtual void UpdateGeometry()
         {
             if (rectTransform == null) return;
-            OnPopulateMesh(vertices);
+            OnPopulateMesh(s_VertexHelper);
         }
 
         protected virtual void UpdateMaterial()
