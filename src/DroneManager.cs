@@ -318,7 +318,8 @@ public class DroneManager : MonoBehaviour, ISaveLoad
 
     /// <summary>
     /// Gives each drone a target again: drones keep a target that is still in the list, the others
-    /// go to the targets fewest drones are on, or home when there is none or the drones are docked.
+    /// go to the targets fewest drones are on (and drones move over from crowded targets), or home
+    /// when there is none or the drones are docked.
     /// </summary>
     public void UpdateDroneTargets() {
         DispatchDrones();
@@ -445,6 +446,46 @@ public class DroneManager : MonoBehaviour, ISaveLoad
                 dronesOnTarget[best] = bestCount + 1;
             }
             drone.SetTarget(best);
+        }
+
+        Rebalance(liveDrones, validTargets, dronesOnTarget);
+    }
+
+    /// <summary>
+    /// While one target has two drones more than another (a new target came in while all drones
+    /// were busy), a drone of the busiest target moves over to the least served one. For example
+    /// 3 drones on A and 0 on a new B become 2 and 1.
+    /// </summary>
+    private void Rebalance(List<Drone> liveDrones, List<ITargetable> validTargets, Dictionary<ITargetable, int> dronesOnTarget) {
+        for (int moves = 0; moves < liveDrones.Count; ++moves) {
+            ITargetable busiest = null, leastServed = null;
+            foreach (var target in validTargets) {
+                if (busiest == null || dronesOnTarget[target] > dronesOnTarget[busiest]) {
+                    busiest = target;
+                }
+                if (leastServed == null || dronesOnTarget[target] < dronesOnTarget[leastServed]) {
+                    leastServed = target;
+                }
+            }
+            if (busiest == null || dronesOnTarget[busiest] - dronesOnTarget[leastServed] <= 1) {
+                return;
+            }
+
+            Drone mover = null;
+            foreach (var drone in liveDrones) {
+                if (drone.target == busiest) {
+                    ITargetable lastHandled;
+                    if (!_lastHandled.TryGetValue(drone, out lastHandled) || lastHandled != leastServed) {
+                        mover = drone;
+                    }
+                }
+            }
+            if (mover == null) {
+                return;
+            }
+            dronesOnTarget[busiest]--;
+            dronesOnTarget[leastServed]++;
+            mover.SetTarget(leastServed);
         }
     }
 
