@@ -2,6 +2,7 @@
 // registered for its name (StandInPlayer.RegisterScene); the GameObjects created meanwhile belong to that scene.
 using System;
 using System.Collections.Generic;
+using UnityEngine.Events;
 
 namespace UnityEngine.SceneManagement
 {
@@ -59,9 +60,9 @@ namespace UnityEngine.SceneManagement
         static readonly List<Action> pendingOps = new List<Action>();
         static SceneData active, building, dontDestroy, assets;
 
-        public static event Action<Scene, LoadSceneMode> sceneLoaded;
-        public static event Action<Scene> sceneUnloaded;
-        public static event Action<Scene, Scene> activeSceneChanged;
+        public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
+        public static event UnityAction<Scene> sceneUnloaded;
+        public static event UnityAction<Scene, Scene> activeSceneChanged;
 
         public static int sceneCount { get { return loaded.Count; } }
         public static int sceneCountInBuildSettings { get { return buildNames.Count; } }
