@@ -593,12 +593,12 @@ namespace UnityEngine
             bool received = false;
             foreach (MonoBehaviour script in GetComponents<MonoBehaviour>())
             {
-                System.Reflection.MethodInfo method = Engine.FindMethod(script.GetType(), e.functionName);
+                System.Reflection.MethodInfo method = Engine.FindMethod(script.GetType(), e.functionName, -1);
                 if (method == null)
                     continue;
                 received = true;
                 System.Reflection.ParameterInfo[] ps = method.GetParameters();
-                Engine.SendMessage(script, e.functionName, ps.Length == 1 ? e.ArgumentFor(ps[0].ParameterType) : null);
+                Engine.SendMessage(script, e.functionName, ps.Length == 1 ? e.ArgumentFor(ps[0].ParameterType) : null, -1);
             }
             if (!received)
                 Debug.LogError("AnimationEvent '" + e.functionName + "' on '" + name + "' has no receiver.");
