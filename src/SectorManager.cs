@@ -590,7 +590,7 @@ public class SectorManager : MonoBehaviour, ISaveLoad {
     public void LoadGame(ISaveLoadContext ctx)
     {
         // The current list is passed as the fallback, used when the save has no entry.
-        _collectableSectorList = ctx.Custom("_collectableSectorList", _collectableSectorList);
+        _collectableSectorList = (List<Sector>)ctx.Custom("_collectableSectorList", _collectableSectorList);
     }
 
     public void OnLoadFinished(GamePlayerSettings playerSettings)
