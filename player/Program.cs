@@ -1,0 +1,195 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+/// <summary>
+/// The start: does the Unity player's part. It registers a builder for each scene the game loads, loads Scene_Main
+/// and runs frames until Application.Quit, reading one command a line from standard input.
+/// </summary>
+public static class Program
+{
+    const int IdleFrames = 1;
+
+    public static int Main(string[] args)
+    {
+        string dataFolder = Path.GetFullPath(args.Length > 0 ? args[0] : "run-data");
+        Directory.CreateDirectory(dataFolder);
+        Environment.SetEnvironmentVariable("HOME", dataFolder);
+
+        Scenes.Register();
+        StandInPlayer.LoadScene(Scenes.Main);
+        StandInPlayer.Run(IdleFrames);
+
+        string line;
+        while (!StandInPlayer.HasQuit && (line = Console.ReadLine()) != null)
+        {
+            try
+            {
+                Execute(line.Trim());
+            }
+            catch (Exception e)
+            {
+                Console.Error.WriteLine("command failed: " + e.Message);
+            }
+        }
+        if (!StandInPlayer.HasQuit)
+        {
+            Application.Quit();
+            StandInPlayer.Frame();
+        }
+        return 0;
+    }
+
+    static void Execute(string line)
+    {
+        if (line.Length == 0 || line.StartsWith("#"))
+            return;
+        int space = line.IndexOf(' ');
+        string command = space < 0 ? line : line.Substring(0, space);
+        string rest = space < 0 ? "" : line.Substring(space + 1).Trim();
+        switch (command)
+        {
+            case "frames":
+                StandInPlayer.Run(int.Parse(rest, CultureInfo.InvariantCulture));
+                break;
+            case "key":
+                StandInPlayer.PressKey(ParseKey(rest));
+                StandInPlayer.Run(IdleFrames);
+                break;
+            case "hold":
+                StandInPlayer.HoldKey(ParseKey(rest));
+                break;
+            case "release":
+                StandInPlayer.ReleaseKey(ParseKey(rest));
+                break;
+            case "type":
+                StandInPlayer.TypeText(rest);
+                StandInPlayer.Run(IdleFrames);
+                break;
+            case "click":
+                Click(rest);
+                StandInPlayer.Run(IdleFrames);
+                break;
+            case "call":
+                Call(rest);
+                StandInPlayer.Run(IdleFrames);
+                break;
+            case "dump":
+                Console.Write(Dump(rest.Length > 0 ? rest : null));
+                break;
+            case "quit":
+                Application.Quit();
+                StandInPlayer.Frame();
+                break;
+            default:
+                Console.Error.WriteLine("unknown command: " + command + " (frames N, key K, hold K, release K, type TEXT, click PATH, call TYPE.METHOD [ARGS], dump [PATH], quit)");
+                break;
+        }
+    }
+
+    static KeyCode ParseKey(string name)
+    {
+        return (KeyCode)Enum.Parse(typeof(KeyCode), name, true);
+    }
+
+    /// <summary>Clicks the Button or Toggle at the path, as a mouse click on it would.</summary>
+    public static void Click(string path)
+    {
+        GameObject target = GameObject.Find(path);
+        if (target == null)
+            throw new ArgumentException("no active object at " + path);
+        var eventData = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
+        if (!ExecuteEvents.Execute(target, eventData, ExecuteEvents.pointerClickHandler))
+            throw new ArgumentException(path + " takes no click");
+    }
+
+    /// <summary>Calls a public method of the first live component of a type, as a button wired in a scene would.</summary>
+    public static object Call(string text)
+    {
+        string[] words = text.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+        int dot = words[0].LastIndexOf('.');
+        string typeName = words[0].Substring(0, dot), methodName = words[0].Substring(dot + 1);
+        Type type = typeof(SceneController).Assembly.GetTypes().FirstOrDefault(t => t.FullName == typeName);
+        if (type == null)
+            throw new ArgumentException("no type " + typeName);
+        UnityEngine.Object target = UnityEngine.Object.FindObjectOfType(type);
+        if (target == null)
+            throw new ArgumentException("no live " + typeName);
+        string[] arguments = words.Skip(1).ToArray();
+        MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance)
+            .FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == arguments.Length);
+        if (method == null)
+            throw new ArgumentException("no public method " + methodName + " with " + arguments.Length + " arguments");
+        object[] values = method.GetParameters().Select((p, i) => Convert(arguments[i], p.ParameterType)).ToArray();
+        object result = method.Invoke(target, values);
+        if (result != null)
+            Console.WriteLine(result);
+        return result;
+    }
+
+    static object Convert(string value, Type type)
+    {
+        if (type.IsEnum)
+            return Enum.Parse(type, value, true);
+        return System.Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
+    }
+
+    /// <summary>The live hierarchy with components and the texts and values of UI widgets.</summary>
+    public static string Dump(string path)
+    {
+        var text = new StringBuilder();
+        if (path != null)
+        {
+            GameObject go = GameObject.Find(path);
+            if (go == null)
+                throw new ArgumentException("no active object at " + path);
+            Dump(go.transform, 0, text);
+            return text.ToString();
+        }
+        for (int i = 0; i < SceneManager.sceneCount; i++)
+        {
+            Scene scene = SceneManager.GetSceneAt(i);
+            text.AppendLine("scene " + scene.name);
+            foreach (GameObject root in scene.GetRootGameObjects())
+                Dump(root.transform, 1, text);
+        }
+        return text.ToString();
+    }
+
+    static void Dump(Transform transform, int depth, StringBuilder text)
+    {
+        GameObject go = transform.gameObject;
+        text.Append(' ', depth * 2).Append(go.name);
+        if (!go.activeSelf)
+            text.Append(" (inactive)");
+        var parts = go.GetComponents<Component>().Where(c => c != null && !(c is Transform)).Select(Describe);
+        text.Append(" [").Append(string.Join(", ", parts)).AppendLine("]");
+        foreach (Transform child in transform)
+            Dump(child, depth + 1, text);
+    }
+
+    static string Describe(Component component)
+    {
+        string name = component.GetType().Name;
+        if (component is Text)
+            return name + " \"" + ((Text)component).text + "\"";
+        if (component is InputField)
+            return name + " \"" + ((InputField)component).text + "\"";
+        if (component is Toggle)
+            return name + " isOn=" + ((Toggle)component).isOn;
+        if (component is Slider)
+            return name + " value=" + ((Slider)component).value.ToString(CultureInfo.InvariantCulture);
+        if (component is Dropdown)
+            return name + " value=" + ((Dropdown)component).value;
+        if (component is Selectable && !((Selectable)component).interactable)
+            return name + " (not interactable)";
+        return name;
+    }
+}

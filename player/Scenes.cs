@@ -1,0 +1,19 @@
+using UnityEngine;
+
+/// <summary>
+/// The scene data that Unity would read from the game's scene files, which are not here: each builder creates the
+/// scene's root objects with the game's own classes and sets the serialized references the game uses.
+/// </summary>
+public static class Scenes
+{
+    public const string Main = "Scene_Main";
+
+    public static void Register()
+    {
+        StandInPlayer.RegisterScene(Main, BuildMain);
+    }
+
+    static void BuildMain()
+    {
+    }
+}
