@@ -26,6 +26,8 @@ namespace TMPro
         [SerializeField] protected bool m_enableVertexGradient;
         [SerializeField] protected TextAlignmentOptions m_textAlignment = TextAlignmentOptions.TopLeft;
         Material m_instanceMaterial;
+        // The default font's material, for texts given no font or material.
+        static Material s_defaultMaterial;
         float m_preferredWidth;
         float m_preferredHeight;
 
@@ -54,10 +56,19 @@ namespace TMPro
             set { m_fontAsset = value; m_instanceMaterial = null; }
         }
 
-        /// <summary>The material shared with every text using it (the font's material when none was set).</summary>
+        /// <summary>The material shared with every text using it: the one set, else the font's, else the default font's.</summary>
         public Material fontSharedMaterial
         {
-            get { return m_sharedMaterial != null ? m_sharedMaterial : (m_fontAsset != null ? m_fontAsset.material : null); }
+            get
+            {
+                if (m_sharedMaterial != null)
+                    return m_sharedMaterial;
+                if (m_fontAsset != null && m_fontAsset.material != null)
+                    return m_fontAsset.material;
+                if (s_defaultMaterial == null)
+                    s_defaultMaterial = new Material(Shader.Find("TextMeshPro/Distance Field"));
+                return s_defaultMaterial;
+            }
             set { m_sharedMaterial = value; m_instanceMaterial = null; }
         }
 
@@ -67,11 +78,7 @@ namespace TMPro
             get
             {
                 if (m_instanceMaterial == null)
-                {
-                    Material shared = fontSharedMaterial;
-                    if (shared != null)
-                        m_instanceMaterial = new Material(shared);
-                }
+                    m_instanceMaterial = new Material(fontSharedMaterial);
                 return m_instanceMaterial;
             }
             set { m_instanceMaterial = value; }
