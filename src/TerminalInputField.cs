@@ -1,65 +1,102 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
+using TMPro;
 
 /// <summary>
-/// The terminal's command line: an input field whose line is submitted with Enter. The submitted
-/// line is raised through inputSubmit, then the field is emptied and keeps the focus for the next
-/// command. Leaving the field (Escape or a click elsewhere) submits nothing.
+/// The terminal's command line: a uGUI or TextMesh Pro input field whose line is submitted with
+/// Enter. The submitted line is raised through inputSubmit, then the field is emptied and keeps
+/// the focus for the next command. Leaving the field (Escape or a click elsewhere) submits nothing.
 /// </summary>
 public class TerminalInputField : MonoBehaviour, ITerminalInput
 {
     [SerializeField]
     private InputField _inputField;
 
+    [SerializeField]
+    private TMP_InputField _tmpInputField;
+
     public event Action<string> inputSubmit;
 
-    private InputField inputField
+    private bool _fieldsFound;
+
+    private void FindFields()
     {
-        get
+        if (_fieldsFound)
         {
+            return;
+        }
+        _fieldsFound = true;
+        if (_inputField == null && _tmpInputField == null)
+        {
+            _inputField = GetComponentInChildren<InputField>(true);
             if (_inputField == null)
             {
-                _inputField = GetComponentInChildren<InputField>(true);
+                _tmpInputField = GetComponentInChildren<TMP_InputField>(true);
             }
-            return _inputField;
         }
     }
 
     private void OnEnable()
     {
-        if (inputField != null)
+        FindFields();
+        if (_inputField != null)
         {
-            inputField.onEndEdit.AddListener(InputField_OnEndEdit);
+            _inputField.onEndEdit.AddListener(InputField_OnEndEdit);
+        }
+        if (_tmpInputField != null)
+        {
+            _tmpInputField.onSubmit.AddListener(Submit);
         }
     }
 
     private void OnDisable()
     {
-        if (inputField != null)
+        if (_inputField != null)
         {
-            inputField.onEndEdit.RemoveListener(InputField_OnEndEdit);
+            _inputField.onEndEdit.RemoveListener(InputField_OnEndEdit);
+        }
+        if (_tmpInputField != null)
+        {
+            _tmpInputField.onSubmit.RemoveListener(Submit);
         }
     }
 
     public void Focus()
     {
-        if (inputField != null)
+        FindFields();
+        if (_inputField != null)
         {
-            inputField.Select();
-            inputField.ActivateInputField();
+            _inputField.Select();
+            _inputField.ActivateInputField();
+        }
+        if (_tmpInputField != null)
+        {
+            _tmpInputField.Select();
+            _tmpInputField.ActivateInputField();
         }
     }
 
     private void InputField_OnEndEdit(string text)
     {
-        // onEndEdit also comes when the field loses the focus; only Enter submits.
-        if (inputField.wasCanceled || !SubmittedThisFrame())
+        // uGUI's onEndEdit also comes when the field loses the focus; only Enter submits.
+        if (_inputField.wasCanceled || !EnterPressedThisFrame())
         {
             return;
         }
+        Submit(text);
+    }
 
-        inputField.text = string.Empty;
+    private void Submit(string text)
+    {
+        if (_inputField != null)
+        {
+            _inputField.text = string.Empty;
+        }
+        if (_tmpInputField != null)
+        {
+            _tmpInputField.text = string.Empty;
+        }
         if (inputSubmit != null)
         {
             inputSubmit(text);
@@ -67,7 +104,7 @@ public class TerminalInputField : MonoBehaviour, ITerminalInput
         Focus();
     }
 
-    private static bool SubmittedThisFrame()
+    private static bool EnterPressedThisFrame()
     {
         return Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter)
             || (Input.inputString != null && (Input.inputString.IndexOf('\n') >= 0 || Input.inputString.IndexOf('\r') >= 0));

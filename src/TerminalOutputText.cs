@@ -1,9 +1,10 @@
 using UnityEngine;
 using UnityEngine.UI;
+using TMPro;
 
 /// <summary>
-/// The terminal's history display: shows the text it is given in a UI text and keeps the newest
-/// line in view by scrolling an enclosing scroll view to its bottom.
+/// The terminal's history display: shows the text it is given in a uGUI or TextMesh Pro text and
+/// keeps the newest line in view by scrolling an enclosing scroll view to its bottom.
 /// </summary>
 public class TerminalOutputText : MonoBehaviour, ITerminalOutput
 {
@@ -11,7 +12,12 @@ public class TerminalOutputText : MonoBehaviour, ITerminalOutput
     private Text _text;
 
     [SerializeField]
+    private TMP_Text _tmpText;
+
+    [SerializeField]
     private ScrollRect _scrollRect;
+
+    private bool _componentsFound;
 
     public string text { get; private set; }
 
@@ -19,22 +25,39 @@ public class TerminalOutputText : MonoBehaviour, ITerminalOutput
     {
         this.text = text ?? string.Empty;
 
-        if (_text == null)
-        {
-            _text = GetComponentInChildren<Text>(true);
-        }
+        FindComponents();
         if (_text != null)
         {
             _text.text = this.text;
         }
-
-        if (_scrollRect == null)
+        if (_tmpText != null)
         {
-            _scrollRect = GetComponentInParent<ScrollRect>();
+            _tmpText.text = this.text;
         }
         if (_scrollRect != null)
         {
             _scrollRect.verticalNormalizedPosition = 0f;
+        }
+    }
+
+    private void FindComponents()
+    {
+        if (_componentsFound)
+        {
+            return;
+        }
+        _componentsFound = true;
+        if (_text == null && _tmpText == null)
+        {
+            _text = GetComponentInChildren<Text>(true);
+            if (_text == null)
+            {
+                _tmpText = GetComponentInChildren<TMP_Text>(true);
+            }
+        }
+        if (_scrollRect == null)
+        {
+            _scrollRect = GetComponentInParent<ScrollRect>();
         }
     }
 }
