@@ -45,7 +45,7 @@ public class UIFader : MonoBehaviour
         }
     }
 
-    public void AddFadeTask(float startAlpha, float endAlpha, float fadeTime, float fadeStartDelay, FadeCompleteDelegate externalFunction)
+    public void AddFadeTask(float startAlpha, float endAlpha, float fadeTime, float fadeStartDelay = 0f, FadeCompleteDelegate externalFunction = null)
     {
         FadeTask newTask = new FadeTask(startAlpha, endAlpha, fadeTime, fadeStartDelay, externalFunction);
         ProcessFadeTask(newTask);
@@ -54,7 +54,7 @@ public class UIFader : MonoBehaviour
     /// <summary>
     /// Drops the running task and every queued task without invoking their callbacks.
     /// </summary>
-    public void ResetFade(float alpha)
+    public void ResetFade(float alpha = 0f)
     {
         transition = false;
         canvasGroup.alpha = alpha;

@@ -7,7 +7,7 @@ public class VegetationManager : MonoBehaviour
 {
     private CullingGroup cullingGroup;
     private GameObject vegetationFolder;
-    public VegetationGroup[] vegetationGroups;
+    public VegetationGroupData[] vegetationGroups;
 
     private BoundingSphere[] spheres = new BoundingSphere[1];
     private GameObject[] groups = new GameObject[1];
