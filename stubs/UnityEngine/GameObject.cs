@@ -115,6 +115,7 @@ namespace UnityEngine
         internal Component AddComponentRaw(Type componentType)
         {
             var c = (Component)Activator.CreateInstance(componentType, true);
+            Object.SetSerializationDefaults(c);
             c.gameObject_ = this;
             components.Add(c);
             Engine.Register(c);
