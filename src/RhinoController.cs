@@ -44,7 +44,7 @@ public class RhinoController : EnemyController
     private float _chargingAngle;
 
     [SerializeField]
-    private Damage _chargeHitDamage = Damage.empty;
+    private Damage _chargeHitDamage = global::Damage.empty;
 
     /// <summary>
     /// Nav agent values used only while Charging; the normal values are captured from the agent in
