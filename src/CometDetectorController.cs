@@ -21,9 +21,9 @@ public class CometDetectorController : BuildingController
 	{
 		// Show is enabled only while the building works and a comet alert countdown is visible.
 		if (isOperational && GameLogic.instance.MeteorManager.AlertCountdownShow)
-			actionStates[(int)StructureSettings.ActionEnum.Show] = ActState.Enabled;
+			actionStates[(int)EAction.FocusOnMeteor] = ActState.Enabled;
 		else
-			actionStates[(int)StructureSettings.ActionEnum.Show] = ActState.Disabled;
+			actionStates[(int)EAction.FocusOnMeteor] = ActState.Disabled;
 
 		base.RefreshActionStates();
 	}

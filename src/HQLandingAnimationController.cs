@@ -234,7 +234,7 @@ public class HQLandingAnimationController : MonoBehaviour
         // SkipHQLanding stops it and clears the reference.
         if (_atmosphereEnterSound == null)
         {
-            _atmosphereEnterSound = AL.SoundManager.SoundManager.instance.PlaySoundEffectReference(hq.settings.enteringAtmosphereSound, hq.transform, true);
+            _atmosphereEnterSound = AL.SoundManager.SoundManager.instance.PlaySoundEffectReference(((HQSettings)hq.settings).enteringAtmosphereSound, hq.transform, true);
         }
     }
 
