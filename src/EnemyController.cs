@@ -1682,11 +1682,13 @@ public abstract class EnemyController : MonoBehaviour, IUnit, ITargetable, IMove
         _freezeBuff = (EnemyBuffFreeze)ctx.Custom("_freezeBuff", _freezeBuff);
         speedRatio = (float)ctx.Custom("speedRatio");
         _timeToDespawn = (float)ctx.Custom("_timeToDespawn");
+        // The radars' requests are counted again here; the icon follows in OnLoadFinished, once
+        // the creature's health is back.
         int radarCount = (int)ctx.Custom("radarCount");
         radarShowCounter.Reset(0);
         for (int i = 0; i < radarCount; i++)
         {
-            EnteredRadarRange(null);
+            radarShowCounter.Show();
         }
 
         _animatorSaved_Save = (bool)ctx.Custom("_animatorSaved_Save");
@@ -1748,6 +1750,10 @@ public abstract class EnemyController : MonoBehaviour, IUnit, ITargetable, IMove
         if (isSpawned)
         {
             PlayFlyingSound();
+        }
+        if (radarShowCounter.isShown && IsAlive())
+        {
+            ShowOnMiniMap();
         }
         _healthBar.RefreshDisplay();
         DoLoadGameAnimator();
