@@ -711,7 +711,7 @@ public abstract class Hive : MonoBehaviour, IUnit, ITargetable, IHealth, IRadarD
     /// <summary>
     /// Wakes the hive only if it is shown, alive, has unlocked enemies and, with the normal
     /// strategy, has a building to attack. To find that out the strategy is activated; a hive that
-    /// refuses stays Sleeping with its strategy still active, and MakeHiveNotReady puts it back.
+    /// refuses stays Sleeping and its strategy goes back to rest.
     /// </summary>
     public void TryMakeHiveReady()
     {
@@ -722,9 +722,14 @@ public abstract class Hive : MonoBehaviour, IUnit, ITargetable, IHealth, IRadarD
 
         if (_attackStrategy != null)
         {
+            bool wasActive = _attackStrategy.IsActive;
             _attackStrategy.Activate();
             if (normalAttackStrategy != null && !normalAttackStrategy.canAttack)
             {
+                if (!wasActive)
+                {
+                    _attackStrategy.Deactivate();
+                }
                 return;
             }
         }
@@ -1647,6 +1652,17 @@ public abstract class Hive : MonoBehaviour, IUnit, ITargetable, IHealth, IRadarD
     {
         _destroyWhenFinished = destroy;
 
+        // Listeners (the strategy among them) hear of the death while the hive still has its
+        // strategy: a hive that was not attacking lets it go when it turns Destroyed.
+        if (_died != null)
+        {
+            _died(this);
+        }
+        if (_attackStrategy != null)
+        {
+            _attackStrategy.HiveDestroyed();
+        }
+
         if (_state == State.ActiveAttacking)
         {
             SetState(State.DestroyedAttacking);
@@ -1658,16 +1674,6 @@ public abstract class Hive : MonoBehaviour, IUnit, ITargetable, IHealth, IRadarD
                 _supportedHive.DerequestSupport();
             }
             SetState(State.Destroyed);
-        }
-
-        if (_attackStrategy != null)
-        {
-            _attackStrategy.HiveDestroyed();
-        }
-
-        if (_died != null)
-        {
-            _died(this);
         }
 
         if (_state == State.DestroyedAttacking)

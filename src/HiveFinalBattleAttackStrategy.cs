@@ -309,7 +309,7 @@ public class HiveFinalBattleAttackStrategy : HiveAttackStrategy
             _targetAreaStructures.Clear();
             if (_targetStructurePosition.HasValue)
             {
-                var structures = UnitLocator.StructuresInArea(_targetStructurePosition.Value, aiHivesFinalBattleSubsettings.attackAreaRadius);
+                var structures = UnitLocator.StructuresInArea(_targetStructurePosition.Value, aiHivesFinalBattleSubsettings.attackAreaRadius, false);
                 foreach (var sstructure in structures)
                 {
                     if (sstructure.CanBeAttacked())
@@ -378,7 +378,7 @@ public class HiveFinalBattleAttackStrategy : HiveAttackStrategy
         // Uses the larger of the two radii, which widens the search around the given position.
         var sphereRadius = Mathf.Max(aiHivesFinalBattleSubsettings.attackAreaRadius, _Hive.attackAreaRadius);
         var radius = sphereRadius;
-        var structures = UnitLocator.StructuresByDistance(position, radius, sphereRadius, 50);
+        var structures = UnitLocator.StructuresByDistance(position, radius, sphereRadius, 50, false);
         var structuresChecked = 0;
         foreach (var candidate in structures)
         {
@@ -429,7 +429,7 @@ public class HiveFinalBattleAttackStrategy : HiveAttackStrategy
     void OnLandedStructuresStructureAdded_Handler(PlayerStructures playerStructures, IList<StructureController> structures, StructureController addedStructure, int index)
     {
         // Structures built inside the current attack area join it without a new target search.
-        if (_targetStructurePosition.HasValue && UnitLocator.IsInArea(_targetStructurePosition.Value, aiHivesFinalBattleSubsettings.attackAreaRadius, addedStructure) && addedStructure.CanBeAttacked())
+        if (_targetStructurePosition.HasValue && UnitLocator.IsInArea(_targetStructurePosition.Value, aiHivesFinalBattleSubsettings.attackAreaRadius, addedStructure, false) && addedStructure.CanBeAttacked())
         {
             if (!_targetAreaStructures.Contains(addedStructure))
             {
@@ -441,7 +441,7 @@ public class HiveFinalBattleAttackStrategy : HiveAttackStrategy
     }
     void OnLandedStructuresStructureRemoved_Handler(PlayerStructures playerStructures, IList<StructureController> structures, StructureController removedStructure, int index)
     {
-        if (_targetStructurePosition.HasValue && UnitLocator.IsInArea(_targetStructurePosition.Value, aiHivesFinalBattleSubsettings.attackAreaRadius, removedStructure))
+        if (_targetStructurePosition.HasValue && UnitLocator.IsInArea(_targetStructurePosition.Value, aiHivesFinalBattleSubsettings.attackAreaRadius, removedStructure, false))
         {
             if (_targetAreaStructures.Remove(removedStructure))
             {

@@ -311,7 +311,7 @@ public class HiveManager : MonoBehaviour, ISaveLoad {
     public IEnumerable<Hive> OffSceneHivesWithState(Hive.State state) {
         return _offSceneHives.Where(hive => hive.state == state);
     }
-    public void ForceNextPeaceTime(float? time) {
+    public void ForceNextPeaceTime(float? time = null) {
         if (aiHivesEnabled) {
             if (time.HasValue) {
                 if (state == State.Peace) {
@@ -1139,7 +1139,7 @@ public class HiveManager : MonoBehaviour, ISaveLoad {
                 hive.MakeHiveNotReady();
             }
             var centerOfLandedStructures = gameLogic.player.structures.CenterOfLandedStructures;
-            var countdown = aiHivesFinalBattleSubsettings.countdownTime;
+            float countdown = aiHivesFinalBattleSubsettings.countdownTime;
             UpdateFinalBattleHivesByDistanceAndAngle<LairHive>(ref countdown, centerOfLandedStructures, maxFinalBattleLairActiveHives);
             // Trees get their own start countdown, so their first start delay does not pile onto
             // the lairs' delays.

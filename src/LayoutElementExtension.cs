@@ -62,7 +62,7 @@ public class LayoutElementExtension : MonoBehaviour
 		}
 	}
 	
-	public void Transition (Vector2 targetSize, TransitionCompleteDelegate externalFunction)
+	public void Transition (Vector2 targetSize, TransitionCompleteDelegate externalFunction = null)
 	{
 		startSize 			= new Vector2(layoutElement.preferredWidth, layoutElement.preferredHeight);
 		endSize 			= targetSize;
