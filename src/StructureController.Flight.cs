@@ -272,7 +272,8 @@ public abstract partial class StructureController
     #region Orders
 
     /// <summary>
-    /// Lifts the structure and drops any destination it had.
+    /// Lifts the structure and drops any destination it had (Relocate and MoveTo set theirs after
+    /// it). Subclasses may hold the lift back until their parts are home.
     /// </summary>
     public virtual bool Lift()
     {
@@ -336,24 +337,17 @@ public abstract partial class StructureController
     }
 
     /// <summary>
-    /// Flies to destination without landing there; a grounded structure takes off first.
+    /// Flies to destination without landing there. A grounded structure takes off first through
+    /// Lift, which subclasses may hold back (drones out, a trap overhead); the destination is set
+    /// after it, so a held-back lift still goes there once it happens.
     /// </summary>
     public virtual bool MoveTo(Vector3 destination, Quaternion? desiredRotation = null)
     {
         if (structureMover == null || !IsAlive() || isBeingPrinted)
             return false;
 
-        if (IsOnGround())
-        {
-            if (!CanLift())
-                return false;
-            if (!structureMover.SetDestination(destination, desiredRotation, false))
-                return false;
-            if (LiftAndKeepDestination())
-                return true;
-            structureMover.UnsetDestination();
+        if (IsOnGround() && !Lift())
             return false;
-        }
 
         return structureMover.SetDestination(destination, desiredRotation, false);
     }
@@ -376,19 +370,13 @@ public abstract partial class StructureController
         if (!forceLand && !CanRelocate(destination))
             return false;
 
-        bool wasOnGround = IsOnGround();
-        if (wasOnGround && !CanLift())
+        // Lift first (it drops any old destination), then give the mover the new one.
+        if (IsOnGround() && !Lift())
             return false;
 
         if (!structureMover.SetDestination(destination, destinationRotation, forceLand))
             return false;
         structureMover.LandAtDestination(true, forceLand);
-
-        if (wasOnGround && !LiftAndKeepDestination())
-        {
-            structureMover.UnsetDestination();
-            return false;
-        }
         return true;
     }
 

@@ -558,8 +558,13 @@ public abstract partial class StructureController
             reason |= ECanBeRepairedReason.IsOnGround;
         if (!RepairersInRange().Any())
             reason |= ECanBeRepairedReason.IsInRangeOfRepair;
-        if (player != null && player.resources != null && !player.resources.usableResources.AAndBBiggerOrEqual(1f))
-            reason |= ECanBeRepairedReason.MissingResources;
+        // Repairs are paid in resources A and B, of which at least one unit each must be at hand.
+        if (player != null && player.resources != null)
+        {
+            var available = player.resources.usableResources;
+            if (available.resourceA < 1f || available.resourceB < 1f)
+                reason |= ECanBeRepairedReason.MissingResources;
+        }
         return reason;
     }
 
