@@ -180,8 +180,12 @@ public static class Program
         string name = component.GetType().Name;
         if (component is Text)
             return name + " \"" + ((Text)component).text + "\"";
+        if (component is TMPro.TMP_Text)
+            return name + " \"" + ((TMPro.TMP_Text)component).text + "\"";
         if (component is InputField)
             return name + " \"" + ((InputField)component).text + "\"";
+        if (component is TMPro.TMP_InputField)
+            return name + " \"" + ((TMPro.TMP_InputField)component).text + "\"";
         if (component is Toggle)
             return name + " isOn=" + ((Toggle)component).isOn;
         if (component is Slider)

@@ -20,6 +20,16 @@ public static class SceneKit
         return go;
     }
 
+    /// <summary>A new UI object (with a RectTransform, as Unity gives every object under a canvas), child of parent
+    /// when one is given.</summary>
+    public static GameObject UI(string name, Transform parent = null)
+    {
+        var go = new GameObject(name, typeof(RectTransform));
+        if (parent != null)
+            go.transform.SetParent(parent, false);
+        return go;
+    }
+
     /// <summary>A new child object holding a component of type T, its widget references filled.</summary>
     public static T Add<T>(string name, Transform parent = null) where T : Component
     {
@@ -82,7 +92,9 @@ public static class SceneKit
             return new Material(Shader.Find("Standard")) { name = name };
         if (Array.IndexOf(widgetTypes, type) < 0)
             return null;
-        GameObject go = Object(name, parent);
+        // Under a UI object (or for a UI component) the child is a UI object, as in Unity.
+        bool ui = parent is RectTransform || (type != typeof(GameObject) && type != typeof(Transform));
+        GameObject go = ui ? UI(name, parent) : Object(name, parent);
         if (type == typeof(GameObject))
             return go;
         if (type == typeof(Transform))
