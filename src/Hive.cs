@@ -146,7 +146,6 @@ public abstract class Hive : MonoBehaviour, IUnit, ITargetable, IHealth, IRadarD
     private bool _hiddenFromGame;
     private bool _modelDestroyed;
     private bool _hiddenDestroyRequested;
-    private bool _destroyWhenFinished = true;
     private bool _finished;
     private bool _showFullWaveInfo;
 
@@ -1032,10 +1031,12 @@ public abstract class Hive : MonoBehaviour, IUnit, ITargetable, IHealth, IRadarD
         }
 
         UpdateCountdownShowTime();
-        // A new wave starts with a fresh count; the spawner marks it active on its first update.
+        // The spawner closes the previous wave first (its groups shrink to what was spawned), so
+        // the new wave's groups are made after it, with their full counts. The spawner marks the
+        // new wave active on its first update.
         _waveStatus.waveActive = false;
-        _waveStatus.waveDef = waveDef;
         _spawner.StartSpawning(waveDef, radius);
+        _waveStatus.waveDef = waveDef;
         return true;
     }
 
@@ -1123,8 +1124,9 @@ public abstract class Hive : MonoBehaviour, IUnit, ITargetable, IHealth, IRadarD
     }
 
     /// <summary>
-    /// A destroyed hive whose waves are over leaves the game: the manager forgets it, its colour
-    /// goes back to the pool and, unless told otherwise, its object is destroyed.
+    /// A destroyed hive whose waves are over leaves the game: the manager forgets it and its colour
+    /// goes back to the pool. The object itself stays, dead and without its model, so that saves
+    /// keep it destroyed.
     /// </summary>
     private void Finish()
     {
@@ -1143,11 +1145,6 @@ public abstract class Hive : MonoBehaviour, IUnit, ITargetable, IHealth, IRadarD
         if (destroyedAndWaveStatusNotActive != null)
         {
             destroyedAndWaveStatusNotActive(this);
-        }
-
-        if (_destroyWhenFinished)
-        {
-            Destroy(gameObject);
         }
     }
 
@@ -1644,13 +1641,12 @@ public abstract class Hive : MonoBehaviour, IUnit, ITargetable, IHealth, IRadarD
 
     /// <summary>
     /// The hive died. An attacking hive goes to DestroyedAttacking, where its strategy finishes the
-    /// wave that is out; any other goes to Destroyed. The spawner stops, the model gives way to the
-    /// destruction effect, and (unless hiddenDestroy) the destruction is counted, heard and seen.
-    /// With destroy, the object is removed once the hive's waves are over.
+    /// wave that is out; any other goes to Destroyed. The spawner stops and, unless hiddenDestroy,
+    /// the destruction is counted and heard. With destroy the model is taken down (through the
+    /// destruction effect when the destruction is seen); without it the dead model stays in place.
     /// </summary>
     protected virtual void OnDied(bool hiddenDestroy = false, bool destroy = true)
     {
-        _destroyWhenFinished = destroy;
 
         // Listeners (the strategy among them) hear of the death while the hive still has its
         // strategy: a hive that was not attacking lets it go when it turns Destroyed.
@@ -1694,10 +1690,13 @@ public abstract class Hive : MonoBehaviour, IUnit, ITargetable, IHealth, IRadarD
             {
                 gameLogic.player.Enemies.HiveDestroyed();
             }
-            ShowDestruction();
+            if (destroy)
+            {
+                ShowDestruction();
+            }
         }
 
-        _modelDestroyed = true;
+        _modelDestroyed = destroy;
         UpdateVisibility();
         UpdateWaveStatusActive();
     }
@@ -1989,7 +1988,7 @@ public abstract class Hive : MonoBehaviour, IUnit, ITargetable, IHealth, IRadarD
         ctx.Custom("_hiddenFromGame", _hiddenFromGame);
         ctx.Custom("_modelDestroyed", _modelDestroyed);
         ctx.Custom("_hiddenDestroyRequested", _hiddenDestroyRequested);
-        ctx.Custom("_destroyWhenFinished", _destroyWhenFinished);
+        ctx.Custom("_finished", _finished);
         ctx.Custom("_supportingHive", _supportingHive);
         ctx.Custom("_supportedHive", _supportedHive);
         ctx.Custom("switchValue", aiData.switchValue);
@@ -2020,7 +2019,7 @@ public abstract class Hive : MonoBehaviour, IUnit, ITargetable, IHealth, IRadarD
         _hiddenFromGame = (bool)ctx.Custom("_hiddenFromGame");
         _modelDestroyed = (bool)ctx.Custom("_modelDestroyed");
         _hiddenDestroyRequested = (bool)ctx.Custom("_hiddenDestroyRequested");
-        _destroyWhenFinished = (bool)ctx.Custom("_destroyWhenFinished");
+        _finished = (bool)ctx.Custom("_finished");
         _supportingHive = (Hive)ctx.Custom("_supportingHive", _supportingHive);
         _supportedHive = (Hive)ctx.Custom("_supportedHive", _supportedHive);
         aiData = new AIData { switchValue = (float)ctx.Custom("switchValue") };
