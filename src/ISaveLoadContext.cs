@@ -30,10 +30,10 @@ public interface ISaveLoadContext
     void Trans(string customName, GameObject reference, bool savePosition = true, bool saveRotation = false, bool saveScale = false);
 
     /// <summary>
-    /// Saves a value under a custom name and returns null; when loading, returns the stored
-    /// value (a reference object passed in is filled when it has the saved type).
+    /// Saves a value under a custom name and gives the value back; when loading, returns the
+    /// stored value (a reference object passed in is filled when it has the saved type).
     /// </summary>
-    object Custom<T>(string customName, T parameterValue);
+    T Custom<T>(string customName, T parameterValue);
 
     /// <summary>
     /// Returns the value stored under a custom name (load only).

@@ -1083,6 +1083,18 @@ public class SaveLoadContext : ISaveLoadContext
         }
     }
 
+    /// <summary>
+    /// The typed form callers assign from: saving leaves the caller's value as it is, loading gives
+    /// the stored one.
+    /// </summary>
+    T ISaveLoadContext.Custom<T>(string customName, T parameterValue)
+    {
+        object value = Custom(customName, parameterValue);
+        if (_SLCM.CTXState == SaveLoadContextManager.ECTXState.Saving)
+            return parameterValue;
+        return value == null ? default(T) : (T)value;
+    }
+
     public object Custom(string customName)
     {
         if (_SLCM.CTXState == SaveLoadContextManager.ECTXState.Saving)
