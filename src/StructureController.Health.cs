@@ -59,6 +59,7 @@ public abstract partial class StructureController
     bool _dead;
     ISaveLoad _lastDamageSource;
     float _attackWarningTimeLeft;
+    bool _tooDamagedToLift;
 
     readonly ModelHealthEffect _healthEffect = new ModelHealthEffect();
     List<RepairController> _beingRepairedBy = new List<RepairController>();
@@ -276,8 +277,14 @@ public abstract partial class StructureController
     {
         _healthBar.ratio = HealthRatio();
         UpdateHealthEffects();
-        if (!_gameLoading)
-            RefreshActionStates();
+        // Crossing the low band changes whether the structure may take off.
+        bool tooDamagedToLift = IsAlive() && HealthRatio() <= LOW_HEALTH_RATIO;
+        if (tooDamagedToLift != _tooDamagedToLift)
+        {
+            _tooDamagedToLift = tooDamagedToLift;
+            if (!_gameLoading)
+                RefreshActionStates();
+        }
         if (healthValueChanged != null)
             healthValueChanged(this, value);
     }
@@ -293,6 +300,9 @@ public abstract partial class StructureController
                 player.structures.DeregisterDamagedStructure(this);
         }
         _healthBar.RefreshDisplay();
+        // Repair becomes possible or pointless.
+        if (!_gameLoading)
+            RefreshActionStates();
         if (isDamagedChanged != null)
             isDamagedChanged(this, damaged);
     }
