@@ -77,10 +77,6 @@ public class MultipleStructuresUnit : IUnit, ISaveLoad
         {
             unit.Unhook();
             unit._references = 0;
-            if (unit.destroyed != null)
-            {
-                unit.destroyed(unit);
-            }
         }
     }
 
@@ -185,7 +181,7 @@ public class MultipleStructuresUnit : IUnit, ISaveLoad
     public event Action<IUnit, Color?> highlightColorChanged;
 
     /// <summary>
-    /// Raised when the unit is let go of for good (the scene ends).
+    /// Raised when the last structure left the unit.
     /// </summary>
     public event Action<IUnit> destroyed;
 
@@ -477,6 +473,12 @@ public class MultipleStructuresUnit : IUnit, ISaveLoad
         if (wasInteractive != isInteractive && isInteractiveChanged != null)
         {
             isInteractiveChanged(this);
+        }
+
+        // The last structure left: nothing remains to act on.
+        if (wasInteractive && _structures.Count == 0 && destroyed != null)
+        {
+            destroyed(this);
         }
     }
 

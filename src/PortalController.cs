@@ -136,8 +136,14 @@ public class PortalController : BuildingController
         {
             if (_parts == null)
             {
+                // Not kept before the settings are known, so an early call doesn't fix an empty
+                // list.
                 PortalSettings settings = portalSettings;
-                _parts = settings != null && settings.parts != null ? settings.parts.ToArray() : new PortalSettings.Part[0];
+                if (settings == null || settings.parts == null)
+                {
+                    return new PortalSettings.Part[0];
+                }
+                _parts = settings.parts.ToArray();
             }
             return _parts;
         }
