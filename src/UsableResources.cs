@@ -57,6 +57,15 @@ public struct UsableResources : IEquatable<UsableResources>
 		return resourceA < other.resourceA || resourceB < other.resourceB || resourceC < other.resourceC;
 	}
 
+	/// <summary>
+	/// True when both A and B are at least the value; C is not looked at. Repairs ask for
+	/// AAndBBiggerOrEqual(1) before they start.
+	/// </summary>
+	public bool AAndBBiggerOrEqual(float value)
+	{
+		return resourceA >= value && resourceB >= value;
+	}
+
 	#endregion
 
 	#region Component-wise min and max
