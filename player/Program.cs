@@ -77,6 +77,10 @@ public static class Program
                 Click(rest);
                 StandInPlayer.Run(IdleFrames);
                 break;
+            case "set":
+                Set(rest);
+                StandInPlayer.Run(IdleFrames);
+                break;
             case "call":
                 Call(rest);
                 StandInPlayer.Run(IdleFrames);
@@ -89,7 +93,7 @@ public static class Program
                 StandInPlayer.Frame();
                 break;
             default:
-                Console.Error.WriteLine("unknown command: " + command + " (frames N, key K, hold K, release K, type TEXT, click PATH, call TYPE.METHOD [ARGS], dump [PATH], quit)");
+                Console.Error.WriteLine("unknown command: " + command + " (frames N, key K, hold K, release K, type TEXT, click PATH, set PATH VALUE, call TYPE.METHOD [ARGS], dump [PATH], quit)");
                 break;
         }
     }
@@ -108,6 +112,33 @@ public static class Program
         var eventData = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
         if (!ExecuteEvents.Execute(target, eventData, ExecuteEvents.pointerClickHandler))
             throw new ArgumentException(path + " takes no click");
+    }
+
+    /// <summary>Sets the Slider, Toggle or input field at the path to the value, as dragging, ticking or typing into it
+    /// would (its change events run).</summary>
+    public static void Set(string text)
+    {
+        int space = text.LastIndexOf(' ');
+        if (space < 0)
+            throw new ArgumentException("set PATH VALUE");
+        string path = text.Substring(0, space), value = text.Substring(space + 1);
+        GameObject target = GameObject.Find(path);
+        if (target == null)
+            throw new ArgumentException("no active object at " + path);
+        Slider slider = target.GetComponent<Slider>();
+        Toggle toggle = target.GetComponent<Toggle>();
+        InputField input = target.GetComponent<InputField>();
+        TMPro.TMP_InputField tmpInput = target.GetComponent<TMPro.TMP_InputField>();
+        if (slider != null && slider.IsInteractable())
+            slider.value = float.Parse(value, CultureInfo.InvariantCulture);
+        else if (toggle != null && toggle.IsInteractable())
+            toggle.isOn = bool.Parse(value);
+        else if (input != null && input.IsInteractable())
+            input.text = value;
+        else if (tmpInput != null && tmpInput.IsInteractable())
+            tmpInput.text = value;
+        else
+            throw new ArgumentException(path + " has no interactable slider, toggle or input field");
     }
 
     /// <summary>Calls a public method of the first live component of a type, as a button wired in a scene would.</summary>
