@@ -61,8 +61,6 @@ public abstract class RadialMenuCon : MonoBehaviour
 
     protected int itemCount { get { return _BtnItems.Length; } }
 
-    protected bool isShown { get { return _shown; } }
-
     public void Init()
     {
         if (_initialized)
