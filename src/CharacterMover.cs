@@ -117,7 +117,7 @@ public abstract class CharacterMover : MonoBehaviour, IColliderTriggerComponent,
 		navAgent.avoidancePriority += UnityEngine.Random.Range(-AVOIDANCE_PRIORITY_VARIANCE, AVOIDANCE_PRIORITY_VARIANCE);
 	}
 
-	public virtual void Init(bool gameLoading, bool doSave, NavigationManager navigationManager, Animator animator, float walkingSpeedVariance, float flyingHeightVariance
+	public virtual void Init(bool gameLoading, bool doSave, NavigationManager navigationManager, Animator animator, float walkingSpeedVariance = 0f, float flyingHeightVariance = 0f
 		, float? initSpeed = null, float? acceleration = null, float? angularSpeed = null, float? speedMultiplier = null)
 	{
 		this.doSave = doSave;

@@ -817,13 +817,13 @@ public class HeavyLoad_test : MonoBehaviour
         if (structureSettings is BuildingSettings)
         {
             structureController = GameLogic.instance.structureManager.SpawnBuilding(
-                GameLogic.instance.player, structureSettings as BuildingSettings, position, rotation, markPersistent: false);
+                GameLogic.instance.player, structureSettings as BuildingSettings, position, rotation);
             spawnedBuildingsCount++;
         }
         else if (structureSettings is TowerSettings)
         {
             structureController = GameLogic.instance.structureManager.SpawnTower(
-                GameLogic.instance.player, structureSettings as TowerSettings, position, rotation, markPersistent: false);
+                GameLogic.instance.player, structureSettings as TowerSettings, position, rotation);
             spawnedTowersCount++;
         }
         else

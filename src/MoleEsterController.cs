@@ -9,8 +9,8 @@ using Extensions.UnityEngine;
 public class MoleEsterController : MonoBehaviour, IHealth, IIdentifiable,IMover, IRadarDetectable, IShooter, ITargetable, IUnit, IColliderTriggerComponent, ISaveLoad
 {
 	[Header("Model")]
-	[SerializeField] private ModelRenderers _renderers = null;
-    [SerializeField] private UnitHealthBar _HealthBar = null;
+	[SerializeField] private ModelRenderers _renderers;
+    [SerializeField] private UnitHealthBar _HealthBar;
     [SerializeField] private GameObject _aimTarget = null;
     [SerializeField] private GameObject _root = null;
     [Space (20f)]

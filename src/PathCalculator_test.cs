@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Diagnostics;
 using UnityEngine.AI;
+using Debug = UnityEngine.Debug;
 
 /// <summary>
 /// Times synchronous NavMesh path queries that cycle through each ordered pair of source points.

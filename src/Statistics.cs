@@ -82,7 +82,7 @@ public class Statistics : MonoBehaviour, ISaveLoad {
 			else { // Wait until it is time to record.
 				// Sleeps only the remaining gap, e.g. dataCount 2 at playTime 150 waits 30
 				// seconds.
-				yield return new WaitForSeconds ((dataCount+1) * 60 - GameLogic.instance.playTime);
+				yield return new WaitForSeconds ((float)((dataCount+1) * 60 - GameLogic.instance.playTime));
 				// Disable the coroutine if the game is loading/saving.
 				if (GameLogic.isLoadingSaving) {
 					// Holds the loop while a save or load runs so a sample cannot be taken

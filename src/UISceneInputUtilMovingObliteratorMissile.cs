@@ -25,7 +25,7 @@ public class UISceneInputUtilMovingObliteratorMissile {
 		sceneInput = si;
 
 		this.actionPlaceholderManager = new UIActionPlaceholderManager(actionPlaceholderManager);
-		utilPointer = new UISceneInputUtilPointer(actionPlaceholderManager, ui.gameSettings.unit.onUnitActionVerticalOffset);
+		utilPointer = new UISceneInputUtilPointer(actionPlaceholderManager, ui.gameSettings.unit.onUnitActionVerticalOffset, ui.gameSettings.unit.offUnitActionVerticalOffset);
 		utilPointer.DisableHighlighting();
 
 		relocateYesActionPrefab = sceneInput.gameSettings.unit.missileTargetEffect;

@@ -131,7 +131,7 @@ public class UISceneInputUtilMovingPrisonTrap
 			utilMoving.UpdateHitPoint(pointerInsideScene, uiSceneInputInfo, sceneInput.terrainLayerMask);
 		}
 		utilPointer.Update(pointerInsideScene);
-		utilMoving.Update(moverShown: true, pointerInsideScene, delegate(IMover mover, Vector3 position, out Vector3 movePosition)
+		utilMoving.Update(relocating: true, pointerInsideScene, delegate(IMover mover, Vector3 position, out Vector3 movePosition)
 		{
 			// Both callbacks assume the mover set in OnEnable is a PrisonTrap; any other mover
 			// makes the cast null and the call throws.

@@ -523,7 +523,7 @@ public class UpdaterUpdate : MonoBehaviour
         private const int ELEMENTS_STATE_START_SIZE = 4;
         private const int ELEMENTS_STATE_GROW_MULTIPLIER = 2;
 
-        public GroupDefault(int priority) : base(priority)
+        public GroupDefault(int priority = 0) : base(priority)
         {
             this._profileName = typeof(TElementType).Name;
         }
