@@ -563,10 +563,10 @@ public class PlayerEnergy : MonoBehaviour, ISaveLoad
 
         public void LoadGame(ISaveLoadContext ctx)
         {
-            energyRelay = (StructureController)ctx.Custom<StructureController>("energyRelay", energyRelay);
-            outEnergyRelayConnections = (List<EnergyRelayConnectionData>)ctx.Custom("outEnergyRelayConnections", outEnergyRelayConnections);
-            inEnergyRelayConnections = (List<EnergyRelayConnectionData>)ctx.Custom("inEnergyRelayConnections", inEnergyRelayConnections);
-            nodeEffectInstance = (EnergyRelayNodeEffect)ctx.Custom("nodeEffectInstance", nodeEffectInstance);
+            energyRelay = ctx.Custom<StructureController>("energyRelay", energyRelay);
+            outEnergyRelayConnections = ctx.Custom("outEnergyRelayConnections", outEnergyRelayConnections);
+            inEnergyRelayConnections = ctx.Custom("inEnergyRelayConnections", inEnergyRelayConnections);
+            nodeEffectInstance = ctx.Custom("nodeEffectInstance", nodeEffectInstance);
         }
     }
 
@@ -594,9 +594,9 @@ public class PlayerEnergy : MonoBehaviour, ISaveLoad
 
         public void LoadGame(ISaveLoadContext ctx)
         {
-            outEnergyRelayData = (EnergyRelayData)ctx.Custom("outEnergyRelayData", outEnergyRelayData);
-            inEnergyRelayData = (EnergyRelayData)ctx.Custom("inEnergyRelayData", inEnergyRelayData);
-            connectionEffectInstance = (EnergyRelayConnectionEffect)ctx.Custom("connectionEffectInstance", connectionEffectInstance);
+            outEnergyRelayData = ctx.Custom("outEnergyRelayData", outEnergyRelayData);
+            inEnergyRelayData = ctx.Custom("inEnergyRelayData", inEnergyRelayData);
+            connectionEffectInstance = ctx.Custom("connectionEffectInstance", connectionEffectInstance);
         }
     }
 
@@ -610,9 +610,9 @@ public class PlayerEnergy : MonoBehaviour, ISaveLoad
     }
     public void LoadGame(ISaveLoadContext ctx)
     {
-        mainEnergySource = (StructureController)ctx.Custom<StructureController>("mainEnergySource", mainEnergySource);
-        _energySources = (List<StructureController>)ctx.Custom("_energySources", _energySources);
-        energyRelaysData = (Dictionary<StructureController, EnergyRelayData>)ctx.Custom("energyRelaysData", energyRelaysData);
+        mainEnergySource = ctx.Custom<StructureController>("mainEnergySource", mainEnergySource);
+        _energySources = ctx.Custom("_energySources", _energySources);
+        energyRelaysData = ctx.Custom("energyRelaysData", energyRelaysData);
         // The casts assume the saved values are bools; a missing key would throw here.
         queueInfluencingRecalculation = (bool)ctx.Custom("queueInfluencingRecalculation");
         queueCountRelayChain = (bool)ctx.Custom("queueCountRelayChain");

@@ -251,7 +251,7 @@ public class RecycleController : BuildingController {
 			this.isRecycling = (Boolean)ctx.Custom("isRecycling");
 
 			// recycle target
-			this.recycleTarget = (StructureController)ctx.Custom<StructureController>("recycleTarget", this.recycleTarget);
+			this.recycleTarget = ctx.Custom<StructureController>("recycleTarget", this.recycleTarget);
 		} else
 			this.isRecycleLanding = false;
 	}
