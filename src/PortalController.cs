@@ -478,6 +478,7 @@ public class PortalController : BuildingController
             return;
         }
         _constructionEnabled = true;
+        ResetMissingResourcesAlert();
         UpdateConstructionRegistration();
         RefreshActionStates();
         RefreshStageStates(true);
@@ -527,6 +528,7 @@ public class PortalController : BuildingController
         if (player.resources.RequestUsableResources(step))
         {
             SetPausedInsufficientResources(false, false);
+            ResetMissingResourcesAlert();
             _partCostPaid += step;
 
             UsableResources left = costLeft - step;
@@ -581,8 +583,14 @@ public class PortalController : BuildingController
                 OnPausedInsufficientResourcesChanged(GameResources.ResourceType.UsableResourceB, pausedB);
             }
         }
-        // The next shortage is reported at once.
-        if (!pausedA && !pausedB && portalSettings != null)
+    }
+
+    /// <summary>
+    /// After a paid step or a resume, the next shortage is reported at once.
+    /// </summary>
+    private void ResetMissingResourcesAlert()
+    {
+        if (portalSettings != null)
         {
             _missingResourcesTime = portalSettings.missingResourcesAlertTime;
         }
@@ -889,10 +897,7 @@ public class PortalController : BuildingController
         SubscribeToResources();
         if (!gameLoading)
         {
-            if (portalSettings != null)
-            {
-                _missingResourcesTime = portalSettings.missingResourcesAlertTime;
-            }
+            ResetMissingResourcesAlert();
             RefreshPartModels();
             UpdateConstructionRegistration();
             RefreshPartsActivation();
