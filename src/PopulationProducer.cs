@@ -76,21 +76,6 @@ public class PopulationProducer : MonoBehaviour
 		SetMaxPopulation(settings != null ? settings.maxPopulation : 0);
 		RefreshProductionPerMinute();
 
-		// A modifier counts only if its influence is received, so the building receives every
-		// type its settings react to (types it already receives are left as they are).
-		var structureInfluences = GetComponent<StructureInfluences>();
-		if (structureInfluences != null && settings != null)
-		{
-			foreach (var modifier in settings.essentialPopulationModifiers)
-			{
-				structureInfluences.AddInfluenceIn(modifier.type);
-			}
-			foreach (var modifier in settings.nonessentialPopulationModifiers)
-			{
-				structureInfluences.AddInfluenceIn(modifier.type);
-			}
-		}
-
 		_PlayerResources.RegisterPopulationProducer(this);
 		_registered = true;
 	}

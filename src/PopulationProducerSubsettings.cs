@@ -39,7 +39,11 @@ public class PopulationProducerSubsettings : BaseSubsettings
     [Header("Modifiers")]
     [Tooltip("Influences needed for breeding.")]
     [SerializeField]
-    private PopulationModifier[] _essentialPopulationModifiers = new PopulationModifier[0];
+    private PopulationModifier[] _essentialPopulationModifiers =
+    {
+        new PopulationModifier { type = StructureInfluenceType.Air },
+        new PopulationModifier { type = StructureInfluenceType.Energy },
+    };
     [Tooltip("Optional influences that raise capacity and growth (boosters).")]
     [SerializeField]
     private PopulationModifier[] _nonessentialPopulationModifiers = new PopulationModifier[0];
