@@ -568,7 +568,7 @@ public abstract partial class StructureController
         ActState relocateState;
         if (!IsAlive() || isBeingPrinted)
             relocateState = ActState.Hidden;
-        else if (isSelected && UIManager.instanceExists && UIManager.instance.mode == UISceneInput.Mode.Relocating)
+        else if (isSelected && UIManager.instanceExists && UIManager.instance.UISceneInput != null && UIManager.instance.mode == UISceneInput.Mode.Relocating)
             relocateState = ActState.Active;
         else if (!IsOnGround() || CanLift())
             relocateState = ActState.Enabled;
