@@ -47,7 +47,8 @@ public static class Program
         return 0;
     }
 
-    static void Execute(string line)
+    /// <summary>Runs one typed command.</summary>
+    public static void Execute(string line)
     {
         if (line.Length == 0 || line.StartsWith("#"))
             return;
