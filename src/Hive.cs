@@ -1300,7 +1300,12 @@ public abstract class Hive : MonoBehaviour, IUnit, ITargetable, IHealth, IRadarD
         distance = Mathf.Clamp(distance, minMaxDistance.x, minMaxDistance.y);
         distance = Mathf.Max(enemySettings.radius, distance);
 
-        float speed = Mathf.Max(0.01f, enemySettings.speed);
+        // An enemy that does not walk (no speed in its settings) simply comes a second later.
+        if (enemySettings.speed <= 0f)
+        {
+            return 1f;
+        }
+        float speed = enemySettings.speed;
         float acceleration = enemySettings.acceleration;
         var waveData = hiveManager != null ? hiveManager.GetEnemyWaveData(enemySettings) : null;
         if (waveData == null || acceleration <= 0f)
