@@ -71,9 +71,10 @@ public abstract partial class StructureController
     /// </summary>
     protected bool isBeingRemovedOnLoad { get; private set; }
 
-    public bool lowHealthEffectShown { get { return _healthEffect.lowHealthEffectShown; } }
+    // A model without renderers has no health looks (the effect indexes its first renderer).
+    public bool lowHealthEffectShown { get { return _renderers.renderersNormalCount > 0 && _healthEffect.lowHealthEffectShown; } }
 
-    public bool midHealthEffectShown { get { return _healthEffect.midHealthEffectShown; } }
+    public bool midHealthEffectShown { get { return _renderers.renderersNormalCount > 0 && _healthEffect.midHealthEffectShown; } }
 
     public bool isBeingRepaired { get { return _beingRepairedBy.Count > 0; } }
 
@@ -366,7 +367,7 @@ public abstract partial class StructureController
     protected virtual void ShowLowHealth()
     {
         var common = commonStructureSettings;
-        if (common != null)
+        if (common != null && _renderers.renderersNormalCount > 0)
             _healthEffect.ShowLowHealth(_renderers, common.lowHealthEffectMaterial, common.lowHealthEffectMaterialAnimation, _renderersNoLowHealthMaterial);
     }
 
@@ -378,7 +379,7 @@ public abstract partial class StructureController
     protected virtual void ShowMidHealth()
     {
         var common = commonStructureSettings;
-        if (common != null)
+        if (common != null && _renderers.renderersNormalCount > 0)
             _healthEffect.ShowMidHealth(_renderers, common.midHealthEffectMaterial, _renderersNoMidHealthMaterial);
     }
 
