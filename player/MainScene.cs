@@ -574,11 +574,3 @@ public static class MainScene
         return sprite;
     }
 }
-
-public static partial class Scenes
-{
-    static partial void BuildMain()
-    {
-        MainScene.Build();
-    }
-}

@@ -22,6 +22,9 @@ public static class Program
         string dataFolder = Path.GetFullPath(args.Length > 0 ? args[0] : "run-data");
         Directory.CreateDirectory(dataFolder);
         Environment.SetEnvironmentVariable("HOME", dataFolder);
+        // The game's folder is under My Documents, which .NET finds only when HOME holds a Documents folder (else it
+        // gives an empty path, and the game would write under the file system's root).
+        Directory.CreateDirectory(Path.Combine(dataFolder, "Documents"));
 
         Scenes.Register();
         StandInPlayer.LoadScene(Scenes.Main);

@@ -195,14 +195,16 @@ namespace UnityEngine
             return all.ToArray();
         }
 
-        void Collect(Type type, bool includeInactive, List<Component> into, bool firstOnly)
+        // As in Unity, the object the search starts from is always searched; below it, an inactive object (and what
+        // it holds) is skipped unless includeInactive. Objects above the start are not looked at.
+        void Collect(Type type, bool includeInactive, List<Component> into, bool firstOnly, bool start = true)
         {
-            if (!includeInactive && !activeInHierarchy) return;
+            if (!includeInactive && !start && !activeSelf) return;
             foreach (var c in components)
                 if (!c.destroyed && type.IsInstanceOfType(c)) { into.Add(c); if (firstOnly) return; }
             foreach (var child in transform_.children)
             {
-                child.gameObject_.Collect(type, includeInactive, into, firstOnly);
+                child.gameObject_.Collect(type, includeInactive, into, firstOnly, false);
                 if (firstOnly && into.Count > 0) return;
             }
         }
