@@ -411,6 +411,10 @@ namespace UnityEngine
 
         internal static void Reset()
         {
+            // The world is torn down as unloading would do it (OnDisable, OnDestroy), so that the game's static
+            // state kept by objects (singletons) is let go before the next run starts.
+            foreach (var go in gameObjects.ToArray())
+                if (!go.destroyed && go.transform_.parentTransform == null) DestroyTree(go);
             foreach (var go in gameObjects) go.destroyed = true;
             foreach (var c in components) c.destroyed = true;
             gameObjects.Clear();

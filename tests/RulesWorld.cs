@@ -1,0 +1,83 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+
+/// <summary>
+/// The few game objects the rule tests need, set up as the game scene sets them (tagged as the game's singleton
+/// lookups expect), and the save manager of the main scene.
+/// </summary>
+public static class RulesWorld
+{
+    /// <summary>
+    /// The game logic with its player, a hive manager, the camera, the tipson and the achievements.
+    /// </summary>
+    public static GameLogic GameLogic()
+    {
+        Achievements();
+        Inactive("MainCamera", "MainCamera").AddComponent<RtsCamera>().gameObject.SetActive(true);
+        Inactive("UITipson", "UITipson").AddComponent<UITipsonManager>().gameObject.SetActive(true);
+
+        GameObject logic = Inactive("GameLogic", global::GameLogic.SINGLETON_GAME_OBJECT_TAG);
+        new GameObject("HiveManager", typeof(HiveManager)).transform.parent = logic.transform;
+        logic.AddComponent<GameLogic>();
+        logic.SetActive(true);
+        return global::GameLogic.instance;
+    }
+
+    public static void Achievements()
+    {
+        GameObject steam = Inactive("SteamManager", AchievementManager.SINGLETON_GAME_OBJECT_TAG);
+        var achievements = new List<Achievement>();
+        foreach (EAchievement type in Enum.GetValues(typeof(EAchievement)))
+        {
+            achievements.Add(new Achievement(type));
+        }
+        StandInPlayer.SetField(steam.AddComponent<AchievementManager>(), "_AchievementArray", achievements.ToArray());
+        steam.SetActive(true);
+    }
+
+    static GameObject Inactive(string name, string tag)
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        go.tag = tag;
+        return go;
+    }
+
+    /// <summary>
+    /// The save manager of the main scene, over an empty SaveGames folder (the game folder is fixed for the
+    /// whole run, so each test starts it afresh). Saves carry version 9, the newest the game's loaders read.
+    /// </summary>
+    public static SaveManager SaveManager(out SaveLoadManager saveLoad)
+    {
+        if (Directory.Exists(Log.gameFolder + "/SaveGames"))
+        {
+            Directory.Delete(Log.gameFolder + "/SaveGames", true);
+        }
+        Directory.CreateDirectory(Log.gameFolder + "/SaveGames");
+        saveLoad = new GameObject("SaveLoadManager").AddComponent<SaveLoadManager>();
+        saveLoad.contextVersion = 9;
+        return new SaveManager(saveLoad, new GameObject("MainLogic").AddComponent<MainLogic>());
+    }
+
+    /// <summary>
+    /// Writes the scenes to a save as SaveManager has MainLogic do it, under the header SaveManager writes.
+    /// </summary>
+    public static void Save(SaveManager saves, SaveLoadManager saveLoad, string filename, DateTime date)
+    {
+        var header = new SaveGameHeader { Date = date, filename = filename, saveName = filename, isUsed = true };
+        Run(saveLoad.SaveGameState(saves.GetSaveFilePath(filename), global::SaveManager.ObjectArrayFromSaveGameHeader(header)));
+    }
+
+    /// <summary>
+    /// Runs a save or load coroutine to its end, as the frames would.
+    /// </summary>
+    public static void Run(IEnumerator routine)
+    {
+        while (routine.MoveNext())
+        {
+        }
+    }
+}
