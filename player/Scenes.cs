@@ -11,5 +11,8 @@ public static class Scenes
     public static void Register()
     {
         StandInPlayer.RegisterScene(Main, MainScene.Build);
+        StandInPlayer.RegisterScene(IntroScene.Name, IntroScene.Build);
+        StandInPlayer.RegisterScene(GameScene.Name, GameScene.Build);
+        StandInPlayer.RegisterScene(OutroScene.Name, OutroScene.Build);
     }
 }

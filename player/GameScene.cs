@@ -1,0 +1,262 @@
+using System;
+using System.Collections;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.PostProcessing;
+using VolumetricFogAndMist;
+
+/// <summary>
+/// The game scene as its scene file would hold it: the planet (terrain and the fly, ground and placement planes),
+/// the RTS camera, the game settings and level data, GameLogic with its managers, and the game UI (GameSceneUI.cs).
+/// The settings, units and effects it references are prefabs (GameSceneSettings.cs). Values are the level's tuning;
+/// what happens when the scene starts is the game's own code.
+/// </summary>
+public static class GameScene
+{
+    public const string Name = "Scene_Game";
+
+    // The planet: a flat terrain of this size, the level's playable square in its middle.
+    const float TerrainSize = 1000f;
+    const float TerrainHeight = 200f;
+    const float LevelSize = 800f;
+    const float FlyHeight = 30f;
+    static readonly Vector3 LevelCenter = new Vector3(TerrainSize / 2f, 0f, TerrainSize / 2f);
+
+    public static void Build()
+    {
+        GameScenePrefabs prefabs = null;
+        StandInPlayer.BuildPrefabs(() => prefabs = new GameScenePrefabs());
+
+        Planet();
+        Hives(prefabs);
+        RtsCamera rtsCamera = MainCamera();
+        GameSettings settings = GameSceneSettings.Build(prefabs);
+        GameLevelData levelData = LevelData();
+        GameLogic gameLogic = Logic(prefabs);
+        UIManager ui = GameSceneUI.Build(prefabs);
+
+        var controller = SceneKit.Object("GameSceneController").AddComponent<GameSceneController>();
+        controller.gameLogic = gameLogic;
+        controller.userInterface = ui;
+    }
+
+    // ---------------------------------------------------------------- the planet
+
+    static void Planet()
+    {
+        GameObject world = SceneKit.Object("World");
+
+        var data = new TerrainData { name = "PlanetTerrain", size = new Vector3(TerrainSize, TerrainHeight, TerrainSize) };
+        GameObject terrainObject = SceneKit.Object("Terrain", world.transform);
+        terrainObject.layer = LayerMask.NameToLayer(NavigationManager.TERRAIN_LAYER_NAME);
+        var terrain = terrainObject.AddComponent<Terrain>();
+        terrain.terrainData = data;
+        terrainObject.AddComponent<TerrainCollider>().terrainData = data;
+
+        // The flat planes the navigation meshes lie on, found by tag.
+        Plane(world.transform, "FlyPlane", NavigationManager.FLY_PLANE_TAG, FlyHeight);
+        Plane(world.transform, "GroundPlane", NavigationManager.GROUND_PLANE_TAG, 0f);
+        Plane(world.transform, "PlacementPlane", NavigationManager.PLACEMENT_PLANE_TAG, 0.5f);
+
+        GameObject sun = SceneKit.Object("DirectionalLight", world.transform);
+        sun.transform.rotation = Quaternion.Euler(50f, -30f, 0f);
+        sun.AddComponent<Light>().type = LightType.Directional;
+    }
+
+    /// <summary>The creatures' lairs around the landing site.</summary>
+    static void Hives(GameScenePrefabs prefabs)
+    {
+        GameObject hives = SceneKit.Object("Hives");
+        Vector3[] places = { new Vector3(-280f, 0f, 220f), new Vector3(300f, 0f, 150f), new Vector3(-100f, 0f, -320f), new Vector3(250f, 0f, -260f) };
+        foreach (Vector3 place in places)
+        {
+            GameObject hive = UnityEngine.Object.Instantiate(prefabs.lairHive, LevelCenter + place, Quaternion.identity);
+            hive.name = prefabs.lairHive.name;
+            hive.transform.SetParent(hives.transform, true);
+        }
+    }
+
+    static void Plane(Transform parent, string name, string tag, float height)
+    {
+        GameObject plane = SceneKit.Object(name, parent);
+        plane.tag = tag;
+        plane.transform.position = new Vector3(LevelCenter.x, height, LevelCenter.z);
+    }
+
+    // ---------------------------------------------------------------- camera
+
+    static RtsCamera MainCamera()
+    {
+        // The camera sits under a rig: RtsCamera builds its point of interest and container beside itself.
+        GameObject rig = SceneKit.Object("CameraRig");
+        GameObject go = SceneKit.Object("MainCamera", rig.transform);
+        go.tag = "MainCamera";
+        go.transform.position = LevelCenter + new Vector3(0f, 200f, -150f);
+        go.transform.rotation = Quaternion.Euler(55f, 0f, 0f);
+        var camera = go.AddComponent<Camera>();
+        camera.farClipPlane = 3000f;
+        go.AddComponent<AudioListener>();
+        go.AddComponent<VolumetricFog>();
+        // The game renders with the post-processing profile the options window switches (an asset the main menu
+        // shares; a profile of its own when the scene is started alone).
+        var ppp = ScriptableObject.CreateInstance<PostProcessingProfile>();
+        MainMenuLogic menu = UnityEngine.Object.FindObjectOfType<MainMenuLogic>();
+        if (menu != null && StandInField(menu, "_PPP") != null)
+            ppp = (PostProcessingProfile)StandInField(menu, "_PPP");
+        go.AddComponent<PostProcessingBehaviour>().profile = ppp;
+        var rtsCamera = go.AddComponent<RtsCamera>();
+        rtsCamera.layerMask = LayerMask.GetMask(NavigationManager.TERRAIN_LAYER_NAME);
+        rtsCamera.MinimapIndicator = SceneKit.Object("MinimapIndicator", rig.transform).transform;
+        return rtsCamera;
+    }
+
+    // ---------------------------------------------------------------- level
+
+    static GameLevelData LevelData()
+    {
+        GameObject go = SceneKit.Object("GameLevelData");
+        go.tag = "GameLevelData";
+        var level = go.AddComponent<GameLevelData>();
+        SceneKit.Set(level, "_levelName", "Planet");
+        SceneKit.Set(level, "_levelStartPoint", new Vector2(LevelCenter.x, LevelCenter.z));
+        SceneKit.Set(level, "_levelBoundary", Boundary("LevelBoundary", go.transform, LevelSize));
+        SceneKit.Set(level, "_cameraBoundary", Boundary("CameraBoundary", go.transform, LevelSize - 100f));
+        SceneKit.Set(level, "_miniMapSmallPicture", new Texture2D(256, 256) { name = "MiniMapSmall" });
+        SceneKit.Set(level, "_miniMapBigPicture", new Texture2D(1024, 1024) { name = "MiniMapBig" });
+        // A real level: the HQ is spawned and lands, the tutorial follows the new game window's choice.
+        SceneKit.Set(level, "_levelDebug", false);
+        SceneKit.Set(level, "_disableTutorial", false);
+        SceneKit.Set(level, "_disableHQLandingAnimation", false);
+        SceneKit.Set(level, "_addSceneStructuresToGame", false);
+        SceneKit.Set(level, "_addSceneEnemiesToGame", false);
+        return level;
+    }
+
+    /// <summary>A square lying flat on the planet (rotated 90 on x), its sizeDelta spanning world x and z.</summary>
+    static RectTransform Boundary(string name, Transform parent, float size)
+    {
+        var rect = SceneKit.UI(name, parent).GetComponent<RectTransform>();
+        rect.rotation = Quaternion.Euler(90f, 0f, 0f);
+        rect.position = LevelCenter;
+        rect.sizeDelta = new Vector2(size, size);
+        return rect;
+    }
+
+    // ---------------------------------------------------------------- game logic and its managers
+
+    static GameLogic Logic(GameScenePrefabs prefabs)
+    {
+        GameObject go = SceneKit.Object("GameLogic");
+        go.tag = GameLogic.SINGLETON_GAME_OBJECT_TAG;
+        go.AddComponent<Statistics>();
+        go.AddComponent<PlayerCreatureCapture>();
+        var gameLogic = go.AddComponent<GameLogic>();
+        go.AddComponent<SuperUserTerminalCommands>();
+        SceneKit.Set(gameLogic, "_hqLandingPrefab", prefabs.hqLanding);
+        SceneKit.Set(gameLogic, "_miniMapRendererPrefab", prefabs.miniMapRenderer);
+        SceneKit.Set(gameLogic, "_detachedAttachmentsRoot", SceneKit.Object("DetachedAttachments").transform);
+        SceneKit.Set(gameLogic, "_unsavedDetachedAttachmentsRoot", SceneKit.Object("UnsavedDetachedAttachments").transform);
+        SceneKit.Set(gameLogic, "_directionalLight", GameObject.Find("World/DirectionalLight").GetComponent<Light>());
+
+        Transform t = go.transform;
+        var navigation = SceneKit.Add<NavigationManager>("NavigationManager", t);
+        SceneKit.Set(navigation, "flyHeight", FlyHeight);
+        SceneKit.Add<StructureManager>("StructureManager", t);
+        SceneKit.Add<SectorManager>("SectorManager", t);
+        SceneKit.Add<TipsonManager>("TipsonManager", t);
+        SceneKit.Add<HiveManager>("HiveManager", t);
+        SceneKit.Add<EnemyManager>("EnemyManager", t);
+        SceneKit.Add<MoleEsterManager>("MoleEsterManager", t);
+        SceneKit.Add<FogManager>("FogManager", t);
+        SceneKit.Add<MaintenanceManager>("MaintenanceManager", t);
+        SceneKit.Add<HealthBarManager>("HealthBarManager", t);
+        SceneKit.Add<ResearchManager>("ResearchManager", t);
+        SceneKit.Add<ArtifactManager>("ArtifactManager", t);
+        SceneKit.Add<NevidnaVevericaManager>("NevidnaVevericaManager", t);
+        SceneKit.Add<IHeadManager>("IHeadManager", t);
+
+        // Disasters: each comes in its handler prefab; their areas lie in the level.
+        var meteors = SceneKit.Add<MeteorManager>("MeteorManager", t);
+        SceneKit.Set(meteors, "_MeteorHandlerPrefab", prefabs.meteorHandler);
+        SceneKit.Set(meteors, "_planeWidth", LevelSize);
+        SceneKit.Set(meteors, "_planeDepth", LevelSize);
+        SceneKit.Set(meteors, "_planePosition", LevelCenter);
+        SceneKit.Set(meteors, "_MeteorImpactAreaEffect", prefabs.meteorImpactArea);
+        // A shower: three meteors, a little apart and a little after one another.
+        SceneKit.Set(meteors, "_ImpactShiftArray", new[] { Vector2.zero, new Vector2(15f, 10f), new Vector2(-12f, 14f) });
+        SceneKit.Set(meteors, "_ImpactTimeArray", new[] { 0f, 0.7f, 1.5f });
+        var volcano = SceneKit.Add<Volcano>("Volcano", t);
+        SceneKit.Set(volcano, "_RockHandlerPrefab", prefabs.rockHandler);
+        var flood = SceneKit.Add<Flood>("Flood", t);
+        SceneKit.Set(flood, "_FloodWatersDamagerPrefab", prefabs.floodWatersDamager);
+        var storm = SceneKit.Add<ElectricStorm>("ElectricStorm", t);
+        SceneKit.Set(storm, "_StormHandlerPrefab", prefabs.stormHandler);
+        SceneKit.Set(storm, "_stormAreaCenter", LevelCenter + new Vector3(200f, 0f, 200f));
+        SceneKit.Set(storm, "_stormAreaRadius", 100f);
+        SceneKit.Set(storm, "_minStormCalm", 900f);
+        SceneKit.Set(storm, "_maxStormCalm", 1500f);
+        SceneKit.Set(storm, "_minStormDuration", 30f);
+        SceneKit.Set(storm, "_maxStormDuration", 60f);
+
+        // Found by tag.
+        GameObject neutral = SceneKit.Object("NeutralEnemiesManager");
+        neutral.tag = "NeutralEnemiesManager";
+        SceneKit.On<NeutralEnemiesManager>(neutral);
+
+        GameObject messages = SceneKit.Object("MessageManager");
+        messages.tag = MessageManager.SINGLETON_GAME_OBJECT_TAG;
+        messages.AddComponent<MessageManager>();
+
+        return gameLogic;
+    }
+
+    // ---------------------------------------------------------------- helpers
+
+    static object StandInField(object owner, string name)
+    {
+        FieldInfo f = owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+        return f != null ? f.GetValue(owner) : null;
+    }
+
+    /// <summary>
+    /// Fills a component's null serialized references the way SceneKit does for widgets, and those to the game's own
+    /// components with new children holding them (filled in turn), as a designer would have laid out a panel.
+    /// </summary>
+    public static void Fill(Component component, int depth = 3)
+    {
+        SceneKit.Widgets(component);
+        if (depth <= 0)
+            return;
+        Assembly game = typeof(GameLogic).Assembly;
+        for (Type t = component.GetType(); t != null && t.Assembly == game; t = t.BaseType)
+        {
+            foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                if (f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)))
+                    continue;
+                // An array sized by its declaration (one slot a column, a stage...) gets its slots filled.
+                var slots = f.GetValue(component) as Array;
+                Type element = f.FieldType.IsArray ? f.FieldType.GetElementType() : null;
+                if (slots != null && element != null && typeof(MonoBehaviour).IsAssignableFrom(element) && !element.IsAbstract && element.Assembly == game)
+                {
+                    for (int i = 0; i < slots.Length; i++)
+                    {
+                        if (slots.GetValue(i) as UnityEngine.Object != null)
+                            continue;
+                        var slot = (Component)SceneKit.UI(f.Name.TrimStart('_') + i, component.transform).AddComponent(element);
+                        slots.SetValue(slot, i);
+                        Fill(slot, depth - 1);
+                    }
+                    continue;
+                }
+                if (!typeof(MonoBehaviour).IsAssignableFrom(f.FieldType) || f.FieldType.IsAbstract || f.FieldType.Assembly != game)
+                    continue;
+                if (f.GetValue(component) as UnityEngine.Object != null)
+                    continue;
+                var child = (Component)SceneKit.UI(f.Name.TrimStart('_'), component.transform).AddComponent(f.FieldType);
+                f.SetValue(component, child);
+                Fill(child, depth - 1);
+            }
+        }
+    }
+}

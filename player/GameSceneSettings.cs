@@ -1,0 +1,247 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// The game settings of the game scene: the GameSettings object (tag GameSettings) and its tree of settings
+/// instantiators, laid out on the paths GameSettings looks them up by ("Units/Structures/Buildings", "Player",
+/// "AI/Hives"...), each pointing at a settings prefab. The prefabs hold the level's tuning: the player's start and
+/// difficulties, the HQ and what it prints, the hives' AI.
+/// </summary>
+public static class GameSceneSettings
+{
+    /// <summary>The settings prefabs (made with the other prefabs, by StandInPlayer.BuildPrefabs).</summary>
+    public class Prefabs
+    {
+        public readonly Dictionary<string, BaseSettings> byPath = new Dictionary<string, BaseSettings>();
+        public readonly List<string> buildings = new List<string>();
+
+        public Prefabs(GameScenePrefabs units)
+        {
+            byPath["Units"] = Common<CommonUnitSettings>("Units");
+            byPath["Units/Hives"] = CommonHives();
+            byPath["Units/Structures"] = CommonStructures();
+            byPath["Units/MultipleStructures"] = Common<MultipleStructuresSettings>("MultipleStructures");
+            byPath["Units/Characters/Enemies"] = Common<CommonEnemySettings>("Enemies");
+            byPath["Bullet"] = Bullet();
+            byPath["Player"] = Player();
+            byPath["SuperUser"] = Common<SuperUserSettings>("SuperUser");
+            byPath["Influences"] = Influences();
+            var kamikaze = Kamikaze(units);
+            byPath["Units/Characters/Enemies/Kamikaze"] = kamikaze;
+            byPath["Units/Hives/Hive_Lair"] = Lair(units, kamikaze);
+            byPath["AI/Hives"] = AIHives(kamikaze);
+            var hq = HQ(units);
+            Building("HQ", hq);
+            // The mothership is the first to send air and energy.
+            foreach (InfluenceSettings influence in (InfluenceSettings[])Field(byPath["Influences"], "influencesSettings"))
+            {
+                if (influence.type == StructureInfluenceType.Air || influence.type == StructureInfluenceType.Energy)
+                    influence.PrimaryProducer = hq;
+            }
+        }
+
+        void Building(string name, BuildingSettings settings)
+        {
+            byPath["Units/Structures/Buildings/" + name] = settings;
+            buildings.Add(name);
+        }
+    }
+
+    /// <summary>The GameSettings object: one instantiator a settings prefab, on the prefab's path.</summary>
+    public static GameSettings Build(GameScenePrefabs prefabs)
+    {
+        GameObject go = SceneKit.Object("GameSettings");
+        go.tag = GameSettings.GAME_SETTINGS_TAG_NAME;
+        var settings = go.AddComponent<GameSettings>();
+        // Parents before children: a group whose settings are instantiated keeps its children.
+        var paths = new List<string>(prefabs.settings.byPath.Keys);
+        paths.Sort((a, b) => a.Split('/').Length - b.Split('/').Length);
+        foreach (string path in paths)
+        {
+            Transform parent = Group(go.transform, path.Substring(0, System.Math.Max(0, path.LastIndexOf('/'))));
+            string name = path.Substring(path.LastIndexOf('/') + 1);
+            Transform existing = parent.Find(name);
+            GameObject node = existing != null ? existing.gameObject : SceneKit.Object(name, parent);
+            node.AddComponent<SettingsInstantiator>().settingsPrefab = prefabs.settings.byPath[path];
+        }
+        return settings;
+    }
+
+    /// <summary>The group object at a path under the settings (made when missing).</summary>
+    static Transform Group(Transform root, string path)
+    {
+        Transform t = root;
+        if (path.Length == 0)
+            return t;
+        foreach (string name in path.Split('/'))
+        {
+            Transform child = t.Find(name);
+            t = child != null ? child : SceneKit.Object(name, t).transform;
+        }
+        return t;
+    }
+
+    // ---------------------------------------------------------------- settings prefabs
+
+    /// <summary>Settings of a kind shared by all units of a kind, their effects and health bars blank prefabs.</summary>
+    static T Common<T>(string name) where T : BaseSettings
+    {
+        var settings = new GameObject(name).AddComponent<T>();
+        GameScenePrefabs.PrefabFill(settings);
+        return settings;
+    }
+
+    /// <summary>The influences structures send one another, one settings entry a kind (the influence panel shows them).</summary>
+    static CommonInfluencesSettings Influences()
+    {
+        var influences = Common<CommonInfluencesSettings>("Influences");
+        var types = (StructureInfluenceType[])System.Enum.GetValues(typeof(StructureInfluenceType));
+        var entries = new InfluenceSettings[types.Length];
+        for (int i = 0; i < types.Length; i++)
+        {
+            entries[i] = new InfluenceSettings();
+            SceneKit.Set(entries[i], "_type", types[i]);
+            SceneKit.Set(entries[i], "_localizationKey", types[i].ToString());
+            foreach (string icon in new[] { "_icon", "_disabledIcon", "_influenceIcon" })
+                SceneKit.Set(entries[i], icon, Sprite.Create(new Texture2D(32, 32), new Rect(0, 0, 32, 32), Vector2.zero));
+        }
+        SceneKit.Set(influences, "influencesSettings", entries);
+        return influences;
+    }
+
+    static object Field(object owner, string name)
+    {
+        return owner.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(owner);
+    }
+
+    static CommonHiveSettings CommonHives()
+    {
+        var hives = Common<CommonHiveSettings>("Hives");
+        SceneKit.Set(hives, "_availableColors", new List<Color> { Color.red, new Color(1f, 0.5f, 0f), Color.magenta, Color.yellow });
+        return hives;
+    }
+
+    static CommonStructureSettings CommonStructures()
+    {
+        var structures = Common<CommonStructureSettings>("Structures");
+        SceneKit.Set(structures, "_liftCost", new UsableResources(0f));
+        SceneKit.Set(structures, "_repairPrintCostTakeRatio", new UsableResources(0.5f));
+        SceneKit.Set(structures, "_recyclePrintCostReturnRatio", new UsableResources(0.5f));
+        return structures;
+    }
+
+    static BulletSettings Bullet()
+    {
+        var bullet = Common<BulletSettings>("Bullet");
+        SceneKit.Set(bullet, "_hitLayerMask", (LayerMask)LayerMask.GetMask(NavigationManager.TERRAIN_LAYER_NAME,
+            NavigationManager.BUILDING_LAYER_NAME, NavigationManager.TOWER_LAYER_NAME, NavigationManager.ENEMY_LAYER_NAME));
+        return bullet;
+    }
+
+    /// <summary>The player's start, the population at which the game's events begin, and the four difficulties.</summary>
+    static GamePlayerSettings Player()
+    {
+        var player = Common<GamePlayerSettings>("Player");
+        SceneKit.Set(player, "_startingPopulation", 0);
+        SceneKit.Set(player, "_populationTarget", 100000);
+        SceneKit.Set(player, "_startingUsableResources", new UsableResources(500f, 300f, 100f));
+        SceneKit.Set(player, "_startingCollectableResources", CollectableResources.zero);
+        SceneKit.Set(player, "_collectableResourcesTarget", new CollectableResources(1000f));
+        SceneKit.Set(player, "_DifficultyArray", new[]
+        {
+            new GamePlayerSettings.Difficulty(1.5f, 1.5f, 0.75f, 1.5f, 0.75f, 0.9f, 0.75f, 2, 0.5f, 0.5f),
+            new GamePlayerSettings.Difficulty(1f, 1f, 1f, 1f, 1f, 1f, 1f, 1, 1f, 1f),
+            new GamePlayerSettings.Difficulty(0.8f, 0.8f, 1.25f, 0.8f, 1.25f, 1.1f, 1.25f, 0, 1.5f, 1.5f),
+            new GamePlayerSettings.Difficulty(0.6f, 0.6f, 1.5f, 0.6f, 1.5f, 1.2f, 1.5f, 0, 2f, 2f),
+        });
+        SceneKit.Set(player, "_LegendarySettings", new GamePlayerSettings.ExtraLegendarySettings
+        {
+            EnergyCapacityPerLevel = new[] { 0.6f, 0.6f, 0.6f, 0.6f, 0.6f, 0.6f },
+            UsableResourceSpawn = new GamePlayerSettings.LegendaryResourceSpawn[0],
+        });
+        SceneKit.Set(player, "_PopulationWarningSound", Sound("voice.warning.population"));
+        SceneKit.Set(player, "_BoosterWarningSound", Sound("voice.warning.booster"));
+        SceneKit.Set(player, "_GameOverSound", Sound("game_over"));
+        SceneKit.Set(player, "_TrapperWarningSound", Sound("voice.warning.trapper"));
+        return player;
+    }
+
+    /// <summary>The hives' AI: the Kamikaze comes in the first waves.</summary>
+    static AIHivesSettings AIHives(EnemySettings kamikaze)
+    {
+        var go = new GameObject("Hives");
+        go.AddComponent<AIHivesFinalBattleSubsettings>();
+        var ai = go.AddComponent<AIHivesSettings>();
+        SceneKit.Set(ai, "_enemyList", new List<AIHivesSettings.EnemyData>
+        {
+            new AIHivesSettings.EnemyData { enemySettings = kamikaze, startUnlocked = true, minMaxWaveCount = new Vector2(3f, 12f) },
+        });
+        return ai;
+    }
+
+    static EnemySettings Kamikaze(GameScenePrefabs units)
+    {
+        var settings = new GameObject("Kamikaze").AddComponent<EnemySettings>();
+        Unit(settings, units.kamikaze, UnitType.ENEMY, "Kamikaze");
+        SceneKit.Set(settings, "_EnemyType", EEnemy.Kamikaze);
+        SceneKit.Set(settings, "_targetTag", "Enemy");
+        return settings;
+    }
+
+    static HiveSettings Lair(GameScenePrefabs units, EnemySettings kamikaze)
+    {
+        var settings = new GameObject("Hive_Lair").AddComponent<HiveSettings>();
+        Unit(settings, units.lairHive, UnitType.HIVE, "Lair");
+        SceneKit.Set(settings, "_availableEnemies", new List<EnemySettings> { kamikaze });
+        return settings;
+    }
+
+    /// <summary>The mothership: lands at the level's start, sends air and energy around it, prints the first structures.</summary>
+    static HQSettings HQ(GameScenePrefabs units)
+    {
+        var hq = new GameObject("HQ").AddComponent<HQSettings>();
+        Unit(hq, units.hq, UnitType.BUILDING_WITH_PRINTING, "Mothership");
+        SceneKit.Set(hq, "_StructureType", EStructure.Mothership);
+        SceneKit.Set(hq, "_structurePowerDrain", 0);
+        SceneKit.Set(hq, "_structureCountLimit", 1);
+        SceneKit.Set(hq, "_canBeRecycled", false);
+        SceneKit.Set(hq, "_flyingSpeed", 10f);
+        SceneKit.Set(hq, "_essentialInfluencesIn", new StructureInfluenceType[0]);
+        SceneKit.Set(hq, "_nonessentialInfluencesIn", new[] { StructureInfluenceType.Repair });
+        SceneKit.Set(hq, "_influencesOut", new[]
+        {
+            new StructureInfluenceOut { type = StructureInfluenceType.Air, radius = 150 },
+            new StructureInfluenceOut { type = StructureInfluenceType.Energy, radius = 100 },
+        });
+        SceneKit.Set(hq, "_availableStructures", new List<StructureSettings>());
+        SceneKit.Set(hq, "_onSelectSound", Sound("voice.select.mothership"));
+        SceneKit.Set(hq, "_startPrintingSound", Sound("printing_start"));
+        SceneKit.Set(hq, "_printingSound", Sound("printing"));
+        SceneKit.Set(hq, "_addToQueueSound", Sound("add_to_queue"));
+        SceneKit.Set(hq, "_powerUpSound", Sound("mothership_power_up"));
+        SceneKit.Set(hq, "_enteringAtmosphereSound", Sound("mothership_entering_atmosphere"));
+        return hq;
+    }
+
+    /// <summary>What every unit's settings hold: its prefab, type, icons and name key.</summary>
+    static void Unit(UnitSettings settings, GameObject prefab, UnitType type, string localizationKey)
+    {
+        SceneKit.Set(settings, "_prefab", prefab);
+        SceneKit.Set(settings, "_unitType", type);
+        SceneKit.Set(settings, "_localizationKey", localizationKey);
+        foreach (string icon in new[] { "_icon", "_smallIcon", "_disabledIcon", "_disabledSmallIcon", "_DatabaseIcon" })
+            SceneKit.Set(settings, icon, Sprite.Create(new Texture2D(64, 64), new Rect(0, 0, 64, 64), Vector2.zero));
+    }
+
+    /// <summary>The clips the settings name for the sound manager (in Scene_Main), which plays them by name.</summary>
+    public static readonly string[] SoundEffects =
+    {
+        "voice.warning.population", "voice.warning.booster", "game_over", "voice.warning.trapper", "voice.select.mothership",
+        "printing_start", "printing", "add_to_queue", "mothership_power_up", "mothership_entering_atmosphere",
+    };
+
+    static AudioClip Sound(string name)
+    {
+        return AudioClip.Create(name, 44100, 1, 44100, false);
+    }
+}
