@@ -213,6 +213,9 @@ public static class MainScene
         SceneKit.Set(window, "_AutoSaveIntervals", new[] { 5, 10, 20, 30, -1 });
         SceneKit.Set(window, "_defaultSaveInterval", 10);
         SceneKit.Widgets(window);
+        // Nothing is selected at first: the buttons that act on the selected save wait for one.
+        foreach (string button in new[] { "_BtnLoad", "_BtnDelete", "_BtnRename" })
+            ((Button)Get(window, button)).interactable = false;
         return window;
     }
 
