@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using AL.SoundManager;
 using TMPro;
 using UnityEngine;
@@ -16,10 +17,6 @@ using UnityEngine.UI;
 /// </summary>
 public static class MainScene
 {
-    public const string Intro = "Scene_Intro";
-    public const string Game = "Scene_Game";
-    public const string Outro = "Scene_Outro";
-
     // The mixer snapshots the game transitions to by name.
     static readonly string[] snapshots =
     {
@@ -30,15 +27,23 @@ public static class MainScene
     // The mixer groups; each has its exposed "<group>Volume" parameter, which the options window and the profile set.
     static readonly string[] mixerGroups = { "Master", "Music", "SFX", "Ambient", "Voice", "UI" };
 
-    // The sound effects the game plays by name, per group: the menu's and the click sounds (UI, heard while the game
-    // is paused behind the menu), and the game's named effects. Their clips are blank.
+    // The sound effects the game plays by name: the menu's and the click sounds (UI, heard while the game is paused
+    // behind the menu), the game's named effects and those the other scenes' data name. Their clips are blank.
     static readonly string[] uiSounds =
     {
         "pop_up", "popup_warning", "small_button_click", "big_button_click", "checkbox", "selection", "research_started",
         "research_tree", "engage_stellar_gate", "map_zoom",
     };
-    static readonly string[] sfxSounds = { "flood", "meteor", "place_building" };
-    static readonly string[] voiceSounds = { "voice.comments.printed.1", "voice.comments.trapper.1" };
+    static readonly string[] gameSounds = { "flood", "meteor", "place_building", "voice.comments.printed.1", "voice.comments.trapper.1" };
+
+    // The cinematics' clips, with their lengths in seconds (the scenes that play them wait for them).
+    static readonly Dictionary<string, float> cinematicSounds = new Dictionary<string, float>
+    {
+        { IntroScene.VoiceOverClip, IntroScene.VoiceOverLength },
+        { OutroScene.MusicClip, 60f },
+        { OutroScene.VoiceOutroClip, 20f },
+        { OutroScene.CreditsSongClip, 120f },
+    };
 
     // The goal of each Steam achievement (the stat reaches it); the rest unlock at their first count.
     static readonly Dictionary<EAchievement, int> achievementGoals = new Dictionary<EAchievement, int>
@@ -79,9 +84,9 @@ public static class MainScene
         // MainLogic and the parts it owns.
         GameObject logicObject = SceneKit.Object("MainLogic");
         MainLogic mainLogic = logicObject.AddComponent<MainLogic>();
-        mainLogic.introSceneName = Intro;
-        mainLogic.gameSceneName = Game;
-        mainLogic.outroSceneName = Outro;
+        mainLogic.introSceneName = IntroScene.Name;
+        mainLogic.gameSceneName = GameScene.Name;
+        mainLogic.outroSceneName = OutroScene.Name;
         SceneKit.Set(mainLogic, "_KeyBindings", logicObject.AddComponent<KeyBindings>());
         SceneKit.Set(mainLogic, "_SaveLoadManager", logicObject.AddComponent<SaveLoadManager>());
         SceneKit.Set(mainLogic, "cursorManager", SceneKit.On<CursorManager>(logicObject));
@@ -414,11 +419,19 @@ public static class MainScene
             MusicPlaylist(groups["Music"], "music_main_theme", "music_exploration", "music_tension"),
             MusicPlaylist(groups["Ambient"], "ambience_wind", "ambience_planet"),
         };
+        // Voices ("voice." and the cinematics' voice-overs) play into the Voice group, the cinematics' songs into
+        // Music, the rest of the game's into SFX.
+        var sfx = new List<string>();
+        var voice = new List<string>();
+        foreach (string sound in gameSounds.Concat(GameSceneSettings.SoundEffects).Distinct())
+            (sound.StartsWith("voice.") ? voice : sfx).Add(sound);
         go.AddComponent<SoundEffectsGroups>().Groups = new[]
         {
             EffectsGroup("UI", groups["UI"], true, uiSounds),
-            EffectsGroup("SFX", groups["SFX"], false, sfxSounds),
-            EffectsGroup("Voice", groups["Voice"], false, voiceSounds),
+            EffectsGroup("SFX", groups["SFX"], false, sfx.ToArray()),
+            EffectsGroup("Voice", groups["Voice"], false, voice.ToArray()),
+            EffectsGroup("CinematicVoice", groups["Voice"], false, IntroScene.VoiceOverClip, OutroScene.VoiceOutroClip),
+            EffectsGroup("CinematicMusic", groups["Music"], false, OutroScene.MusicClip, OutroScene.CreditsSongClip),
         };
         go.AddComponent<OverloadSoundEffects>().Overloads = new OverloadSoundEffect[0];
         SoundManager manager = go.AddComponent<SoundManager>();
@@ -433,7 +446,7 @@ public static class MainScene
         return playlist;
     }
 
-    static SoundEffectsGroup EffectsGroup(string name, AudioMixerGroup group, bool ignoreListenerPause, string[] clips)
+    static SoundEffectsGroup EffectsGroup(string name, AudioMixerGroup group, bool ignoreListenerPause, params string[] clips)
     {
         var effects = new SoundEffectsGroup();
         SceneKit.Set(effects, "_groupName", name);
@@ -441,7 +454,12 @@ public static class MainScene
         SceneKit.Set(effects, "_ignoreListenerPause", ignoreListenerPause);
         var clipArray = new SoundEffectsClip[clips.Length];
         for (int i = 0; i < clips.Length; i++)
-            clipArray[i] = new SoundEffectsClip { Clip = AudioClip.Create(clips[i], 22050, 1, 44100, false) };
+        {
+            float seconds;
+            if (!cinematicSounds.TryGetValue(clips[i], out seconds))
+                seconds = 0.5f;
+            clipArray[i] = new SoundEffectsClip { Clip = AudioClip.Create(clips[i], (int)(seconds * 44100), 1, 44100, false) };
+        }
         SceneKit.Set(effects, "_ClipArray", clipArray);
         return effects;
     }
