@@ -17,7 +17,8 @@ public static class TestWorld
     {
         StandInPlayer.Reset();
         Home = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(Home);
+        // .NET finds My Documents, under which the game keeps its folder, only where HOME holds a Documents folder.
+        Directory.CreateDirectory(Path.Combine(Home, "Documents"));
         Environment.SetEnvironmentVariable("HOME", Home);
     }
 }
