@@ -11,6 +11,21 @@ using UnityEngine;
 public static class RulesWorld
 {
     /// <summary>
+    /// The game logic with the super user's terminal commands, the super user and the terminal host initialised
+    /// as GameLogic.Init does it, and the player's resources started as Player.Init starts them: 5 people of a
+    /// target of 10, (100, 50, 20) to spend and nothing collected of a target of 40 each.
+    /// </summary>
+    public static GameLogic Game()
+    {
+        GameLogic logic = GameLogic();
+        logic.gameObject.AddComponent<SuperUserTerminalCommands>();
+        logic.superUser.Init(logic);
+        logic.terminalHost.Init();
+        logic.player.resources.Init(5, 10, new UsableResources(100, 50, 20), CollectableResources.zero, new CollectableResources(40f));
+        return logic;
+    }
+
+    /// <summary>
     /// The game logic with its player, a hive manager, the camera, the tipson and the achievements.
     /// </summary>
     public static GameLogic GameLogic()

@@ -15,7 +15,6 @@ public class SaveRulesTests
     /// </summary>
     void Setup()
     {
-        TestWorld.Reset();
         StandInPlayer.RegisterScene("Game", () => { RulesWorld.Achievements(); new GameObject("Player", typeof(Player)); });
         StandInPlayer.LoadScene("Game");
         resources = UnityEngine.Object.FindObjectOfType<Player>().resources;
@@ -33,6 +32,7 @@ public class SaveRulesTests
     [Fact]
     public void ThePlayersResourcesComeBackFromASave()
     {
+        TestWorld.Reset();
         Setup();
         resources.AddUsableResources(new UsableResources(120, 40, 7));
         resources.RequestUsableResources(new UsableResources(20, 0, 0));
@@ -56,6 +56,7 @@ public class SaveRulesTests
     [Fact]
     public void ASaveWhoseContentNoLongerMatchesItsHashIsRefusedAndTheGameIsLeftAlone()
     {
+        TestWorld.Reset();
         Setup();
         resources.AddUsableResources(new UsableResources(100, 0, 0));
         RulesWorld.Save(saves, saveLoad, "one", DateTime.Now);
@@ -73,6 +74,7 @@ public class SaveRulesTests
     [Fact]
     public void UnreadableSavesAndSavesOfOldVersionsAreMovedAside()
     {
+        TestWorld.Reset();
         Setup();
         RulesWorld.Save(saves, saveLoad, "good", DateTime.Now);
         saveLoad.contextVersion = 6;
@@ -91,6 +93,7 @@ public class SaveRulesTests
     [Fact]
     public void NamedSavesBeyondThirtyAreMovedAsideOldestFirstAndQuickAndAutoSavesDoNotCount()
     {
+        TestWorld.Reset();
         Setup();
         DateTime first = new DateTime(2020, 1, 1, 12, 0, 0);
         for (int i = 0; i < 33; i++)
@@ -112,6 +115,7 @@ public class SaveRulesTests
     [Fact]
     public void ARenamedSaveKeepsItsFileAndGameAndADeletedSaveIsGone()
     {
+        TestWorld.Reset();
         Setup();
         resources.AddUsableResources(new UsableResources(100, 0, 0));
         DateTime date = new DateTime(2020, 5, 6, 7, 8, 9);
