@@ -34,6 +34,7 @@ public static class GameScene
         GameLevelData levelData = LevelData();
         GameLogic gameLogic = Logic(prefabs);
         UIManager ui = GameSceneUI.Build(prefabs);
+        Holograms(prefabs);
 
         var controller = SceneKit.Object("GameSceneController").AddComponent<GameSceneController>();
         controller.gameLogic = gameLogic;
@@ -110,6 +111,39 @@ public static class GameScene
         return rtsCamera;
     }
 
+    /// <summary>
+    /// The IHed window's hologram: a camera of its own (tag HologramCamera) filming the models (tag HologramModels),
+    /// one model a kind of hologram, turning on their rotation offset.
+    /// </summary>
+    static void Holograms(GameScenePrefabs prefabs)
+    {
+        GameObject root = SceneKit.Object("IHedHologram");
+        root.transform.position = new Vector3(0f, -500f, 0f);
+        GameObject camera = SceneKit.Object("HologramCamera", root.transform);
+        camera.tag = "HologramCamera";
+        camera.AddComponent<Camera>();
+        camera.transform.localPosition = new Vector3(0f, 0f, -10f);
+        GameObject models = SceneKit.Object("HologramModels", root.transform);
+        models.tag = "HologramModels";
+        models.AddComponent<ScaleGameObjectUnscaledTime>();
+        var holograms = models.AddComponent<UIIHeadHolograms>();
+        GameObject offset = SceneKit.Object("RotationOffset", models.transform);
+        SceneKit.Set(holograms, "_RotationOffset", offset);
+        Type entryType = typeof(UIIHeadHolograms).GetNestedType("IHedHologramPrefab", BindingFlags.NonPublic);
+        var kinds = (EIHedHologram[])Enum.GetValues(typeof(EIHedHologram));
+        Array entries = Array.CreateInstance(entryType, kinds.Length);
+        for (int i = 0; i < kinds.Length; i++)
+        {
+            object entry = System.Activator.CreateInstance(entryType, true);
+            entryType.GetField("inspectorName").SetValue(entry, kinds[i].ToString());
+            entryType.GetField("HologramPrefab").SetValue(entry, prefabs.holograms[i]);
+            entryType.GetField("Type").SetValue(entry, kinds[i]);
+            entryType.GetField("scale").SetValue(entry, Vector3.one);
+            entries.SetValue(entry, i);
+        }
+        SceneKit.Set(holograms, "_HologramPrefabArray", entries);
+    }
+
     // ---------------------------------------------------------------- level
 
     static GameLevelData LevelData()
@@ -172,7 +206,13 @@ public static class GameScene
         SceneKit.Add<HealthBarManager>("HealthBarManager", t);
         SceneKit.Add<ResearchManager>("ResearchManager", t);
         SceneKit.Add<ArtifactManager>("ArtifactManager", t);
-        SceneKit.Add<NevidnaVevericaManager>("NevidnaVevericaManager", t);
+        // The hidden squirrel roams the middle of the level.
+        var squirrel = SceneKit.Add<NevidnaVevericaManager>("NevidnaVevericaManager", t);
+        SceneKit.Set(squirrel, "_NevidnaVevericaPrefab", prefabs.squirrel);
+        GameObject squirrelArea = SceneKit.Object("SquirrelArea", squirrel.transform);
+        squirrelArea.transform.position = LevelCenter + new Vector3(120f, 0f, -80f);
+        SceneKit.Set(squirrel, "_AreaCenter", squirrelArea);
+        SceneKit.Set(squirrel, "_areaRadius", 150f);
         SceneKit.Add<IHeadManager>("IHeadManager", t);
 
         // Disasters: each comes in its handler prefab; their areas lie in the level.
@@ -224,6 +264,9 @@ public static class GameScene
     /// </summary>
     public static void Fill(Component component, int depth = 3)
     {
+        // A fader fades the canvas group of its own object (and hides that object at zero).
+        if (component is UIFader && component.GetComponent<CanvasGroup>() == null)
+            SceneKit.Set(component, "canvasGroup", component.gameObject.AddComponent<CanvasGroup>());
         SceneKit.Widgets(component);
         if (depth <= 0)
             return;

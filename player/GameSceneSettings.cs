@@ -30,8 +30,49 @@ public static class GameSceneSettings
             byPath["Units/Characters/Enemies/Kamikaze"] = kamikaze;
             byPath["Units/Hives/Hive_Lair"] = Lair(units, kamikaze);
             byPath["AI/Hives"] = AIHives(kamikaze);
+            // The structures the mothership prints first (the tutorial's order), then the armory's tower.
+            var purifier = Structure<BuildingSettings>(units, "Purifier", EStructure.Purifier, UnitType.BUILDING_WITH_INFLUENCE, 50, 20, 0, 10f,
+                new[] { StructureInfluenceType.Energy }, Out(StructureInfluenceType.Air, 100));
+            var relay = Structure<BuildingSettings>(units, "Relay", EStructure.Relay, UnitType.BUILDING_WITH_INFLUENCE, 50, 20, 0, 10f,
+                new[] { StructureInfluenceType.Air }, Out(StructureInfluenceType.Energy, 120));
+            var driller = Structure<BuildingSettings>(units, "Driller", EStructure.Driller, UnitType.BUILDING_WITH_MINING, 60, 20, 0, 15f,
+                new[] { StructureInfluenceType.Air, StructureInfluenceType.Energy });
+            var mining = driller.gameObject.AddComponent<MineSubsettings>();
+            SceneKit.Set(mining, "_usableResourcesProductionPerSecond", new UsableResources(2f, 1f, 0.5f));
+            SceneKit.Set(mining, "_upgradedUsableResourcesProductionPerSecond", new UsableResources(3f, 1.5f, 0.75f));
+            SceneKit.Set(mining, "_mineTargetEffect", new GameObject("MineTargetEffect"));
+            var crib = Structure<BuildingSettings>(units, "Crib", EStructure.Crib, UnitType.BUILDING_WITH_POPULATION, 40, 30, 10, 15f,
+                new[] { StructureInfluenceType.Air, StructureInfluenceType.Energy });
+            var population = crib.gameObject.AddComponent<PopulationProducerSubsettings>();
+            SceneKit.Set(population, "_nonessentialPopulationModifiers", new[]
+            {
+                new PopulationProducerSubsettings.PopulationModifier { type = StructureInfluenceType.Population, size = 100, growth = 10f },
+                new PopulationProducerSubsettings.PopulationModifier { type = StructureInfluenceType.Health, size = 100, growth = 10f },
+            });
+            SceneKit.Set(crib, "_nonessentialInfluencesIn", new[] { StructureInfluenceType.Repair, StructureInfluenceType.Population, StructureInfluenceType.Health });
+            var hydrator = Modifier(units, "Hydrator", EStructure.Hydrator, StructureInfluenceType.Population, crib);
+            var grubHut = Modifier(units, "GrubHut", EStructure.GrubHut, StructureInfluenceType.Health, crib);
+            var techshroom = Structure<BuildingSettings>(units, "Techshroom", EStructure.Techshroom, UnitType.BUILDING_WITH_RESEARCH, 80, 40, 20, 20f,
+                new[] { StructureInfluenceType.Air, StructureInfluenceType.Energy });
+            var armory = Structure<BuildingWithPrintingSettings>(units, "Armory", EStructure.Armory, UnitType.BUILDING_WITH_PRINTING, 80, 60, 20, 20f,
+                new[] { StructureInfluenceType.Air, StructureInfluenceType.Energy });
+            SceneKit.Set(armory, "_availableStructures", new List<StructureSettings>());
+            PrinterSounds(armory);
+
+            var blaster = Structure<TowerGunsSettings>(units, "Blaster", EStructure.Blaster, UnitType.TOWER, 40, 40, 0, 15f,
+                new[] { StructureInfluenceType.Air, StructureInfluenceType.Energy });
+            SceneKit.Set(blaster, "_attackTargetTags", new[] { "Enemy", "Hive" });
+            SceneKit.Set(blaster, "_onFireSound", Sound("blaster_fire"));
+            SceneKit.Set(blaster, "_upgradedIcon", Sprite.Create(new Texture2D(64, 64), new Rect(0, 0, 64, 64), Vector2.zero));
+            SceneKit.Set(blaster, "_progressDisabledIcon", Sprite.Create(new Texture2D(64, 64), new Rect(0, 0, 64, 64), Vector2.zero));
+            SceneKit.Set(armory, "_availableStructures", new List<StructureSettings> { blaster });
+            byPath["Units/Structures/Towers/Blaster"] = blaster;
+
             var hq = HQ(units);
+            SceneKit.Set(hq, "_availableStructures", new List<StructureSettings> { purifier, relay, driller, crib, hydrator, grubHut, techshroom, armory });
             Building("HQ", hq);
+            foreach (BuildingSettings building in new BuildingSettings[] { purifier, relay, driller, crib, hydrator, grubHut, techshroom, armory })
+                Building(building.name, building);
             // The mothership is the first to send air and energy.
             foreach (InfluenceSettings influence in (InfluenceSettings[])Field(byPath["Influences"], "influencesSettings"))
             {
@@ -213,14 +254,60 @@ public static class GameSceneSettings
             new StructureInfluenceOut { type = StructureInfluenceType.Air, radius = 150 },
             new StructureInfluenceOut { type = StructureInfluenceType.Energy, radius = 100 },
         });
-        SceneKit.Set(hq, "_availableStructures", new List<StructureSettings>());
         SceneKit.Set(hq, "_onSelectSound", Sound("voice.select.mothership"));
-        SceneKit.Set(hq, "_startPrintingSound", Sound("printing_start"));
-        SceneKit.Set(hq, "_printingSound", Sound("printing"));
-        SceneKit.Set(hq, "_addToQueueSound", Sound("add_to_queue"));
+        PrinterSounds(hq);
         SceneKit.Set(hq, "_powerUpSound", Sound("mothership_power_up"));
         SceneKit.Set(hq, "_enteringAtmosphereSound", Sound("mothership_entering_atmosphere"));
         return hq;
+    }
+
+    /// <summary>A printer's sounds and its rally point: the marker, the line to it and the effect while it is set.</summary>
+    static void PrinterSounds(BuildingWithPrintingSettings printer)
+    {
+        var line = new GameObject("RallyPointLine").AddComponent<LineRenderer>();
+        SceneKit.Set(printer, "_rallyPointLine", line);
+        SceneKit.Set(printer, "_rallyPointEffect", new GameObject("RallyPointEffect").AddComponent<GenericEffect>());
+        SceneKit.Set(printer, "_assigningRallyPointEffect", new GameObject("AssigningRallyPointEffect").AddComponent<GenericEffect>());
+        SceneKit.Set(printer, "_startPrintingSound", Sound("printing_start"));
+        SceneKit.Set(printer, "_printingSound", Sound("printing"));
+        SceneKit.Set(printer, "_addToQueueSound", Sound("add_to_queue"));
+    }
+
+    static StructureInfluenceOut[] Out(StructureInfluenceType type, int radius)
+    {
+        return new[] { new StructureInfluenceOut { type = type, radius = radius } };
+    }
+
+    /// <summary>
+    /// A structure the player prints: its settings (type, cost, print time, the influences it needs and sends) and
+    /// its prefab, a blank model with the controller its kind takes.
+    /// </summary>
+    static T Structure<T>(GameScenePrefabs units, string name, EStructure type, UnitType unitType, float costA, float costB, float costC,
+        float printTime, StructureInfluenceType[] essentialIn, StructureInfluenceOut[] influencesOut = null) where T : StructureSettings
+    {
+        var settings = new GameObject(name).AddComponent<T>();
+        Unit(settings, units.Structure(name, unitType), unitType, name);
+        SceneKit.Set(settings, "_StructureType", type);
+        SceneKit.Set(settings, "_printCost", new UsableResources(costA, costB, costC));
+        SceneKit.Set(settings, "_printTimeInSeconds", printTime);
+        SceneKit.Set(settings, "_essentialInfluencesIn", essentialIn);
+        SceneKit.Set(settings, "_influencesOut", influencesOut ?? new StructureInfluenceOut[0]);
+        SceneKit.Set(settings, "_uiPrintIndex", (int)type);
+        SceneKit.Set(settings, "_uiConsolePrintIndex", (int)type);
+        if (settings is BuildingSettings)
+            SceneKit.Set(settings, "_onSelectSound", Sound("voice.select.structure"));
+        return settings;
+    }
+
+    /// <summary>A booster of the cribs' population: sends its influence, which the cribs count as a modifier.</summary>
+    static BuildingSettings Modifier(GameScenePrefabs units, string name, EStructure type, StructureInfluenceType influence, BuildingSettings crib)
+    {
+        var settings = Structure<BuildingSettings>(units, name, type, UnitType.BUILDING_WITH_POPULATION_MODIFIER, 40, 20, 10, 12f,
+            new[] { StructureInfluenceType.Air, StructureInfluenceType.Energy }, Out(influence, 80));
+        var modifier = settings.gameObject.AddComponent<PopulationProducerModifierSubsettings>();
+        SceneKit.Set(modifier, "_influenceType", influence);
+        SceneKit.Set(modifier, "_populationProducerSettings", crib);
+        return settings;
     }
 
     /// <summary>What every unit's settings hold: its prefab, type, icons and name key.</summary>
@@ -238,6 +325,7 @@ public static class GameSceneSettings
     {
         "voice.warning.population", "voice.warning.booster", "game_over", "voice.warning.trapper", "voice.select.mothership",
         "printing_start", "printing", "add_to_queue", "mothership_power_up", "mothership_entering_atmosphere",
+        "voice.select.structure", "ihed_open", "blaster_fire",
     };
 
     static AudioClip Sound(string name)

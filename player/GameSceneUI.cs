@@ -30,29 +30,83 @@ public static class GameSceneUI
         var canvas = root.AddComponent<Canvas>();
         canvas.renderMode = RenderMode.ScreenSpaceOverlay;
         var raycaster = root.AddComponent<GraphicRaycaster>();
-        var ui = root.AddComponent<UIManager>();
-        root.AddComponent<UserInterfaceTerminalCommands>();
-        SceneKit.Set(ui, "_GraphicRaycaster", raycaster);
 
         GameObject uiRoot = SceneKit.UI("UIRoot", root.transform);
-        SceneKit.Set(ui, "uiRoot", uiRoot);
+        // The terminal and the spawner first: they wake before any panel can wake the manager, which hides them.
+        Terminal terminal = Terminal(uiRoot.transform);
+        Spawner(uiRoot.transform);
         foreach (Type type in panels)
         {
             var panel = (Component)SceneKit.UI(type.Name, uiRoot.transform).AddComponent(type);
             GameScene.Fill(panel);
         }
-        ActionBarTooltips(uiRoot.GetComponentInChildren<UIActionBarManager>());
+        Tooltips(uiRoot);
         ControlGroups(uiRoot.GetComponentInChildren<UIControlGroupManager>());
         Influences(uiRoot.GetComponentInChildren<UIInfluencesManager>());
         ProgressWindow(uiRoot.GetComponentInChildren<UIProgressWindow>(), prefabs);
-        Tipson(uiRoot.transform);
+        IHedWindow(uiRoot.GetComponentInChildren<UIIHeadWindow>(), prefabs);
+        Tipson();
+        TooltipPanel(uiRoot.GetComponentInChildren<TooltipManager>());
+        ActionBarGroups(uiRoot.GetComponentInChildren<UIActionBarManager>());
 
-        Terminal(uiRoot.transform, ui);
-        GameScene.Fill(SceneKit.UI("UISpawner", uiRoot.transform).AddComponent<UISpawner>());
+        var controllers = SceneKit.Add<ControllerManager>("ControllerManager", root.transform);
 
-        SceneKit.Set(ui, "_controllerManager", SceneKit.Add<ControllerManager>("ControllerManager", root.transform));
+        // The manager comes last, as its panels wake before it (it hides the spawner and the terminal as it wakes).
+        var ui = root.AddComponent<UIManager>();
+        root.AddComponent<UserInterfaceTerminalCommands>();
+        SceneKit.Set(ui, "_GraphicRaycaster", raycaster);
+        SceneKit.Set(ui, "uiRoot", uiRoot);
+        SceneKit.Set(ui, "_controllerManager", controllers);
+        SceneKit.Set(ui, "terminalSceneOverlay", terminal.transform.parent.Find("TerminalSceneOverlay").GetComponent<RectTransform>());
         SceneKit.Widgets(ui);
         return ui;
+    }
+
+    /// <summary>The debug spawner: a list of toggles a kind of unit (cloned from each list's template toggle).</summary>
+    static void Spawner(Transform parent)
+    {
+        var spawner = SceneKit.UI("UISpawner", parent).AddComponent<UISpawner>();
+        foreach (string[] list in new[] { new[] { "Building", "Buildings" }, new[] { "Tower", "Towers" }, new[] { "Enemy", "Enemies" } })
+        {
+            var root = SceneKit.UI("rct" + list[1], spawner.transform).GetComponent<RectTransform>();
+            SceneKit.Set(spawner, "rct" + list[1], root);
+            GameObject template = SceneKit.UI("tglTemplate" + list[0], root);
+            template.AddComponent<Image>();
+            template.AddComponent<Toggle>();
+            var toggle = template.AddComponent<UISpawnerUnitToggle>();
+            GameScene.Fill(toggle);
+            SceneKit.Set(spawner, "tglTemplate" + list[0], toggle);
+        }
+        GameScene.Fill(spawner);
+    }
+
+    /// <summary>The tooltip: its first child is the background panel, with the text below it.</summary>
+    static void TooltipPanel(TooltipManager tooltips)
+    {
+        GameObject background = SceneKit.UI("BackgroundPanel", tooltips.transform);
+        background.transform.SetAsFirstSibling();
+        background.AddComponent<CanvasGroup>();
+        background.AddComponent<HorizontalLayoutGroup>();
+        background.AddComponent<Image>();
+        SceneKit.UI("TxtTooltip", background.transform).AddComponent<TextMeshProUGUI>();
+    }
+
+    /// <summary>
+    /// The action bar's toggle groups: the windows (statistics, research, help; the message log joins them) and the
+    /// stellar bridge panels (resources, stages, creature capture).
+    /// </summary>
+    static void ActionBarGroups(UIActionBarManager actionBar)
+    {
+        var windows = SceneKit.UI("WindowToggles", actionBar.transform).AddComponent<ToggleGroup>();
+        windows.allowSwitchOff = true;
+        actionBar.tglStatistics.group = windows;
+        actionBar.tglResearch.group = windows;
+        actionBar.tglHelp.group = windows;
+        var portal = SceneKit.UI("PortalToggles", actionBar.transform).AddComponent<ToggleGroup>();
+        portal.allowSwitchOff = true;
+        actionBar.tglPortalResources.group = portal;
+        actionBar.tglPortalStages.group = portal;
+        actionBar.tglCreatureCapture.group = portal;
     }
 
     /// <summary>The ten control group slots (SelectUnit0..9).</summary>
@@ -112,6 +166,49 @@ public static class GameSceneUI
         SceneKit.Set(window, "_TowerArray", new TowerSettings[0]);
     }
 
+    /// <summary>
+    /// The IHed window: its animator (open, fade the content in and out, close; each state tells the window when it
+    /// comes on and when it ends, in unscaled time, as the game is paused under it), and the tutorial's pages, one
+    /// IHed a topic with its page.
+    /// </summary>
+    static void IHedWindow(UIIHeadWindow window, GameScenePrefabs prefabs)
+    {
+        var controller = new RuntimeAnimatorController { name = "IHeadWindow" };
+        controller.AddState("Idle", new AnimationClip { name = "Idle", length = 1f, isLooping = true });
+        controller.AddState("OpenIHeadAnimation", Clip("OpenIHeadAnimation", 0.3f, "OnOpenIHeadAnimationEnter", "OnOpenIHeadAnimationExit"), 0, "FadeInContent");
+        controller.AddState("FadeInContent", Clip("FadeIHeadAnimation", 0.3f, "FadeInContentEnter", null));
+        controller.AddState("FadeOutOnClose", Clip("FadeOutOnClose", 0.3f, "OnFadeOutOnCloseEnter", null), 0, "CloseIHeadAnimation");
+        controller.AddState("CloseIHeadAnimation", Clip("CloseIHeadAnimation", 0.3f, "OnCloseIHeadAnimationEnter", "OnCloseIHeadAnimationExit"));
+        controller.AddState("FadeOutContent", Clip("FadeOutContent", 0.3f, "OnFadeOutContentEnter", "OnFadeOutContentExit"), 0, "FadeInContent");
+        controller.AddState("FadeOutContentPrevious", Clip("FadeOutContentPrevious", 0.3f, "OnFadeOutContentPreviousEnter", "OnFadeOutContentPreviousExit"), 0, "FadeInContent");
+        var animator = window.gameObject.AddComponent<Animator>();
+        animator.runtimeAnimatorController = controller;
+        animator.updateMode = AnimatorUpdateMode.UnscaledTime;
+        SceneKit.Set(window, "_IHeadSound", AudioClip.Create("ihed_open", 22050, 1, 44100, false));
+
+        // The tutorial's topics: the first child of the tutorial panels holds one IHed a topic, its pages beneath.
+        var panels = (GameObject)Field(window, "_TutorialPanels");
+        GameObject topics = SceneKit.UI("IHeds", panels.transform);
+        topics.transform.SetAsFirstSibling();
+        foreach (EIHeadType type in Enum.GetValues(typeof(EIHeadType)))
+        {
+            GameObject topic = SceneKit.UI(type.ToString(), topics.transform);
+            SceneKit.Set(topic.AddComponent<IHed>(), "_Data", new IHedData(type));
+            SceneKit.UI("Page1", topic.transform).AddComponent<TextMeshProUGUI>().text = "Tutorial/" + type;
+        }
+    }
+
+    /// <summary>A clip of a window's animator, calling its enter event as it starts and its exit event as it ends.</summary>
+    static AnimationClip Clip(string name, float length, string enter, string exit)
+    {
+        var clip = new AnimationClip { name = name, length = length };
+        if (enter != null)
+            clip.AddEvent(new AnimationEvent { functionName = enter, time = 0f });
+        if (exit != null)
+            clip.AddEvent(new AnimationEvent { functionName = exit, time = length });
+        return clip;
+    }
+
     /// <summary>A panel that animates between no size, its normal size and its big size.</summary>
     static void SizeStates(UISizeAnimator animator)
     {
@@ -135,9 +232,11 @@ public static class GameSceneUI
     /// The tipson mascot in the corner (tag UITipson): its animator idles, plays an action on its trigger and goes
     /// back to idle; the idle and bored states tell the manager when they come on.
     /// </summary>
-    static void Tipson(Transform parent)
+    static void Tipson()
     {
-        GameObject go = SceneKit.UI("UITipson", parent);
+        GameObject canvas = SceneKit.UI("TipsonCanvas");
+        canvas.AddComponent<Canvas>();
+        GameObject go = SceneKit.UI("UITipson", canvas.transform);
         go.tag = "UITipson";
         var controller = new RuntimeAnimatorController { name = "UITipson" };
         controller.AddState("Idle_on", EnterClip("Idle_on", "OnIdleEnter", true));
@@ -168,15 +267,15 @@ public static class GameSceneUI
         return clip;
     }
 
-    /// <summary>The action bar's toggles carry the tooltips the UI fills with their names and key bindings.</summary>
-    static void ActionBarTooltips(UIActionBarManager actionBar)
+    /// <summary>The UI's toggles and buttons carry the tooltips the UI fills with their names and key bindings.</summary>
+    static void Tooltips(GameObject uiRoot)
     {
-        foreach (Toggle toggle in actionBar.GetComponentsInChildren<Toggle>(true))
+        foreach (Toggle toggle in uiRoot.GetComponentsInChildren<Toggle>(true))
         {
             if (toggle.GetComponent<Tooltip>() == null)
                 toggle.gameObject.AddComponent<Tooltip>();
         }
-        foreach (Button button in actionBar.GetComponentsInChildren<Button>(true))
+        foreach (Button button in uiRoot.GetComponentsInChildren<Button>(true))
         {
             if (button.GetComponent<Tooltip>() == null)
                 button.gameObject.AddComponent<Tooltip>();
@@ -184,11 +283,10 @@ public static class GameSceneUI
     }
 
     /// <summary>The terminal: an input line (submitted with Enter) and the output text above it, in a scroll view.</summary>
-    static void Terminal(Transform parent, UIManager ui)
+    static Terminal Terminal(Transform parent)
     {
         GameObject overlay = SceneKit.UI("TerminalSceneOverlay", parent);
         overlay.AddComponent<Image>();
-        SceneKit.Set(ui, "terminalSceneOverlay", overlay.GetComponent<RectTransform>());
 
         GameObject go = SceneKit.UI("Terminal", parent);
         go.AddComponent<Image>();
@@ -209,5 +307,6 @@ public static class GameSceneUI
         GameObject inputText = SceneKit.UI("Text", input.transform);
         field.textComponent = inputText.AddComponent<Text>();
         SceneKit.Set(input.AddComponent<TerminalInputField>(), "_inputField", field);
+        return terminal;
     }
 }
