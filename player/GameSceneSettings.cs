@@ -31,17 +31,17 @@ public static class GameSceneSettings
             byPath["Units/Hives/Hive_Lair"] = Lair(units, kamikaze);
             byPath["AI/Hives"] = AIHives(kamikaze);
             // The structures the mothership prints first (the tutorial's order), then the armory's tower.
-            var purifier = Structure<BuildingSettings>(units, "Purifier", EStructure.Purifier, UnitType.BUILDING_WITH_INFLUENCE, 50, 20, 0, 10f,
+            var purifier = Structure<BuildingSettings>(units, "Terraformer", "Purifier", EStructure.Purifier, UnitType.BUILDING_WITH_INFLUENCE, 50, 20, 0, 10f,
                 new[] { StructureInfluenceType.Energy }, Out(StructureInfluenceType.Air, 100));
-            var relay = Structure<BuildingSettings>(units, "Relay", EStructure.Relay, UnitType.BUILDING_WITH_INFLUENCE, 50, 20, 0, 10f,
+            var relay = Structure<BuildingSettings>(units, "Power_Generator", "Relay", EStructure.Relay, UnitType.BUILDING_WITH_INFLUENCE, 50, 20, 0, 10f,
                 new[] { StructureInfluenceType.Air }, Out(StructureInfluenceType.Energy, 120));
-            var driller = Structure<BuildingSettings>(units, "Driller", EStructure.Driller, UnitType.BUILDING_WITH_MINING, 60, 20, 0, 15f,
+            var driller = Structure<BuildingSettings>(units, "Mine", "Driller", EStructure.Driller, UnitType.BUILDING_WITH_MINING, 60, 20, 0, 15f,
                 new[] { StructureInfluenceType.Air, StructureInfluenceType.Energy });
             var mining = driller.gameObject.AddComponent<MineSubsettings>();
             SceneKit.Set(mining, "_usableResourcesProductionPerSecond", new UsableResources(2f, 1f, 0.5f));
             SceneKit.Set(mining, "_upgradedUsableResourcesProductionPerSecond", new UsableResources(3f, 1.5f, 0.75f));
             SceneKit.Set(mining, "_mineTargetEffect", new GameObject("MineTargetEffect"));
-            var crib = Structure<BuildingSettings>(units, "Crib", EStructure.Crib, UnitType.BUILDING_WITH_POPULATION, 40, 30, 10, 15f,
+            var crib = Structure<BuildingSettings>(units, "Residential", "Crib", EStructure.Crib, UnitType.BUILDING_WITH_POPULATION, 40, 30, 10, 15f,
                 new[] { StructureInfluenceType.Air, StructureInfluenceType.Energy });
             var population = crib.gameObject.AddComponent<PopulationProducerSubsettings>();
             SceneKit.Set(population, "_nonessentialPopulationModifiers", new[]
@@ -52,14 +52,14 @@ public static class GameSceneSettings
             SceneKit.Set(crib, "_nonessentialInfluencesIn", new[] { StructureInfluenceType.Repair, StructureInfluenceType.Population, StructureInfluenceType.Health });
             var hydrator = Modifier(units, "Hydrator", EStructure.Hydrator, StructureInfluenceType.Population, crib);
             var grubHut = Modifier(units, "GrubHut", EStructure.GrubHut, StructureInfluenceType.Health, crib);
-            var techshroom = Structure<BuildingSettings>(units, "Techshroom", EStructure.Techshroom, UnitType.BUILDING_WITH_RESEARCH, 80, 40, 20, 20f,
+            var techshroom = Structure<BuildingSettings>(units, "Research", "Techshroom", EStructure.Techshroom, UnitType.BUILDING_WITH_RESEARCH, 80, 40, 20, 20f,
                 new[] { StructureInfluenceType.Air, StructureInfluenceType.Energy });
-            var armory = Structure<BuildingWithPrintingSettings>(units, "Armory", EStructure.Armory, UnitType.BUILDING_WITH_PRINTING, 80, 60, 20, 20f,
+            var armory = Structure<BuildingWithPrintingSettings>(units, "Armory", "Armory", EStructure.Armory, UnitType.BUILDING_WITH_PRINTING, 80, 60, 20, 20f,
                 new[] { StructureInfluenceType.Air, StructureInfluenceType.Energy });
             SceneKit.Set(armory, "_availableStructures", new List<StructureSettings>());
             PrinterSounds(armory);
 
-            var blaster = Structure<TowerGunsSettings>(units, "Blaster", EStructure.Blaster, UnitType.TOWER, 40, 40, 0, 15f,
+            var blaster = Structure<TowerGunsSettings>(units, "Blaster", "Blaster", EStructure.Blaster, UnitType.TOWER, 40, 40, 0, 15f,
                 new[] { StructureInfluenceType.Air, StructureInfluenceType.Energy });
             SceneKit.Set(blaster, "_attackTargetTags", new[] { "Enemy", "Hive" });
             SceneKit.Set(blaster, "_onFireSound", Sound("blaster_fire"));
@@ -280,13 +280,16 @@ public static class GameSceneSettings
 
     /// <summary>
     /// A structure the player prints: its settings (type, cost, print time, the influences it needs and sends) and
-    /// its prefab, a blank model with the controller its kind takes.
+    /// its prefab, a blank model with the controller its kind takes. The settings and the prefab go by the
+    /// project's name for the structure (the game looks some up by it: "Research", "Mine", "Power_Generator"...);
+    /// the player sees the name of its localization key.
     /// </summary>
-    static T Structure<T>(GameScenePrefabs units, string name, EStructure type, UnitType unitType, float costA, float costB, float costC,
-        float printTime, StructureInfluenceType[] essentialIn, StructureInfluenceOut[] influencesOut = null) where T : StructureSettings
+    static T Structure<T>(GameScenePrefabs units, string name, string localizationKey, EStructure type, UnitType unitType, float costA,
+        float costB, float costC, float printTime, StructureInfluenceType[] essentialIn, StructureInfluenceOut[] influencesOut = null)
+        where T : StructureSettings
     {
         var settings = new GameObject(name).AddComponent<T>();
-        Unit(settings, units.Structure(name, unitType), unitType, name);
+        Unit(settings, units.Structure(name, unitType), unitType, localizationKey);
         SceneKit.Set(settings, "_StructureType", type);
         SceneKit.Set(settings, "_printCost", new UsableResources(costA, costB, costC));
         SceneKit.Set(settings, "_printTimeInSeconds", printTime);
@@ -302,7 +305,7 @@ public static class GameSceneSettings
     /// <summary>A booster of the cribs' population: sends its influence, which the cribs count as a modifier.</summary>
     static BuildingSettings Modifier(GameScenePrefabs units, string name, EStructure type, StructureInfluenceType influence, BuildingSettings crib)
     {
-        var settings = Structure<BuildingSettings>(units, name, type, UnitType.BUILDING_WITH_POPULATION_MODIFIER, 40, 20, 10, 12f,
+        var settings = Structure<BuildingSettings>(units, name, name, type, UnitType.BUILDING_WITH_POPULATION_MODIFIER, 40, 20, 10, 12f,
             new[] { StructureInfluenceType.Air, StructureInfluenceType.Energy }, Out(influence, 80));
         var modifier = settings.gameObject.AddComponent<PopulationProducerModifierSubsettings>();
         SceneKit.Set(modifier, "_influenceType", influence);

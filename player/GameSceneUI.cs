@@ -45,6 +45,7 @@ public static class GameSceneUI
         Influences(uiRoot.GetComponentInChildren<UIInfluencesManager>());
         ProgressWindow(uiRoot.GetComponentInChildren<UIProgressWindow>(), prefabs);
         IHedWindow(uiRoot.GetComponentInChildren<UIIHeadWindow>(), prefabs);
+        ResearchTree(uiRoot.GetComponentInChildren<UIResearchWindow>());
         Tipson();
         TooltipPanel(uiRoot.GetComponentInChildren<TooltipManager>());
         ActionBarGroups(uiRoot.GetComponentInChildren<UIActionBarManager>());
@@ -196,6 +197,66 @@ public static class GameSceneUI
             SceneKit.Set(topic.AddComponent<IHed>(), "_Data", new IHedData(type));
             SceneKit.UI("Page1", topic.transform).AddComponent<TextMeshProUGUI>().text = "Tutorial/" + type;
         }
+    }
+
+    /// <summary>
+    /// The research tree in the research window (tag ResearchTreeRoot): branches of nodes, each with its leaf; a
+    /// node's children open once it is researched. Costs and times grow along a branch.
+    /// </summary>
+    static void ResearchTree(UIResearchWindow window)
+    {
+        GameObject treeRoot = SceneKit.UI("ResearchTree", window.transform);
+        treeRoot.tag = "ResearchTreeRoot";
+        Transform root = SceneKit.UI("Root", treeRoot.transform).AddComponent<ResearchRoot>().transform;
+        var up = EResearchEvent.BuildingUpgrade;
+        var unlock = EResearchEvent.StructureUnlock;
+        var bridge = EResearchEvent.StellarBridgeStageUnlocked;
+        Branch(root, EResearchEvent.None, EResearch.Capacity1, EResearch.Capacity2, EResearch.Capacity3, EResearch.Capacity4, EResearch.Capacity5);
+        Branch(root, up, EResearch.DrillerUpgrade);
+        Branch(root, up, EResearch.FlightLogistics1, EResearch.FlightLogistics2, EResearch.FasterFlying);
+        Transform radarbot = Branch(root, unlock, EResearch.Radarbot);
+        Node(radarbot, EResearch.RadarbotUpgrade, EResearchEvent.RadarbotUpgrade, 2);
+        Transform trapper = Branch(root, unlock, EResearch.Trapper);
+        Node(trapper, EResearch.TrapperUpgrade, up, 2);
+        Transform droner = Branch(root, unlock, EResearch.Droner);
+        Node(droner, EResearch.DronerUpgrade, EResearchEvent.TowerUpgrade, 2);
+        Branch(root, unlock, EResearch.Maintainer);
+        Branch(root, up, EResearch.VigilantUpgrade);
+        Branch(root, up, EResearch.FixycoilUpgrade);
+        Branch(root, up, EResearch.GunkVatUpgrade);
+        Branch(root, bridge, EResearch.WarpRing, EResearch.ParticleReactor, EResearch.AntimatterBattery, EResearch.MassTransferUnit);
+    }
+
+    /// <summary>A branch from the root: each research beneath the one before it; the first is open from the start.</summary>
+    static Transform Branch(Transform root, EResearchEvent researchEvent, params EResearch[] researches)
+    {
+        Transform parent = root, first = null;
+        for (int i = 0; i < researches.Length; i++)
+        {
+            parent = Node(parent, researches[i], researchEvent, i + 1);
+            if (i == 0)
+            {
+                first = parent;
+                SceneKit.Set(parent.GetComponent<ResearchNode>(), "_State", EResearchState.Unlocked);
+            }
+        }
+        return first;
+    }
+
+    static Transform Node(Transform parent, EResearch research, EResearchEvent researchEvent, int depth)
+    {
+        GameObject go = SceneKit.UI(research.ToString(), parent);
+        var node = go.AddComponent<ResearchNode>();
+        SceneKit.Set(node, "_Research", research);
+        SceneKit.Set(node, "_ResearchEvent", researchEvent);
+        SceneKit.Set(node, "_researchTime", 60 * depth);
+        SceneKit.Set(node, "_researchCost", 100 * depth);
+        SceneKit.Set(node, "_populationRequired", 2000 * (depth - 1));
+        foreach (string icon in new[] { "normalIcon", "disabledIcon", "smallIcon" })
+            SceneKit.Set(node, icon, Sprite.Create(new Texture2D(32, 32), new Rect(0, 0, 32, 32), Vector2.zero));
+        var leaf = SceneKit.UI("Leaf", go.transform).AddComponent<UIResearchLeaf>();
+        GameScene.Fill(leaf);
+        return go.transform;
     }
 
     /// <summary>A clip of a window's animator, calling its enter event as it starts and its exit event as it ends.</summary>
