@@ -88,7 +88,11 @@ public static class MainScene
         mainLogic.gameSceneName = GameScene.Name;
         mainLogic.outroSceneName = OutroScene.Name;
         SceneKit.Set(mainLogic, "_KeyBindings", logicObject.AddComponent<KeyBindings>());
-        SceneKit.Set(mainLogic, "_SaveLoadManager", logicObject.AddComponent<SaveLoadManager>());
+        // Saves carry the scene's save version: the game's loaders read data up to version 9, the save list refuses
+        // saves below version 7.
+        SaveLoadManager saveLoadManager = logicObject.AddComponent<SaveLoadManager>();
+        saveLoadManager.contextVersion = 9;
+        SceneKit.Set(mainLogic, "_SaveLoadManager", saveLoadManager);
         SceneKit.Set(mainLogic, "cursorManager", SceneKit.On<CursorManager>(logicObject));
 
         GameObject loadingCamera = SceneKit.Object("LoadingCamera");

@@ -62,19 +62,20 @@ public static class RulesWorld
     }
 
     /// <summary>
-    /// The save manager of the main scene, over an empty SaveGames folder (the game folder is fixed for the
-    /// whole run, so each test starts it afresh). Saves carry version 9, the newest the game's loaders read.
+    /// The program started as the start does it (Scene_Main) over an empty SaveGames folder (the game folder is
+    /// fixed for the whole run), its save manager, and the scene that the builder makes, loaded beside it.
     /// </summary>
-    public static SaveManager SaveManager(out SaveLoadManager saveLoad)
+    public static SaveManager SaveManager(Action builder, out SaveLoadManager saveLoad)
     {
         if (Directory.Exists(Log.gameFolder + "/SaveGames"))
         {
             Directory.Delete(Log.gameFolder + "/SaveGames", true);
         }
-        Directory.CreateDirectory(Log.gameFolder + "/SaveGames");
-        saveLoad = new GameObject("SaveLoadManager").AddComponent<SaveLoadManager>();
-        saveLoad.contextVersion = 9;
-        return new SaveManager(saveLoad, new GameObject("MainLogic").AddComponent<MainLogic>());
+        Session.Start();
+        StandInPlayer.RegisterScene("Rules", builder);
+        StandInPlayer.LoadScene("Rules", UnityEngine.SceneManagement.LoadSceneMode.Additive);
+        saveLoad = Session.Find<SaveLoadManager>();
+        return Session.Find<MainLogic>().Save;
     }
 
     /// <summary>
@@ -82,6 +83,7 @@ public static class RulesWorld
     /// </summary>
     public static void Save(SaveManager saves, SaveLoadManager saveLoad, string filename, DateTime date)
     {
+        Directory.CreateDirectory(Log.gameFolder + "/SaveGames");
         var header = new SaveGameHeader { Date = date, filename = filename, saveName = filename, isUsed = true };
         Run(saveLoad.SaveGameState(saves.GetSaveFilePath(filename), global::SaveManager.ObjectArrayFromSaveGameHeader(header)));
     }

@@ -11,14 +11,12 @@ public class SaveRulesTests
     PlayerResources resources;
 
     /// <summary>
-    /// A scene with the player (the achievements it reports to beside it) and the main scene's save manager.
+    /// The main scene's save manager and a scene with the player.
     /// </summary>
     void Setup()
     {
-        StandInPlayer.RegisterScene("Game", () => { RulesWorld.Achievements(); new GameObject("Player", typeof(Player)); });
-        StandInPlayer.LoadScene("Game");
+        saves = RulesWorld.SaveManager(() => new GameObject("Player", typeof(Player)), out saveLoad);
         resources = UnityEngine.Object.FindObjectOfType<Player>().resources;
-        saves = RulesWorld.SaveManager(out saveLoad);
     }
 
     string[] Listed() { return saves.GetSaveGameHeaderArray().Select(h => h.filename).OrderBy(f => f).ToArray(); }
