@@ -9,6 +9,18 @@ public static class Session
     public static void Start()
     {
         TestWorld.Reset();
+        Load();
+    }
+
+    /// <summary>Ends the run and starts the program again over the same HOME (profile, saves and log kept).</summary>
+    public static void Restart()
+    {
+        TestWorld.Restart();
+        Load();
+    }
+
+    static void Load()
+    {
         Scenes.Register();
         StandInPlayer.LoadScene(Scenes.Main);
         StandInPlayer.Run(1);

@@ -431,6 +431,7 @@ namespace UnityEngine
             Cursor.Reset();
             Application.Reset();
             PlayerPrefs.Reset();
+            QualitySettings.Reset();
             Resources.Reset();
             SceneManager.Reset();
             if (OnReset != null) OnReset();

@@ -143,6 +143,9 @@ namespace UnityEngine
             _antiAliasing = levelAntiAliasing[level];
         }
 
+        // A new run starts at the project's default level.
+        internal static void Reset() { level = -1; }
+
         public static ShadowQuality shadows { get { EnsureLevel(); return _shadows; } set { EnsureLevel(); _shadows = value; } }
         public static int vSyncCount { get { EnsureLevel(); return _vSyncCount; } set { EnsureLevel(); _vSyncCount = Mathf.Clamp(value, 0, 4); } }
         public static int antiAliasing { get { EnsureLevel(); return _antiAliasing; } set { EnsureLevel(); _antiAliasing = value; } }

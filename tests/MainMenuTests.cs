@@ -1,0 +1,137 @@
+using System;
+using System.IO;
+using UnityEngine;
+using UnityEngine.Audio;
+using Xunit;
+
+/// <summary>
+/// The jobs run from the main menu, driven through the start's typed commands as a user would.
+/// </summary>
+public class MainMenuTests
+{
+    const string Menu = "MainMenuCanvas/MainMenu/";
+    const string Options = Menu + "OptionsWindow/";
+
+    static bool Shown(string path)
+    {
+        return GameObject.Find(path) != null;
+    }
+
+    static string GameFolder
+    {
+        get { return Path.Combine(TestWorld.Home, "Documents", "My Games", "Hypernova"); }
+    }
+
+    [Fact]
+    public void StartShowsTheMenuWithItsVersionAndClosedWindowsAndWritesTheProfile()
+    {
+        Session.Start();
+        Session.Do("frames 30");
+
+        Assert.Contains("\"ver 0.0\"", Program.Dump(Menu + "TxtVersion"));
+        foreach (string window in new[] { "NewGameWindow", "SaveLoadWindow", "OptionsWindow", "CreditsWindow" })
+        {
+            Assert.False(Shown(Menu + window), window);
+            Assert.True(Shown(Menu + window + "Closed"), window);
+        }
+        string user = Environment.UserName ?? "User";
+        Assert.True(File.Exists(Path.Combine(GameFolder, user, user + ".profile")));
+    }
+
+    [Fact]
+    public void CreditsOpenFromTheirToggleAndCloseWithTheButtonOrEscape()
+    {
+        Session.Start();
+        Session.Do("click " + Menu + "TglCredits", "frames 30");
+        Assert.True(Shown(Menu + "CreditsWindow"));
+        Assert.False(Shown(Menu + "CreditsWindowClosed"));
+
+        Session.Do("click " + Menu + "CreditsWindow/BtnClose", "frames 30");
+        Assert.False(Shown(Menu + "CreditsWindow"));
+        Assert.True(Shown(Menu + "CreditsWindowClosed"));
+        Assert.Contains("isOn=False", Program.Dump(Menu + "TglCredits"));
+
+        Session.Do("click " + Menu + "TglCredits", "frames 30", "key Escape", "frames 30");
+        Assert.False(Shown(Menu + "CreditsWindow"));
+    }
+
+    [Fact]
+    public void QuitEndsTheProgram()
+    {
+        Session.Start();
+        Session.Do("click " + Menu + "BtnQuit", "frames 2");
+        Assert.True(StandInPlayer.HasQuit);
+    }
+
+    [Fact]
+    public void AQualityChosenInTheVideoOptionsIsAppliedAndKeptAcrossARestart()
+    {
+        const string quality = Options + "VideoContent/AdvancedContent/Quality/";
+        Session.Start();
+        Assert.NotEqual(2, QualitySettings.GetQualityLevel());
+        Session.Do("click " + Menu + "TglOptions", "frames 30", "click " + Options + "VideoContent/TglVideoAdvanced",
+            "click " + quality + "TglQualityDropdown", "frames 10",
+            "click " + quality + "QualityInstatiator/DropdownPopup/ScrollRect/Content/ItemParent/Item2/Toggle", "frames 10");
+        Assert.Equal(2, QualitySettings.GetQualityLevel());
+        Session.Do("click " + Options + "BtnClose", "frames 30");
+
+        Session.Restart();
+        Assert.Equal(2, QualitySettings.GetQualityLevel());
+        Session.Do("click " + Menu + "TglOptions", "frames 30", "click " + Options + "VideoContent/TglVideoAdvanced");
+        Assert.Contains("\"MainMenu/Simple\"", Program.Dump(quality + "QualityDropdownLable"));
+    }
+
+    static float MusicVolume()
+    {
+        AudioMixer mixer = GameObject.Find("SoundManager/Playlists/Music").GetComponent<AudioSource>().outputAudioMixerGroup.audioMixer;
+        float volume;
+        Assert.True(mixer.GetFloat("MusicVolume", out volume));
+        return volume;
+    }
+
+    [Fact]
+    public void AVolumeSliderSetsItsMixerParameterAndIsKeptAcrossARestart()
+    {
+        Session.Start();
+        float before = MusicVolume();
+        Session.Do("click " + Menu + "TglOptions", "frames 30", "click " + Options + "TglAudio",
+            "set " + Options + "AudioContent/SliMusicVolume 80");
+        float after = MusicVolume();
+        Assert.True(after > before);
+        Session.Do("click " + Options + "BtnClose", "frames 30");
+
+        Session.Restart();
+        Assert.Equal(after, MusicVolume());
+        Session.Do("click " + Menu + "TglOptions", "frames 30", "click " + Options + "TglAudio");
+        Assert.Contains("value=80", Program.Dump(Options + "AudioContent/SliMusicVolume"));
+    }
+
+    [Fact]
+    public void AKeyReboundInTheHotkeysIsUsedByTheInputManagerAndKeptAcrossARestart()
+    {
+        const string field = Options + "HotkeysContent/KeybindingContent/MoveCameraUp";
+        Session.Start();
+        Session.Do("click " + Menu + "TglOptions", "frames 30", "click " + Options + "TglHotkeys",
+            "click " + field + "/TglKeyBinding", "key UpArrow", "frames 2");
+        Assert.Equal(new[] { KeyCode.UpArrow }, InputManager.LookupBinding(EKeyBinding.MoveCameraUp).KeyCodeArray);
+        Session.Do("click " + Options + "BtnClose", "frames 30");
+
+        Session.Restart();
+        Assert.Equal(new[] { KeyCode.UpArrow }, InputManager.LookupBinding(EKeyBinding.MoveCameraUp).KeyCodeArray);
+        Session.Do("click " + Menu + "TglOptions", "frames 30", "click " + Options + "TglHotkeys");
+        Assert.Contains("TMP_InputField \"Up\"", Program.Dump(field));
+    }
+
+    [Fact]
+    public void ADamagedProfileIsWrittenToTheGameLogAndReplaced()
+    {
+        Session.Start();
+        string user = Environment.UserName ?? "User";
+        File.WriteAllText(Path.Combine(GameFolder, user, user + ".profile"), "not a profile");
+
+        Session.Restart();
+        string log = File.ReadAllText(Path.Combine(GameFolder, "Game.log"));
+        Assert.Contains("[E] [BaseProfile.LoadProfile] Serialization failed", log);
+        Assert.True(Shown(Menu + "TglNewGame"));
+    }
+}
