@@ -54,4 +54,34 @@ public class ResourceRulesTests
         Assert.True(resources.AreAllCollectableResourcesTargetsReached());
         Assert.Equal(2, targetsReachedChanges);
     }
+
+    static ResourceProducer Producer(PlayerResources resources, Sector sector)
+    {
+        var producer = new GameObject("Producer").AddComponent<ResourceProducer>();
+        producer.Init(resources);
+        producer.usableResourcesProductionPerSecond = new UsableResources(10, 0, 1);
+        if (sector == null)
+            producer.StartProducing();
+        else
+            producer.StartProducingFromSector(sector);
+        return producer;
+    }
+
+    [Fact]
+    public void EveryProducerProducesOnceAPassWhenAMineRunsDryDuringItOrAVatIsDestroyed()
+    {
+        TestWorld.Reset();
+        PlayerResources resources = RulesWorld.Game().player.resources;
+        ResourceProducer vat = Producer(resources, null);
+        ResourceProducer mine = Producer(resources, new GameObject("Sector").AddComponent<Sector>());
+        Producer(resources, null);
+        Producer(resources, null);
+
+        resources.UpdateResourceProducers(2f);
+        Assert.False(mine.isProducing);
+        Assert.Equal(new UsableResources(160, 50, 26), resources.usableResources);
+        Object.DestroyImmediate(vat.gameObject);
+        resources.UpdateResourceProducers(1f);
+        Assert.Equal(new UsableResources(180, 50, 28), resources.usableResources);
+    }
 }
