@@ -59,6 +59,12 @@ public static class GameScene
         Plane(world.transform, "GroundPlane", NavigationManager.GROUND_PLANE_TAG, 0f);
         Plane(world.transform, "PlacementPlane", NavigationManager.PLACEMENT_PLANE_TAG, 0.5f);
 
+        // The lowland's water (tag FloodWater), which the floods raise.
+        GameObject water = SceneKit.Object("FloodWater", world.transform);
+        water.tag = "FloodWater";
+        water.transform.position = LevelCenter + new Vector3(-250f, -2f, -150f);
+        GameScenePrefabs.Model(water.transform, "Water", new Vector3(200f, 0.1f, 200f));
+
         GameObject sun = SceneKit.Object("DirectionalLight", world.transform);
         sun.transform.rotation = Quaternion.Euler(50f, -30f, 0f);
         sun.AddComponent<Light>().type = LightType.Directional;
@@ -186,6 +192,8 @@ public static class GameScene
         go.AddComponent<PlayerCreatureCapture>();
         var gameLogic = go.AddComponent<GameLogic>();
         go.AddComponent<SuperUserTerminalCommands>();
+        // Loading a game makes the saved units again through GameLogic.
+        go.AddComponent<SaveLoadInstantiator>();
         SceneKit.Set(gameLogic, "_hqLandingPrefab", prefabs.hqLanding);
         SceneKit.Set(gameLogic, "_miniMapRendererPrefab", prefabs.miniMapRenderer);
         SceneKit.Set(gameLogic, "_detachedAttachmentsRoot", SceneKit.Object("DetachedAttachments").transform);
@@ -229,6 +237,15 @@ public static class GameScene
         SceneKit.Set(volcano, "_RockHandlerPrefab", prefabs.rockHandler);
         var flood = SceneKit.Add<Flood>("Flood", t);
         SceneKit.Set(flood, "_FloodWatersDamagerPrefab", prefabs.floodWatersDamager);
+        SceneKit.Set(flood, "_floodHeight", 4f);
+        SceneKit.Set(flood, "_floodRisingSpeed", 0.5f);
+        SceneKit.Set(flood, "_minFloodDuration", 20f);
+        SceneKit.Set(flood, "_maxFloodDuration", 40f);
+        SceneKit.Set(flood, "_minBetweenFloodTime", 900f);
+        SceneKit.Set(flood, "_maxBetweenFloodTime", 1500f);
+        SceneKit.Set(flood, "_damageFloodHeight", 1f);
+        SceneKit.Set(flood, "_FloodMessageLocation", GameObject.Find("World/FloodWater").transform);
+        SceneKit.Set(flood, "_FloodingWarningSound", AudioClip.Create("flood_warning", 44100, 1, 44100, false));
         var storm = SceneKit.Add<ElectricStorm>("ElectricStorm", t);
         SceneKit.Set(storm, "_StormHandlerPrefab", prefabs.stormHandler);
         SceneKit.Set(storm, "_stormAreaCenter", LevelCenter + new Vector3(200f, 0f, 200f));
@@ -251,6 +268,17 @@ public static class GameScene
     }
 
     // ---------------------------------------------------------------- helpers
+
+    /// <summary>
+    /// Whether a referenced component is a part a panel holds (a widget, a fader...), not settings or a unit, which
+    /// a scene references and does not make beneath a panel.
+    /// </summary>
+    public static bool IsPart(Type type)
+    {
+        return !typeof(BaseSettings).IsAssignableFrom(type) && !typeof(BaseSubsettings).IsAssignableFrom(type)
+            && !typeof(StructureController).IsAssignableFrom(type) && !typeof(EnemyController).IsAssignableFrom(type)
+            && !typeof(Hive).IsAssignableFrom(type);
+    }
 
     static object StandInField(object owner, string name)
     {
@@ -292,7 +320,7 @@ public static class GameScene
                     }
                     continue;
                 }
-                if (!typeof(MonoBehaviour).IsAssignableFrom(f.FieldType) || f.FieldType.IsAbstract || f.FieldType.Assembly != game)
+                if (!typeof(MonoBehaviour).IsAssignableFrom(f.FieldType) || f.FieldType.IsAbstract || f.FieldType.Assembly != game || !IsPart(f.FieldType))
                     continue;
                 if (f.GetValue(component) as UnityEngine.Object != null)
                     continue;

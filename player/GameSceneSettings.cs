@@ -328,7 +328,7 @@ public static class GameSceneSettings
     {
         "voice.warning.population", "voice.warning.booster", "game_over", "voice.warning.trapper", "voice.select.mothership",
         "printing_start", "printing", "add_to_queue", "mothership_power_up", "mothership_entering_atmosphere",
-        "voice.select.structure", "ihed_open", "blaster_fire",
+        "voice.select.structure", "ihed_open", "blaster_fire", "flood_warning",
     };
 
     static AudioClip Sound(string name)

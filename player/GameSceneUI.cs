@@ -25,7 +25,9 @@ public static class GameSceneUI
 
     public static UIManager Build(GameScenePrefabs prefabs)
     {
-        GameObject root = SceneKit.UI("UIManager");
+        // The UI sits under a root of its own, beside which the scene input puts its pointer effects.
+        GameObject gameUI = SceneKit.UI("GameUI");
+        GameObject root = SceneKit.UI("UIManager", gameUI.transform);
         root.tag = UIManager.SINGLETON_GAME_OBJECT_TAG;
         var canvas = root.AddComponent<Canvas>();
         canvas.renderMode = RenderMode.ScreenSpaceOverlay;
