@@ -158,8 +158,9 @@ public static class Program
         if (target == null)
             throw new ArgumentException("no live " + typeName);
         string[] arguments = words.Skip(1).ToArray();
+        // A property is read through its getter: call GameLogic.gameState
         MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance)
-            .FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == arguments.Length);
+            .FirstOrDefault(m => (m.Name == methodName || m.Name == "get_" + methodName) && m.GetParameters().Length == arguments.Length);
         if (method == null)
             throw new ArgumentException("no public method " + methodName + " with " + arguments.Length + " arguments");
         object[] values = method.GetParameters().Select((p, i) => Convert(arguments[i], p.ParameterType)).ToArray();
