@@ -158,6 +158,7 @@ public static class GameSceneSettings
     static CommonHiveSettings CommonHives()
     {
         var hives = Common<CommonHiveSettings>("Hives");
+        SceneKit.Set(hives, "_ExplosionDecalPrefab", ExplosionDecal());
         SceneKit.Set(hives, "_availableColors", new List<Color> { Color.red, new Color(1f, 0.5f, 0f), Color.magenta, Color.yellow });
         return hives;
     }
@@ -165,10 +166,19 @@ public static class GameSceneSettings
     static CommonStructureSettings CommonStructures()
     {
         var structures = Common<CommonStructureSettings>("Structures");
+        SceneKit.Set(structures, "_ExplosionDecalPrefab", ExplosionDecal());
         SceneKit.Set(structures, "_liftCost", new UsableResources(0f));
         SceneKit.Set(structures, "_repairPrintCostTakeRatio", new UsableResources(0.5f));
         SceneKit.Set(structures, "_recyclePrintCostReturnRatio", new UsableResources(0.5f));
         return structures;
+    }
+
+    /// <summary>The scorch a destroyed unit leaves on the ground.</summary>
+    static GameObject ExplosionDecal()
+    {
+        var decal = new GameObject("ExplosionDecal");
+        decal.AddComponent<ch.sycoforge.Decal.EasyDecal>();
+        return decal;
     }
 
     static BulletSettings Bullet()
@@ -323,13 +333,39 @@ public static class GameSceneSettings
             SceneKit.Set(settings, icon, Sprite.Create(new Texture2D(64, 64), new Rect(0, 0, 64, 64), Vector2.zero));
     }
 
-    /// <summary>The clips the settings name for the sound manager (in Scene_Main), which plays them by name.</summary>
-    public static readonly string[] SoundEffects =
+    // The clips the settings here name.
+    static readonly string[] namedSounds =
     {
         "voice.warning.population", "voice.warning.booster", "game_over", "voice.warning.trapper", "voice.select.mothership",
         "printing_start", "printing", "add_to_queue", "mothership_power_up", "mothership_entering_atmosphere",
         "voice.select.structure", "ihed_open", "blaster_fire", "flood_warning",
     };
+
+    /// <summary>
+    /// The clips the game scene names for the sound manager (in Scene_Main), which plays them by name: the ones set
+    /// here, and the blank ones the prefabs' and managers' sound fields get, named after their fields.
+    /// </summary>
+    public static readonly string[] SoundEffects = AllSoundEffects();
+
+    static string[] AllSoundEffects()
+    {
+        var names = new List<string>(namedSounds);
+        var types = new[]
+        {
+            typeof(CommonStructureSettings), typeof(CommonHiveSettings), typeof(CommonUnitSettings), typeof(MineSubsettings),
+            typeof(ResearchManager), typeof(MoleEsterManager), typeof(MeteorManager), typeof(UIIHeadWindow),
+        };
+        foreach (System.Type type in types)
+        {
+            foreach (var field in type.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+            {
+                string name = field.Name.TrimStart('_');
+                if (field.FieldType == typeof(AudioClip) && !names.Contains(name))
+                    names.Add(name);
+            }
+        }
+        return names.ToArray();
+    }
 
     static AudioClip Sound(string name)
     {
