@@ -84,7 +84,8 @@ public static class RulesWorld
     public static void Save(SaveManager saves, SaveLoadManager saveLoad, string filename, DateTime date)
     {
         Directory.CreateDirectory(Log.gameFolder + "/SaveGames");
-        var header = new SaveGameHeader { Date = date, filename = filename, saveName = filename, isUsed = true };
+        var header = new SaveGameHeader { Date = date, filename = filename, saveName = filename, isUsed = true, playTime = 3723,
+            Difficulty = GamePlayerSettings.EDifficulty.Hard };
         Run(saveLoad.SaveGameState(saves.GetSaveFilePath(filename), global::SaveManager.ObjectArrayFromSaveGameHeader(header)));
     }
 

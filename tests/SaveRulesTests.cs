@@ -82,9 +82,11 @@ public class SaveRulesTests
         File.WriteAllBytes(saves.GetSaveFilePath("format8"), format8);
         File.WriteAllText(saves.GetSaveFilePath("junk"), "not a save");
         File.WriteAllBytes(saves.GetSaveFilePath("empty"), new byte[0]);
+        // The debug canvas's save, without the header of a game save.
+        saveLoad.SaveGameState(saves.GetSaveFilePath("debug"));
 
         Assert.Equal(new[] { "good" }, Listed());
-        Assert.Equal(new[] { "empty.save", "format8.save", "junk.save", "version6.save" }, MovedAside());
+        Assert.Equal(new[] { "debug.save", "empty.save", "format8.save", "junk.save", "version6.save" }, MovedAside());
         Assert.True(File.Exists(saves.GetSaveFilePath("good")));
     }
 
@@ -125,7 +127,7 @@ public class SaveRulesTests
         saves.RenameSaveGame(header);
         header = saves.GetSaveGameHeader("one");
         Assert.Equal("Before the storm", header.saveName);
-        Assert.Equal(date, header.Date);
+        Assert.Equal(new object[] { date, 3723, GamePlayerSettings.EDifficulty.Hard }, new object[] { header.Date, header.playTime, header.Difficulty });
         resources.AddUsableResources(new UsableResources(50, 0, 0));
         RulesWorld.Run(saveLoad.LoadGameState(saves.GetSaveFilePath("one"), null));
         Assert.False(saveLoad.LoadFailed);
