@@ -104,6 +104,7 @@ namespace UnityEngine
             var handlers = onCompleted;
             onCompleted = null;
             if (handlers != null) handlers(this);
+            Engine.ResumeWaiters(this);
         }
     }
 }

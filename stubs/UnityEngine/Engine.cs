@@ -265,8 +265,15 @@ namespace UnityEngine
         static void Finish(Coroutine co)
         {
             co.done = true;
+            ResumeWaiters(co);
+        }
+
+        // Coroutines waiting on a finished coroutine or operation go on at once, as in Unity (a scene loaded
+        // asynchronously is handed to its waiter before the new scene's first Start and Update).
+        internal static void ResumeWaiters(object awaited)
+        {
             foreach (var waiter in coroutines.ToArray())
-                if (!waiter.done && ReferenceEquals(waiter.waitFor, co)) { waiter.waitFor = null; Step(waiter); }
+                if (!waiter.done && ReferenceEquals(waiter.waitFor, awaited)) { waiter.waitFor = null; Step(waiter); }
         }
 
         static bool Ready(Coroutine co, Phase phase)
