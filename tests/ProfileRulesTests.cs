@@ -49,6 +49,33 @@ public class ProfileRulesTests
         Assert.Equal(new[] { KeyCode.LeftShift, KeyCode.R }, profile.BindingArray[(int)EKeyBinding.RepairAll].KeyCodeArray);
     }
 
+    static EKeyBinding[] Fired(params KeyCode[] held)
+    {
+        foreach (KeyCode key in held)
+            StandInPlayer.HoldKey(key);
+        StandInPlayer.PressKey(KeyCode.R);
+        StandInPlayer.PressKey(KeyCode.J);
+        StandInPlayer.Frame();
+        foreach (KeyCode key in held)
+            StandInPlayer.ReleaseKey(key);
+        return ((EKeyBinding[])Enum.GetValues(typeof(EKeyBinding))).Where(InputManager.GetKeyBindingDown).ToArray();
+    }
+
+    [Fact]
+    public void AKeyFiresTheActionWhoseModifiersAreExactlyThoseHeld()
+    {
+        TestWorld.Reset();
+        Profile("Keys");
+        Assert.Equal(new[] { EKeyBinding.Repair }, Fired());
+        Assert.Equal(new[] { EKeyBinding.RepairAll }, Fired(KeyCode.RightShift));
+        Assert.Equal(new[] { EKeyBinding.StopRepairAll }, Fired(KeyCode.LeftControl));
+        Assert.Empty(Fired(KeyCode.LeftShift, KeyCode.RightControl));
+
+        InputManager.Rebind(EKeyBinding.Repair, new[] { KeyCode.J });
+        Assert.Equal(new[] { EKeyBinding.Repair }, Fired());
+        Assert.Empty(Fired(KeyCode.LeftAlt));
+    }
+
     [Fact]
     public void TheProfileComesBackWithTheSettingsAndBindingsOfThePlayer()
     {
