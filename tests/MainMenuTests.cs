@@ -134,4 +134,94 @@ public class MainMenuTests
         Assert.Contains("[E] [BaseProfile.LoadProfile] Serialization failed", log);
         Assert.True(Shown(Menu + "TglNewGame"));
     }
+
+    // The tutorial's windows take the game's keys while they show.
+    const string NoTutorial = "set " + Menu + "NewGameWindow/tglShowTutorial false";
+
+    /// <summary>Starts a new game from the menu with the given choices made in the new game window.</summary>
+    static void NewGame(params string[] choices)
+    {
+        Session.Do("click " + Menu + "TglNewGame", "frames 30");
+        Session.Do(choices);
+        Session.Do("click " + Menu + "NewGameWindow/BtnPlay", "frames 30");
+    }
+
+    /// <summary>Runs frames until the game scene waits for the HQ to be deployed (the intro takes about 35 s).</summary>
+    static GameLogic UntilDeploying()
+    {
+        for (int i = 0; i < 100 && !(Session.Find<GameLogic>() != null && Session.Find<GameLogic>().gameState == GameLogic.GameState.Deploying); i++)
+            Session.Do("frames 30");
+        return Session.Find<GameLogic>();
+    }
+
+    [Fact]
+    public void ANewGameGoesThroughTheIntroToTheGameWithTheChosenDifficultyAndTutorial()
+    {
+        Session.Start();
+        NewGame("click " + Menu + "NewGameWindow/tglHard", NoTutorial);
+        Assert.False(Shown(Menu + "TglNewGame"));
+        Assert.NotNull(Session.Find<IntroLogic>());
+
+        GameLogic logic = UntilDeploying();
+        Assert.Null(Session.Find<IntroLogic>());
+        Assert.Equal(GameLogic.GameState.Deploying, logic.gameState);
+        Assert.Equal(GamePlayerSettings.EDifficulty.Hard, logic.difficulty);
+        // Without the tutorial every structure that starts unlocked is there to print at once.
+        Assert.NotEmpty(logic.player.structures.UnlockedStructures);
+    }
+
+    [Fact]
+    public void TheIntroIsSkippedWithSpaceOnlyWhenTheProfileAllowsIt()
+    {
+        Session.Start();
+        NewGame();
+        Session.Do("frames 300", "key Space", "frames 30");
+        Assert.NotNull(Session.Find<IntroLogic>());
+        Assert.False(Shown("IntroLogic/Canvas/SkipIntroCanvas"));
+
+        MainLogic main = Session.Find<MainLogic>();
+        main.Profile.canSkipIntro = true;
+        main.Profile.Save();
+        Session.Restart();
+        NewGame();
+        Session.Do("frames 300");
+        Assert.True(Shown("IntroLogic/Canvas/SkipIntroCanvas"));
+        Session.Do("key Space", "frames 30");
+        Assert.Null(Session.Find<IntroLogic>());
+        Assert.NotNull(Session.Find<GameLogic>());
+    }
+
+    [Fact]
+    public void EscapeInTheGameShowsThePausedMenuAndContinueGoesBack()
+    {
+        Session.Start();
+        NewGame(NoTutorial);
+        UntilDeploying();
+        Session.Do("key Escape", "frames 5");
+        Assert.True(Shown(Menu + "TglNewGame"));
+        Assert.Equal(0f, Time.timeScale);
+
+        Session.Do("click " + Menu + "TglContinue", "frames 5");
+        Assert.False(Shown(Menu + "TglNewGame"));
+        Assert.Equal(1f, Time.timeScale);
+    }
+
+    [Fact]
+    public void TheTerminalSwitchesToControllerInputAndTheGameFollows()
+    {
+        Session.Start();
+        NewGame(NoTutorial);
+        UntilDeploying();
+        Assert.True(Shown("UIManager/UIRoot/UIActionBarManager/btnMainMenu"));
+        Session.Do("key BackQuote", "frames 2", "type ui keyboard disable", "key Return", "key BackQuote", "frames 2");
+        Assert.False(MainLogic.KeyboardInput);
+        Assert.True(Shown("UIManager/crosshair"));
+        Assert.False(Shown("UIManager/UIRoot/UIActionBarManager/btnMainMenu"));
+
+        // The pad's Start button now opens the menu, and Escape no longer does.
+        Session.Do("key Escape", "frames 5");
+        Assert.False(Shown(Menu + "TglNewGame"));
+        Session.Do("key JoystickButton7", "frames 5");
+        Assert.True(Shown(Menu + "TglNewGame"));
+    }
 }

@@ -182,7 +182,13 @@ namespace UnityEngine
             foreach (var p in pending)
             {
                 if (p.Value == Release) { if (held.Remove(p.Key)) up.Add(p.Key); continue; }
-                if (held.Add(p.Key)) down.Add(p.Key);
+                if (held.Add(p.Key))
+                {
+                    down.Add(p.Key);
+                    // As in Unity, Enter and Backspace also type their control character into the frame's inputString.
+                    if (p.Key == KeyCode.Return || p.Key == KeyCode.KeypadEnter) pendingText += "\n";
+                    else if (p.Key == KeyCode.Backspace) pendingText += "\b";
+                }
                 if (p.Value == Press) releaseNext.Add(p.Key);
             }
             pending.Clear();
