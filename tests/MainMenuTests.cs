@@ -212,11 +212,11 @@ public class MainMenuTests
         Session.Start();
         NewGame(NoTutorial);
         UntilDeploying();
-        Assert.True(Shown("UIManager/UIRoot/UIActionBarManager/btnMainMenu"));
+        Assert.True(Shown("GameUI/UIManager/UIRoot/UIActionBarManager/btnMainMenu"));
         Session.Do("key BackQuote", "frames 2", "type ui keyboard disable", "key Return", "key BackQuote", "frames 2");
         Assert.False(MainLogic.KeyboardInput);
-        Assert.True(Shown("UIManager/crosshair"));
-        Assert.False(Shown("UIManager/UIRoot/UIActionBarManager/btnMainMenu"));
+        Assert.True(Shown("GameUI/UIManager/crosshair"));
+        Assert.False(Shown("GameUI/UIManager/UIRoot/UIActionBarManager/btnMainMenu"));
 
         // The pad's Start button now opens the menu, and Escape no longer does.
         Session.Do("key Escape", "frames 5");
