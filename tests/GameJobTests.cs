@@ -1,0 +1,62 @@
+using System.IO;
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Jobs played in the game scene: a new game from the menu through the intro, the HQ landing and deploy, then the
+/// terminal and the quick save, as a user drives them through the start's typed commands.
+/// </summary>
+public class GameJobTests
+{
+    const string UIRoot = "GameUI/UIManager/UIRoot/";
+
+    static GameLogic NewGameDeployed()
+    {
+        Session.Start();
+        Session.Do("frames 5", "click MainMenuCanvas/MainMenu/TglNewGame", "frames 10",
+            "click MainMenuCanvas/MainMenu/NewGameWindow/BtnPlay", "frames 1500",
+            "click " + UIRoot + "UIIHeadWindow/BtnClose", "frames 300",
+            "click " + UIRoot + "UIHQDeploy/btnHQLand", "frames 5",
+            "click " + UIRoot + "UIHQDeploy/btnConfirm", "frames 600");
+        return GameLogic.instance;
+    }
+
+    static string Terminal(params string[] commands)
+    {
+        Session.Do("key BackQuote", "frames 5");
+        foreach (string command in commands)
+            Session.Do("type " + command, "key Return", "frames 5");
+        return GameObject.Find(UIRoot + "Terminal/Output/Text").GetComponent<TMP_Text>().text;
+    }
+
+    [Fact]
+    public void TheHQLandsAndDeploysAndTheGameBegins()
+    {
+        GameLogic game = NewGameDeployed();
+        Assert.Equal(GameLogic.GameState.Game, game.gameState);
+        Assert.NotNull(game.player.structures.hq);
+        Assert.True(game.player.structures.hq.IsOnGround());
+    }
+
+    [Fact]
+    public void TerminalCommandsRunAndAMisspeltOneIsNamed()
+    {
+        GameLogic game = NewGameDeployed();
+        int population = game.player.resources.population;
+        string output = Terminal("population add 5000", "populaton add 5000", "hives state");
+        Assert.Equal(population + 5000, game.player.resources.population);
+        Assert.Contains("Unknown command 'populaton'", output);
+        Assert.Contains("peace", output);
+    }
+
+    [Fact]
+    public void TheQuickSaveKeyWritesQuickSave()
+    {
+        NewGameDeployed();
+        Session.Do("key F5", "frames 60");
+        string saves = Directory.GetDirectories(TestWorld.Home, "SaveGames", SearchOption.AllDirectories).Single();
+        Assert.True(File.Exists(Path.Combine(saves, "quick.save")));
+    }
+}
