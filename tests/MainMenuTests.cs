@@ -56,14 +56,6 @@ public class MainMenuTests
     }
 
     [Fact]
-    public void QuitEndsTheProgram()
-    {
-        Session.Start();
-        Session.Do("click " + Menu + "BtnQuit", "frames 2");
-        Assert.True(StandInPlayer.HasQuit);
-    }
-
-    [Fact]
     public void AQualityChosenInTheVideoOptionsIsAppliedAndKeptAcrossARestart()
     {
         const string quality = Options + "VideoContent/AdvancedContent/Quality/";
@@ -146,10 +138,10 @@ public class MainMenuTests
         Session.Do("click " + Menu + "NewGameWindow/BtnPlay", "frames 30");
     }
 
-    /// <summary>Runs frames until the game scene waits for the HQ to be deployed (the intro takes about 35 s).</summary>
-    static GameLogic UntilDeploying()
+    /// <summary>Runs frames until the game is in the state (the intro before it takes about 35 s).</summary>
+    static GameLogic Until(GameLogic.GameState state)
     {
-        for (int i = 0; i < 100 && !(Session.Find<GameLogic>() != null && Session.Find<GameLogic>().gameState == GameLogic.GameState.Deploying); i++)
+        for (int i = 0; i < 100 && !(Session.Find<GameLogic>() != null && Session.Find<GameLogic>().gameState == state); i++)
             Session.Do("frames 30");
         return Session.Find<GameLogic>();
     }
@@ -162,7 +154,7 @@ public class MainMenuTests
         Assert.False(Shown(Menu + "TglNewGame"));
         Assert.NotNull(Session.Find<IntroLogic>());
 
-        GameLogic logic = UntilDeploying();
+        GameLogic logic = Until(GameLogic.GameState.Deploying);
         Assert.Null(Session.Find<IntroLogic>());
         Assert.Equal(GameLogic.GameState.Deploying, logic.gameState);
         Assert.Equal(GamePlayerSettings.EDifficulty.Hard, logic.difficulty);
@@ -196,7 +188,7 @@ public class MainMenuTests
     {
         Session.Start();
         NewGame(NoTutorial);
-        UntilDeploying();
+        Until(GameLogic.GameState.Deploying);
         Session.Do("key Escape", "frames 5");
         Assert.True(Shown(Menu + "TglNewGame"));
         Assert.Equal(0f, Time.timeScale);
@@ -211,7 +203,7 @@ public class MainMenuTests
     {
         Session.Start();
         NewGame(NoTutorial);
-        UntilDeploying();
+        Until(GameLogic.GameState.Deploying);
         Assert.True(Shown("GameUI/UIManager/UIRoot/UIActionBarManager/btnMainMenu"));
         Session.Do("key BackQuote", "frames 2", "type ui keyboard disable", "key Return", "key BackQuote", "frames 2");
         Assert.False(MainLogic.KeyboardInput);
@@ -223,5 +215,28 @@ public class MainMenuTests
         Assert.False(Shown(Menu + "TglNewGame"));
         Session.Do("key JoystickButton7", "frames 5");
         Assert.True(Shown(Menu + "TglNewGame"));
+    }
+
+    [Fact]
+    public void QuitEndsTheProgramAtOnceOrAfterAConfirmWhenTheGameIsUnsaved()
+    {
+        const string box = Menu + "MessageBoxInstantiator/UIMessageBox/rtMain/";
+        Session.Start();
+        Session.Do("click " + Menu + "BtnQuit", "frames 2");
+        Assert.True(StandInPlayer.HasQuit);
+
+        Session.Start();
+        NewGame(NoTutorial);
+        Until(GameLogic.GameState.Deploying);
+        // Land the HQ (and confirm), so that the game has progress to save, then back to the menu.
+        Session.Do("key Return", "frames 10", "key Return");
+        Until(GameLogic.GameState.Game);
+        Session.Do("key Escape", "frames 5", "click " + Menu + "BtnQuit", "frames 5");
+        Assert.Contains("Dialog/ConfirmQuit", Program.Dump(box + "txtBody"));
+        Session.Do("click " + box + "btnCancel", "frames 5");
+        Assert.False(Shown(box));
+        Assert.False(StandInPlayer.HasQuit);
+        Session.Do("click " + Menu + "BtnQuit", "frames 5", "click " + box + "btnConfirm", "frames 2");
+        Assert.True(StandInPlayer.HasQuit);
     }
 }
