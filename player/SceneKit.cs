@@ -58,7 +58,7 @@ public static class SceneKit
         typeof(RectTransform), typeof(Transform), typeof(GameObject), typeof(TextMeshProUGUI), typeof(TMP_Text), typeof(Text),
         typeof(Image), typeof(RawImage), typeof(Button), typeof(Toggle), typeof(ToggleGroup), typeof(Slider), typeof(Scrollbar),
         typeof(ScrollRect), typeof(Dropdown), typeof(InputField), typeof(TMP_InputField), typeof(CanvasGroup), typeof(Canvas),
-        typeof(Animator), typeof(LayoutElement),
+        typeof(Animator), typeof(LayoutElement), typeof(VerticalLayoutGroup), typeof(HorizontalLayoutGroup), typeof(GridLayoutGroup),
     };
 
     /// <summary>

@@ -26,6 +26,22 @@ public static class RulesWorld
     }
 
     /// <summary>
+    /// A new game started from the main menu as the start does it (Scene_Main first), without the tutorial (whose
+    /// pages pause the game), run until the game logic has initialised.
+    /// </summary>
+    public static GameLogic NewGame()
+    {
+        Session.Start();
+        Session.Find<MainLogic>().ShowTutorial = false;
+        Session.Find<MainMenuLogic>().StartNewGame(GamePlayerSettings.EDifficulty.Normal);
+        for (int frame = 0; frame < 3000 && (global::GameLogic.tryInstance == null || global::GameLogic.instance.gameState == global::GameLogic.GameState.PreInit); frame++)
+        {
+            StandInPlayer.Frame();
+        }
+        return global::GameLogic.instance;
+    }
+
+    /// <summary>
     /// The game logic with its player, a hive manager, the camera, the tipson and the achievements.
     /// </summary>
     public static GameLogic GameLogic()
