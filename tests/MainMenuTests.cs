@@ -19,7 +19,7 @@ public class MainMenuTests
 
     static string GameFolder
     {
-        get { return Path.Combine(TestWorld.Home, "Documents", "My Games", "Hypernova"); }
+        get { return Log.gameFolder; }
     }
 
     [Fact]

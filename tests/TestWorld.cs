@@ -32,7 +32,8 @@ public static class TestWorld
         StandInPlayer.Reset();
         Environment.SetEnvironmentVariable("HOME", Home);
         Log.Close();
-        string folder = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + "/My Games/Hypernova";
+        // The game's folder keeps the name Log gave it, under the new HOME's documents.
+        string folder = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + "/My Games/" + Path.GetFileName(Log.gameFolder);
         SetLog("<gameFolder>k__BackingField", folder);
         SetLog("_fileName", folder + "/Game.log");
         SetLog("_fileClosed", false);
