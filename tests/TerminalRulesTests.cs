@@ -47,4 +47,28 @@ public class TerminalRulesTests
         Assert.Equal(8, logic.player.resources.population);
         Assert.True(logic.terminalHost.isUnlocked);
     }
+
+    [Fact]
+    public void ACheatChosenWhileCheatsAreOffTakesEffectOnlyWhenTheyAreSwitchedOn()
+    {
+        TestWorld.Reset();
+        GameLogic logic = RulesWorld.NewGame();
+        PlayerResources resources = logic.player.resources;
+        string output;
+        Assert.Equal(TerminalCommandReturnValue.Success, logic.terminalHost.ParseAndProcessCommand("cheats enable unlimited", out output));
+        Assert.Equal("Cheat unlimited_resources enabled!", output);
+        Assert.False(resources.unlimitedUsableResources);
+
+        logic.terminalHost.ParseAndProcessCommand("cheats on", out output);
+        Assert.True(resources.RequestUsableResources(new UsableResources(50000f)));
+        Assert.Equal(new UsableResources(99999f), resources.usableResources);
+
+        logic.terminalHost.ParseAndProcessCommand("cheats off", out output);
+        Assert.Equal(new UsableResources(1000f), resources.usableResources);
+        logic.terminalHost.ParseAndProcessCommand("cheats info", out output);
+        Assert.StartsWith("Cheats OFF\n", output.Replace("\r", ""));
+        Assert.Contains("[X]    unlimited_resources", output);
+
+        Assert.StartsWith("Error: Multiple matches:\n\tfast_portal_construction\n\tfast_print_time", Refused(logic, "cheats enable fast"));
+    }
 }
