@@ -161,13 +161,7 @@ namespace UnityEngine
 
         // ---- set by StandInPlayer; applied when the next frame begins ----
 
-        // As in Unity, Return and Backspace also reach inputString (as "\n" and "\b").
-        internal static void PressKey(KeyCode key)
-        {
-            pending.Add(new KeyValuePair<KeyCode, int>(key, Press));
-            if (key == KeyCode.Return || key == KeyCode.KeypadEnter) pendingText += "\n";
-            else if (key == KeyCode.Backspace) pendingText += "\b";
-        }
+        internal static void PressKey(KeyCode key) { pending.Add(new KeyValuePair<KeyCode, int>(key, Press)); }
         internal static void HoldKey(KeyCode key) { pending.Add(new KeyValuePair<KeyCode, int>(key, Hold)); }
         internal static void ReleaseKey(KeyCode key) { pending.Add(new KeyValuePair<KeyCode, int>(key, Release)); }
         internal static void SetAxis(string name, float value) { pendingAxes[name] = value; }
