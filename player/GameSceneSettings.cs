@@ -29,6 +29,7 @@ public static class GameSceneSettings
             var kamikaze = Kamikaze(units);
             byPath["Units/Characters/Enemies/Kamikaze"] = kamikaze;
             byPath["Units/Hives/Hive_Lair"] = Lair(units, kamikaze);
+            byPath["Units/Hives/Hive_Tree"] = Tree(units);
             byPath["AI/Hives"] = AIHives(kamikaze);
             // The structures the mothership prints first (the tutorial's order), then the armory's tower.
             var purifier = Structure<BuildingSettings>(units, "Terraformer", "Purifier", EStructure.Purifier, UnitType.BUILDING_WITH_INFLUENCE, 50, 20, 0, 10f,
@@ -244,6 +245,15 @@ public static class GameSceneSettings
         var settings = new GameObject("Hive_Lair").AddComponent<HiveSettings>();
         Unit(settings, units.lairHive, UnitType.HIVE, "Lair");
         SceneKit.Set(settings, "_availableEnemies", new List<EnemySettings> { kamikaze });
+        return settings;
+    }
+
+    /// <summary>The tree hives' settings (the hive manager reads them always; no tree hive stands in this level).</summary>
+    static HiveSettings Tree(GameScenePrefabs units)
+    {
+        var settings = new GameObject("Hive_Tree").AddComponent<HiveSettings>();
+        Unit(settings, units.treeHive, UnitType.HIVE, "Tree");
+        SceneKit.Set(settings, "_availableEnemies", new List<EnemySettings>());
         return settings;
     }
 

@@ -144,7 +144,7 @@ public static class GameSceneUI
 
     /// <summary>
     /// The statistics window's tower and creature columns: a template, and beside it one panel a tower type (none
-    /// yet) and a creature type.
+    /// yet) and a creature type; the capacity panel's row templates.
     /// </summary>
     static void ProgressWindow(UIProgressWindow window, GameScenePrefabs prefabs)
     {
@@ -167,6 +167,9 @@ public static class GameSceneUI
         }
         SceneKit.Set(window, "_EnemyArray", creatures.ToArray());
         SceneKit.Set(window, "_TowerArray", new TowerSettings[0]);
+        // The capacity panel's columns: each holds one row, the template of the rows the window clones.
+        foreach (string group in new[] { "grpTowers", "grpBuildings" })
+            GameScene.Fill(SceneKit.UI("CapacityRow", ((Transform)Field(window, group))).AddComponent<UICapacityRow>());
     }
 
     /// <summary>

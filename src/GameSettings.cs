@@ -457,7 +457,7 @@ public class GameSettings: MonoBehaviour {
     /// called on null. Other types return null.
     /// </summary>
     public GameObject GetLoadingInstance(SaveLoadContextManager ctx) {
-        if (ctx.ObjectData.ObjectType == typeof(StructureSettings)) {
+        if (typeof(StructureSettings).IsAssignableFrom(ctx.ObjectData.ObjectType)) {
             return Structure(ctx.ObjectData.PrefabName).gameObject;
         }
         

@@ -773,7 +773,7 @@ public class PortalController : BuildingController
         }
         foreach (var influenceOut in settings.activatedInfluencesOut)
         {
-            if (influenceOut != null && !influences.HasInflueceOut(influenceOut.type))
+            if (!influences.HasInflueceOut(influenceOut.type))
             {
                 influences.AddInfluenceOut(influenceOut.type, influenceOut.radius, influenceOut.fullOverlap, influenceOut.influenceSelf);
             }

@@ -6,7 +6,7 @@ using System;
 /// the sender receive its own influence too. Kept in settings and in saves.
 /// </summary>
 [Serializable]
-public class StructureInfluenceOut
+public struct StructureInfluenceOut
 {
     public StructureInfluenceType type;
     public int radius;

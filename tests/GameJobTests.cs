@@ -59,4 +59,22 @@ public class GameJobTests
         string saves = Directory.GetDirectories(TestWorld.Home, "SaveGames", SearchOption.AllDirectories).Single();
         Assert.True(File.Exists(Path.Combine(saves, "quick.save")));
     }
+
+    [Fact]
+    public void QuickLoadBringsBackTheQuickSavedResources()
+    {
+        GameLogic game = NewGameDeployed();
+        UsableResources start = game.player.resources.usableResources;
+        Terminal("resources usable add 100 100 100");
+        Session.Do("key BackQuote", "frames 5", "key F5", "frames 60");
+        UsableResources saved = game.player.resources.usableResources;
+        Assert.NotEqual(start, saved);
+        Terminal("resources usable add 100 100 100");
+        Session.Do("key BackQuote", "frames 5");
+        Assert.NotEqual(saved, game.player.resources.usableResources);
+        Session.Do("key F9", "frames 600");
+        Assert.NotSame(game, GameLogic.instance);
+        Assert.Equal(GameLogic.GameState.Game, GameLogic.instance.gameState);
+        Assert.Equal(saved, GameLogic.instance.player.resources.usableResources);
+    }
 }
