@@ -7,10 +7,11 @@ public class AchievementRulesTests
     public void AchievementsCountWhatThePlayerEarnedAndCompleteOnceAtTheirGoal()
     {
         TestWorld.Reset();
-        PlayerResources resources = RulesWorld.Game().player.resources;
+        PlayerResources resources = RulesWorld.NewGame().player.resources;
         Achievement zapps = AchievementManager.instance.AchievementDictionary[EAchievement.ZappsWhereItsAt];
         Achievement growth = AchievementManager.instance.AchievementDictionary[EAchievement.PopulationGrowth];
         StandInPlayer.SetField(zapps, "_goalAmount", 3);
+        StandInPlayer.SetField(growth, "_goalAmount", -1);
 
         // Zapps count in whole units as they add up; refunds are not income.
         resources.AddUsableResources(new UsableResources(0, 0, 0.4f));
@@ -31,7 +32,7 @@ public class AchievementRulesTests
         // Without a goal the stat follows the highest population and the achievement never completes.
         resources.AddPopulation(100);
         resources.SubtractPopulation(50);
-        Assert.Equal(105, growth.CurrentAmount);
+        Assert.Equal(100, growth.CurrentAmount);
         Assert.False(growth.IsCompleted);
     }
 }

@@ -1,6 +1,9 @@
 using UnityEngine;
 using Xunit;
 
+/// <summary>
+/// The player's resources in a new game: (500, 300, 100) to spend, nobody yet, targets of 1000 to collect each.
+/// </summary>
 public class ResourceRulesTests
 {
     static void Terminal(GameLogic logic, string line)
@@ -13,11 +16,12 @@ public class ResourceRulesTests
     public void ASpendingThatWouldGoBelowZeroIsRefusedWholeUnlessResourcesAreUnlimited()
     {
         TestWorld.Reset();
-        PlayerResources resources = RulesWorld.Game().player.resources;
-        Assert.False(resources.AreUsableResourcesAvailable(new UsableResources(60, 60, 0)));
-        Assert.False(resources.RequestUsableResources(new UsableResources(60, 60, 0)));
-        Assert.Equal(new UsableResources(100, 50, 20), resources.usableResources);
-        Assert.True(resources.RequestUsableResources(new UsableResources(100, 50, 20)));
+        PlayerResources resources = RulesWorld.NewGame().player.resources;
+        Assert.Equal(new UsableResources(500, 300, 100), resources.usableResources);
+        Assert.False(resources.AreUsableResourcesAvailable(new UsableResources(400, 400, 0)));
+        Assert.False(resources.RequestUsableResources(new UsableResources(400, 400, 0)));
+        Assert.Equal(new UsableResources(500, 300, 100), resources.usableResources);
+        Assert.True(resources.RequestUsableResources(new UsableResources(500, 300, 100)));
         Assert.Equal(UsableResources.zero, resources.usableResources);
 
         resources.AddCollectableResources(new CollectableResources(30, 10, 0, 0));
@@ -35,22 +39,23 @@ public class ResourceRulesTests
     public void StoredAmountsStayBetweenZeroAndTheirTargets()
     {
         TestWorld.Reset();
-        GameLogic logic = RulesWorld.Game();
+        GameLogic logic = RulesWorld.NewGame();
         PlayerResources resources = logic.player.resources;
         int targetsReachedChanges = 0;
         resources.collectableResourcesTargetsReachedChanged += r => targetsReachedChanges++;
 
-        Terminal(logic, "resources usable remove 500 0 5");
-        Assert.Equal(new UsableResources(0, 50, 15), resources.usableResources);
+        Terminal(logic, "resources usable remove 600 0 5");
+        Assert.Equal(new UsableResources(0, 300, 95), resources.usableResources);
+        Terminal(logic, "population add 5");
         Terminal(logic, "population remove 50");
         Assert.Equal(0, resources.population);
         Assert.Equal(5, resources.highestPopulationReached);
 
-        Terminal(logic, "resources collectable add 25 90 40 0");
-        Assert.Equal(new CollectableResources(25, 40, 40, 0), resources.collectableResources);
+        Terminal(logic, "resources collectable add 600 2000 1000 0");
+        Assert.Equal(new CollectableResources(600, 1000, 1000, 0), resources.collectableResources);
         Assert.False(resources.AreAllCollectableResourcesTargetsReached());
-        Terminal(logic, "resources collectable add 100 0 0 40");
-        Assert.Equal(new CollectableResources(40f), resources.collectableResources);
+        Terminal(logic, "resources collectable add 1000 0 0 1000");
+        Assert.Equal(new CollectableResources(1000f), resources.collectableResources);
         Assert.True(resources.AreAllCollectableResourcesTargetsReached());
         Assert.Equal(2, targetsReachedChanges);
     }
@@ -71,7 +76,7 @@ public class ResourceRulesTests
     public void EveryProducerProducesOnceAPassWhenAMineRunsDryDuringItOrAVatIsDestroyed()
     {
         TestWorld.Reset();
-        PlayerResources resources = RulesWorld.Game().player.resources;
+        PlayerResources resources = RulesWorld.NewGame().player.resources;
         ResourceProducer vat = Producer(resources, null);
         ResourceProducer mine = Producer(resources, new GameObject("Sector").AddComponent<Sector>());
         Producer(resources, null);
@@ -79,9 +84,9 @@ public class ResourceRulesTests
 
         resources.UpdateResourceProducers(2f);
         Assert.False(mine.isProducing);
-        Assert.Equal(new UsableResources(160, 50, 26), resources.usableResources);
+        Assert.Equal(new UsableResources(560, 300, 106), resources.usableResources);
         Object.DestroyImmediate(vat.gameObject);
         resources.UpdateResourceProducers(1f);
-        Assert.Equal(new UsableResources(180, 50, 28), resources.usableResources);
+        Assert.Equal(new UsableResources(580, 300, 108), resources.usableResources);
     }
 }

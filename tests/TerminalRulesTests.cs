@@ -14,7 +14,7 @@ public class TerminalRulesTests
     public void ACommandWithWrongParametersGivesItsUsageAndChangesNothing()
     {
         TestWorld.Reset();
-        GameLogic logic = RulesWorld.Game();
+        GameLogic logic = RulesWorld.NewGame();
         const string usage = "Usage:\nresources (usable|collectable) (set|add|remove) <value> <value> <value> [<value>]";
 
         Assert.Equal(usage, Refused(logic, "resources usable"));
@@ -26,8 +26,8 @@ public class TerminalRulesTests
         Assert.Equal("Usage:\npopulation (set|add|remove) <value>", Refused(logic, "population add"));
         Assert.StartsWith("Error: Missing closing quote!", Refused(logic, "population \"add 5"));
 
-        Assert.Equal(new UsableResources(100, 50, 20), logic.player.resources.usableResources);
-        Assert.Equal(5, logic.player.resources.population);
+        Assert.Equal(new UsableResources(500, 300, 100), logic.player.resources.usableResources);
+        Assert.Equal(0, logic.player.resources.population);
         Assert.False(logic.terminalHost.isUnlocked);
     }
 
@@ -35,7 +35,7 @@ public class TerminalRulesTests
     public void AnUnknownCommandSaysSoAndNamesTheClosestCommands()
     {
         TestWorld.Reset();
-        GameLogic logic = RulesWorld.Game();
+        GameLogic logic = RulesWorld.NewGame();
         Assert.Equal("Error: Unknown command 'resource'!\nDid you mean 'resources'?", Refused(logic, "resource usable add 1 2 3"));
         Assert.Equal("Error: Unknown command 'res'!\nMultiple matches:\n\tresearch\n\tresources\n", Refused(logic, "res"));
         string unknown = Refused(logic, "xyzzy");
@@ -44,7 +44,7 @@ public class TerminalRulesTests
 
         string output;
         Assert.Equal(TerminalCommandReturnValue.Success, logic.terminalHost.ParseAndProcessCommand("Population add 3", out output));
-        Assert.Equal(8, logic.player.resources.population);
+        Assert.Equal(3, logic.player.resources.population);
         Assert.True(logic.terminalHost.isUnlocked);
     }
 
