@@ -466,7 +466,7 @@ public class GameLogic : SingletonMonoBehaviour<GameLogic>, ISaveLoad {
             // Maps loading progress in the range 0 to 1 onto 0 to 4 bars, for example 0.6 gives 3;
             // 5 bars are shown once loading is complete.
             mainLogic.ShowAdditionalLoadingBars(Mathf.CeilToInt(mainLogic.Save.LoadingProgress * 4));
-            while ( mainLogic.Save.LoadingProgress < 1.0f) {
+            while ( !GameLoadFailed && mainLogic.Save.LoadingProgress < 1.0f) {
                 mainLogic.ShowAdditionalLoadingBars(Mathf.CeilToInt(mainLogic.Save.LoadingProgress * 4));
                 yield return null;
             }
