@@ -1,12 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.PostProcessing;
 using VolumetricFogAndMist;
 
 /// <summary>
-/// The game scene as its scene file would hold it: the planet (terrain and the fly, ground and placement planes),
-/// the RTS camera, the game settings and level data, GameLogic with its managers, and the game UI (GameSceneUI.cs).
+/// The game scene as its scene file would hold it: the planet (terrain and the fly, ground and placement planes, the
+/// sectors the resources lie in), the RTS camera, the game settings and level data, GameLogic with its managers, and
+/// the game UI (GameSceneUI.cs).
 /// The settings, units and effects it references are prefabs (GameSceneSettings.cs). Values are the level's tuning;
 /// what happens when the scene starts is the game's own code.
 /// </summary>
@@ -27,6 +29,7 @@ public static class GameScene
         StandInPlayer.BuildPrefabs(() => prefabs = new GameScenePrefabs());
 
         Planet();
+        Sectors();
         Hives(prefabs);
         RtsCamera rtsCamera = MainCamera();
         GameSettings settings = GameSceneSettings.Build(prefabs);
@@ -67,6 +70,77 @@ public static class GameScene
         GameObject sun = SceneKit.Object("DirectionalLight", world.transform);
         sun.transform.rotation = Quaternion.Euler(50f, -30f, 0f);
         sun.AddComponent<Light>().type = LightType.Directional;
+    }
+
+    // The sectors: a square grid over the middle of the level, the landing site in the middle one.
+    const int SectorsPerSide = 9;
+    const float SectorSize = 80f;
+
+    /// <summary>
+    /// The planet's sectors, each a flat mesh collider on the sector layer with the placeholder its resource comes
+    /// on. Eight sectors at the edges and corners are the collectable resources' sites (one a spawn definition); the
+    /// landing site's sector has none; every other sector (a checkerboard: the landing site's four neighbours among
+    /// them) can hold a usable resource. Neighbours share an edge.
+    /// </summary>
+    static void Sectors()
+    {
+        GameObject root = SceneKit.Object("Sectors");
+        int last = SectorsPerSide - 1, middle = SectorsPerSide / 2;
+        var collectableSites = new Dictionary<int, Sector.CollectableResourceSpawnDefinition>
+        {
+            { Site(0, 0), Sector.CollectableResourceSpawnDefinition.CollectableResourceA1 },
+            { Site(last, last), Sector.CollectableResourceSpawnDefinition.CollectableResourceB1 },
+            { Site(0, last), Sector.CollectableResourceSpawnDefinition.CollectableResourceC1 },
+            { Site(last, 0), Sector.CollectableResourceSpawnDefinition.CollectableResourceD1 },
+            { Site(0, middle), Sector.CollectableResourceSpawnDefinition.CollectableResourceA2 },
+            { Site(last, middle), Sector.CollectableResourceSpawnDefinition.CollectableResourceB2 },
+            { Site(middle, 0), Sector.CollectableResourceSpawnDefinition.CollectableResourceC2 },
+            { Site(middle, last), Sector.CollectableResourceSpawnDefinition.CollectableResourceD2 },
+        };
+        int sectorLayer = LayerMask.NameToLayer(NavigationManager.SECTOR_LAYER_NAME);
+        var sectors = new Sector[SectorsPerSide, SectorsPerSide];
+        for (int x = 0; x < SectorsPerSide; x++)
+        {
+            for (int z = 0; z < SectorsPerSide; z++)
+            {
+                GameObject go = SceneKit.Object("Sector_" + x + "_" + z, root.transform);
+                go.layer = sectorLayer;
+                go.transform.position = LevelCenter + new Vector3((x - middle) * SectorSize, 0f, (z - middle) * SectorSize);
+                var area = go.AddComponent<MeshCollider>();
+                area.sharedMesh = new Mesh { name = go.name, bounds = new Bounds(Vector3.zero, new Vector3(SectorSize, 0.2f, SectorSize)) };
+                var sector = go.AddComponent<Sector>();
+                int site = Site(x, z);
+                if (collectableSites.ContainsKey(site))
+                {
+                    SceneKit.Set(sector, "collectableResourcePlaceholder", SceneKit.Object("CollectableResource", go.transform).transform);
+                    SceneKit.Set(sector, "_collectableResourceType", collectableSites[site]);
+                }
+                else if ((x + z) % 2 == 1)
+                {
+                    SceneKit.Set(sector, "usableResourcePlaceholder", SceneKit.Object("UsableResource", go.transform).transform);
+                }
+                sectors[x, z] = sector;
+            }
+        }
+        for (int x = 0; x < SectorsPerSide; x++)
+        {
+            for (int z = 0; z < SectorsPerSide; z++)
+            {
+                var neighbours = new List<Sector>();
+                if (x > 0) neighbours.Add(sectors[x - 1, z]);
+                if (x < last) neighbours.Add(sectors[x + 1, z]);
+                if (z > 0) neighbours.Add(sectors[x, z - 1]);
+                if (z < last) neighbours.Add(sectors[x, z + 1]);
+                SceneKit.Set(sectors[x, z], "_NeighbourArray", neighbours.ToArray());
+                SceneKit.Set(sectors[x, z], "_NeighbourUsableArray", neighbours.FindAll(n => n.canHaveUsableResource).ToArray());
+            }
+        }
+    }
+
+    /// <summary>A sector's place in the grid as one number.</summary>
+    static int Site(int x, int z)
+    {
+        return x * SectorsPerSide + z;
     }
 
     /// <summary>The creatures' lairs around the landing site.</summary>
@@ -203,7 +277,8 @@ public static class GameScene
         var navigation = SceneKit.Add<NavigationManager>("NavigationManager", t);
         SceneKit.Set(navigation, "flyHeight", FlyHeight);
         SceneKit.Add<StructureManager>("StructureManager", t);
-        SceneKit.Add<SectorManager>("SectorManager", t);
+        var sectorManager = SceneKit.Add<SectorManager>("SectorManager", t);
+        SceneKit.Set(sectorManager, "_sectorProjectorPrefab", prefabs.sectorProjector);
         SceneKit.Add<TipsonManager>("TipsonManager", t);
         SceneKit.Add<HiveManager>("HiveManager", t);
         SceneKit.Add<EnemyManager>("EnemyManager", t);

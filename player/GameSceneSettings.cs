@@ -42,6 +42,13 @@ public static class GameSceneSettings
             SceneKit.Set(mining, "_usableResourcesProductionPerSecond", new UsableResources(2f, 1f, 0.5f));
             SceneKit.Set(mining, "_upgradedUsableResourcesProductionPerSecond", new UsableResources(3f, 1.5f, 0.75f));
             SceneKit.Set(mining, "_mineTargetEffect", new GameObject("MineTargetEffect"));
+            // The excavator digs the collectable resources (unlocked later; the HQ looks at its size when landing by one).
+            var excavator = Structure<BuildingSettings>(units, "Excavator", "Excavator", EStructure.Excavator, UnitType.BUILDING_WITH_MINING, 80, 40, 20, 20f,
+                new[] { StructureInfluenceType.Air, StructureInfluenceType.Energy });
+            var digging = excavator.gameObject.AddComponent<MineSubsettings>();
+            SceneKit.Set(digging, "_collectableResourcesProductionPerSecond", new CollectableResources(1f));
+            SceneKit.Set(digging, "_upgradedCollectableResourcesProductionPerSecond", new CollectableResources(1.5f));
+            SceneKit.Set(digging, "_mineTargetEffect", new GameObject("MineTargetEffect"));
             var crib = Structure<BuildingSettings>(units, "Residential", "Crib", EStructure.Crib, UnitType.BUILDING_WITH_POPULATION, 40, 30, 10, 15f,
                 new[] { StructureInfluenceType.Air, StructureInfluenceType.Energy });
             var population = crib.gameObject.AddComponent<PopulationProducerSubsettings>();
@@ -72,8 +79,11 @@ public static class GameSceneSettings
             var hq = HQ(units);
             SceneKit.Set(hq, "_availableStructures", new List<StructureSettings> { purifier, relay, driller, crib, hydrator, grubHut, techshroom, armory });
             Building("HQ", hq);
-            foreach (BuildingSettings building in new BuildingSettings[] { purifier, relay, driller, crib, hydrator, grubHut, techshroom, armory })
+            foreach (BuildingSettings building in new BuildingSettings[] { purifier, relay, driller, excavator, crib, hydrator, grubHut, techshroom, armory })
                 Building(building.name, building);
+            // The resources the sectors hold: the three usable ones the drillers mine, the four collectable ones.
+            foreach (GameResources.ResourceType type in System.Enum.GetValues(typeof(GameResources.ResourceType)))
+                byPath["Resources/" + type] = Resource(units, type);
             // The mothership is the first to send air and energy.
             foreach (InfluenceSettings influence in (InfluenceSettings[])Field(byPath["Influences"], "influencesSettings"))
             {
@@ -319,6 +329,23 @@ public static class GameSceneSettings
         SceneKit.Set(settings, "_uiConsolePrintIndex", (int)type);
         if (settings is BuildingSettings)
             SceneKit.Set(settings, "_onSelectSound", Sound("voice.select.structure"));
+        return settings;
+    }
+
+    /// <summary>
+    /// A resource: its deposit prefab and the amounts a sector gets of it. The usable ones share the usable sectors
+    /// evenly; a collectable sector holds at least the player's target of its resource.
+    /// </summary>
+    static GameResourceSettings Resource(GameScenePrefabs units, GameResources.ResourceType type)
+    {
+        string name = type.ToString();
+        var settings = new GameObject(name).AddComponent<GameResourceSettings>();
+        Unit(settings, units.Deposit(name), UnitType.UNIT, name);
+        SceneKit.Set(settings, "_resourceType", type);
+        SceneKit.Set(settings, "_minSpawn", 300f);
+        SceneKit.Set(settings, "_maxSpawn", 600f);
+        SceneKit.Set(settings, "_spawnProbability", 1f / 3f);
+        SceneKit.Set(settings, "_regenPerSecond", 0.2f);
         return settings;
     }
 

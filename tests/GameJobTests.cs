@@ -52,6 +52,31 @@ public class GameJobTests
     }
 
     [Fact]
+    public void ACribBesideTheHQBreedsAndADrillerOnADepositMines()
+    {
+        GameLogic game = NewGameDeployed();
+        PlayerResources resources = game.player.resources;
+        Vector3 hq = game.player.structures.hq.transform.position;
+        Sector sector = game.sectorManager.sectors.Where(s => s.hasUsableResources)
+            .OrderBy(s => Vector3.Distance(s.sectorResource.transform.position, hq)).First();
+        UsableResources deposit = sector.usableResources, usable = resources.usableResources;
+        int population = resources.population;
+        // The player's structures as the HQ prints them (in the air) and they land: a crib in the HQ's air and
+        // energy, a driller on the nearest deposit.
+        BuildingController crib = game.structureManager.SpawnBuilding(game.player, game.gameSettings.Building("Residential"),
+            hq + new Vector3(30f, 0f, 30f), Quaternion.identity);
+        var driller = (MineController)game.structureManager.SpawnBuilding(game.player, game.gameSettings.Building("Mine"),
+            sector.sectorResource.transform.position, Quaternion.identity);
+        Session.Do("frames 5");
+        Assert.True(crib.Land() && driller.Land());
+        Session.Do("frames 900");
+        Assert.True(driller.isMining);
+        Assert.True(resources.population > population);
+        Assert.True(resources.usableResources.AnyBiggerThan(usable));
+        Assert.True(sector.usableResources.AnyLowerThan(deposit));
+    }
+
+    [Fact]
     public void TheQuickSaveKeyWritesQuickSave()
     {
         NewGameDeployed();
