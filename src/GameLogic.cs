@@ -1161,12 +1161,16 @@ public class GameLogic : SingletonMonoBehaviour<GameLogic>, ISaveLoad {
     }
 
     public void QuickLoad() {
+        // Set before the load starts: the load exits this game scene at once, and that exit must
+        // not bring the menu up (it clears the flag, so the next exit, e.g. of a failed load, does).
+        mainLogic.skipMainMenuTransition = true;
         if (Save.QuickLoad()) {
-			mainLogic.skipMainMenuTransition = true;
 			GameLoading = true;
             // Locks the flags with GameLoading left true, so this instance keeps reporting a load
             // in progress until it is destroyed and the statics are cleared.
             _lockedLoadingSaving = true;
+        } else {
+            mainLogic.skipMainMenuTransition = false;
         }
     }
 
