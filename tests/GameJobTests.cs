@@ -12,7 +12,7 @@ public class GameJobTests
 {
     const string UIRoot = "GameUI/UIManager/UIRoot/";
 
-    static GameLogic NewGameDeployed()
+    internal static GameLogic NewGameDeployed()
     {
         Session.Start();
         Session.Do("frames 5", "click MainMenuCanvas/MainMenu/TglNewGame", "frames 10",
