@@ -40,7 +40,14 @@ public class EndJobTests
         OutroManager outro = Session.Find<OutroManager>();
         Assert.NotNull(outro);
         Assert.False(Shown(Menu + "TglNewGame"));
-        Session.Do("frames 6000");
+        // The credits roll before the outro ends and the menu is back.
+        bool credits = false;
+        for (int i = 0; i < 60 && Session.Find<OutroManager>() != null; i++)
+        {
+            credits |= outro.rctCredits.gameObject.activeSelf;
+            Session.Do("frames 100");
+        }
+        Assert.True(credits);
         Assert.Null(Session.Find<OutroManager>());
         Assert.True(Shown(Menu + "TglNewGame"));
     }
