@@ -47,7 +47,7 @@ public class SaveJobTests
             "set " + Window + "AutoSaveInstantiator/DropdownPopup/ScrollRect/Content/ItemParent/Item0/Toggle true",
             "frames 10");
         Assert.Equal(5, game.Profile.autoSaveInterval);
-        Session.Do("click " + Window + "BtnClose", "frames 10", "key Escape", "frames 30");
+        Session.Do("click " + Window + "BtnClose", "frames 10", "call MainMenuLogic.Continue", "frames 30");
         string auto = Path.Combine(SaveGames(), "auto.save");
         Session.Do("frames 8400");
         Assert.False(File.Exists(auto));
