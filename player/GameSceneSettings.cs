@@ -76,10 +76,24 @@ public static class GameSceneSettings
             SceneKit.Set(armory, "_availableStructures", new List<StructureSettings> { blaster });
             byPath["Units/Structures/Towers/Blaster"] = blaster;
 
+            // The fixycoil mends the damaged structures around it, at a share of their print cost; the recycler lands
+            // on a structure and gives back a share of its cost; the printamp deploys the amplifications some
+            // structures need before they can be printed (none in this level).
+            var fixycoil = Structure<RepairSettings>(units, "Repair", "Fixycoil", EStructure.Fixycoil, UnitType.BUILDING_WITH_INFLUENCE, 60, 40, 10, 15f,
+                new[] { StructureInfluenceType.Air, StructureInfluenceType.Energy }, Out(StructureInfluenceType.Repair, 80));
+            SceneKit.Set(fixycoil, "_activeSound", Sound("repair_active"));
+            var recycler = Structure<RecycleSettings>(units, "Recycle", "Recycler", EStructure.Recycler, UnitType.BUILDING, 60, 40, 10, 15f,
+                new[] { StructureInfluenceType.Air, StructureInfluenceType.Energy });
+            SceneKit.Set(recycler, "_recyclingSound", Sound("recycling"));
+            SceneKit.Set(recycler, "_antimatterBallSound", Sound("antimatter_ball"));
+            var printamp = Structure<BuildingSettings>(units, "TechCenter", "Printamp", EStructure.Printamp, UnitType.BUILDING_WITH_AMPLIFICATION, 80, 60, 20, 20f,
+                new[] { StructureInfluenceType.Air, StructureInfluenceType.Energy });
+            printamp.gameObject.AddComponent<TechCenterSubsettings>();
+
             var hq = HQ(units);
-            SceneKit.Set(hq, "_availableStructures", new List<StructureSettings> { purifier, relay, driller, crib, hydrator, grubHut, techshroom, armory });
+            SceneKit.Set(hq, "_availableStructures", new List<StructureSettings> { purifier, relay, driller, crib, hydrator, grubHut, techshroom, armory, fixycoil, recycler, printamp });
             Building("HQ", hq);
-            foreach (BuildingSettings building in new BuildingSettings[] { purifier, relay, driller, excavator, crib, hydrator, grubHut, techshroom, armory })
+            foreach (BuildingSettings building in new BuildingSettings[] { purifier, relay, driller, excavator, crib, hydrator, grubHut, techshroom, armory, fixycoil, recycler, printamp })
                 Building(building.name, building);
             // The resources the sectors hold: the three usable ones the drillers mine, the four collectable ones.
             foreach (GameResources.ResourceType type in System.Enum.GetValues(typeof(GameResources.ResourceType)))
@@ -89,6 +103,12 @@ public static class GameSceneSettings
             {
                 if (influence.type == StructureInfluenceType.Air || influence.type == StructureInfluenceType.Energy)
                     influence.PrimaryProducer = hq;
+                else if (influence.type == StructureInfluenceType.Repair)
+                    influence.PrimaryProducer = fixycoil;
+                else if (influence.type == StructureInfluenceType.Population)
+                    influence.PrimaryProducer = hydrator;
+                else if (influence.type == StructureInfluenceType.Health)
+                    influence.PrimaryProducer = grubHut;
             }
         }
 
@@ -375,7 +395,7 @@ public static class GameSceneSettings
     {
         "voice.warning.population", "voice.warning.booster", "game_over", "voice.warning.trapper", "voice.select.mothership",
         "printing_start", "printing", "add_to_queue", "mothership_power_up", "mothership_entering_atmosphere",
-        "voice.select.structure", "ihed_open", "blaster_fire", "flood_warning",
+        "voice.select.structure", "ihed_open", "blaster_fire", "flood_warning", "repair_active", "recycling", "antimatter_ball",
     };
 
     /// <summary>

@@ -42,6 +42,7 @@ public static class GameSceneUI
             var panel = (Component)SceneKit.UI(type.Name, uiRoot.transform).AddComponent(type);
             GameScene.Fill(panel);
         }
+        GameSceneUnitControl.Build(uiRoot.GetComponentInChildren<UIUnitControlManager>());
         Tooltips(uiRoot);
         ControlGroups(uiRoot.GetComponentInChildren<UIControlGroupManager>());
         Influences(uiRoot.GetComponentInChildren<UIInfluencesManager>());
