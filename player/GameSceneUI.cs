@@ -19,7 +19,7 @@ public static class GameSceneUI
         typeof(UIControlGroupManager), typeof(UIActionBarManager), typeof(UIMessageAlert), typeof(UIMessageLog),
         typeof(UIResearchWindow), typeof(UIProgressWindow), typeof(UIIHeadWindow), typeof(UIHQDeploy),
         typeof(GameUISlideManager), typeof(UIMessageBox), typeof(UIWarningBox), typeof(TooltipManager),
-        typeof(UIGameOver), typeof(UIOutroCountdown), typeof(RadialMenuPC), typeof(UIDragSelect), typeof(ScreenshotMode),
+        typeof(UIGameOver), typeof(UIOutroCountdown), typeof(RadialMenuPC), typeof(UIDragSelect),
         typeof(UIGuide),
     };
 
@@ -43,8 +43,11 @@ public static class GameSceneUI
             GameScene.Fill(panel);
         }
         GameSceneUnitControl.Build(uiRoot.GetComponentInChildren<UIUnitControlManager>());
+        // The screenshot mode sits beside the UI root, not in it: it hides the root and stays up.
+        GameScene.Fill(SceneKit.UI("ScreenshotMode", root.transform).AddComponent<ScreenshotMode>());
         Tooltips(uiRoot);
         ControlGroups(uiRoot.GetComponentInChildren<UIControlGroupManager>());
+        MessageLog(uiRoot.GetComponentInChildren<UIMessageLog>());
         Influences(uiRoot.GetComponentInChildren<UIInfluencesManager>());
         ProgressWindow(uiRoot.GetComponentInChildren<UIProgressWindow>(), prefabs);
         IHedWindow(uiRoot.GetComponentInChildren<UIIHeadWindow>(), prefabs);
@@ -122,6 +125,14 @@ public static class GameSceneUI
             manager.groups[i] = SceneKit.UI("ControlGroup" + i, manager.transform).AddComponent<UIControlGroup>();
             GameScene.Fill(manager.groups[i]);
         }
+    }
+
+    /// <summary>The message log's row template holds the row's parts (title, text, time, icon, focus button).</summary>
+    static void MessageLog(UIMessageLog log)
+    {
+        var template = (GameObject)Field(log, "_RowTemplate");
+        foreach (string part in new[] { "_TxtTitle", "_TxtDescription", "_TxtTime", "_ImgIcon", "_BtnFocus" })
+            ((Component)Field(log, part)).transform.SetParent(template.transform, false);
     }
 
     /// <summary>The influence panel: a toggle a kind of influence (in the enum's order), and its size states.</summary>

@@ -385,12 +385,27 @@ namespace UnityEngine
             RunInvokes();
             RunCoroutines(Phase.Update);
             CallAll("LateUpdate", true);
+            Render();
             ProcessDestroys();
             RunCoroutines(Phase.EndOfFrame);
             ProcessDestroys();
             if (Application.quitRequested) Quit();
             Compact();
             return !quit;
+        }
+
+        // Rendering draws nothing; it only tells each renderer whether it was seen, and the scripts on its object when
+        // that changed (OnBecameVisible / OnBecameInvisible), as Unity does after the cameras render.
+        static void Render()
+        {
+            for (int i = 0; i < components.Count; i++)
+            {
+                var r = components[i] as Renderer;
+                if (r == null || r.destroyed || r.drawn == r.seen) continue;
+                r.seen = !r.seen;
+                foreach (var c in r.gameObject_.components.ToArray())
+                    if (!c.destroyed && c is MonoBehaviour) SendMessage(c, r.seen ? "OnBecameVisible" : "OnBecameInvisible");
+            }
         }
 
         static void Compact()

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: Renderer and its kinds (MeshRenderer, SkinnedMeshRenderer, LineRenderer,
-// TrailRenderer), MeshFilter and LODGroup/LOD. They keep what is set; nothing is drawn. Renderer.material gives
+// TrailRenderer), MeshFilter and LODGroup/LOD. They keep what is set; nothing is drawn, but each frame tells a renderer
+// whether it was seen (isVisible, OnBecameVisible/OnBecameInvisible), nothing being culled. Renderer.material gives
 // the renderer its own copy of the shared material on first use, as Unity does; a renderer whose art was not
 // given one starts with a blank material of its own.
 using UnityEngine.Rendering;
@@ -20,8 +21,14 @@ namespace UnityEngine
 
         public bool enabled { get { return _enabled; } set { _enabled = value; } }
 
-        /// <summary>Nothing is culled: a renderer is seen while it is enabled on an active object.</summary>
-        public bool isVisible { get { return _enabled && gameObject.activeInHierarchy; } }
+        // Whether the renderer was drawn in the last frame (Engine sets it as the frame is rendered).
+        internal bool seen;
+
+        /// <summary>Nothing is culled: a renderer is seen from the frame it is drawn in while it is enabled on an active
+        /// object, as Unity gives it after rendering (OnBecameVisible/OnBecameInvisible tell the scripts on its object).</summary>
+        public bool isVisible { get { return seen; } }
+
+        internal bool drawn { get { return _enabled && !destroyed && gameObject.activeInHierarchy; } }
 
         public ShadowCastingMode shadowCastingMode { get { return _shadowCastingMode; } set { _shadowCastingMode = value; } }
         public bool receiveShadows { get { return _receiveShadows; } set { _receiveShadows = value; } }

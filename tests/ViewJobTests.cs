@@ -1,0 +1,156 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using System.Linq;
+using TMPro;
+using Xunit;
+
+/// <summary>
+/// Jobs of the player's view in a deployed game: the camera moved by its keys and its map positions saved and
+/// recalled, structures selected by click, drag and control group, the fog cleared around the HQ and the minimap
+/// moving the camera, the game's messages and notifications, and the screenshot mode hiding the UI; driven through
+/// the start's typed commands and the engine's mouse input.
+/// </summary>
+public class ViewJobTests
+{
+    const string UIRoot = "GameUI/UIManager/UIRoot/";
+
+    /// <summary>Puts the mouse over a point of the world, as seen by the main camera, for the next frames.</summary>
+    static void PointAt(Vector3 world)
+    {
+        Vector3 screen = Camera.main.WorldToScreenPoint(world);
+        StandInPlayer.SetMousePosition(new Vector3(screen.x, screen.y, 0f));
+        Session.Do("frames 2");
+    }
+
+    static void ClickAt(Vector3 world)
+    {
+        PointAt(world);
+        StandInPlayer.ClickMouseButton(0);
+        Session.Do("frames 2");
+    }
+
+    [Fact]
+    public void CameraKeysMoveTheViewAndAMapPositionIsSavedAndRecalled()
+    {
+        GameLogic game = GameJobTests.NewGameDeployed();
+        Transform view = game.mainCamera.PointOfInterest.transform;
+        Vector3 start = view.position;
+        Session.Do("hold W", "frames 10", "release W", "frames 15");
+        Assert.True(view.position.z > start.z + 20f);
+        Vector3 saved = view.position;
+        Session.Do("hold LeftControl", "key F1", "release LeftControl", "hold D", "frames 10", "release D", "frames 15");
+        Assert.True(view.position.x > saved.x + 20f);
+        Session.Do("key F1", "frames 1");
+        Assert.Equal(saved.x, view.position.x, 1);
+        Assert.Equal(saved.z, view.position.z, 1);
+    }
+
+    [Fact]
+    public void AClickedStructureIsSelectedKeptInAControlGroupAndADragSelectsSeveral()
+    {
+        GameLogic game = GameJobTests.NewGameDeployed();
+        UIManager ui = UIManager.instance;
+        HQController hq = game.player.structures.hq;
+        ClickAt(hq.transform.position);
+        Assert.Same(hq, ui.selectedUnit);
+        Session.Do("hold LeftControl", "key Alpha1", "release LeftControl", "frames 1");
+        Assert.True(GameObject.Find(UIRoot + "UIControlGroupManager/ControlGroup1/imgStructure").GetComponent<Image>().enabled);
+        // A click on empty ground lets the selection go; the group's key brings it back.
+        ClickAt(hq.transform.position + new Vector3(-60f, 0f, -60f));
+        Assert.Null(ui.selectedUnit);
+        Session.Do("key Alpha1", "frames 1");
+        Assert.Same(hq, ui.selectedUnit);
+
+        // Two cribs landed beside the HQ, and a box dragged over them (not over the HQ) selects both.
+        Vector3 at = hq.transform.position;
+        BuildingController left = game.structureManager.SpawnBuilding(game.player, game.gameSettings.Building("Residential"), at + new Vector3(-30f, 0f, 40f), Quaternion.identity);
+        BuildingController right = game.structureManager.SpawnBuilding(game.player, game.gameSettings.Building("Residential"), at + new Vector3(30f, 0f, 40f), Quaternion.identity);
+        Session.Do("frames 5");
+        Assert.True(left.Land() && right.Land());
+        Session.Do("frames 150");
+        PointAt(at + new Vector3(-60f, 0f, 70f));
+        StandInPlayer.MouseButtonDown(0);
+        Session.Do("frames 2");
+        PointAt(at + new Vector3(60f, 0f, 20f));
+        StandInPlayer.MouseButtonUp(0);
+        Session.Do("frames 2");
+        Assert.NotNull(ui.selectedMultipleStructures);
+        Assert.Equal(new StructureController[] { left, right }, ui.selectedMultipleStructures.structures.OrderBy(s => s.transform.position.x));
+    }
+
+    [Fact]
+    public void TheFogClearsAroundTheHQAndAPressOnTheMinimapMovesTheCamera()
+    {
+        GameLogic game = GameJobTests.NewGameDeployed();
+        // The scene's tuning: the cleared area opens fast.
+        StandInPlayer.SetField(game.fogManager, "clearAndFillSpeed", 200f);
+        Session.Do("frames 120");
+        var fog = Object.FindObjectOfType<VolumetricFogAndMist.VolumetricFog>();
+        Texture2D texture = game.fogManager.FogOfWarTexture;
+        Vector3 hq = game.player.structures.hq.transform.position;
+        Vector3 corner = fog.fogOfWarCenter - fog.fogOfWarSize / 2f;
+        int x = (int)((hq.x - corner.x) / fog.fogOfWarSize.x * texture.width), y = (int)((hq.z - corner.z) / fog.fogOfWarSize.z * texture.height);
+        Assert.Equal(0f, texture.GetPixel(x, y).a);
+        Assert.Equal(1f, texture.GetPixel(1, 1).a);
+
+        // A press three quarters right and a quarter up the map brings the camera there.
+        RectTransform map = GameObject.Find(UIRoot + "UIMiniMapManager/MapImage").GetComponent<RectTransform>();
+        Rect rect = map.rect;
+        Vector3 point = map.TransformPoint(new Vector3(rect.xMin + rect.width * 0.75f, rect.yMin + rect.height * 0.25f, 0f));
+        var press = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = new Vector2(point.x, point.y) };
+        ExecuteEvents.Execute(GameObject.Find(UIRoot + "UIMiniMapManager"), press, ExecuteEvents.pointerDownHandler);
+        ExecuteEvents.Execute(GameObject.Find(UIRoot + "UIMiniMapManager"), press, ExecuteEvents.pointerUpHandler);
+        Session.Do("frames 1");
+        RectTransform level = game.gameLevelData.levelBoundary;
+        Vector3 view = game.mainCamera.PointOfInterest.transform.position;
+        Assert.Equal(level.position.x + level.sizeDelta.x * 0.25f, view.x, 1);
+        Assert.Equal(level.position.z - level.sizeDelta.y * 0.25f, view.z, 1);
+    }
+
+    [Fact]
+    public void TheHQLandingMessageIsShownAndLoggedAndADamagedHQIsNotified()
+    {
+        GameLogic game = GameJobTests.NewGameDeployed();
+        HQController hq = game.player.structures.hq;
+        hq.Damage(hq.HealthValue() / 4f, null);
+        Session.Do("frames 30");
+        Assert.Equal("1", Notifications("txtDamagedCount").GetComponent<TMP_Text>().text);
+        Assert.True(Notifications("pnlDamagedStructures").GetComponent<UIPanelSlide>().IsAtEndPosition);
+
+        // The landing's message came up on the alert strip (its time there is over by now) and is in the log.
+        Assert.Equal("Alerts/HQLandHeader", GameObject.Find(UIRoot + "UIMessageAlert/TxtTitle").GetComponent<TMP_Text>().text);
+        Session.Do("key L", "frames 5");
+        Assert.Contains(GameObject.Find(UIRoot + "UIMessageLog").GetComponentsInChildren<TMP_Text>(), t => t.text == "Alerts/HQLandHeader");
+    }
+
+    static GameObject Notifications(string part)
+    {
+        return GameObject.Find(UIRoot + "UINotifications/" + part);
+    }
+
+    [Fact]
+    public void TheScreenshotKeyOpensScreenshotModeWhoseUIToggleHidesTheUI()
+    {
+        GameJobTests.NewGameDeployed();
+        UIManager ui = UIManager.instance;
+        Session.Do("key F10", "frames 2");
+        ScreenshotMode mode = Session.Find<ScreenshotMode>();
+        Assert.NotNull(mode);
+        Session.Do("set " + Path(mode) + "/tglUI false", "frames 2");
+        Assert.False(ui.isShown);
+        Assert.NotNull(Session.Find<ScreenshotMode>());
+        // Leaving the mode puts the UI back.
+        Session.Do("key F10", "frames 2");
+        Assert.Null(Session.Find<ScreenshotMode>());
+        Assert.True(ui.isShown);
+    }
+
+    static string Path(Component component)
+    {
+        string path = component.name;
+        for (Transform t = component.transform.parent; t != null; t = t.parent)
+            path = t.name + "/" + path;
+        return path;
+    }
+}
