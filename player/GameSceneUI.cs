@@ -156,7 +156,7 @@ public static class GameSceneUI
 
     /// <summary>
     /// The statistics window's tower and creature columns: a template, and beside it one panel a tower type (none
-    /// yet) and a creature type; the capacity panel's row templates.
+    /// yet) and a creature type; the capacity panel's row templates; the population panel's graph.
     /// </summary>
     static void ProgressWindow(UIProgressWindow window, GameScenePrefabs prefabs)
     {
@@ -182,6 +182,20 @@ public static class GameSceneUI
         // The capacity panel's columns: each holds one row, the template of the rows the window clones.
         foreach (string group in new[] { "grpTowers", "grpBuildings" })
             GameScene.Fill(SceneKit.UI("CapacityRow", ((Transform)Field(window, group))).AddComponent<UICapacityRow>());
+        // The population panel's graph: population and structures over play time, a series each, ten minutes wide
+        // at the start, ten points at most (one a minute at the start).
+        var graph = SceneKit.UI("StatisticsGraph", ((GameObject)Field(window, "_pnlPopulation")).transform).AddComponent<WMG_Axis_Graph>();
+        var graphController = graph.gameObject.AddComponent<StatisticsGraphController>();
+        SceneKit.Set(graphController, "PopulationAxisGraph", graph);
+        foreach (string series in new[] { "PopulationSeries", "BuildingsSeries" })
+        {
+            var line = SceneKit.UI(series, graph.transform).AddComponent<WMG_Series>();
+            line.theGraph = graph;
+            graph.lineSeries.Add(line.gameObject);
+            SceneKit.Set(graphController, series, line);
+        }
+        SceneKit.Set(graphController, "defaultTimeScale", 10);
+        SceneKit.Set(graphController, "numberOfPoints", 10);
     }
 
     /// <summary>

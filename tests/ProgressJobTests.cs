@@ -1,3 +1,4 @@
+using System.Linq;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -49,5 +50,81 @@ public class ProgressJobTests
         Session.Do("frames 120");
         Assert.Equal(EResearchState.Researched, capacity.State);
         Assert.Equal("1", Text(UIRoot + "UIResearchWindow/txtResearched"));
+    }
+
+    /// <summary>Clicks a toggle of the action bar; a help page shown on its first opening is closed.</summary>
+    static void Open(string toggle)
+    {
+        Session.Do("click " + UIRoot + "UIActionBarManager/" + toggle, "frames 30");
+        if (Shown(UIRoot + "UIIHeadWindow"))
+            Session.Do("click " + UIRoot + "UIIHeadWindow/BtnClose", "frames 30");
+    }
+
+    [Fact]
+    public void TheStatisticsWindowGraphsThePopulationSampledEachMinute()
+    {
+        GameLogic game = GameJobTests.NewGameDeployed();
+        Open("tglStatistics");
+        Assert.True(Shown(UIRoot + "UIProgressWindow/pnlPopulation/StatisticsGraph"));
+        Statistics statistics = game.player.Statistics;
+        int sampled = statistics.dataCount;
+        game.player.resources.AddPopulation(1234);
+        for (int i = 0; i < 40 && statistics.dataCount == sampled; i++)
+            Session.Do("frames 60");
+        Assert.Equal(sampled + 1, statistics.dataCount);
+        Session.Do("frames 2");
+        WMG_Series population = GameObject.Find(UIRoot + "UIProgressWindow/pnlPopulation/StatisticsGraph/PopulationSeries").GetComponent<WMG_Series>();
+        Assert.Equal(new Vector2(statistics.dataCount, game.player.resources.population), population.pointValues.Last());
+        Assert.Equal(population.pointValues.Count, population.getPoints().Count);
+    }
+
+    [Fact]
+    public void ADrillerThatMinesItsDepositOutEarnsTheMinerAchievement()
+    {
+        GameLogic game = GameJobTests.NewGameDeployed();
+        Achievement miner = AchievementManager.instance.AchievementDictionary[EAchievement.Miner];
+        StandInPlayer.SetField(miner, "_goalAmount", 1);
+        Vector3 hq = game.player.structures.hq.transform.position;
+        Sector sector = game.sectorManager.sectors.Where(s => s.hasUsableResources)
+            .OrderBy(s => Vector3.Distance(s.sectorResource.transform.position, hq)).First();
+        // A deposit nearly mined out.
+        StandInPlayer.SetField(sector, "_usableResources", sector.usableResources * 0.01f);
+        Landed(game, "Mine", sector.sectorResource.transform.position - hq);
+        for (int i = 0; i < 30 && !miner.IsCompleted; i++)
+            Session.Do("frames 60");
+        Assert.Equal(1, miner.CurrentAmount);
+        Assert.True(SteamManager.StatsAndAchievements.IsAchievementUnlocked("acMiner"));
+    }
+
+    [Fact]
+    public void TheTutorialGuidesThroughTheRelayToThePurifierAndShowsItsHelpPage()
+    {
+        GameLogic game = GameJobTests.NewGameDeployed();
+        Assert.Equal("Tutorial/TutorialStageRelayPrint", Text(UIRoot + "UIGuide/txtGuide"));
+        // A relay as the HQ prints it, out of the HQ's energy as the guide asks, then landed.
+        Landed(game, "Power_Generator", new Vector3(60f, 0f, 60f));
+        Assert.Equal("Tutorial/TutorialStageRelayLand", Text(UIRoot + "UIGuide/txtGuide"));
+        Session.Do("frames 300");
+        Assert.Equal("Tutorial/TutorialStagePurifierPrint", Text(UIRoot + "UIGuide/txtGuide"));
+        Assert.True(Shown(UIRoot + "UIIHeadWindow/TutorialPanels/IHeds/PurifierGuide"));
+        Session.Do("click " + UIRoot + "UIIHeadWindow/BtnClose", "frames 30");
+        Assert.False(Shown(UIRoot + "UIIHeadWindow"));
+    }
+
+    [Fact]
+    public void TheHiddenSquirrelClickedPaysAndEarnsHuh()
+    {
+        GameLogic game = GameJobTests.NewGameDeployed();
+        var squirrel = Session.Find<NevidnaVevericaController>();
+        Assert.NotNull(squirrel);
+        Session.Find<RtsCamera>().SetPointOfInterestPosition(squirrel.transform.position);
+        Session.Do("frames 30");
+        UsableResources before = game.player.resources.usableResources;
+        StandInPlayer.SetMousePosition(Camera.main.WorldToScreenPoint(squirrel.transform.position));
+        Session.Do("frames 2", "key Mouse0", "frames 5");
+        Assert.False(squirrel.gameObject.activeSelf);
+        Assert.True(game.player.resources.usableResources.AnyBiggerThan(before));
+        Assert.Equal(1, game.NevidnaVevericaManager.ClickCount);
+        Assert.True(SteamManager.StatsAndAchievements.IsAchievementUnlocked("acHuh"));
     }
 }
