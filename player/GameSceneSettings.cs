@@ -28,6 +28,7 @@ public static class GameSceneSettings
             byPath["Influences"] = Influences();
             var kamikaze = Kamikaze(units);
             byPath["Units/Characters/Enemies/Kamikaze"] = kamikaze;
+            byPath["Units/Characters/Enemies/SpitFly"] = SpitFly(units);
             byPath["Units/Hives/Hive_Lair"] = Lair(units, kamikaze);
             byPath["Units/Hives/Hive_Tree"] = Tree(units);
             byPath["AI/Hives"] = AIHives(kamikaze);
@@ -266,6 +267,19 @@ public static class GameSceneSettings
         var settings = new GameObject("Kamikaze").AddComponent<EnemySettings>();
         Unit(settings, units.kamikaze, UnitType.ENEMY, "Kamikaze");
         SceneKit.Set(settings, "_EnemyType", EEnemy.Kamikaze);
+        SceneKit.Set(settings, "_targetTag", "Enemy");
+        return settings;
+    }
+
+    /// <summary>
+    /// The creature the spring unlocks. Its own body is not among the game's classes: it has the body the level's
+    /// creatures share, and no hive of this level breeds it.
+    /// </summary>
+    static EnemySettings SpitFly(GameScenePrefabs units)
+    {
+        var settings = new GameObject("SpitFly").AddComponent<EnemySettings>();
+        Unit(settings, units.kamikaze, UnitType.ENEMY, "SpitFly");
+        SceneKit.Set(settings, "_EnemyType", EEnemy.SpitFly);
         SceneKit.Set(settings, "_targetTag", "Enemy");
         return settings;
     }

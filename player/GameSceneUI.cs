@@ -55,6 +55,7 @@ public static class GameSceneUI
         Tipson();
         TooltipPanel(uiRoot.GetComponentInChildren<TooltipManager>());
         ActionBarGroups(uiRoot.GetComponentInChildren<UIActionBarManager>());
+        uiRoot.GetComponentInChildren<UIHiveWaveStatusManager>().hiveWaveStatusPrefab = prefabs.hiveWaveStatus;
 
         var controllers = SceneKit.Add<ControllerManager>("ControllerManager", root.transform);
 
