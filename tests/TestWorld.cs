@@ -39,6 +39,30 @@ public static class TestWorld
         SetLog("_fileClosed", false);
         MethodInfo onUnityLog = typeof(Log).GetMethod("OnUnityLog", BindingFlags.Static | BindingFlags.NonPublic);
         Application.logMessageReceived += (Application.LogCallback)Delegate.CreateDelegate(typeof(Application.LogCallback), onUnityLog);
+        ResetUpdater();
+    }
+
+    /// <summary>
+    /// The game's updater as a new process has it: not yet made, and no unit kind's group yet. The empty engine has
+    /// destroyed the last run's updater, which the game then never makes again, and the groups the unit kinds keep
+    /// in statics would stay joined to it (their units would no longer move or act).
+    /// </summary>
+    static void ResetUpdater()
+    {
+        const BindingFlags statics = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+        foreach (Type type in typeof(Updater).Assembly.GetTypes())
+        {
+            if (type.ContainsGenericParameters)
+                continue;
+            foreach (FieldInfo f in type.GetFields(statics))
+            {
+                if (!f.IsInitOnly && f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(Updater.IGroup<>))
+                    f.SetValue(null, null);
+            }
+        }
+        typeof(UpdaterUpdate).GetField("_destroyed", statics).SetValue(null, false);
+        typeof(UpdaterUpdate).GetField("_Instance", statics).SetValue(null, null);
+        typeof(UpdaterUpdate).GetField("_FirstPassInstance", statics).SetValue(null, null);
     }
 
     static void SetLog(string field, object value)

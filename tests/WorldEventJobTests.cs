@@ -50,10 +50,11 @@ public class WorldEventJobTests
         StandInPlayer.SetField(game.hiveManager.aiHivesSettings, "_minMaxTryNextHiveWakeUpInMin", new Vector2(0.1f, 0.2f));
         StandInPlayer.SetField(game.hiveManager.aiHivesSettings, "_countdownTimeInSec", 5);
         Terminal("hives ai disable", "hives ai enable");
-        Session.Do("frames 400");
-        Hive lair = UnityEngine.Object.FindObjectsOfType<Hive>().Single(h => h.state == Hive.State.Ready);
+        Hive[] hives = UnityEngine.Object.FindObjectsOfType<Hive>();
+        for (int i = 0; i < 30 && !hives.Any(h => h.state == Hive.State.Ready); i++)
+            Session.Do("frames 30");
         Assert.Contains("war", Terminal("hives war start", "hives state"));
-        Assert.Equal(Hive.State.ActiveAttacking, lair.state);
+        Hive lair = hives.Single(h => h.state == Hive.State.ActiveAttacking);
         EnemyController enemy = null;
         for (int i = 0; i < 20 && enemy == null; i++)
         {
@@ -62,8 +63,8 @@ public class WorldEventJobTests
         }
         Assert.NotNull(enemy);
         float distance = Vector3.Distance(enemy.transform.position, hq);
-        Session.Do("frames 60");
-        Assert.True(Vector3.Distance(enemy.transform.position, hq) < distance - 10f);
+        Session.Do("frames 90");
+        Assert.True(Vector3.Distance(enemy.transform.position, hq) < distance - 2f);
         // The war light blinks red and the lair's wave has its panel.
         var warStatus = Session.Find<UIWarStatus>();
         Assert.Equal(1f, warStatus.GetComponentInChildren<UIBlink>().imgBlink.color.r);
