@@ -1,9 +1,14 @@
+using System.IO;
 using System.Linq;
+using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// The game's debug tools, as a developer reaches them in the running game: the unit spawner shown from the terminal.
+/// The game's debug tools, as a developer reaches them: the unit spawner shown from the terminal of the running game,
+/// and the save system's debug canvas, which the release scenes leave out (their SaveLoadManager has no
+/// DebugCanvasPrefab), in a scene of its own beside the program's as the save system's test scene has it.
 /// </summary>
 public class DebugToolJobTests
 {
@@ -24,5 +29,52 @@ public class DebugToolJobTests
         Assert.Same(chosen, tower.settings);
         Assert.True(Vector3.Distance(point, tower.transform.position) < 0.1f);
         Assert.True(tower.IsOnGround());
+    }
+
+    /// <summary>The save system's test scene: a SaveLoadManager in full debug mode with its debug canvas (a file name
+    /// field, the save, load, read and hide buttons and the readout), and the player, whose resources it saves.</summary>
+    static void SaveDebugScene()
+    {
+        GameObject canvas = null;
+        StandInPlayer.BuildPrefabs(() =>
+        {
+            canvas = new GameObject("SaveLoadDebugCanvas", typeof(RectTransform), typeof(Canvas));
+            foreach (string name in new[] { "ButtonSave", "ButtonLoad", "ButtonReadSave", "ButtonHide" })
+                SceneKit.UI(name, canvas.transform).AddComponent<Button>();
+            SceneKit.UI("InputField", canvas.transform).AddComponent<InputField>();
+            SceneKit.UI("Output", canvas.transform).AddComponent<TextMeshProUGUI>();
+        });
+        var manager = new GameObject("SaveLoadManager").AddComponent<SaveLoadManager>();
+        manager.contextVersion = 9;
+        manager.fullDebugMode = true;
+        manager.DebugCanvasPrefab = canvas;
+        new GameObject("Player", typeof(Player));
+    }
+
+    [Fact]
+    public void TheSaveDebugCanvasSavesLoadsAndReadsTheFileNamedInItsField()
+    {
+        const string Canvas = "SaveLoadDebugCanvas(Clone)/";
+        Session.Start();
+        StandInPlayer.RegisterScene("SaveSystemDebug", SaveDebugScene);
+        StandInPlayer.LoadScene("SaveSystemDebug", UnityEngine.SceneManagement.LoadSceneMode.Additive);
+        PlayerResources resources = Session.Find<Player>().resources;
+        resources.AddUsableResources(new UsableResources(100, 0, 0));
+        string file = Path.Combine(TestWorld.Home, "debug.save");
+        Session.Do("set " + Canvas + "InputField " + file, "click " + Canvas + "ButtonSave");
+        Assert.True(File.Exists(file));
+        TMP_Text output = GameObject.Find(Canvas + "Output").GetComponent<TMP_Text>();
+        Assert.Contains("Number of saved objects", output.text);
+
+        resources.AddUsableResources(new UsableResources(50, 0, 0));
+        Session.Do("click " + Canvas + "ButtonLoad", "frames 2");
+        Assert.Contains("Load complete", output.text);
+        Assert.Equal(new UsableResources(100, 0, 0), Session.Find<Player>().resources.usableResources);
+
+        Session.Do("click " + Canvas + "ButtonReadSave");
+        Assert.Contains("--- Object List ----", output.text);
+        Assert.Contains("PlayerResources", output.text);
+        Session.Do("click " + Canvas + "ButtonHide");
+        Assert.Null(GameObject.Find(Canvas + "Output"));
     }
 }
