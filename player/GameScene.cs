@@ -302,13 +302,27 @@ public static class GameScene
         SceneKit.Set(meteors, "_MeteorHandlerPrefab", prefabs.meteorHandler);
         SceneKit.Set(meteors, "_planeWidth", LevelSize);
         SceneKit.Set(meteors, "_planeDepth", LevelSize);
-        SceneKit.Set(meteors, "_planePosition", LevelCenter);
+        // The impact plane starts at its corner.
+        SceneKit.Set(meteors, "_planePosition", LevelCenter - new Vector3(LevelSize / 2f, 0f, LevelSize / 2f));
         SceneKit.Set(meteors, "_MeteorImpactAreaEffect", prefabs.meteorImpactArea);
+        // A shower every few minutes once the colony is in the asteroid belt.
+        SceneKit.Set(meteors, "_minSpawnRate", 150f);
+        SceneKit.Set(meteors, "_maxSpawnRate", 300f);
         // A shower: three meteors, a little apart and a little after one another.
         SceneKit.Set(meteors, "_ImpactShiftArray", new[] { Vector2.zero, new Vector2(15f, 10f), new Vector2(-12f, 14f) });
         SceneKit.Set(meteors, "_ImpactTimeArray", new[] { 0f, 0.7f, 1.5f });
+        // The volcano throws its rocks from its crater, out in the level, a minute or so apart.
         var volcano = SceneKit.Add<Volcano>("Volcano", t);
         SceneKit.Set(volcano, "_RockHandlerPrefab", prefabs.rockHandler);
+        GameObject crater = SceneKit.Object("Crater", volcano.transform);
+        crater.transform.position = LevelCenter + new Vector3(250f, 30f, -200f);
+        SceneKit.Set(volcano, "_SpawnPoint", crater.transform);
+        SceneKit.Set(volcano, "_minSpawnRate", 30f);
+        SceneKit.Set(volcano, "_maxSpawnRate", 90f);
+        SceneKit.Set(volcano, "_minDistance", 60f);
+        SceneKit.Set(volcano, "_maxDistance", 180f);
+        SceneKit.Set(volcano, "_minScale", 0.8f);
+        SceneKit.Set(volcano, "_maxScale", 1.3f);
         var flood = SceneKit.Add<Flood>("Flood", t);
         SceneKit.Set(flood, "_FloodWatersDamagerPrefab", prefabs.floodWatersDamager);
         SceneKit.Set(flood, "_floodHeight", 4f);

@@ -77,6 +77,10 @@ public static class GameSceneSettings
             SceneKit.Set(armory, "_availableStructures", new List<StructureSettings> { blaster });
             byPath["Units/Structures/Towers/Blaster"] = blaster;
 
+            // The radarbot (a comet detector) gives warning of the meteors sooner and nearer their impact.
+            Building("Radarbot", Structure<BuildingSettings>(units, "Radarbot", "Radarbot", EStructure.Radarbot, UnitType.BUILDING_WITH_METEOR_DETECTION,
+                60, 40, 20, 15f, new[] { StructureInfluenceType.Air, StructureInfluenceType.Energy }));
+
             // The fixycoil mends the damaged structures around it, at a share of their print cost; the recycler lands
             // on a structure and gives back a share of its cost; the printamp deploys the amplifications some
             // structures need before they can be printed (none in this level).

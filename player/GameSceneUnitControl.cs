@@ -38,6 +38,7 @@ public static class GameSceneUnitControl
         var research = Block<UIResearchInfo>("UIResearchInfo", t);
         var towerUpgrade = Block<UITowerUpgrade>("UITowerUpgrade", t);
         var waves = Block<UIWaveInfo>("UIWaveInfo", t);
+        var meteorInfo = Block<UIMeteorInfo>("UIMeteorInfo", t);
         UIMultipleStructures selection = Selection(t);
 
         UIUnitControlBlock[] structure = { title, image, health, influences, actions };
@@ -53,6 +54,7 @@ public static class GameSceneUnitControl
             Entry("Research", UnitType.BUILDING_WITH_RESEARCH, With(structure, activity, research)),
             Entry("Amplification", UnitType.BUILDING_WITH_AMPLIFICATION, structure),
             Entry("Tower", UnitType.TOWER, With(structure, towerUpgrade)),
+            Entry("MeteorDetection", UnitType.BUILDING_WITH_METEOR_DETECTION, With(structure, meteorInfo)),
             Entry("Hive", UnitType.HIVE, title, image, health, waves),
             Entry("Enemy", UnitType.ENEMY, title, image, health),
         };

@@ -71,4 +71,73 @@ public class WorldEventJobTests
         UIHiveWaveStatus panel = warStatus.GetComponentsInChildren<UIHiveWaveStatus>().Single();
         Assert.Same(lair.waveStatus, panel.hiveWaveStatus);
     }
+
+    [Fact]
+    public void TheVolcanoThrowsItsRocksAtAStructureInTheirWay()
+    {
+        GameLogic game = GameJobTests.NewGameDeployed();
+        // Testing, the volcano throws its next rocks a second apart to one spot beside its crater.
+        Vector3 target = game.Volcano.GetSpawnPoint().position + new Vector3(-40f, 0f, 200f);
+        BuildingController crib = game.structureManager.SpawnBuilding(game.player, game.gameSettings.Building("Residential"),
+            new Vector3(target.x, 0f, target.z), Quaternion.identity);
+        Session.Do("frames 5");
+        Assert.True(crib.Land());
+        Session.Do("frames 300");
+        float health = crib.HealthValue();
+        var impacts = new System.Collections.Generic.List<Vector3>();
+        game.Volcano.OnVolcanicRockImpact += impacts.Add;
+        Assert.Contains("volcano on", Terminal("volcano on"));
+        for (int i = 0; i < 110 && crib.HealthValue() == health; i++)
+            Session.Do("frames 30");
+        Assert.True(crib.HealthValue() < health);
+        Vector3 impact = impacts.Last();
+        Assert.True(new Vector2(impact.x - target.x, impact.z - target.z).magnitude < 10f);
+    }
+
+    static void ClickAt(Vector3 world)
+    {
+        Vector3 screen = Camera.main.WorldToScreenPoint(world);
+        StandInPlayer.SetMousePosition(new Vector3(screen.x, screen.y, 0f));
+        Session.Do("frames 2");
+        StandInPlayer.ClickMouseButton(0);
+        Session.Do("frames 2");
+    }
+
+    [Fact]
+    public void AMeteorShowerFallsOnTheColonyAndTheRadarbotShowsItsCountdown()
+    {
+        GameLogic game = GameJobTests.NewGameDeployed();
+        HQController hq = game.player.structures.hq;
+        BuildingController radarbot = game.structureManager.SpawnBuilding(game.player, game.gameSettings.Building("Radarbot"),
+            hq.transform.position + new Vector3(40f, 0f, -40f), Quaternion.identity);
+        Session.Do("frames 5");
+        Assert.True(radarbot.Land());
+        for (int i = 0; i < 20 && !radarbot.isOperational; i++)
+            Session.Do("frames 30");
+        ClickAt(radarbot.transform.position);
+        Assert.Same(radarbot, UIManager.instance.selectedUnit);
+        // The level's tuning: the showers come seconds apart, on the HQ's square.
+        MeteorManager meteors = game.MeteorManager;
+        StandInPlayer.SetField(meteors, "_minSpawnRate", 20f);
+        StandInPlayer.SetField(meteors, "_maxSpawnRate", 20f);
+        StandInPlayer.SetField(meteors, "_planePosition", hq.transform.position - new Vector3(40f, 0f, 40f));
+        StandInPlayer.SetField(meteors, "_planeWidth", 80f);
+        StandInPlayer.SetField(meteors, "_planeDepth", 80f);
+        float health = hq.HealthValue();
+        var impacts = new System.Collections.Generic.List<Vector3>();
+        meteors.OnMeteoriteImpact += impacts.Add;
+        // The asteroid belt's population (50000, give or take 50): with the radarbot the alert comes a minute ahead,
+        // so at once.
+        Terminal("population add 50100");
+        Session.Do("frames 60");
+        const string info = UIRoot + "UIUnitControlManager/UIMeteorInfo/";
+        Assert.NotNull(GameObject.Find(info + "pnlCountdown"));
+        Assert.Null(GameObject.Find(info + "pnlPlaceholder"));
+        Assert.Equal(meteors.TimeUntilImpact.SecondsToDigitime(), GameObject.Find(info + "txtCountdown").GetComponent<TMP_Text>().text);
+        Assert.True(meteors.TimeUntilImpact > 10);
+        for (int i = 0; i < 40 && impacts.Count < 3; i++)
+            Session.Do("frames 30");
+        Assert.Equal(3, impacts.Count);
+        Assert.True(hq.HealthValue() < health);
+    }
 }
