@@ -1,0 +1,71 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Jobs of the player's structures in a deployed game: printing from the HQ's print menu, relocating and landing,
+/// towers shooting creatures, and the actions of the selection panel, driven as a user does (keys, the panel's
+/// buttons, the mouse on the planet).
+/// </summary>
+public class StructureJobTests
+{
+    const string Panel = "GameUI/UIManager/UIRoot/UIUnitControlManager/";
+
+    /// <summary>Moves the pointer over a point of the planet and clicks there (press, then release).</summary>
+    static void ClickOn(Vector3 point)
+    {
+        StandInPlayer.SetMousePosition(Camera.main.WorldToScreenPoint(point));
+        Session.Do("frames 2", "hold Mouse0", "frames 2", "release Mouse0", "frames 2");
+    }
+
+    static T Structure<T>(GameLogic game, EStructure type) where T : StructureController
+    {
+        return game.player.structures.structures.OfType<T>().FirstOrDefault(s => s.structureSettings.StructureType == type);
+    }
+
+    [Fact]
+    public void TheHQsPrintMenuPrintsARelayThatFliesOutAndIsLandedWhereTheUserClicks()
+    {
+        GameLogic game = GameJobTests.NewGameDeployed();
+        PlayerResources resources = game.player.resources;
+        UsableResources before = resources.usableResources;
+        // The tutorial opens the relay first: its button is the relay's slot of the first tab.
+        Session.Do("key H", "frames 5", "click " + Panel + "UIBuildingPrintList/grpPrintButtons/PrintButton2/btnPrint", "frames 5");
+        UsableResources cost = game.gameSettings.Structure(EStructure.Relay).printCost;
+        Assert.Equal(before.resourceA - cost.resourceA, resources.usableResources.resourceA);
+        Assert.Null(Structure<BuildingController>(game, EStructure.Relay));
+        Session.Do("frames 400");
+        BuildingController relay = Structure<BuildingController>(game, EStructure.Relay);
+        Assert.NotNull(relay);
+        Assert.False(relay.IsOnGround());
+        // Select the flying structure, relocate it, and click a free spot beside the HQ.
+        Vector3 spot = game.player.structures.hq.transform.position + new Vector3(45f, 0f, 0f);
+        Session.Do("key F", "frames 5", "click " + Panel + "UIStructureActions/btnRelocate", "frames 2");
+        ClickOn(spot);
+        Session.Do("frames 600");
+        Assert.True(relay.IsOnGround());
+        Assert.True(Vector3.Distance(relay.transform.position, spot) < 10f);
+    }
+
+    [Fact]
+    public void ABlasterShootsDeadACreatureThatComesInItsRange()
+    {
+        GameLogic game = GameJobTests.NewGameDeployed();
+        Vector3 hq = game.player.structures.hq.transform.position;
+        // At the edge of the HQ's energy; the creature comes from beyond the reach of the HQ's own drones.
+        TowerController blaster = game.structureManager.SpawnTower(game.player, game.gameSettings.Tower(EStructure.Blaster),
+            hq + new Vector3(90f, 0f, 0f), Quaternion.identity);
+        Session.Do("frames 5");
+        Assert.True(blaster.Land());
+        Session.Do("frames 150");
+        Assert.True(blaster.isOperational);
+        EnemyController creature = game.enemyManager.SpawnEnemy(null, game.gameSettings.Enemy("Kamikaze"), hq + new Vector3(145f, 0f, 0f), Quaternion.identity);
+        int killed = game.player.Enemies.TotalEnemiesKilledCount;
+        Session.Do("frames 150");
+        Assert.False(creature.IsAlive());
+        Assert.Equal(killed + 1, game.player.Enemies.TotalEnemiesKilledCount);
+        // It fell on its way, before it could reach the tower and blow up on it.
+        Assert.True(Vector3.Distance(creature.transform.position, blaster.transform.position) > 20f);
+        Assert.Equal(blaster.MaxHealthValue(), blaster.HealthValue());
+    }
+}
