@@ -87,6 +87,8 @@ public static class GameSceneSettings
             var fixycoil = Structure<RepairSettings>(units, "Repair", "Fixycoil", EStructure.Fixycoil, UnitType.BUILDING_WITH_INFLUENCE, 60, 40, 10, 15f,
                 new[] { StructureInfluenceType.Air, StructureInfluenceType.Energy }, Out(StructureInfluenceType.Repair, 80));
             SceneKit.Set(fixycoil, "_activeSound", Sound("repair_active"));
+            SceneKit.Set(fixycoil, "_repairPerSec", 30f);
+            SceneKit.Set(fixycoil, "_repairPerSecUpgraded", 60f);
             var recycler = Structure<RecycleSettings>(units, "Recycle", "Recycler", EStructure.Recycler, UnitType.BUILDING, 60, 40, 10, 15f,
                 new[] { StructureInfluenceType.Air, StructureInfluenceType.Energy });
             SceneKit.Set(recycler, "_recyclingSound", Sound("recycling"));

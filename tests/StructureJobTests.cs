@@ -14,7 +14,8 @@ public class StructureJobTests
     /// <summary>Moves the pointer over a point of the planet and clicks there (press, then release).</summary>
     static void ClickOn(Vector3 point)
     {
-        StandInPlayer.SetMousePosition(Camera.main.WorldToScreenPoint(point));
+        Vector3 screen = Camera.main.WorldToScreenPoint(point);
+        StandInPlayer.SetMousePosition(new Vector3(screen.x, screen.y, 0f));
         Session.Do("frames 2", "hold Mouse0", "frames 2", "release Mouse0", "frames 2");
     }
 
@@ -45,6 +46,76 @@ public class StructureJobTests
         Session.Do("frames 600");
         Assert.True(relay.IsOnGround());
         Assert.True(Vector3.Distance(relay.transform.position, spot) < 10f);
+    }
+
+    [Fact]
+    public void AStructureIsRelocatedWhereTheUserClicksAndTheHQsRallyPointIsSet()
+    {
+        GameLogic game = GameJobTests.NewGameDeployed();
+        Vector3 hq = game.player.structures.hq.transform.position;
+        BuildingController relay = game.structureManager.SpawnBuilding(game.player, game.gameSettings.Building(EStructure.Relay),
+            hq + new Vector3(45f, 0f, 0f), Quaternion.identity);
+        Session.Do("frames 5");
+        Assert.True(relay.Land());
+        Session.Do("frames 120");
+        // Click the relay to select it, Relocate, then click the spot it goes to: it lifts, flies there and lands.
+        ClickOn(relay.transform.position);
+        Assert.Same(relay, UIManager.instance.selectedUnit);
+        Vector3 spot = hq + new Vector3(0f, 0f, 50f);
+        Session.Do("click " + Panel + "UIStructureActions/btnRelocate", "frames 2");
+        ClickOn(spot);
+        Session.Do("frames 30");
+        Assert.False(relay.IsOnGround());
+        Session.Do("frames 600");
+        Assert.True(relay.IsOnGround());
+        Assert.True(Vector3.Distance(relay.transform.position, spot) < 10f);
+        // The HQ's rally point: Set Rally Point, then the click on the planet.
+        Vector3 rally = hq + new Vector3(-50f, 0f, 0f);
+        Session.Do("key H", "frames 5", "click " + Panel + "UIStructureActions/btnSetRallyPoint", "frames 2");
+        ClickOn(rally);
+        Vector3? point = game.player.structures.hq.RallyPoint;
+        Assert.True(point.HasValue);
+        Assert.True(Vector3.Distance(point.Value, rally) < 5f);
+    }
+
+    static T Landed<T>(GameLogic game, EStructure type, Vector3 position) where T : StructureController
+    {
+        var structure = (T)(StructureController)game.structureManager.SpawnBuilding(game.player, game.gameSettings.Building(type), position, Quaternion.identity);
+        Session.Do("frames 5");
+        Assert.True(structure.Land());
+        return structure;
+    }
+
+    [Fact]
+    public void TheRepairButtonHasAFixycoilMendAStructureAndARecyclerRelocatedOntoItGivesBackPartOfItsCost()
+    {
+        GameLogic game = GameJobTests.NewGameDeployed();
+        PlayerResources resources = game.player.resources;
+        Vector3 hq = game.player.structures.hq.transform.position;
+        var fixycoil = Landed<RepairController>(game, EStructure.Fixycoil, hq + new Vector3(0f, 0f, 50f));
+        var relay = Landed<BuildingController>(game, EStructure.Relay, hq + new Vector3(45f, 0f, 35f));
+        var recycler = Landed<RecycleController>(game, EStructure.Recycler, hq + new Vector3(-45f, 0f, 35f));
+        Session.Do("frames 150");
+        relay.Damage(relay.MaxHealthValue() / 2f, null);
+        // Select the damaged relay and press Repair: the fixycoil mends it, paid out of the resources.
+        UsableResources before = resources.usableResources;
+        ClickOn(relay.transform.position);
+        Assert.Same(relay, UIManager.instance.selectedUnit);
+        Session.Do("click " + Panel + "UIStructureActions/btnRepair", "frames 10");
+        Assert.True(relay.isBeingRepaired);
+        Session.Do("frames 390");
+        Assert.Equal(relay.MaxHealthValue(), relay.HealthValue());
+        Assert.True(resources.usableResources.resourceA < before.resourceA);
+        // Select the recycler, Relocate, and click the relay: the recycler lands on it and recycles it.
+        before = resources.usableResources;
+        ClickOn(recycler.transform.position);
+        Assert.Same(recycler, UIManager.instance.selectedUnit);
+        Session.Do("click " + Panel + "UIStructureActions/btnRelocate", "frames 2");
+        ClickOn(relay.transform.position);
+        Session.Do("frames 900");
+        Assert.True(relay == null);
+        Assert.True(recycler.IsOnGround());
+        Assert.True(resources.usableResources.resourceA > before.resourceA);
     }
 
     [Fact]
