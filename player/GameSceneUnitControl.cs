@@ -45,7 +45,7 @@ public static class GameSceneUnitControl
         var map = new List<object>
         {
             Entry("Selection", UnitType.UNIT, selection, actions),
-            Entry("Building", UnitType.BUILDING, With(structure, influenceRange)),
+            Entry("Building", UnitType.BUILDING, structure),
             Entry("Influence", UnitType.BUILDING_WITH_INFLUENCE, With(structure, influenceRange)),
             Entry("PopulationModifier", UnitType.BUILDING_WITH_POPULATION_MODIFIER, With(structure, influenceRange)),
             Entry("Population", UnitType.BUILDING_WITH_POPULATION, With(structure, population)),
