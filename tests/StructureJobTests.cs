@@ -118,6 +118,28 @@ public class StructureJobTests
         Assert.True(resources.usableResources.resourceA > before.resourceA);
     }
 
+    static string Warning()
+    {
+        return GameObject.Find("GameUI/UIManager/UIRoot/UIWarningBox/txtBody").GetComponent<TMPro.TMP_Text>().text;
+    }
+
+    [Fact]
+    public void APrintShortOfResourcesAndARepairOfAnUndamagedStructureAreRefusedWithTheirWarning()
+    {
+        GameLogic game = GameJobTests.NewGameDeployed();
+        HQController hq = game.player.structures.hq;
+        Session.Do("key BackQuote", "frames 5", "type resources usable set 10 10 10", "key Return", "frames 5", "key BackQuote", "frames 5");
+        UsableResources shortOf = game.player.resources.usableResources;
+        Session.Do("key H", "frames 5", "click " + Panel + "UIBuildingPrintList/grpPrintButtons/PrintButton2/btnPrint", "frames 5");
+        Assert.Equal("Dialog/MissingResources", Warning());
+        Assert.Empty(hq.printQueue);
+        Assert.Equal(shortOf, game.player.resources.usableResources);
+        // The repair key on the undamaged HQ.
+        Session.Do("key R", "frames 5");
+        Assert.Equal("Dialog/FixFull", Warning());
+        Assert.False(hq.isBeingRepaired);
+    }
+
     [Fact]
     public void ABlasterShootsDeadACreatureThatComesInItsRange()
     {
