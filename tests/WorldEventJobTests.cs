@@ -140,4 +140,38 @@ public class WorldEventJobTests
         Assert.Equal(3, impacts.Count);
         Assert.True(hq.HealthValue() < health);
     }
+
+    [Fact]
+    public void NeutralCreaturesWalkTheirZoneUntilAWorkingStructureComesIntoIt()
+    {
+        GameLogic game = GameJobTests.NewGameDeployed();
+        NeutralEnemyZone zone = Session.Find<NeutralEnemyZone>();
+        NeutralEnemyController[] creatures = zone.GetComponentsInChildren<NeutralEnemyController>();
+        Assert.Equal(2, creatures.Length);
+        Vector3[] start = creatures.Select(c => c.transform.position).ToArray();
+        Session.Do("frames 150");
+        for (int i = 0; i < creatures.Length; i++)
+        {
+            Assert.NotEqual(start[i], creatures[i].transform.position);
+            Vector3 offset = creatures[i].transform.position - zone.transform.position;
+            Assert.True(new Vector2(offset.x, offset.z).magnitude <= zone.WalkableAreaRadius + 1f);
+        }
+        // A relay landed at the zone's edge, in the HQ's air (its help page, shown the first time, closed): the zone
+        // goes, and its creatures walk off to the nearest lair.
+        BuildingController relay = game.structureManager.SpawnBuilding(game.player, game.gameSettings.Building("Power_Generator"),
+            zone.transform.position - new Vector3(22f, 0f, 0f), Quaternion.identity);
+        Session.Do("frames 5");
+        Assert.True(relay.Land());
+        Session.Do("frames 300");
+        Assert.True(relay.isOperational);
+        if (GameObject.Find(UIRoot + "UIIHeadWindow") != null)
+            Session.Do("click " + UIRoot + "UIIHeadWindow/BtnClose");
+        Session.Do("frames 30");
+        Assert.True(zone == null);
+        Vector3 lair = UnityEngine.Object.FindObjectsOfType<HiveEnemySpawner>().Select(s => s.transform.position)
+            .OrderBy(p => Vector3.Distance(p, creatures[0].transform.position)).First();
+        float distance = Vector3.Distance(creatures[0].transform.position, lair);
+        Session.Do("frames 150");
+        Assert.True(Vector3.Distance(creatures[0].transform.position, lair) < distance - 5f);
+    }
 }

@@ -384,6 +384,8 @@ namespace UnityEngine
             CallAll("Update", true);
             RunInvokes();
             RunCoroutines(Phase.Update);
+            // Scripts enabled during Update start before LateUpdate, as in Unity.
+            CallStarts();
             CallAll("LateUpdate", true);
             Render();
             ProcessDestroys();
