@@ -14,6 +14,12 @@ public class BulletDamagerDamage : BulletDamager
         }
     }
 
+    /// <summary>The amount of this damager's own damage (Damage is a struct: a copy of it would change nothing).</summary>
+    public float amount
+    {
+        set { _damage.amount = value; }
+    }
+
     public override void DamageVictims(IList<BulletControllerBase.VictimHit> victimHits, IShooter Source = null)
     {
 		foreach (var victimHit in victimHits)

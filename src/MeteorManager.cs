@@ -516,10 +516,7 @@ public class MeteorManager : MonoBehaviour, IShooter, ISaveLoad
         //set scale
         _MeteorBall[index].transform.localScale = _MeteorHandlerPrefab.transform.localScale * _meteorScale_Save[index];
 
-        var bulletDamagerDamage = _BulletDamagerDamage[index].damage;
-        // The damage is changed through the component's own damage object, not a copy. This
-        // assumes the damage type is a class, not a struct.
-        bulletDamagerDamage.amount = _BulletDamagerDamagePrefab.damage.amount * _meteorScale_Save[index];
+        _BulletDamagerDamage[index].amount = _BulletDamagerDamagePrefab.damage.amount * _meteorScale_Save[index];
 
         _BulletDamageAreaSphere[index].radius = _BulletDamageAreaSpherePrefab.radius * _meteorScale_Save[index];
         _EffectSettings[index].ColliderRadius = _EffectSettingsPrefab.ColliderRadius * _meteorScale_Save[index];
@@ -752,8 +749,7 @@ public class MeteorManager : MonoBehaviour, IShooter, ISaveLoad
                     {
                         _MeteorBall[i].transform.localScale = _MeteorHandlerPrefab.transform.localScale * _meteorScale_Save[i];
 
-                        var bulletDamagerDamage = _BulletDamagerDamage[i].damage;
-                        bulletDamagerDamage.amount = _BulletDamagerDamagePrefab.damage.amount * _meteorScale_Save[i];
+                        _BulletDamagerDamage[i].amount = _BulletDamagerDamagePrefab.damage.amount * _meteorScale_Save[i];
 
                         _BulletDamageAreaSphere[i].radius = _BulletDamageAreaSpherePrefab.radius * _meteorScale_Save[i];
                         _EffectSettings[i].ColliderRadius = _EffectSettingsPrefab.ColliderRadius * _meteorScale_Save[i];

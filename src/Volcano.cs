@@ -199,9 +199,7 @@ public class Volcano : MonoBehaviour, IShooter, ISaveLoad
 		// Scale drives size, damage and blast radius together. Example: scale 1.5 gives 1.5 times
 		// the prefab damage and radius.
 		_VolcanicRock.transform.localScale = _RockHandlerPrefab.transform.localScale * _rockScale_Save;
-		// Assumes damage is a reference type, so setting amount changes the component's own value.
-		Damage damage = _BulletDamagerDamage.damage;
-		damage.amount = _BulletDamagerDamagePrefab.damage.amount * _rockScale_Save;
+		_BulletDamagerDamage.amount = _BulletDamagerDamagePrefab.damage.amount * _rockScale_Save;
 		_BulletDamageAreaSphere.radius = _BulletDamageAreaSpherePrefab.radius * _rockScale_Save;
 		if (testing)
 		{
@@ -294,8 +292,7 @@ public class Volcano : MonoBehaviour, IShooter, ISaveLoad
 				_Volcano_Trail.SetActive(true);
 				_Volcano_Explode.SetActive(false);
 				_VolcanicRock.transform.localScale = _RockHandlerPrefab.transform.localScale * _rockScale_Save;
-				Damage damage = _BulletDamagerDamage.damage;
-				damage.amount = _BulletDamagerDamagePrefab.damage.amount * _rockScale_Save;
+				_BulletDamagerDamage.amount = _BulletDamagerDamagePrefab.damage.amount * _rockScale_Save;
 				_BulletDamageAreaSphere.radius = _BulletDamageAreaSpherePrefab.radius * _rockScale_Save;
 				_BulletProjectileBallistic.OnLoadFinished();
 			}
