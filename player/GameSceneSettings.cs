@@ -29,6 +29,10 @@ public static class GameSceneSettings
             var kamikaze = Kamikaze(units);
             byPath["Units/Characters/Enemies/Kamikaze"] = kamikaze;
             byPath["Units/Characters/Enemies/SpitFly"] = SpitFly(units);
+            // The tipsons walking about the structures' air.
+            var tipson = new GameObject("Tipsons").AddComponent<TipsonSettings>();
+            Unit(tipson, units.tipson, UnitType.UNIT, "Tipson");
+            byPath["Units/Characters/Tipsons"] = tipson;
             byPath["Units/Hives/Hive_Lair"] = Lair(units, kamikaze);
             byPath["Units/Hives/Hive_Tree"] = Tree(units);
             byPath["AI/Hives"] = AIHives(kamikaze);

@@ -127,4 +127,25 @@ public class ProgressJobTests
         Assert.Equal(1, game.NevidnaVevericaManager.ClickCount);
         Assert.True(SteamManager.StatsAndAchievements.IsAchievementUnlocked("acHuh"));
     }
+
+    [Fact]
+    public void TipsonsWalkInTheMothershipsAirAndTheirMascotCanBePutAway()
+    {
+        GameLogic game = GameJobTests.NewGameDeployed();
+        HQController hq = game.player.structures.hq;
+        float air = hq.GetInfluenceOut(StructureInfluenceType.Air).radius;
+        TipsonController[] walking = new TipsonController[0];
+        for (int i = 0; i < 30 && walking.Length == 0; i++)
+        {
+            Session.Do("frames 60");
+            walking = Object.FindObjectsOfType<TipsonController>().Where(t => t.enabled && !t.isTeleportingOut).ToArray();
+        }
+        Assert.NotEmpty(walking);
+        Assert.All(walking, t => Assert.True(Vector3.Distance(t.transform.position, hq.transform.position) <= air));
+        // The population display's toggle puts the mascot away, and the profile keeps it so.
+        Assert.True(game.uiTipsonManager.gameObject.activeSelf);
+        Session.Do("click " + UIRoot + "UIActionBarManager/tglPopulationDisplay", "frames 5");
+        Assert.False(game.uiTipsonManager.gameObject.activeSelf);
+        Assert.True(game.Profile.disableTipson);
+    }
 }
