@@ -101,10 +101,25 @@ public static class GameSceneSettings
                 new[] { StructureInfluenceType.Air, StructureInfluenceType.Energy });
             printamp.gameObject.AddComponent<TechCenterSubsettings>();
 
+            // The stellar bridge: built in four parts after their research, each powered by a collectable resource;
+            // initiated, it opens the final battle.
+            var bridge = Structure<PortalSettings>(units, "Portal", "StellarBridge", EStructure.StellarBridge, UnitType.PORTAL, 400, 300, 100, 30f,
+                new[] { StructureInfluenceType.Air, StructureInfluenceType.Energy });
+            var parts = new PortalSettings.Part[4];
+            for (int i = 0; i < parts.Length; i++)
+            {
+                parts[i] = new PortalSettings.Part();
+                SceneKit.Set(parts[i], "_resourceType", (GameResources.CollectableResourceType)i);
+                SceneKit.Set(parts[i], "_icon", Sprite.Create(new Texture2D(64, 64), new Rect(0, 0, 64, 64), Vector2.zero));
+                SceneKit.Set(parts[i], "_localizationKey", "StellarBridgePart" + (i + 1));
+                SceneKit.Set(parts[i], "_constructionCost", new UsableResources(1500f, 1000f, 0f));
+                parts[i]._constructionTimeInSec = 120;
+            }
+            SceneKit.Set(bridge, "_parts", parts);
             var hq = HQ(units);
             SceneKit.Set(hq, "_availableStructures", new List<StructureSettings> { purifier, relay, driller, crib, hydrator, grubHut, techshroom, armory, fixycoil, recycler, printamp });
             Building("HQ", hq);
-            foreach (BuildingSettings building in new BuildingSettings[] { purifier, relay, driller, excavator, crib, hydrator, grubHut, techshroom, armory, fixycoil, recycler, printamp })
+            foreach (BuildingSettings building in new BuildingSettings[] { purifier, relay, driller, excavator, crib, hydrator, grubHut, techshroom, armory, fixycoil, recycler, printamp, bridge })
                 Building(building.name, building);
             // The resources the sectors hold: the three usable ones the drillers mine, the four collectable ones.
             foreach (GameResources.ResourceType type in System.Enum.GetValues(typeof(GameResources.ResourceType)))

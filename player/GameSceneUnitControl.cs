@@ -39,6 +39,7 @@ public static class GameSceneUnitControl
         var towerUpgrade = Block<UITowerUpgrade>("UITowerUpgrade", t);
         var waves = Block<UIWaveInfo>("UIWaveInfo", t);
         var meteorInfo = Block<UIMeteorInfo>("UIMeteorInfo", t);
+        var portal = Block<UIPortalInfo>("UIPortalInfo", t);
         UIMultipleStructures selection = Selection(t);
 
         UIUnitControlBlock[] structure = { title, image, health, influences, actions };
@@ -55,6 +56,7 @@ public static class GameSceneUnitControl
             Entry("Amplification", UnitType.BUILDING_WITH_AMPLIFICATION, structure),
             Entry("Tower", UnitType.TOWER, With(structure, towerUpgrade)),
             Entry("MeteorDetection", UnitType.BUILDING_WITH_METEOR_DETECTION, With(structure, meteorInfo)),
+            Entry("Portal", UnitType.PORTAL, With(structure, portal)),
             Entry("Hive", UnitType.HIVE, title, image, health, waves),
             Entry("Enemy", UnitType.ENEMY, title, image, health),
         };

@@ -51,13 +51,20 @@ public static class CoroutineHelper
     }
 
     /// <summary>
-    /// Stops the coroutine in handle, if any, then starts a new one from routine and keeps it in
-    /// handle.
+    /// Stops the coroutine in handle, if any, then queues a new one from routine and keeps it in
+    /// handle. The new run begins on the next frame, so a request raised while a run is working
+    /// (HiveManager's Queue* methods) starts a later run rather than one nested inside it.
     /// </summary>
     public static void CheckedStopAndStartCoroutine(MonoBehaviour behaviour, ref IEnumerator handle, Func<IEnumerator> routine)
     {
         StopCoroutine(behaviour, ref handle);
-        CheckedStartCoroutine(behaviour, out handle, routine);
+        CheckedStartCoroutine(behaviour, out handle, routine == null ? null : (Func<IEnumerator>)(() => NextFrame(routine())));
+    }
+
+    static IEnumerator NextFrame(IEnumerator routine)
+    {
+        yield return null;
+        yield return routine;
     }
 
     static bool CanRunCoroutine(MonoBehaviour behaviour)

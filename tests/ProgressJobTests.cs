@@ -148,4 +148,33 @@ public class ProgressJobTests
         Assert.False(game.uiTipsonManager.gameObject.activeSelf);
         Assert.True(game.Profile.disableTipson);
     }
+
+    [Fact]
+    public void TheStellarBridgeInitiatedOpensTheFinalBattleWhoseCountdownLeadsToTheOutro()
+    {
+        GameLogic game = GameJobTests.NewGameDeployed();
+        // A techshroom researches the stages (all at once by the cheat, once the population allows them); resources
+        // build the parts, the collectable resources power them; a cheat shortens each part's construction.
+        Landed(game, "Research", new Vector3(30f, 0f, 30f));
+        Session.Do("frames 300", "key BackQuote", "frames 5");
+        foreach (string command in new[] { "cheats on", "cheats enable fast_portal_construction", "population set 100000",
+            "research all", "resources usable add 10000 10000 0", "resources collectable set 1000 1000 1000 1000" })
+            Session.Do("type " + command, "key Return", "frames 5");
+        Session.Do("key BackQuote", "frames 5");
+        var bridge = (PortalController)Landed(game, "Portal", new Vector3(-40f, 0f, 40f));
+        for (int i = 0; i < 30 && !bridge.areAllStagesActive; i++)
+            Session.Do("frames 60");
+        Assert.True(bridge.areAllStagesActive);
+        // The final battle's countdown, shortened; the bridge selected (B), its panel's button initiates it.
+        StandInPlayer.SetField(bridge.portalSettings, "_activeCountdownInSec", 10f);
+        Session.Do("key B", "frames 5", "click " + UIRoot + "UIUnitControlManager/UIPortalInfo/btnInitiatePortal", "frames 5");
+        Assert.Equal(GameLogic.GameState.FinalBattle, game.gameState);
+        Session.Do("frames 180");
+        Assert.Equal(GameLogic.GameState.Outro, game.gameState);
+        Assert.True(Shown(UIRoot + "UIOutroCountdown"));
+        for (int i = 0; i < 30 && Session.Find<OutroManager>() == null; i++)
+            Session.Do("frames 30");
+        Assert.NotNull(Session.Find<OutroManager>());
+        Assert.True(SteamManager.StatsAndAchievements.IsAchievementUnlocked("acEscape"));
+    }
 }
