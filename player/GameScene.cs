@@ -67,6 +67,18 @@ public static class GameScene
         water.transform.position = LevelCenter + new Vector3(-250f, -2f, -150f);
         GameScenePrefabs.Model(water.transform, "Water", new Vector3(200f, 0.1f, 200f));
 
+        // The fossils half buried about the level: each found (selected) counts towards the paleontologist's
+        // achievement; the pointer finds them on the UI interaction layer.
+        for (int i = 0; i < 3; i++)
+        {
+            GameObject fossil = SceneKit.Object("Fossil" + (i + 1), world.transform);
+            fossil.layer = LayerMask.NameToLayer(WorldUtils.UI_INTERACTION_LAYER_NAME);
+            fossil.transform.position = LevelCenter + Quaternion.Euler(0f, 120f * i, 0f) * new Vector3(0f, 0f, 140f);
+            fossil.AddComponent<SphereCollider>().radius = 2f;
+            GameScenePrefabs.Model(fossil.transform, "Model", new Vector3(3f, 1f, 2f));
+            fossil.AddComponent<PaleontologistAchievement>();
+        }
+
         GameObject sun = SceneKit.Object("DirectionalLight", world.transform);
         sun.transform.rotation = Quaternion.Euler(50f, -30f, 0f);
         sun.AddComponent<Light>().type = LightType.Directional;

@@ -177,4 +177,17 @@ public class ProgressJobTests
         Assert.NotNull(Session.Find<OutroManager>());
         Assert.True(SteamManager.StatsAndAchievements.IsAchievementUnlocked("acEscape"));
     }
+
+    [Fact]
+    public void AFossilClickedCountsForThePaleontologist()
+    {
+        GameJobTests.NewGameDeployed();
+        Achievement paleontologist = AchievementManager.instance.AchievementDictionary[EAchievement.Paleontologist];
+        Transform fossil = GameObject.Find("World/Fossil1").transform;
+        Session.Find<RtsCamera>().SetPointOfInterestPosition(fossil.position);
+        Session.Do("frames 30");
+        StandInPlayer.SetMousePosition(Camera.main.WorldToScreenPoint(fossil.position));
+        Session.Do("frames 2", "key Mouse0", "frames 5");
+        Assert.Equal(1, paleontologist.CurrentAmount);
+    }
 }
