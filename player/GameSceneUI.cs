@@ -207,8 +207,9 @@ public static class GameSceneUI
     static void IHedWindow(UIIHeadWindow window, GameScenePrefabs prefabs)
     {
         var controller = new RuntimeAnimatorController { name = "IHeadWindow" };
-        controller.AddState("Idle", new AnimationClip { name = "Idle", length = 1f, isLooping = true });
+        // The window opens as it is shown: the open animation is the default state.
         controller.AddState("OpenIHeadAnimation", Clip("OpenIHeadAnimation", 0.3f, "OnOpenIHeadAnimationEnter", "OnOpenIHeadAnimationExit"), 0, "FadeInContent");
+        controller.AddState("Idle", new AnimationClip { name = "Idle", length = 1f, isLooping = true });
         controller.AddState("FadeInContent", Clip("FadeIHeadAnimation", 0.3f, "FadeInContentEnter", null));
         controller.AddState("FadeOutOnClose", Clip("FadeOutOnClose", 0.3f, "OnFadeOutOnCloseEnter", null), 0, "CloseIHeadAnimation");
         controller.AddState("CloseIHeadAnimation", Clip("CloseIHeadAnimation", 0.3f, "OnCloseIHeadAnimationEnter", "OnCloseIHeadAnimationExit"));
@@ -226,7 +227,10 @@ public static class GameSceneUI
         foreach (EIHeadType type in Enum.GetValues(typeof(EIHeadType)))
         {
             GameObject topic = SceneKit.UI(type.ToString(), topics.transform);
-            SceneKit.Set(topic.AddComponent<IHed>(), "_Data", new IHedData(type));
+            // Pages without voice-over.
+            var data = new IHedData(type);
+            SceneKit.Set(data, "_VoiceOverArray", new AudioClip[0]);
+            SceneKit.Set(topic.AddComponent<IHed>(), "_Data", data);
             SceneKit.UI("Page1", topic.transform).AddComponent<TextMeshProUGUI>().text = "Tutorial/" + type;
         }
     }

@@ -97,7 +97,7 @@ public class ProgressJobTests
     }
 
     [Fact]
-    public void TheTutorialGuidesThroughTheRelayToThePurifierAndShowsItsHelpPage()
+    public void TheTutorialGuidesThroughTheRelayToThePurifierAndTheHelpOpensTheDatabase()
     {
         GameLogic game = GameJobTests.NewGameDeployed();
         Assert.Equal("Tutorial/TutorialStageRelayPrint", Text(UIRoot + "UIGuide/txtGuide"));
@@ -109,6 +109,11 @@ public class ProgressJobTests
         Assert.True(Shown(UIRoot + "UIIHeadWindow/TutorialPanels/IHeds/PurifierGuide"));
         Session.Do("click " + UIRoot + "UIIHeadWindow/BtnClose", "frames 30");
         Assert.False(Shown(UIRoot + "UIIHeadWindow"));
+        // The help toggle: the database's own help page first, then, closed, the database at its home.
+        Session.Do("click " + UIRoot + "UIActionBarManager/tglHelp", "frames 30");
+        Assert.True(Shown(UIRoot + "UIIHeadWindow/TutorialPanels/IHeds/Database"));
+        Session.Do("click " + UIRoot + "UIIHeadWindow/BtnClose", "frames 60");
+        Assert.True(Shown(UIRoot + "UIIHeadWindow/HomeDBPanel"));
     }
 
     [Fact]
