@@ -80,6 +80,24 @@ public static class GameSceneSettings
             SceneKit.Set(blaster, "_progressDisabledIcon", Sprite.Create(new Texture2D(64, 64), new Rect(0, 0, 64, 64), Vector2.zero));
             SceneKit.Set(armory, "_availableStructures", new List<StructureSettings> { blaster });
             byPath["Units/Structures/Towers/Blaster"] = blaster;
+            // The droner's drones (an attachment the tower's settings name): two levels, as the tower has.
+            var attackDrone = new GameObject("AttackDrone").AddComponent<AttackDroneSettings>();
+            SceneKit.Set(attackDrone, "_prefab", units.attackDrone);
+            SceneKit.Set(attackDrone, "_flyingSound", Sound("drone_flying"));
+            SceneKit.Set(attackDrone, "_attackDroneLevels", new List<AttackDroneSettings.AttackDroneLevelData>
+            {
+                new AttackDroneSettings.AttackDroneLevelData { bulletPrefab = units.droneShot },
+                new AttackDroneSettings.AttackDroneLevelData { bulletPrefab = units.droneShot },
+            });
+            byPath["Attachments/AttackDrone"] = attackDrone;
+            var droner = Structure<TowerDronesSettings>(units, "Droner", "Droner", EStructure.Droner, UnitType.TOWER, 50, 50, 10, 15f,
+                new[] { StructureInfluenceType.Air, StructureInfluenceType.Energy });
+            SceneKit.Set(droner, "_attackTargetTags", new[] { "Enemy", "Hive" });
+            SceneKit.Set(droner, "_upgradedIcon", Sprite.Create(new Texture2D(64, 64), new Rect(0, 0, 64, 64), Vector2.zero));
+            SceneKit.Set(droner, "_progressDisabledIcon", Sprite.Create(new Texture2D(64, 64), new Rect(0, 0, 64, 64), Vector2.zero));
+            SceneKit.Set(droner.prefab.GetComponent<TowerDronesController>(), "attackDroneSettings", attackDrone);
+            SceneKit.Set(armory, "_availableStructures", new List<StructureSettings> { blaster, droner });
+            byPath["Units/Structures/Towers/Droner"] = droner;
 
             // The radarbot (a comet detector) gives warning of the meteors sooner and nearer their impact.
             Building("Radarbot", Structure<BuildingSettings>(units, "Radarbot", "Radarbot", EStructure.Radarbot, UnitType.BUILDING_WITH_METEOR_DETECTION,
@@ -434,7 +452,7 @@ public static class GameSceneSettings
     {
         "voice.warning.population", "voice.warning.booster", "game_over", "voice.warning.trapper", "voice.select.mothership",
         "printing_start", "printing", "add_to_queue", "mothership_power_up", "mothership_entering_atmosphere",
-        "voice.select.structure", "ihed_open", "blaster_fire", "flood_warning", "repair_active", "recycling", "antimatter_ball",
+        "voice.select.structure", "ihed_open", "blaster_fire", "flood_warning", "repair_active", "recycling", "antimatter_ball", "drone_flying",
     };
 
     /// <summary>

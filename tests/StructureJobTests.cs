@@ -161,4 +161,30 @@ public class StructureJobTests
         Assert.True(Vector3.Distance(creature.transform.position, blaster.transform.position) > 20f);
         Assert.Equal(blaster.MaxHealthValue(), blaster.HealthValue());
     }
+
+    [Fact]
+    public void ADronersDronesFlyOutAtACreatureInItsRangeKillItAndComeBackToTheirDocks()
+    {
+        GameLogic game = GameJobTests.NewGameDeployed();
+        Vector3 hq = game.player.structures.hq.transform.position;
+        TowerController droner = game.structureManager.SpawnTower(game.player, game.gameSettings.Tower(EStructure.Droner),
+            hq + new Vector3(90f, 0f, 0f), Quaternion.identity);
+        Session.Do("frames 5");
+        Assert.True(droner.Land());
+        Session.Do("frames 150");
+        Assert.True(droner.isOperational);
+        DroneManager drones = droner.GetComponent<DroneManager>();
+        Assert.Equal(2, drones.drones.Count());
+        Assert.True(drones.dronesDocked);
+        EnemyController creature = game.enemyManager.SpawnEnemy(null, game.gameSettings.Enemy("Kamikaze"), hq + new Vector3(145f, 0f, 0f), Quaternion.identity);
+        int killed = game.player.Enemies.TotalEnemiesKilledCount;
+        Session.Do("frames 30");
+        Assert.False(drones.dronesDocked);
+        Session.Do("frames 120");
+        Assert.False(creature.IsAlive());
+        Assert.Equal(killed + 1, game.player.Enemies.TotalEnemiesKilledCount);
+        Assert.Equal(droner.MaxHealthValue(), droner.HealthValue());
+        Session.Do("frames 150");
+        Assert.True(drones.dronesDocked);
+    }
 }
