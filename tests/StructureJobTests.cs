@@ -187,4 +187,33 @@ public class StructureJobTests
         Session.Do("frames 150");
         Assert.True(drones.dronesDocked);
     }
+
+    [Fact]
+    public void PauseAndResumeStopAndRestartADrillersMiningAndAConfirmedSelfDestructDestroysIt()
+    {
+        GameLogic game = GameJobTests.NewGameDeployed();
+        Vector3 hq = game.player.structures.hq.transform.position;
+        Sector sector = game.sectorManager.sectors.Where(s => s.hasUsableResources)
+            .OrderBy(s => Vector3.Distance(s.sectorResource.transform.position, hq)).First();
+        var driller = Landed<MineController>(game, EStructure.Driller, sector.sectorResource.transform.position);
+        Session.Do("frames 150");
+        Assert.True(driller.isMining);
+        ClickOn(driller.transform.position);
+        Assert.Same(driller, UIManager.instance.selectedUnit);
+        Session.Do("click " + Panel + "UIStructureActions/btnPause", "frames 5");
+        Assert.False(driller.isMining);
+        PlayerResources resources = game.player.resources;
+        UsableResources paused = resources.usableResources;
+        Session.Do("frames 60");
+        Assert.False(resources.usableResources.AnyBiggerThan(paused));
+        Session.Do("click " + Panel + "UIStructureActions/btnResume", "frames 60");
+        Assert.True(driller.isMining);
+        Assert.True(resources.usableResources.AnyBiggerThan(paused));
+        // Self-destruct asks first; the confirmation destroys it.
+        Session.Do("click " + Panel + "UIStructureActions/btnSelfDestruct", "frames 5");
+        Assert.True(driller.IsAlive());
+        Assert.Equal("Dialog/ConfirmSelfDestroy", GameObject.Find("GameUI/UIManager/UIRoot/UIMessageBox/txtBody").GetComponent<TMPro.TMP_Text>().text);
+        Session.Do("click GameUI/UIManager/UIRoot/UIMessageBox/btnConfirm", "frames 5");
+        Assert.False(driller.IsAlive());
+    }
 }
