@@ -115,9 +115,30 @@ public static class GameSceneSettings
                 new[] { StructureInfluenceType.Air, StructureInfluenceType.Energy });
             SceneKit.Set(recycler, "_recyclingSound", Sound("recycling"));
             SceneKit.Set(recycler, "_antimatterBallSound", Sound("antimatter_ball"));
+            // The obliterator builds a missile (at a cost, in a while) and launches it at a point of the planet; the
+            // vigilant (a radar) sees the creatures and hives in its range, and the resources once upgraded.
+            var obliterator = Structure<BuildingSettings>(units, "Obliterator", "Obliterator", EStructure.Obliterator, UnitType.OBLITERATOR, 150, 100, 50, 30f,
+                new[] { StructureInfluenceType.Air, StructureInfluenceType.Energy });
+            var silo = obliterator.gameObject.AddComponent<ObliteratorSubsettings>();
+            SceneKit.Set(silo, "_missileCost", new UsableResources(100f, 100f, 50f));
+            SceneKit.Set(silo, "_missileBuildTime", 30f);
+            SceneKit.Set(silo, "_missileRangeEffect", new GameObject("MissileRangeEffect").AddComponent<GenericEffect>());
+            var vigilant = Structure<BuildingSettings>(units, "Radar", "Vigilant", EStructure.Vigilant, UnitType.BUILDING, 60, 40, 20, 15f,
+                new[] { StructureInfluenceType.Air, StructureInfluenceType.Energy });
+            var radar = vigilant.gameObject.AddComponent<RadarSubsettings>();
+            SceneKit.Set(radar, "_radarRange", 120);
+            SceneKit.Set(radar, "_rangeEffect", new GameObject("RadarRangeEffect").AddComponent<RadarRangeEffect>());
             var printamp = Structure<BuildingSettings>(units, "TechCenter", "Printamp", EStructure.Printamp, UnitType.BUILDING_WITH_AMPLIFICATION, 80, 60, 20, 20f,
                 new[] { StructureInfluenceType.Air, StructureInfluenceType.Energy });
-            printamp.gameObject.AddComponent<TechCenterSubsettings>();
+            // The printamp's amplifications: the defense one lets the droner and the obliterator be printed, the
+            // support one the vigilant; the others hold nothing of this level.
+            SceneKit.Set(printamp.gameObject.AddComponent<TechCenterSubsettings>(), "_amplificationsData", new[]
+            {
+                Amplification(units, ETechCenterAmplification.Industry),
+                Amplification(units, ETechCenterAmplification.Habitat),
+                Amplification(units, ETechCenterAmplification.Defense, droner, obliterator),
+                Amplification(units, ETechCenterAmplification.Support, vigilant),
+            });
 
             // The stellar bridge: built in four parts after their research, each powered by a collectable resource;
             // initiated, it opens the final battle.
@@ -135,9 +156,9 @@ public static class GameSceneSettings
             }
             SceneKit.Set(bridge, "_parts", parts);
             var hq = HQ(units);
-            SceneKit.Set(hq, "_availableStructures", new List<StructureSettings> { purifier, relay, driller, crib, hydrator, grubHut, techshroom, armory, fixycoil, recycler, printamp });
+            SceneKit.Set(hq, "_availableStructures", new List<StructureSettings> { purifier, relay, driller, crib, hydrator, grubHut, techshroom, armory, fixycoil, recycler, printamp, obliterator, vigilant });
             Building("HQ", hq);
-            foreach (BuildingSettings building in new BuildingSettings[] { purifier, relay, driller, excavator, crib, hydrator, grubHut, techshroom, armory, fixycoil, recycler, printamp, bridge })
+            foreach (BuildingSettings building in new BuildingSettings[] { purifier, relay, driller, excavator, crib, hydrator, grubHut, techshroom, armory, fixycoil, recycler, printamp, bridge, obliterator, vigilant })
                 Building(building.name, building);
             // The resources the sectors hold: the three usable ones the drillers mine, the four collectable ones.
             foreach (GameResources.ResourceType type in System.Enum.GetValues(typeof(GameResources.ResourceType)))
@@ -437,6 +458,24 @@ public static class GameSceneSettings
         return settings;
     }
 
+    /// <summary>An amplification a printamp deploys (its model stands on the printamp) and the structures it lets
+    /// be printed.</summary>
+    static TechCenterAmplificationData Amplification(GameScenePrefabs units, ETechCenterAmplification type, params StructureSettings[] structures)
+    {
+        var data = new TechCenterAmplificationData();
+        var model = new GameObject("Amplification" + type);
+        GameScenePrefabs.Model(model.transform, "Model", new Vector3(8f, 6f, 8f));
+        SceneKit.Set(data, "_Amplification", type);
+        SceneKit.Set(data, "_prefab", model);
+        SceneKit.Set(data, "_icon", Sprite.Create(new Texture2D(64, 64), new Rect(0, 0, 64, 64), Vector2.zero));
+        SceneKit.Set(data, "_smallIcon", Sprite.Create(new Texture2D(32, 32), new Rect(0, 0, 32, 32), Vector2.zero));
+        SceneKit.Set(data, "_localizationKey", type.ToString());
+        SceneKit.Set(data, "_deploymentCost", new UsableResources(60f, 40f, 20f));
+        SceneKit.Set(data, "_deploymentTimeInSec", 20f);
+        SceneKit.Set(data, "_StructuresList", structures);
+        return data;
+    }
+
     /// <summary>What every unit's settings hold: its prefab, type, icons and name key.</summary>
     static void Unit(UnitSettings settings, GameObject prefab, UnitType type, string localizationKey)
     {
@@ -453,6 +492,8 @@ public static class GameSceneSettings
         "voice.warning.population", "voice.warning.booster", "game_over", "voice.warning.trapper", "voice.select.mothership",
         "printing_start", "printing", "add_to_queue", "mothership_power_up", "mothership_entering_atmosphere",
         "voice.select.structure", "ihed_open", "blaster_fire", "flood_warning", "repair_active", "recycling", "antimatter_ball", "drone_flying",
+        "ReadyToLaunchSound", "ReadyToLaunchVoice", "MissilePrintingSound", "HatchOpeningSound", "LaunchSound", "FlyingSound",
+        "TerrainImpactSound", "ExplosionSound", "ShockWaveSound",
     };
 
     /// <summary>

@@ -40,6 +40,7 @@ public static class GameSceneUnitControl
         var waves = Block<UIWaveInfo>("UIWaveInfo", t);
         var meteorInfo = Block<UIMeteorInfo>("UIMeteorInfo", t);
         var portal = Block<UIPortalInfo>("UIPortalInfo", t);
+        var obliterator = Block<UIObliterator>("UIObliterator", t);
         UIMultipleStructures selection = Selection(t);
 
         UIUnitControlBlock[] structure = { title, image, health, influences, actions };
@@ -57,6 +58,7 @@ public static class GameSceneUnitControl
             Entry("Tower", UnitType.TOWER, With(structure, towerUpgrade)),
             Entry("MeteorDetection", UnitType.BUILDING_WITH_METEOR_DETECTION, With(structure, meteorInfo)),
             Entry("Portal", UnitType.PORTAL, With(structure, portal)),
+            Entry("Obliterator", UnitType.OBLITERATOR, With(structure, obliterator)),
             Entry("Hive", UnitType.HIVE, title, image, health, waves),
             Entry("Enemy", UnitType.ENEMY, title, image, health),
         };

@@ -160,6 +160,7 @@ namespace UnityEngine
         {
             public string from, to;
             public int parameter;
+            public bool whenCleared;
         }
 
         internal readonly List<AnimatorControllerParameter> parameters = new List<AnimatorControllerParameter>();
@@ -213,10 +214,12 @@ namespace UnityEngine
             return this;
         }
 
-        /// <summary>Goes from state from (null: any state) to state to when the trigger or bool parameter is set.</summary>
+        /// <summary>Goes from state from (null: any state) to state to when the trigger or bool parameter is set
+        /// ("!name": when the bool is cleared).</summary>
         public RuntimeAnimatorController AddTransition(string from, string to, string parameter)
         {
-            transitions.Add(new Transition { from = from, to = to, parameter = Animator.StringToHash(parameter) });
+            bool cleared = parameter.StartsWith("!");
+            transitions.Add(new Transition { from = from, to = to, parameter = Animator.StringToHash(parameter.TrimStart('!')), whenCleared = cleared });
             return this;
         }
 
@@ -534,7 +537,8 @@ namespace UnityEngine
                     continue;
                 RuntimeAnimatorController.State to = m_Controller.Find(layerIndex, StringToHash(t.to));
                 float value;
-                if (to == null || !Values.TryGetValue(t.parameter, out value) || value == 0f)
+                bool set = Values.TryGetValue(t.parameter, out value) && value != 0f;
+                if (to == null || set == t.whenCleared)
                     continue;
                 if (t.from == null && layer.state == to)
                     continue;

@@ -222,7 +222,9 @@ namespace UnityEngine
             PhysicsVolume box;
             GetVolume(out box);
             float t0, t1;
-            if (!box.Clip(origin, direction, maxDistance, inflate, out t0, out t1))
+            // The box is widened by a millimetre: a flat surface lies on its floor, where a ray ending on it would
+            // otherwise stop a rounding error short of it.
+            if (!box.Clip(origin, direction, maxDistance, inflate + 1e-3f, out t0, out t1))
                 return false;
             Vector3 size = data.size;
             float cell = Mathf.Max(0.01f, Mathf.Min(size.x, size.z) / Mathf.Max(1, data.heightmapResolution - 1));
