@@ -155,6 +155,8 @@ public static class GameSceneSettings
                 parts[i]._constructionTimeInSec = 120;
             }
             SceneKit.Set(bridge, "_parts", parts);
+
+            Prison(this, units);
             var hq = HQ(units);
             SceneKit.Set(hq, "_availableStructures", new List<StructureSettings> { purifier, relay, driller, crib, hydrator, grubHut, techshroom, armory, fixycoil, recycler, printamp, obliterator, vigilant });
             Building("HQ", hq);
@@ -182,6 +184,38 @@ public static class GameSceneSettings
             byPath["Units/Structures/Buildings/" + name] = settings;
             buildings.Add(name);
         }
+    }
+
+    /// <summary>
+    /// The prison and its trap's settings (under "Attachments"): the trap lures the first creature that comes within
+    /// its range (none missed), a hologram of the targeted creature over it once upgraded.
+    /// </summary>
+    static void Prison(Prefabs prefabs, GameScenePrefabs units)
+    {
+        var trap = Common<PrisonTrapSettings>("PrisonTrap");
+        SceneKit.Set(trap, "_prefab", GameScenePrefabs.PrisonTrapPrefab());
+        SceneKit.Set(trap, "_trapRange", 40f);
+        SceneKit.Set(trap, "_captureRange", Vector2.zero);
+        SceneKit.Set(trap, "_targetedCaptureRange", Vector2.zero);
+        System.Type entryType = typeof(PrisonTrapSettings).GetNestedType("EnemyHologramStruct", System.Reflection.BindingFlags.NonPublic);
+        var enemies = new[] { "Units/Characters/Enemies/Kamikaze", "Units/Characters/Enemies/SpitFly" };
+        System.Array holograms = System.Array.CreateInstance(entryType, enemies.Length);
+        for (int i = 0; i < enemies.Length; i++)
+        {
+            object entry = System.Activator.CreateInstance(entryType, true);
+            var hologram = new GameObject("Hologram_" + enemies[i].Substring(enemies[i].LastIndexOf('/') + 1));
+            GameScenePrefabs.Model(hologram.transform, "Model", new Vector3(2f, 2f, 2f));
+            entryType.GetField("enemy").SetValue(entry, prefabs.byPath[enemies[i]]);
+            entryType.GetField("hologramPrefab").SetValue(entry, hologram);
+            holograms.SetValue(entry, i);
+        }
+        SceneKit.Set(trap, "_EnemyHologramPrefabs", holograms);
+        prefabs.byPath["Attachments/PrisonTrap"] = trap;
+        var prison = Structure<BuildingSettings>(units, "Prison", "Prison", EStructure.Prison, UnitType.PRISON, 60, 40, 10, 15f,
+            new[] { StructureInfluenceType.Air, StructureInfluenceType.Energy });
+        SceneKit.Set(prison.gameObject.AddComponent<PrisonSubsettings>(), "_trapSettings", trap);
+        prefabs.byPath["Units/Structures/Buildings/Prison"] = prison;
+        prefabs.buildings.Add("Prison");
     }
 
     /// <summary>The GameSettings object: one instantiator a settings prefab, on the prefab's path.</summary>
@@ -508,7 +542,7 @@ public static class GameSceneSettings
         var types = new[]
         {
             typeof(CommonStructureSettings), typeof(CommonHiveSettings), typeof(CommonUnitSettings), typeof(MineSubsettings),
-            typeof(ResearchManager), typeof(MoleEsterManager), typeof(MeteorManager), typeof(UIIHeadWindow),
+            typeof(ResearchManager), typeof(MoleEsterManager), typeof(MeteorManager), typeof(UIIHeadWindow), typeof(PrisonTrapSettings),
         };
         foreach (System.Type type in types)
         {

@@ -1,0 +1,32 @@
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Jobs of the prison in a deployed game: its trap sent out onto the planet lures a creature that comes by, closes
+/// on it and brings it back to the prison, where the capture is counted toward the level's goal.
+/// </summary>
+public class PrisonJobTests
+{
+    [Fact]
+    public void APrisonsTrapSentOutCapturesACreatureThatComesByAndTheCaptureIsCounted()
+    {
+        GameLogic game = GameJobTests.NewGameDeployed();
+        Vector3 hq = game.player.structures.hq.transform.position;
+        var prison = (PrisonController)game.structureManager.SpawnBuilding(game.player, game.gameSettings.Building(EStructure.Prison),
+            hq + new Vector3(45f, 0f, 0f), Quaternion.identity);
+        Session.Do("frames 5");
+        Assert.True(prison.Land());
+        Session.Do("frames 150");
+        Assert.Equal(PrisonTrap.EState.Docked, prison.trapState);
+        // The trap flies out, lands, opens and waits for a creature.
+        Assert.True(prison.DeployTrap(hq + new Vector3(90f, 0f, 0f), null));
+        Session.Do("frames 360");
+        Assert.Equal(PrisonTrap.EState.Trapping, prison.trapState);
+        // A creature heading for the prison passes by: lured onto the trap, it is shut in and flown back to the prison.
+        EnemyController creature = game.enemyManager.SpawnEnemy(null, game.gameSettings.Enemy("Kamikaze"), hq + new Vector3(140f, 0f, 0f), Quaternion.identity);
+        Session.Do("frames 540");
+        Assert.False(creature.IsAlive());
+        Assert.Equal(1, game.player.CreatureCapture.GetCreatureCaptureCount(EEnemy.Kamikaze));
+        Assert.Equal(1, game.player.CreatureCapture.TotalCreatureCaptureCount);
+    }
+}
