@@ -22,11 +22,17 @@ public class PrisonJobTests
         Assert.True(prison.DeployTrap(hq + new Vector3(90f, 0f, 0f), null));
         Session.Do("frames 360");
         Assert.Equal(PrisonTrap.EState.Trapping, prison.trapState);
-        // A creature heading for the prison passes by: lured onto the trap, it is shut in and flown back to the prison.
+        // A creature heading for the prison passes by: lured onto the trap, it is shut in (captured, not killed) and
+        // flown back to the prison, which takes it in.
+        int killed = game.player.Enemies.TotalEnemiesKilledCount;
         EnemyController creature = game.enemyManager.SpawnEnemy(null, game.gameSettings.Enemy("Kamikaze"), hq + new Vector3(140f, 0f, 0f), Quaternion.identity);
-        Session.Do("frames 540");
+        Session.Do("frames 300");
         Assert.False(creature.IsAlive());
-        Assert.Equal(1, game.player.CreatureCapture.GetCreatureCaptureCount(EEnemy.Kamikaze));
-        Assert.Equal(1, game.player.CreatureCapture.TotalCreatureCaptureCount);
+        Assert.Equal(killed, game.player.Enemies.TotalEnemiesKilledCount);
+        Assert.Equal(PrisonTrap.EState.MovingToDockWithTrappedEnemy, prison.trapState);
+        Assert.Same(game.gameSettings.Enemy("Kamikaze"), prison.trapTrappedEnemy);
+        Session.Do("frames 240");
+        Assert.Null(prison.trapTrappedEnemy);
+        Assert.False(prison.trapContainsTrappedEnemy);
     }
 }
