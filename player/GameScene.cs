@@ -294,7 +294,7 @@ public static class GameScene
         SceneKit.Add<TipsonManager>("TipsonManager", t);
         SceneKit.Add<HiveManager>("HiveManager", t);
         SceneKit.Add<EnemyManager>("EnemyManager", t);
-        SceneKit.Add<MoleEsterManager>("MoleEsterManager", t);
+        MoleEster(SceneKit.Add<MoleEsterManager>("MoleEsterManager", t));
         SceneKit.Add<FogManager>("FogManager", t);
         SceneKit.Add<MaintenanceManager>("MaintenanceManager", t);
         SceneKit.Add<HealthBarManager>("HealthBarManager", t);
@@ -385,6 +385,23 @@ public static class GameScene
     /// Whether a referenced component is a part a panel holds (a widget, a fader...), not settings or a unit, which
     /// a scene references and does not make beneath a panel.
     /// </summary>
+    /// <summary>
+    /// The mole event's tuning: the spots about the landing site where a molehill can come up (grounded by the
+    /// manager), preferably 30 to 80 metres from the nearest structure, the first five minutes after the event's
+    /// notice, and the waits before a new mole and before one that burrowed away comes up elsewhere.
+    /// </summary>
+    static void MoleEster(MoleEsterManager moles)
+    {
+        var spots = new Vector3[12];
+        for (int i = 0; i < spots.Length; i++)
+            spots[i] = LevelCenter + Quaternion.Euler(0f, 30f * i, 0f) * new Vector3(0f, 0f, i % 2 == 0 ? 60f : 110f);
+        SceneKit.Set(moles, "_SpawnPositionArray", spots);
+        SceneKit.Set(moles, "_preferredDistance", new Vector2(30f, 80f));
+        SceneKit.Set(moles, "_startWaitTime", 300f);
+        SceneKit.Set(moles, "_newMoleSpawnTime", 120f);
+        SceneKit.Set(moles, "_respawnTime", 30f);
+    }
+
     public static bool IsPart(Type type)
     {
         return !typeof(BaseSettings).IsAssignableFrom(type) && !typeof(BaseSubsettings).IsAssignableFrom(type)

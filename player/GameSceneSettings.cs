@@ -29,6 +29,7 @@ public static class GameSceneSettings
             var kamikaze = Kamikaze(units);
             byPath["Units/Characters/Enemies/Kamikaze"] = kamikaze;
             byPath["Units/Characters/Enemies/SpitFly"] = SpitFly(units);
+            byPath["Units/Characters/Enemies/MoleEster"] = MoleEster(units);
             // The tipsons walking about the structures' air.
             var tipson = new GameObject("Tipsons").AddComponent<TipsonSettings>();
             Unit(tipson, units.tipson, UnitType.UNIT, "Tipson");
@@ -378,6 +379,16 @@ public static class GameSceneSettings
         var settings = new GameObject("SpitFly").AddComponent<EnemySettings>();
         Unit(settings, units.kamikaze, UnitType.ENEMY, "SpitFly");
         SceneKit.Set(settings, "_EnemyType", EEnemy.SpitFly);
+        SceneKit.Set(settings, "_targetTag", "Enemy");
+        return settings;
+    }
+
+    /// <summary>The mole of the mole event: no hive breeds it, the mole manager brings it up near the structures.</summary>
+    static EnemySettings MoleEster(GameScenePrefabs units)
+    {
+        var settings = new GameObject("MoleEster").AddComponent<EnemySettings>();
+        Unit(settings, units.mole, UnitType.ENEMY, "MoleEster");
+        SceneKit.Set(settings, "_EnemyType", EEnemy.MoleEster);
         SceneKit.Set(settings, "_targetTag", "Enemy");
         return settings;
     }
