@@ -159,6 +159,8 @@ public static class GameSceneSettings
 
             Prison(this, units);
             var hq = HQ(units);
+            // The mothership defends itself with the same attack drones, docked on it.
+            SceneKit.Set(hq, "_attackDrone", attackDrone);
             SceneKit.Set(hq, "_availableStructures", new List<StructureSettings> { purifier, relay, driller, crib, hydrator, grubHut, techshroom, armory, fixycoil, recycler, printamp, obliterator, vigilant });
             Building("HQ", hq);
             foreach (BuildingSettings building in new BuildingSettings[] { purifier, relay, driller, excavator, crib, hydrator, grubHut, techshroom, armory, fixycoil, recycler, printamp, bridge, obliterator, vigilant })
