@@ -42,6 +42,7 @@ public static class GameSceneUnitControl
         var portal = Block<UIPortalInfo>("UIPortalInfo", t);
         var obliterator = Block<UIObliterator>("UIObliterator", t);
         UIMultipleStructures selection = Selection(t);
+        var prison = Block<UIPrison>("UIPrison", t);
 
         UIUnitControlBlock[] structure = { title, image, health, influences, actions };
         var map = new List<object>
@@ -60,6 +61,7 @@ public static class GameSceneUnitControl
             Entry("Portal", UnitType.PORTAL, With(structure, portal)),
             Entry("Obliterator", UnitType.OBLITERATOR, With(structure, obliterator)),
             Entry("Hive", UnitType.HIVE, title, image, health, waves),
+            Entry("Prison", UnitType.PRISON, With(structure, prison)),
             Entry("Enemy", UnitType.ENEMY, title, image, health),
         };
         Type entryType = typeof(UIUnitControlManager).GetNestedType("UnitTypeToBlocks", BindingFlags.NonPublic);

@@ -3,12 +3,22 @@ using Xunit;
 
 /// <summary>
 /// Jobs of the prison in a deployed game: its trap sent out onto the planet lures a creature that comes by, closes
-/// on it and brings it back to the prison, where the capture is counted toward the level's goal.
+/// on it and brings it back to the prison.
 /// </summary>
 public class PrisonJobTests
 {
+    const string Panel = "GameUI/UIManager/UIRoot/UIUnitControlManager/";
+
+    /// <summary>Moves the pointer over a point of the planet and clicks there (press, then release).</summary>
+    static void ClickOn(Vector3 point)
+    {
+        Vector3 screen = Camera.main.WorldToScreenPoint(point);
+        StandInPlayer.SetMousePosition(new Vector3(screen.x, screen.y, 0f));
+        Session.Do("frames 2", "hold Mouse0", "frames 2", "release Mouse0", "frames 2");
+    }
+
     [Fact]
-    public void APrisonsTrapSentOutCapturesACreatureThatComesByAndTheCaptureIsCounted()
+    public void APrisonsTrapSentOutFromItsPanelCapturesACreatureThatComesByAndBringsItBack()
     {
         GameLogic game = GameJobTests.NewGameDeployed();
         Vector3 hq = game.player.structures.hq.transform.position;
@@ -18,8 +28,12 @@ public class PrisonJobTests
         Assert.True(prison.Land());
         Session.Do("frames 150");
         Assert.Equal(PrisonTrap.EState.Docked, prison.trapState);
-        // The trap flies out, lands, opens and waits for a creature.
-        Assert.True(prison.DeployTrap(hq + new Vector3(90f, 0f, 0f), null));
+        // The prison clicked, its panel's trap button and a click on the planet: the trap flies out there, lands,
+        // opens and waits for a creature.
+        ClickOn(prison.transform.position);
+        Assert.Same(prison, UIManager.instance.selectedUnit);
+        Session.Do("click " + Panel + "UIPrison/btnRelocatePrisonTrap", "frames 2");
+        ClickOn(hq + new Vector3(90f, 0f, 0f));
         Session.Do("frames 360");
         Assert.Equal(PrisonTrap.EState.Trapping, prison.trapState);
         // A creature heading for the prison passes by: lured onto the trap, it is shut in (captured, not killed) and
