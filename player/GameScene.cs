@@ -269,12 +269,28 @@ public static class GameScene
 
     // ---------------------------------------------------------------- game logic and its managers
 
+    /// <summary>The creatures the prisons are to capture, and how many of each (the level's capture goals).</summary>
+    static void CreatureGoals(PlayerCreatureCapture capture)
+    {
+        Type statsType = typeof(PlayerCreatureCapture).GetNestedType("CreatureStats", BindingFlags.NonPublic);
+        var goals = new[] { EEnemy.Kamikaze, EEnemy.SpitFly };
+        Array creatures = Array.CreateInstance(statsType, goals.Length);
+        for (int i = 0; i < goals.Length; i++)
+        {
+            object stats = System.Activator.CreateInstance(statsType, true);
+            SceneKit.Set(stats, "_CreatureType", goals[i]);
+            SceneKit.Set(stats, "_goalNumber", 5);
+            creatures.SetValue(stats, i);
+        }
+        SceneKit.Set(capture, "_CreatureArray", creatures);
+    }
+
     static GameLogic Logic(GameScenePrefabs prefabs)
     {
         GameObject go = SceneKit.Object("GameLogic");
         go.tag = GameLogic.SINGLETON_GAME_OBJECT_TAG;
         go.AddComponent<Statistics>();
-        go.AddComponent<PlayerCreatureCapture>();
+        CreatureGoals(go.AddComponent<PlayerCreatureCapture>());
         var gameLogic = go.AddComponent<GameLogic>();
         go.AddComponent<SuperUserTerminalCommands>();
         // Loading a game makes the saved units again through GameLogic.

@@ -3,7 +3,7 @@ using Xunit;
 
 /// <summary>
 /// Jobs of the prison in a deployed game: its trap sent out onto the planet lures a creature that comes by, closes
-/// on it and brings it back to the prison.
+/// on it and brings it back to the prison, where the capture is counted.
 /// </summary>
 public class PrisonJobTests
 {
@@ -48,5 +48,6 @@ public class PrisonJobTests
         Session.Do("frames 240");
         Assert.Null(prison.trapTrappedEnemy);
         Assert.False(prison.trapContainsTrappedEnemy);
+        Assert.Equal(1, game.player.CreatureCapture.GetCreatureCaptureCount(EEnemy.Kamikaze));
     }
 }

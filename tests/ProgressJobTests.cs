@@ -158,12 +158,12 @@ public class ProgressJobTests
     public void TheStellarBridgeInitiatedOpensTheFinalBattleWhoseCountdownLeadsToTheOutro()
     {
         GameLogic game = GameJobTests.NewGameDeployed();
-        // A techshroom researches the stages (all at once by the cheat, once the population allows them); resources
-        // build the parts, the collectable resources power them; a cheat shortens each part's construction.
+        // A techshroom researches the stages (all at once by the cheat, once the population allows them), the
+        // creatures to capture count as captured; resources build the parts, the collectable resources power them; a cheat shortens each part's construction.
         Landed(game, "Research", new Vector3(30f, 0f, 30f));
         Session.Do("frames 300", "key BackQuote", "frames 5");
         foreach (string command in new[] { "cheats on", "cheats enable fast_portal_construction", "population set 100000",
-            "research all", "resources usable add 10000 10000 0", "resources collectable set 1000 1000 1000 1000" })
+            "research all", "capture all", "resources usable add 10000 10000 0", "resources collectable set 1000 1000 1000 1000" })
             Session.Do("type " + command, "key Return", "frames 5");
         Session.Do("key BackQuote", "frames 5");
         var bridge = (PortalController)Landed(game, "Portal", new Vector3(-40f, 0f, 40f));
