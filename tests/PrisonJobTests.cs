@@ -9,14 +9,6 @@ public class PrisonJobTests
 {
     const string Panel = "GameUI/UIManager/UIRoot/UIUnitControlManager/";
 
-    /// <summary>Moves the pointer over a point of the planet and clicks there (press, then release).</summary>
-    static void ClickOn(Vector3 point)
-    {
-        Vector3 screen = Camera.main.WorldToScreenPoint(point);
-        StandInPlayer.SetMousePosition(new Vector3(screen.x, screen.y, 0f));
-        Session.Do("frames 2", "hold Mouse0", "frames 2", "release Mouse0", "frames 2");
-    }
-
     [Fact]
     public void APrisonsTrapSentOutFromItsPanelCapturesACreatureThatComesByAndBringsItBack()
     {
@@ -30,10 +22,10 @@ public class PrisonJobTests
         Assert.Equal(PrisonTrap.EState.Docked, prison.trapState);
         // The prison clicked, its panel's trap button and a click on the planet: the trap flies out there, lands,
         // opens and waits for a creature.
-        ClickOn(prison.transform.position);
+        Session.ClickOn(prison.transform.position);
         Assert.Same(prison, UIManager.instance.selectedUnit);
         Session.Do("click " + Panel + "UIPrison/btnRelocatePrisonTrap", "frames 2");
-        ClickOn(hq + new Vector3(90f, 0f, 0f));
+        Session.ClickOn(hq + new Vector3(90f, 0f, 0f));
         Session.Do("frames 360");
         Assert.Equal(PrisonTrap.EState.Trapping, prison.trapState);
         // A creature heading for the prison passes by: lured onto the trap, it is shut in (captured, not killed) and

@@ -36,4 +36,27 @@ public static class Session
     {
         return Object.FindObjectOfType<T>();
     }
+
+    /// <summary>Puts the mouse over a point of the world, as seen by the main camera, for the next frames.</summary>
+    public static void PointAt(Vector3 world)
+    {
+        Vector3 screen = Camera.main.WorldToScreenPoint(world);
+        StandInPlayer.SetMousePosition(new Vector3(screen.x, screen.y, 0f));
+        Do("frames 2");
+    }
+
+    /// <summary>Clicks at a point of the world: the button goes down and up in one frame.</summary>
+    public static void ClickAt(Vector3 world)
+    {
+        PointAt(world);
+        StandInPlayer.ClickMouseButton(0);
+        Do("frames 2");
+    }
+
+    /// <summary>Clicks on a point of the planet with the button held for frames (press, then release).</summary>
+    public static void ClickOn(Vector3 point)
+    {
+        PointAt(point);
+        Do("hold Mouse0", "frames 2", "release Mouse0", "frames 2");
+    }
 }

@@ -11,14 +11,6 @@ public class StructureJobTests
 {
     const string Panel = "GameUI/UIManager/UIRoot/UIUnitControlManager/";
 
-    /// <summary>Moves the pointer over a point of the planet and clicks there (press, then release).</summary>
-    static void ClickOn(Vector3 point)
-    {
-        Vector3 screen = Camera.main.WorldToScreenPoint(point);
-        StandInPlayer.SetMousePosition(new Vector3(screen.x, screen.y, 0f));
-        Session.Do("frames 2", "hold Mouse0", "frames 2", "release Mouse0", "frames 2");
-    }
-
     static T Structure<T>(GameLogic game, EStructure type) where T : StructureController
     {
         return game.player.structures.structures.OfType<T>().FirstOrDefault(s => s.structureSettings.StructureType == type);
@@ -42,7 +34,7 @@ public class StructureJobTests
         // Select the flying structure, relocate it, and click a free spot beside the HQ.
         Vector3 spot = game.player.structures.hq.transform.position + new Vector3(45f, 0f, 0f);
         Session.Do("key F", "frames 5", "click " + Panel + "UIStructureActions/btnRelocate", "frames 2");
-        ClickOn(spot);
+        Session.ClickOn(spot);
         Session.Do("frames 600");
         Assert.True(relay.IsOnGround());
         Assert.True(Vector3.Distance(relay.transform.position, spot) < 10f);
@@ -59,11 +51,11 @@ public class StructureJobTests
         Assert.True(relay.Land());
         Session.Do("frames 120");
         // Click the relay to select it, Relocate, then click the spot it goes to: it lifts, flies there and lands.
-        ClickOn(relay.transform.position);
+        Session.ClickOn(relay.transform.position);
         Assert.Same(relay, UIManager.instance.selectedUnit);
         Vector3 spot = hq + new Vector3(0f, 0f, 50f);
         Session.Do("click " + Panel + "UIStructureActions/btnRelocate", "frames 2");
-        ClickOn(spot);
+        Session.ClickOn(spot);
         Session.Do("frames 30");
         Assert.False(relay.IsOnGround());
         Session.Do("frames 600");
@@ -72,7 +64,7 @@ public class StructureJobTests
         // The HQ's rally point: Set Rally Point, then the click on the planet.
         Vector3 rally = hq + new Vector3(-50f, 0f, 0f);
         Session.Do("key H", "frames 5", "click " + Panel + "UIStructureActions/btnSetRallyPoint", "frames 2");
-        ClickOn(rally);
+        Session.ClickOn(rally);
         Vector3? point = game.player.structures.hq.RallyPoint;
         Assert.True(point.HasValue);
         Assert.True(Vector3.Distance(point.Value, rally) < 5f);
@@ -99,7 +91,7 @@ public class StructureJobTests
         relay.Damage(relay.MaxHealthValue() / 2f, null);
         // Select the damaged relay and press Repair: the fixycoil mends it, paid out of the resources.
         UsableResources before = resources.usableResources;
-        ClickOn(relay.transform.position);
+        Session.ClickOn(relay.transform.position);
         Assert.Same(relay, UIManager.instance.selectedUnit);
         Session.Do("click " + Panel + "UIStructureActions/btnRepair", "frames 10");
         Assert.True(relay.isBeingRepaired);
@@ -108,10 +100,10 @@ public class StructureJobTests
         Assert.True(resources.usableResources.resourceA < before.resourceA);
         // Select the recycler, Relocate, and click the relay: the recycler lands on it and recycles it.
         before = resources.usableResources;
-        ClickOn(recycler.transform.position);
+        Session.ClickOn(recycler.transform.position);
         Assert.Same(recycler, UIManager.instance.selectedUnit);
         Session.Do("click " + Panel + "UIStructureActions/btnRelocate", "frames 2");
-        ClickOn(relay.transform.position);
+        Session.ClickOn(relay.transform.position);
         Session.Do("frames 900");
         Assert.True(relay == null);
         Assert.True(recycler.IsOnGround());
@@ -198,7 +190,7 @@ public class StructureJobTests
         var driller = Landed<MineController>(game, EStructure.Driller, sector.sectorResource.transform.position);
         Session.Do("frames 150");
         Assert.True(driller.isMining);
-        ClickOn(driller.transform.position);
+        Session.ClickOn(driller.transform.position);
         Assert.Same(driller, UIManager.instance.selectedUnit);
         Session.Do("click " + Panel + "UIStructureActions/btnPause", "frames 5");
         Assert.False(driller.isMining);

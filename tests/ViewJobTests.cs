@@ -15,20 +15,6 @@ public class ViewJobTests
 {
     const string UIRoot = "GameUI/UIManager/UIRoot/";
 
-    /// <summary>Puts the mouse over a point of the world, as seen by the main camera, for the next frames.</summary>
-    static void PointAt(Vector3 world)
-    {
-        Vector3 screen = Camera.main.WorldToScreenPoint(world);
-        StandInPlayer.SetMousePosition(new Vector3(screen.x, screen.y, 0f));
-        Session.Do("frames 2");
-    }
-
-    static void ClickAt(Vector3 world)
-    {
-        PointAt(world);
-        StandInPlayer.ClickMouseButton(0);
-        Session.Do("frames 2");
-    }
 
     [Fact]
     public void CameraKeysMoveTheViewAndAMapPositionIsSavedAndRecalled()
@@ -52,12 +38,12 @@ public class ViewJobTests
         GameLogic game = GameJobTests.NewGameDeployed();
         UIManager ui = UIManager.instance;
         HQController hq = game.player.structures.hq;
-        ClickAt(hq.transform.position);
+        Session.ClickAt(hq.transform.position);
         Assert.Same(hq, ui.selectedUnit);
         Session.Do("hold LeftControl", "key Alpha1", "release LeftControl", "frames 1");
         Assert.True(GameObject.Find(UIRoot + "UIControlGroupManager/ControlGroup1/imgStructure").GetComponent<Image>().enabled);
         // A click on empty ground lets the selection go; the group's key brings it back.
-        ClickAt(hq.transform.position + new Vector3(-60f, 0f, -60f));
+        Session.ClickAt(hq.transform.position + new Vector3(-60f, 0f, -60f));
         Assert.Null(ui.selectedUnit);
         Session.Do("key Alpha1", "frames 1");
         Assert.Same(hq, ui.selectedUnit);
@@ -69,10 +55,10 @@ public class ViewJobTests
         Session.Do("frames 5");
         Assert.True(left.Land() && right.Land());
         Session.Do("frames 150");
-        PointAt(at + new Vector3(-60f, 0f, 70f));
+        Session.PointAt(at + new Vector3(-60f, 0f, 70f));
         StandInPlayer.MouseButtonDown(0);
         Session.Do("frames 2");
-        PointAt(at + new Vector3(60f, 0f, 20f));
+        Session.PointAt(at + new Vector3(60f, 0f, 20f));
         StandInPlayer.MouseButtonUp(0);
         Session.Do("frames 2");
         Assert.NotNull(ui.selectedMultipleStructures);

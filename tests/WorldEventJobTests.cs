@@ -94,14 +94,6 @@ public class WorldEventJobTests
         Assert.True(new Vector2(impact.x - target.x, impact.z - target.z).magnitude < 10f);
     }
 
-    static void ClickAt(Vector3 world)
-    {
-        Vector3 screen = Camera.main.WorldToScreenPoint(world);
-        StandInPlayer.SetMousePosition(new Vector3(screen.x, screen.y, 0f));
-        Session.Do("frames 2");
-        StandInPlayer.ClickMouseButton(0);
-        Session.Do("frames 2");
-    }
 
     [Fact]
     public void AMeteorShowerFallsOnTheColonyAndTheRadarbotShowsItsCountdown()
@@ -114,7 +106,7 @@ public class WorldEventJobTests
         Assert.True(radarbot.Land());
         for (int i = 0; i < 20 && !radarbot.isOperational; i++)
             Session.Do("frames 30");
-        ClickAt(radarbot.transform.position);
+        Session.ClickAt(radarbot.transform.position);
         Assert.Same(radarbot, UIManager.instance.selectedUnit);
         // The level's tuning: the showers come seconds apart, on the HQ's square.
         MeteorManager meteors = game.MeteorManager;
