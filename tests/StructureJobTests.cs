@@ -132,18 +132,25 @@ public class StructureJobTests
         Assert.False(hq.isBeingRepaired);
     }
 
+    /// <summary>A tower landed at the edge of the HQ's energy and working.</summary>
+    static TowerController OperationalTower(GameLogic game, EStructure type)
+    {
+        Vector3 hq = game.player.structures.hq.transform.position;
+        TowerController tower = game.structureManager.SpawnTower(game.player, game.gameSettings.Tower(type), hq + new Vector3(90f, 0f, 0f), Quaternion.identity);
+        Session.Do("frames 5");
+        Assert.True(tower.Land());
+        Session.Do("frames 150");
+        Assert.True(tower.isOperational);
+        return tower;
+    }
+
     [Fact]
     public void ABlasterShootsDeadACreatureThatComesInItsRange()
     {
         GameLogic game = GameJobTests.NewGameDeployed();
         Vector3 hq = game.player.structures.hq.transform.position;
         // At the edge of the HQ's energy; the creature comes from beyond the reach of the HQ's own drones.
-        TowerController blaster = game.structureManager.SpawnTower(game.player, game.gameSettings.Tower(EStructure.Blaster),
-            hq + new Vector3(90f, 0f, 0f), Quaternion.identity);
-        Session.Do("frames 5");
-        Assert.True(blaster.Land());
-        Session.Do("frames 150");
-        Assert.True(blaster.isOperational);
+        TowerController blaster = OperationalTower(game, EStructure.Blaster);
         EnemyController creature = game.enemyManager.SpawnEnemy(null, game.gameSettings.Enemy("Kamikaze"), hq + new Vector3(145f, 0f, 0f), Quaternion.identity);
         int killed = game.player.Enemies.TotalEnemiesKilledCount;
         Session.Do("frames 150");
@@ -159,12 +166,7 @@ public class StructureJobTests
     {
         GameLogic game = GameJobTests.NewGameDeployed();
         Vector3 hq = game.player.structures.hq.transform.position;
-        TowerController droner = game.structureManager.SpawnTower(game.player, game.gameSettings.Tower(EStructure.Droner),
-            hq + new Vector3(90f, 0f, 0f), Quaternion.identity);
-        Session.Do("frames 5");
-        Assert.True(droner.Land());
-        Session.Do("frames 150");
-        Assert.True(droner.isOperational);
+        TowerController droner = OperationalTower(game, EStructure.Droner);
         DroneManager drones = droner.GetComponent<DroneManager>();
         Assert.Equal(2, drones.drones.Count());
         Assert.True(drones.dronesDocked);
