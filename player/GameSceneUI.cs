@@ -241,6 +241,9 @@ public static class GameSceneUI
     /// </summary>
     static void ResearchTree(UIResearchWindow window)
     {
+        // The pop-up's population row, which a research needing no population hides.
+        Transform populationRow = SceneKit.UI("PopulationRequired", window.transform.Find("pnlPopUp")).transform;
+        window.transform.Find("txtPopulationRequired").SetParent(populationRow, false);
         GameObject treeRoot = SceneKit.UI("ResearchTree", window.transform);
         treeRoot.tag = "ResearchTreeRoot";
         Transform root = SceneKit.UI("Root", treeRoot.transform).AddComponent<ResearchRoot>().transform;
