@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -89,6 +90,22 @@ public static class Program
                 Call(rest);
                 StandInPlayer.Run(IdleFrames);
                 break;
+            case "point":
+                Point(rest);
+                StandInPlayer.Run(IdleFrames);
+                break;
+            case "where":
+                Vector3 position = Find(rest).transform.position;
+                Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0:0.##} {1:0.##} {2:0.##}", position.x, position.y, position.z));
+                break;
+            case "press":
+                Press(rest);
+                StandInPlayer.Run(IdleFrames);
+                break;
+            case "scene":
+                StandInPlayer.LoadScene(rest, LoadSceneMode.Additive);
+                StandInPlayer.Run(IdleFrames);
+                break;
             case "dump":
                 Console.Write(Dump(rest.Length > 0 ? rest : null));
                 break;
@@ -97,7 +114,7 @@ public static class Program
                 StandInPlayer.Frame();
                 break;
             default:
-                Console.Error.WriteLine("unknown command: " + command + " (frames N, key K, hold K, release K, type TEXT, click PATH, set PATH VALUE, call TYPE.METHOD [ARGS], dump [PATH], quit)");
+                Console.Error.WriteLine("unknown command: " + command + " (frames N, key K, hold K, release K, type TEXT, point X Y Z, point PATH, where PATH, click PATH, press PATH FX FY, set PATH VALUE, call TYPE.METHOD [ARGS], scene NAME, dump [PATH], quit)");
                 break;
         }
     }
@@ -107,15 +124,89 @@ public static class Program
         return (KeyCode)Enum.Parse(typeof(KeyCode), name, true);
     }
 
-    /// <summary>Clicks the Button or Toggle at the path, as a mouse click on it would.</summary>
+    /// <summary>The active object at the path; a part of the path may end in #N to name the N-th (from 1) of the
+    /// sibling objects that share its name.</summary>
+    public static GameObject Find(string path)
+    {
+        GameObject found = GameObject.Find(path);
+        if (path.IndexOf('#') >= 0)
+        {
+            IEnumerable<Transform> candidates = UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null);
+            Transform current = null;
+            foreach (string part in path.TrimStart('/').Split('/'))
+            {
+                int hash = part.LastIndexOf('#');
+                int n = hash < 0 ? 1 : int.Parse(part.Substring(hash + 1), CultureInfo.InvariantCulture);
+                string name = hash < 0 ? part : part.Substring(0, hash);
+                current = candidates.Where(t => t.name == name).Skip(n - 1).FirstOrDefault();
+                if (current == null)
+                    break;
+                candidates = current.Cast<Transform>();
+            }
+            found = current != null && current.gameObject.activeInHierarchy ? current.gameObject : null;
+        }
+        if (found == null)
+            throw new ArgumentException("no active object at " + path);
+        return found;
+    }
+
+    /// <summary>Puts the pointer over a point of the world ("X Y Z") or over the object at a path, as the main camera
+    /// sees it; it leaves the UI.</summary>
+    public static void Point(string text)
+    {
+        string[] words = text.Split(' ');
+        float[] xyz = new float[3];
+        bool isPoint = words.Length == 3 && words.Select((w, i) => float.TryParse(w, NumberStyles.Float, CultureInfo.InvariantCulture, out xyz[i])).All(ok => ok);
+        Vector3 world = isPoint ? new Vector3(xyz[0], xyz[1], xyz[2]) : Find(text).transform.position;
+        Hover(null, new PointerEventData(EventSystem.current));
+        Vector3 screen = Camera.main.WorldToScreenPoint(world);
+        StandInPlayer.SetMousePosition(new Vector3(screen.x, screen.y, 0f));
+    }
+
+    static readonly List<GameObject> hovered = new List<GameObject>();
+
+    /// <summary>Moves the pointer onto the UI object target (null: off the UI), as the event system does: the objects
+    /// it leaves get pointer exit, the target and the parents it enters get pointer enter.</summary>
+    static void Hover(GameObject target, PointerEventData eventData)
+    {
+        var entered = new List<GameObject>();
+        for (Transform t = target != null ? target.transform : null; t != null; t = t.parent)
+            entered.Add(t.gameObject);
+        foreach (GameObject left in hovered.Where(go => go != null && !entered.Contains(go)).ToList())
+            ExecuteEvents.Execute(left, eventData, ExecuteEvents.pointerExitHandler);
+        foreach (GameObject enter in entered.Where(go => !hovered.Contains(go)).ToList())
+            ExecuteEvents.Execute(enter, eventData, ExecuteEvents.pointerEnterHandler);
+        hovered.Clear();
+        hovered.AddRange(entered);
+        EventSystem.pointerOverGameObjectFromHost = target != null;
+    }
+
+    /// <summary>Clicks the Button or Toggle at the path, as a mouse click on it would (the pointer enters it first).</summary>
     public static void Click(string path)
     {
-        GameObject target = GameObject.Find(path);
-        if (target == null)
-            throw new ArgumentException("no active object at " + path);
+        GameObject target = Find(path);
         var eventData = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
+        Hover(target, eventData);
         if (!ExecuteEvents.Execute(target, eventData, ExecuteEvents.pointerClickHandler))
             throw new ArgumentException(path + " takes no click");
+    }
+
+    /// <summary>Presses and releases the pointer on the UI element at the path, at a fraction of its rectangle ("PATH FX
+    /// FY", 0 0 its lower left corner), as a mouse press there would.</summary>
+    public static void Press(string text)
+    {
+        string[] words = text.Split(' ');
+        if (words.Length < 3)
+            throw new ArgumentException("press PATH FX FY");
+        var element = (RectTransform)Find(string.Join(" ", words.Take(words.Length - 2))).transform;
+        Rect rect = element.rect;
+        float fx = float.Parse(words[words.Length - 2], CultureInfo.InvariantCulture), fy = float.Parse(words[words.Length - 1], CultureInfo.InvariantCulture);
+        Vector3 point = element.TransformPoint(new Vector3(rect.xMin + rect.width * fx, rect.yMin + rect.height * fy, 0f));
+        var eventData = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = new Vector2(point.x, point.y) };
+        Hover(element.gameObject, eventData);
+        ExecuteEvents.ExecuteHierarchy(element.gameObject, eventData, ExecuteEvents.pointerDownHandler);
+        ExecuteEvents.ExecuteHierarchy(element.gameObject, eventData, ExecuteEvents.pointerUpHandler);
+        ExecuteEvents.ExecuteHierarchy(element.gameObject, eventData, ExecuteEvents.pointerClickHandler);
     }
 
     /// <summary>Sets the Slider, Toggle or input field at the path to the value, as dragging, ticking or typing into it
@@ -126,9 +217,7 @@ public static class Program
         if (space < 0)
             throw new ArgumentException("set PATH VALUE");
         string path = text.Substring(0, space), value = text.Substring(space + 1);
-        GameObject target = GameObject.Find(path);
-        if (target == null)
-            throw new ArgumentException("no active object at " + path);
+        GameObject target = Find(path);
         Slider slider = target.GetComponent<Slider>();
         Toggle toggle = target.GetComponent<Toggle>();
         InputField input = target.GetComponent<InputField>();
@@ -183,10 +272,7 @@ public static class Program
         var text = new StringBuilder();
         if (path != null)
         {
-            GameObject go = GameObject.Find(path);
-            if (go == null)
-                throw new ArgumentException("no active object at " + path);
-            Dump(go.transform, 0, text);
+            Dump(Find(path).transform, 0, text);
             return text.ToString();
         }
         for (int i = 0; i < SceneManager.sceneCount; i++)

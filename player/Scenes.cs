@@ -14,5 +14,7 @@ public static class Scenes
         StandInPlayer.RegisterScene(IntroScene.Name, IntroScene.Build);
         StandInPlayer.RegisterScene(GameScene.Name, GameScene.Build);
         StandInPlayer.RegisterScene(OutroScene.Name, OutroScene.Build);
+        StandInPlayer.RegisterScene(DeveloperScenes.SaveSystemDebug, DeveloperScenes.BuildSaveSystemDebug);
+        StandInPlayer.RegisterScene(DeveloperScenes.GameplayLogViewer, DeveloperScenes.BuildGameplayLogViewer);
     }
 }

@@ -2,13 +2,12 @@ using System.IO;
 using System.Linq;
 using TMPro;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
 /// The game's debug tools, as a developer reaches them: the unit spawner shown from the terminal of the running game,
 /// and the save system's debug canvas, which the release scenes leave out (their SaveLoadManager has no
-/// DebugCanvasPrefab), in a scene of its own beside the program's as the save system's test scene has it.
+/// DebugCanvasPrefab), in the start's debug scene opened beside the program's.
 /// </summary>
 public class DebugToolJobTests
 {
@@ -19,36 +18,16 @@ public class DebugToolJobTests
     {
         GameLogic game = GameJobTests.NewGameDeployed();
         Session.Do("key BackQuote", "frames 5", "type ui spawner show", "key Return", "frames 5", "key BackQuote", "frames 5",
-            "set " + UIRoot + "UISpawner/rctTowers/tglTemplateTower(Clone) true");
+            "set " + UIRoot + "UISpawner/rctTowers/tglTemplateTower(Clone)#2 true");
         UnitSettings chosen = Object.FindObjectsOfType<UISpawnerUnitToggle>().Single(t => t.isOn).unitSettings;
+        Assert.IsType<TowerDronesSettings>(chosen);
         Vector3 point = game.player.structures.hq.transform.position + new Vector3(40f, 0f, 0f);
         // The pointer over that point of the terrain, then a left click.
-        StandInPlayer.SetMousePosition(Camera.main.WorldToScreenPoint(point));
-        Session.Do("key Mouse0", "frames 90");
+        Session.Do("point " + Session.At(point), "key Mouse0", "frames 90");
         TowerController tower = Object.FindObjectsOfType<TowerController>().Single();
         Assert.Same(chosen, tower.settings);
         Assert.True(Vector3.Distance(point, tower.transform.position) < 0.1f);
         Assert.True(tower.IsOnGround());
-    }
-
-    /// <summary>The save system's test scene: a SaveLoadManager in full debug mode with its debug canvas (a file name
-    /// field, the save, load, read and hide buttons and the readout), and the player, whose resources it saves.</summary>
-    static void SaveDebugScene()
-    {
-        GameObject canvas = null;
-        StandInPlayer.BuildPrefabs(() =>
-        {
-            canvas = new GameObject("SaveLoadDebugCanvas", typeof(RectTransform), typeof(Canvas));
-            foreach (string name in new[] { "ButtonSave", "ButtonLoad", "ButtonReadSave", "ButtonHide" })
-                SceneKit.UI(name, canvas.transform).AddComponent<Button>();
-            SceneKit.UI("InputField", canvas.transform).AddComponent<InputField>();
-            SceneKit.UI("Output", canvas.transform).AddComponent<TextMeshProUGUI>();
-        });
-        var manager = new GameObject("SaveLoadManager").AddComponent<SaveLoadManager>();
-        manager.contextVersion = 9;
-        manager.fullDebugMode = true;
-        manager.DebugCanvasPrefab = canvas;
-        new GameObject("Player", typeof(Player));
     }
 
     [Fact]
@@ -56,8 +35,7 @@ public class DebugToolJobTests
     {
         const string Canvas = "SaveLoadDebugCanvas(Clone)/";
         Session.Start();
-        StandInPlayer.RegisterScene("SaveSystemDebug", SaveDebugScene);
-        StandInPlayer.LoadScene("SaveSystemDebug", UnityEngine.SceneManagement.LoadSceneMode.Additive);
+        Session.Do("scene SaveSystemDebug");
         PlayerResources resources = Session.Find<Player>().resources;
         resources.AddUsableResources(new UsableResources(100, 0, 0));
         string file = Path.Combine(TestWorld.Home, "debug.save");

@@ -125,8 +125,7 @@ public class ProgressJobTests
         Session.Find<RtsCamera>().SetPointOfInterestPosition(squirrel.transform.position);
         Session.Do("frames 30");
         UsableResources before = game.player.resources.usableResources;
-        StandInPlayer.SetMousePosition(Camera.main.WorldToScreenPoint(squirrel.transform.position));
-        Session.Do("frames 2", "key Mouse0", "frames 5");
+        Session.Do("point " + Session.At(squirrel.transform.position), "frames 1", "key Mouse0", "frames 5");
         Assert.False(squirrel.gameObject.activeSelf);
         Assert.True(game.player.resources.usableResources.AnyBiggerThan(before));
         Assert.Equal(1, game.NevidnaVevericaManager.ClickCount);
@@ -191,8 +190,7 @@ public class ProgressJobTests
         Transform fossil = GameObject.Find("World/Fossil1").transform;
         Session.Find<RtsCamera>().SetPointOfInterestPosition(fossil.position);
         Session.Do("frames 30");
-        StandInPlayer.SetMousePosition(Camera.main.WorldToScreenPoint(fossil.position));
-        Session.Do("frames 2", "key Mouse0", "frames 5");
+        Session.Do("point World/Fossil1", "frames 1", "key Mouse0", "frames 5");
         Assert.Equal(1, paleontologist.CurrentAmount);
     }
 }

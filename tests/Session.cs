@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -37,26 +38,27 @@ public static class Session
         return Object.FindObjectOfType<T>();
     }
 
+    /// <summary>The start's words for a point of the world ("X Y Z").</summary>
+    public static string At(Vector3 world)
+    {
+        return string.Format(CultureInfo.InvariantCulture, "{0} {1} {2}", world.x, world.y, world.z);
+    }
+
     /// <summary>Puts the mouse over a point of the world, as seen by the main camera, for the next frames.</summary>
     public static void PointAt(Vector3 world)
     {
-        Vector3 screen = Camera.main.WorldToScreenPoint(world);
-        StandInPlayer.SetMousePosition(new Vector3(screen.x, screen.y, 0f));
-        Do("frames 2");
+        Do("point " + At(world), "frames 1");
     }
 
     /// <summary>Clicks at a point of the world: the button goes down and up in one frame.</summary>
     public static void ClickAt(Vector3 world)
     {
-        PointAt(world);
-        StandInPlayer.ClickMouseButton(0);
-        Do("frames 2");
+        Do("point " + At(world), "frames 1", "key Mouse0", "frames 1");
     }
 
     /// <summary>Clicks on a point of the planet with the button held for frames (press, then release).</summary>
     public static void ClickOn(Vector3 point)
     {
-        PointAt(point);
-        Do("hold Mouse0", "frames 2", "release Mouse0", "frames 2");
+        Do("point " + At(point), "frames 1", "hold Mouse0", "frames 2", "release Mouse0", "frames 2");
     }
 }

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using System.Linq;
 using TMPro;
@@ -55,12 +54,8 @@ public class ViewJobTests
         Session.Do("frames 5");
         Assert.True(left.Land() && right.Land());
         Session.Do("frames 150");
-        Session.PointAt(at + new Vector3(-60f, 0f, 70f));
-        StandInPlayer.MouseButtonDown(0);
-        Session.Do("frames 2");
-        Session.PointAt(at + new Vector3(60f, 0f, 20f));
-        StandInPlayer.MouseButtonUp(0);
-        Session.Do("frames 2");
+        Session.Do("point " + Session.At(at + new Vector3(-60f, 0f, 70f)), "hold Mouse0", "frames 2",
+            "point " + Session.At(at + new Vector3(60f, 0f, 20f)), "frames 1", "release Mouse0", "frames 2");
         Assert.NotNull(ui.selectedMultipleStructures);
         Assert.Equal(new StructureController[] { left, right }, ui.selectedMultipleStructures.structures.OrderBy(s => s.transform.position.x));
     }
@@ -81,13 +76,7 @@ public class ViewJobTests
         Assert.Equal(1f, texture.GetPixel(1, 1).a);
 
         // A press three quarters right and a quarter up the map brings the camera there.
-        RectTransform map = GameObject.Find(UIRoot + "UIMiniMapManager/MapImage").GetComponent<RectTransform>();
-        Rect rect = map.rect;
-        Vector3 point = map.TransformPoint(new Vector3(rect.xMin + rect.width * 0.75f, rect.yMin + rect.height * 0.25f, 0f));
-        var press = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = new Vector2(point.x, point.y) };
-        ExecuteEvents.Execute(GameObject.Find(UIRoot + "UIMiniMapManager"), press, ExecuteEvents.pointerDownHandler);
-        ExecuteEvents.Execute(GameObject.Find(UIRoot + "UIMiniMapManager"), press, ExecuteEvents.pointerUpHandler);
-        Session.Do("frames 1");
+        Session.Do("press " + UIRoot + "UIMiniMapManager/MapImage 0.75 0.25");
         RectTransform level = game.gameLevelData.levelBoundary;
         Vector3 view = game.mainCamera.PointOfInterest.transform.position;
         Assert.Equal(level.position.x + level.sizeDelta.x * 0.25f, view.x, 1);
