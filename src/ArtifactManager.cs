@@ -37,13 +37,6 @@ public class ArtifactManager : MonoBehaviour, ISaveLoad
     public int CollectedCount { get { return _collectedCount; } }
 
     /// <summary>
-    /// Relics still lying in the world.
-    /// </summary>
-    public IList<ArtifactController> artifacts { get { return _artifacts.AsReadOnly(); } }
-
-    public int TotalCount { get { return _collectedCount + _artifacts.Count; } }
-
-    /// <summary>
     /// A loading game leaves the relics to the save.
     /// </summary>
     public void Init(bool gameLoading)

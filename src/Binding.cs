@@ -19,10 +19,6 @@ public class Binding
     /// </summary>
     public bool rebindable = true;
 
-    public Binding()
-    {
-    }
-
     public Binding(EKeyBinding keyBinding, bool rebindable, params KeyCode[] keyCodeArray)
     {
         KeyBinding = keyBinding;

@@ -25,14 +25,6 @@ public struct CollectableResources : IEquatable<CollectableResources>
 	}
 
 	/// <summary>
-	/// The first two types only, C and D stay zero: new CollectableResources( 200, 50 ) is 200 of A
-	/// and 50 of B.
-	/// </summary>
-	public CollectableResources(float resourceA, float resourceB) : this(resourceA, resourceB, 0f, 0f)
-	{
-	}
-
-	/// <summary>
 	/// Every component gets the same value; multiplied by a unit resource this gives an amount of
 	/// one type only.
 	/// </summary>

@@ -12,11 +12,9 @@ public static class DPadController
 
     public static bool upBtnHeld { get { return _Up.Held; } }
     public static bool upBtnDown { get { return _Up.Down; } }
-    public static bool upBtnUp { get { return _Up.Up; } }
 
     public static bool downBtnHeld { get { return _Down.Held; } }
     public static bool downBtnDown { get { return _Down.Down; } }
-    public static bool downBtnUp { get { return _Down.Up; } }
 
     public static bool leftBtnHeld { get { return _Left.Held; } }
     public static bool leftBtnDown { get { return _Left.Down; } }

@@ -59,8 +59,6 @@ public class DroneManager : MonoBehaviour, ISaveLoad
     /// </summary>
     public event Action<IEnumerable<IHealth>> victimsHit;
 
-    public DroneSettings settings { get { return _settings; } }
-
     public IEnumerable<Drone> drones { get { return _drones; } }
 
     /// <summary>

@@ -15,10 +15,6 @@ public class DroneSettings : BaseSettings
     [Serializable]
     public class LevelData
     {
-        /// <summary>
-        /// Index of this level in the drone's levels, set by InitInternal.
-        /// </summary>
-        public int level { get; set; }
     }
 
     [Header("Drone")]
@@ -76,23 +72,13 @@ public class DroneSettings : BaseSettings
     public virtual IEnumerable<LevelData> levels { get { return _levels; } }
 
     /// <summary>
-    /// Negative distances from the inspector are clamped to zero, the levels are numbered and the
-    /// pool of drones is looked up.
+    /// Negative distances from the inspector are clamped to zero and the pool of drones is looked
+    /// up.
     /// </summary>
     protected override void InitInternal(Dictionary<BaseSettings, BaseSettings> prefabToInstanceDict)
     {
         _distanceFromTargetRadiusToMoveCloser = Mathf.Max(0f, _distanceFromTargetRadiusToMoveCloser);
         _distanceFromTargetRadiusToLock = Mathf.Max(0f, _distanceFromTargetRadiusToLock);
-
-        int levelIx = 0;
-        foreach (var item in levels)
-        {
-            if (item != null)
-            {
-                item.level = levelIx;
-            }
-            levelIx++;
-        }
 
         if (_prefab != null)
         {

@@ -126,10 +126,8 @@ public abstract class EnemyController : MonoBehaviour, IUnit, ITargetable, IMove
 
     private Health _health;
     private CharacterMover _characterMover;
-    private NavigationManager navigationManager;
     private float _prefabMaxHealth;
     private bool _healthBarInitialized;
-    private UnitHighlightingSwitchController _highlightingSwitchController;
     private EffectController areaEffectController = EffectController.dummy;
     private EffectController areaOverlapEffectController = EffectController.dummy;
     private Pool _bulletPool;
@@ -239,8 +237,6 @@ public abstract class EnemyController : MonoBehaviour, IUnit, ITargetable, IMove
     public IRendererEvents rendererEvents { get { return _renderers.rendererEventsGroup; } }
 
     public AttackType attackType { get { return _attackType; } }
-
-    public float attackRange { get { return _attackRange; } }
 
     /// <summary>
     /// The settings' value, scaled by the difficulty; the prefab's own before Init.
@@ -379,7 +375,7 @@ public abstract class EnemyController : MonoBehaviour, IUnit, ITargetable, IMove
             }
         }
 
-        _highlightingSwitchController = new UnitHighlightingSwitchController(this, gameObject);
+        new UnitHighlightingSwitchController(this, gameObject);
 
         speedRatio = 1f;
         SetTargetableColliders(false);
@@ -396,7 +392,6 @@ public abstract class EnemyController : MonoBehaviour, IUnit, ITargetable, IMove
 
         _gameLoading = gameLoading;
         this.hive = hive;
-        this.navigationManager = navigationManager;
         this.structurePriority = structurePriority;
         this.enemySettings = enemySettings;
         this.bulletSettings = bulletSettings;
@@ -1267,7 +1262,6 @@ public abstract class EnemyController : MonoBehaviour, IUnit, ITargetable, IMove
     #region IHealth
     public event Action<IHealth, float> healthValueChanged;
     public event Action<IHealth> died;
-    public event Action<IHealth, bool> isDamagedChanged;
 
     public bool isInvulnerable
     {
@@ -1288,11 +1282,6 @@ public abstract class EnemyController : MonoBehaviour, IUnit, ITargetable, IMove
     public float MaxHealthValue()
     {
         return health.MaxHealthValue();
-    }
-
-    public void SetMaxHealthValue(float value)
-    {
-        health.SetMaxHealthValue(value);
     }
 
     public float HealthRatio()
@@ -1346,10 +1335,6 @@ public abstract class EnemyController : MonoBehaviour, IUnit, ITargetable, IMove
     private void Health_isDamagedChanged(bool damaged)
     {
         _healthBar.RefreshDisplay();
-        if (isDamagedChanged != null)
-        {
-            isDamagedChanged(this, damaged);
-        }
     }
 
     private bool ShouldDisplayHealthBar()

@@ -34,16 +34,6 @@ public class EnergyRelayConnectionEffect : MonoBehaviour, ISaveLoad
     private Vector3 _from;
     private Vector3 _to;
 
-    public State state { get { return _state; } }
-
-    public bool isShown { get { return _shown; } }
-
-    public Vector3 from { get { return _from; } }
-
-    public Vector3 to { get { return _to; } }
-
-    public float length { get { return Vector3.Distance(_from, _to); } }
-
     /// <summary>
     /// Set by PlayerEnergy when the instance is taken from or given back to its pool. An instance
     /// given back is hidden and reset to idle, so it comes out of the pool clean.

@@ -27,10 +27,6 @@ public class EnergyRelayNodeEffect : MonoBehaviour, ISaveLoad
     private bool _shown;
     private bool _isUsed;
 
-    public State state { get { return _state; } }
-
-    public bool isShown { get { return _shown; } }
-
     /// <summary>
     /// Set by PlayerEnergy when the instance is taken from or given back to its pool. An instance
     /// given back is hidden and reset to idle, so it comes out of the pool clean.

@@ -169,11 +169,9 @@ public abstract class Hive : MonoBehaviour, IUnit, ITargetable, IHealth, IRadarD
 
     public GameLogic gameLogic { get; private set; }
     public HiveManager hiveManager { get; private set; }
-    public NavigationManager navigationManager { get; private set; }
     public EnemyManager enemyManager { get; private set; }
     public HiveSettings hiveSettings { get; private set; }
     public AIHivesSettings aiHivesSettings { get; private set; }
-    public GamePlayerSettings.Difficulty difficulty { get; private set; }
 
     protected bool awaked { get; private set; }
 
@@ -565,11 +563,9 @@ public abstract class Hive : MonoBehaviour, IUnit, ITargetable, IHealth, IRadarD
 
         this.gameLogic = gameLogic;
         this.hiveManager = hiveManager;
-        this.navigationManager = navigationManager;
         this.enemyManager = enemyManager;
         this.hiveSettings = settings;
         this.aiHivesSettings = aiHivesSettings;
-        this.difficulty = difficulty;
         _colorPool = colorPool;
 
         if (hiveSettings != null && hiveSettings.commonHiveSettings != null)
@@ -1729,10 +1725,6 @@ public abstract class Hive : MonoBehaviour, IUnit, ITargetable, IHealth, IRadarD
     private void Health_isDamagedChanged(bool damaged)
     {
         _healthBar.RefreshDisplay();
-        if (_isDamagedChanged != null)
-        {
-            _isDamagedChanged(this, damaged);
-        }
     }
 
     #endregion Death
@@ -1741,11 +1733,9 @@ public abstract class Hive : MonoBehaviour, IUnit, ITargetable, IHealth, IRadarD
 
     private event Action<IHealth, float> _healthValueChanged;
     private event Action<IHealth> _died;
-    private event Action<IHealth, bool> _isDamagedChanged;
 
     public event Action<IHealth, float> healthValueChanged { add { _healthValueChanged += value; } remove { _healthValueChanged -= value; } }
     public event Action<IHealth> died { add { _died += value; } remove { _died -= value; } }
-    public event Action<IHealth, bool> isDamagedChanged { add { _isDamagedChanged += value; } remove { _isDamagedChanged -= value; } }
 
     /// <summary>
     /// A hive out of the game cannot be harmed.
@@ -1772,11 +1762,6 @@ public abstract class Hive : MonoBehaviour, IUnit, ITargetable, IHealth, IRadarD
     public float MaxHealthValue()
     {
         return health.MaxHealthValue();
-    }
-
-    public void SetMaxHealthValue(float value)
-    {
-        health.SetMaxHealthValue(value);
     }
 
     public float HealthRatio()

@@ -38,11 +38,6 @@ public abstract class HiveAttackStrategy : ISaveLoad
     /// </summary>
     public bool IsWaveActive { get; private set; }
 
-    /// <summary>
-    /// The hive this strategy belongs to, null until the hive attaches it.
-    /// </summary>
-    internal Hive owner { get { return _owner; } }
-
     #endregion State
 
     #region Derived interface

@@ -38,11 +38,6 @@ public class HiveAttackStrategyLimitedDamageHelper
     public bool noLimitedDamage { get; set; }
 
     /// <summary>
-    /// The current modifier of the health limit.
-    /// </summary>
-    public float modifier { get { return _modifier; } }
-
-    /// <summary>
     /// The health ratio a limited structure has to stay above to be targeted now.
     /// </summary>
     public float healthRatioLimit

@@ -30,7 +30,6 @@ public class IHeadManager : MonoBehaviour, ISaveLoad
 
         public EIHeadType IHeadType { get { return _IHeadType; } }
         public Vector2 Center { get { return _Center; } }
-        public float Radius { get { return _Radius; } }
         public float SqrRadius { get { return _Radius * _Radius; } }
 
         /// <summary>

@@ -17,11 +17,6 @@ public interface IHealth
     event Action<IHealth> died;
 
     /// <summary>
-    /// Raised when the unit goes from full health to damaged (true) or back (false).
-    /// </summary>
-    event Action<IHealth, bool> isDamagedChanged;
-
-    /// <summary>
     /// While true, damage is ignored.
     /// </summary>
     bool isInvulnerable { get; set; }
@@ -29,7 +24,6 @@ public interface IHealth
     float HealthValue();
     void SetHealthValue(float value);
     float MaxHealthValue();
-    void SetMaxHealthValue(float value);
 
     /// <summary>
     /// HealthValue / MaxHealthValue, 0 to 1.
@@ -41,5 +35,4 @@ public interface IHealth
     void Heal(float amount);
 
     bool IsAlive();
-    bool IsDamaged();
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 
 /// <summary>
 /// The enemies of one type in a hive's wave: how many the wave holds, how many are alive and how
@@ -30,7 +29,6 @@ public interface IHiveWaveGroupStatus
     uint deadCount { get; }
     uint remainingCount { get; }
     EnemySettings enemySettings { get; }
-    IList<EnemyController> aliveEnemyList { get; }
 
     /// <summary>
     /// Called once the game is loaded, to subscribe again to the deaths of the living enemies.

@@ -73,14 +73,8 @@ public interface IHiveWaveStatus
     bool isSupported { get; }
     IHiveWaveStatus supportingHiveWaveStatus { get; }
     bool isSupporting { get; }
-    IHiveWaveStatus supportedHiveWaveStatus { get; }
 
     uint countWithSupport { get; }
-    uint aliveCountWithSupport { get; }
-    uint deadCountWithSupport { get; }
     uint remainingCountWithSupport { get; }
     IEnumerable<IHiveWaveGroupStatus> groupsWithSupport { get; }
-
-    bool AnyGroupStatusActive();
-    bool AnyGroupStatusActiveWithSupport();
 }

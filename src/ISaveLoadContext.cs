@@ -46,16 +46,6 @@ public interface ISaveLoadContext
     void Prefab(string prefabName, bool autoSetEnabled = true);
 
     /// <summary>
-    /// Saves/Loads every field and property of the object.
-    /// </summary>
-    void AllFieldsAndProperties();
-
-    /// <summary>
-    /// Saves/Loads every field of the object.
-    /// </summary>
-    void AllFields();
-
-    /// <summary>
     /// Declares that the object stores nothing, so an empty save of it is no error.
     /// </summary>
     void Empty();

@@ -17,19 +17,5 @@ public interface IWarStatus
     /// </summary>
     bool active { get; }
 
-    /// <summary>
-    /// True while the war is active and every hive in it attacks as hyperactive.
-    /// </summary>
-    bool allHyperactive { get; }
-
-    /// <summary>
-    /// The earliest countdown among the hives, 0 when there are none.
-    /// </summary>
-    float timeToStart { get; }
-
     IEnumerable<IHiveWaveStatus> hives { get; }
-
-    void Add(IHiveWaveStatus hiveStatus);
-    void Remove(IHiveWaveStatus hiveStatus);
-    bool AnyHiveStatusActive();
 }

@@ -26,8 +26,6 @@ public static class InputManager
     /// </summary>
     public const string AXIS_HORIZONTAL = "Horizontal";
     public const string AXIS_VERTICAL = "Vertical";
-    public const string AXIS_HORIZONTAL2 = "Horizontal2";
-    public const string AXIS_VERTICAL2 = "Vertical2";
     public const string AXIS_LEFT_TRIGGER = "LeftTrigger";
     public const string AXIS_RIGHT_TRIGGER = "RightTrigger";
     public const string AXIS_DPAD_HORIZONTAL = "DPadHorizontal";
@@ -789,7 +787,7 @@ public static class InputManager
         return ControllerButton(buttonName, 2);
     }
 
-    const int HELD = 0, DOWN = 1, UP = 2;
+    const int DOWN = 1, UP = 2;
 
     static bool ControllerButton(string buttonName, int state)
     {

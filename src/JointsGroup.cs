@@ -20,8 +20,6 @@ public class JointsGroup
     /// </summary>
     public event Action<bool> isTargetLockedChanged;
 
-    public bool isTargetLocked { get { return _isTargetLocked; } }
-
     /// <summary>
     /// Collects the joints under root, inactive ones included.
     /// </summary>

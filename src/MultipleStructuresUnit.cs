@@ -216,11 +216,6 @@ public class MultipleStructuresUnit : IUnit, ISaveLoad
         }
     }
 
-    /// <summary>
-    /// Number of holders of the unit.
-    /// </summary>
-    public int references { get { return _references; } }
-
     #endregion
 
     #region Reference counting

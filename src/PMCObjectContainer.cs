@@ -14,14 +14,6 @@ public class PMCObjectContainer : OC, ISerializable
     int _pmcTypeResult = -1;
 
     /// <summary>
-    /// init
-    /// </summary>
-    public PMCObjectContainer(string objectID, Type objectType, Type locationType, int locationReferenceIDX) : base(objectID, objectType)
-    {
-        _pmcLocationString = string.Format("{0}~{1}", locationType.AssemblyQualifiedName, locationReferenceIDX);
-    }
-
-    /// <summary>
     /// Serialize constuctor
     /// </summary>
     public PMCObjectContainer(SerializationInfo info, StreamingContext context) : base(info, context)

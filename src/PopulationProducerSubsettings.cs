@@ -48,8 +48,6 @@ public class PopulationProducerSubsettings : BaseSubsettings
     [SerializeField]
     private PopulationModifier[] _nonessentialPopulationModifiers = new PopulationModifier[0];
 
-    public BuildingSettings buildingSettings { get; private set; }
-
     public int maxPopulation { get { return _maxPopulation; } }
     public float essentialPopulationProductionPerMinute { get { return _essentialPopulationProductionPerMinute; } }
     public float populationDeathPerMinute { get { return _populationDeathPerMinute; } }
@@ -116,7 +114,6 @@ public class PopulationProducerSubsettings : BaseSubsettings
 
     public override void Init(BaseSettings baseSettings, Dictionary<BaseSettings, BaseSettings> prefabToInstanceDict)
     {
-        buildingSettings = GetComponent<BuildingSettings>();
         // Negative inspector values are clamped; a negative death rate would make tipsons breed
         // without their essentials.
         _maxPopulation = Mathf.Max(0, _maxPopulation);

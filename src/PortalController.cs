@@ -177,12 +177,6 @@ public class PortalController : BuildingController
     }
 
     /// <summary>
-    /// The player's switch: construction goes on while it is enabled (Resume) and waits while it
-    /// is disabled (Pause).
-    /// </summary>
-    public bool constructionEnabled { get { return _constructionEnabled; } }
-
-    /// <summary>
     /// True while construction goes on: enabled, parts left, the next stage researched and the
     /// bridge working.
     /// </summary>

@@ -12,14 +12,6 @@ public class PrefabObjectContainer : OC, ISerializable
     string _prefabLinkString = string.Empty;
 
     /// <summary>
-    /// init
-    /// </summary>
-    public PrefabObjectContainer(string objectID, Type objectType, string prefabLinkString) : base(objectID, objectType)
-    {
-        _prefabLinkString = prefabLinkString ?? string.Empty;
-    }
-
-    /// <summary>
     /// Serialize constuctor
     /// </summary>
     public PrefabObjectContainer(SerializationInfo info, StreamingContext context) : base(info, context)

@@ -16,11 +16,6 @@ public class ScaleGameObjectUnscaledTime : MonoBehaviour
     float _timer;
     bool _scaling;
 
-    /// <summary>
-    /// The current ratio of the full scale, 0 (hidden) to 1.
-    /// </summary>
-    public float ScaleRatio { get; private set; }
-
     private void Awake()
     {
         // The scripts that drive this may call it before Unity wakes the object, so the full scale
@@ -29,7 +24,6 @@ public class ScaleGameObjectUnscaledTime : MonoBehaviour
             return;
         _awoken = true;
         _fullScale = transform.localScale;
-        ScaleRatio = 1f;
     }
 
     /// <summary>
@@ -97,7 +91,6 @@ public class ScaleGameObjectUnscaledTime : MonoBehaviour
 
     private void SetRatio(float ratio)
     {
-        ScaleRatio = ratio;
         transform.localScale = _fullScale * ratio;
     }
 }

@@ -488,19 +488,6 @@ public abstract partial class StructureController
             OnLandAtDestinationChanged(this, land);
     }
 
-    // Animation events of the lift and land clips.
-    void LiftStart()
-    {
-        if (commonStructureSettings != null && AL.SoundManager.SoundManager.instanceExists)
-            AL.SoundManager.SoundManager.instance.PlaySoundEffect(commonStructureSettings.takeOffSound, transform.position);
-    }
-
-    void LandStart()
-    {
-        if (commonStructureSettings != null && AL.SoundManager.SoundManager.instanceExists)
-            AL.SoundManager.SoundManager.instance.PlaySoundEffect(commonStructureSettings.landingSound, transform.position);
-    }
-
     #endregion
 
     #region Destination marker

@@ -4,17 +4,6 @@ using UnityEngine;
 
 public abstract class StructureSettings : UnitSettings, ISaveLoad
 {
-    /// <summary>
-    /// Named slots of a structure's actionStates.
-    /// </summary>
-    public enum ActionEnum
-    {
-        /// <summary>
-        /// First action slot: show what the structure detected (the comet detector's meteor).
-        /// </summary>
-        Show
-    }
-
     [Header("Structure")]
     [SerializeField]
     EStructure _StructureType;

@@ -12,19 +12,15 @@ public static class ThumbstickController
 
     public static bool upThumbstickHeld { get { return _Up.Held; } }
     public static bool upThumbstickDown { get { return _Up.Down; } }
-    public static bool upThumbstickUp { get { return _Up.Up; } }
 
     public static bool downThumbstickHeld { get { return _Down.Held; } }
     public static bool downThumbstickDown { get { return _Down.Down; } }
-    public static bool downThumbstickUp { get { return _Down.Up; } }
 
     public static bool leftThumbstickHeld { get { return _Left.Held; } }
     public static bool leftThumbstickDown { get { return _Left.Down; } }
-    public static bool leftThumbstickUp { get { return _Left.Up; } }
 
     public static bool rightThumbstickHeld { get { return _Right.Held; } }
     public static bool rightThumbstickDown { get { return _Right.Down; } }
-    public static bool rightThumbstickUp { get { return _Right.Up; } }
 
     /// <summary>
     /// Reads the stick for this frame; ControllerManager calls it every frame.

@@ -40,8 +40,6 @@ public class TipsonArea : MonoBehaviour
 
     public float areaRadius { get { return _areaRadius; } }
 
-    public int tipsonCount { get { return _tipsons.Count; } }
-
     /// <summary>
     /// Resets the area (it comes from a pool) at the position with the radius. It neither spawns
     /// nor despawns until told to.

@@ -22,7 +22,6 @@ public class UIButtonStructureIcon : MonoBehaviour
     [Tooltip("Use the small icon of the structure instead of the big one.")]
     bool _useSmallIcon;
 
-    StructureSettings _StructureSettings;
     bool _awoken;
 
     private void Awake()
@@ -41,7 +40,6 @@ public class UIButtonStructureIcon : MonoBehaviour
     public void SetStructureSettings(StructureSettings structureSettings)
     {
         Awake();
-        _StructureSettings = structureSettings;
 
         if (_ImgIcon != null)
         {

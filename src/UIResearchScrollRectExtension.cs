@@ -20,8 +20,6 @@ public class UIResearchScrollRectExtension : ScrollRect
     [SerializeField]
     private float _zoomPerStep = 1.1f;
 
-    public float zoom { get { return content != null ? content.localScale.x : 1f; } }
-
     public override void OnScroll(PointerEventData data)
     {
         if (!IsActive() || content == null)

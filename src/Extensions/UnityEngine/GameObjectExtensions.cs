@@ -18,14 +18,6 @@ namespace Extensions.UnityEngine
         }
 
         /// <summary>
-        /// Instantiates a prefab inactive at a position and rotation.
-        /// </summary>
-        public static GameObject InstantiateInactive(this GameObject prefab, Vector3 position, Quaternion rotation)
-        {
-            return InstantiateInactive(prefab, null, true, position, rotation);
-        }
-
-        /// <summary>
         /// Instantiates a prefab inactive and gives the copy the prefab's name.
         /// </summary>
         public static GameObject InstantiateInactiveWithSameName(this GameObject prefab)
