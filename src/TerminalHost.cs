@@ -37,10 +37,6 @@ public class TerminalHost : MonoBehaviour
     /// </summary>
     public event Action<TerminalHost> OnUnlocked;
 
-    public bool isUnlocked { get { return !_locked; } }
-
-    public IEnumerable<string> commandNames { get { return _commandNames; } }
-
     private TerminalCommandHandlerUtils utils
     {
         get

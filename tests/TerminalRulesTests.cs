@@ -28,7 +28,7 @@ public class TerminalRulesTests
 
         Assert.Equal(new UsableResources(500, 300, 100), logic.player.resources.usableResources);
         Assert.Equal(0, logic.player.resources.population);
-        Assert.False(logic.terminalHost.isUnlocked);
+        Assert.False(logic.playerCheating);
     }
 
     [Fact]
@@ -40,12 +40,12 @@ public class TerminalRulesTests
         Assert.Equal("Error: Unknown command 'res'!\nMultiple matches:\n\tresearch\n\tresources\n", Refused(logic, "res"));
         string unknown = Refused(logic, "xyzzy");
         Assert.StartsWith("Error: Unknown command 'xyzzy'!\nCommands: capture, cheats, health, hives, population", unknown);
-        Assert.False(logic.terminalHost.isUnlocked);
+        Assert.False(logic.playerCheating);
 
         string output;
         Assert.Equal(TerminalCommandReturnValue.Success, logic.terminalHost.ParseAndProcessCommand("Population add 3", out output));
         Assert.Equal(3, logic.player.resources.population);
-        Assert.True(logic.terminalHost.isUnlocked);
+        Assert.True(logic.playerCheating);
     }
 
     [Fact]
