@@ -70,7 +70,6 @@ public static class GameSceneSettings
                 new[] { StructureInfluenceType.Air, StructureInfluenceType.Energy });
             var armory = Structure<BuildingWithPrintingSettings>(units, "Armory", "Armory", EStructure.Armory, UnitType.BUILDING_WITH_PRINTING, 80, 60, 20, 20f,
                 new[] { StructureInfluenceType.Air, StructureInfluenceType.Energy });
-            SceneKit.Set(armory, "_availableStructures", new List<StructureSettings>());
             PrinterSounds(armory);
 
             var blaster = Structure<TowerGunsSettings>(units, "Blaster", "Blaster", EStructure.Blaster, UnitType.TOWER, 40, 40, 0, 15f,
@@ -79,7 +78,6 @@ public static class GameSceneSettings
             SceneKit.Set(blaster, "_onFireSound", Sound("blaster_fire"));
             SceneKit.Set(blaster, "_upgradedIcon", Sprite.Create(new Texture2D(64, 64), new Rect(0, 0, 64, 64), Vector2.zero));
             SceneKit.Set(blaster, "_progressDisabledIcon", Sprite.Create(new Texture2D(64, 64), new Rect(0, 0, 64, 64), Vector2.zero));
-            SceneKit.Set(armory, "_availableStructures", new List<StructureSettings> { blaster });
             byPath["Units/Structures/Towers/Blaster"] = blaster;
             // The droner's drones (an attachment the tower's settings name): two levels, as the tower has.
             var attackDrone = new GameObject("AttackDrone").AddComponent<AttackDroneSettings>();
@@ -97,12 +95,13 @@ public static class GameSceneSettings
             SceneKit.Set(droner, "_upgradedIcon", Sprite.Create(new Texture2D(64, 64), new Rect(0, 0, 64, 64), Vector2.zero));
             SceneKit.Set(droner, "_progressDisabledIcon", Sprite.Create(new Texture2D(64, 64), new Rect(0, 0, 64, 64), Vector2.zero));
             SceneKit.Set(droner.prefab.GetComponent<TowerDronesController>(), "attackDroneSettings", attackDrone);
-            SceneKit.Set(armory, "_availableStructures", new List<StructureSettings> { blaster, droner });
+            Prints(armory, blaster, droner);
             byPath["Units/Structures/Towers/Droner"] = droner;
 
             // The radarbot (a comet detector) gives warning of the meteors sooner and nearer their impact.
-            Building("Radarbot", Structure<BuildingSettings>(units, "Radarbot", "Radarbot", EStructure.Radarbot, UnitType.BUILDING_WITH_METEOR_DETECTION,
-                60, 40, 20, 15f, new[] { StructureInfluenceType.Air, StructureInfluenceType.Energy }));
+            var radarbot = Structure<BuildingSettings>(units, "Radarbot", "Radarbot", EStructure.Radarbot, UnitType.BUILDING_WITH_METEOR_DETECTION,
+                60, 40, 20, 15f, new[] { StructureInfluenceType.Air, StructureInfluenceType.Energy });
+            Building("Radarbot", radarbot);
 
             // The fixycoil mends the damaged structures around it, at a share of their print cost; the recycler lands
             // on a structure and gives back a share of its cost; the printamp deploys the amplifications some
@@ -157,11 +156,13 @@ public static class GameSceneSettings
             }
             SceneKit.Set(bridge, "_parts", parts);
 
-            Prison(this, units);
+            var prison = Prison(this, units);
             var hq = HQ(units);
             // The mothership defends itself with the same attack drones, docked on it.
             SceneKit.Set(hq, "_attackDrone", attackDrone);
-            SceneKit.Set(hq, "_availableStructures", new List<StructureSettings> { purifier, relay, driller, crib, hydrator, grubHut, techshroom, armory, fixycoil, recycler, printamp, obliterator, vigilant });
+            // The mothership prints every building, in the order of their kinds (EStructure).
+            Prints(hq, relay, purifier, hydrator, grubHut, crib, driller, excavator, techshroom, armory, prison, printamp, vigilant, radarbot, fixycoil,
+                recycler, obliterator, bridge);
             Building("HQ", hq);
             foreach (BuildingSettings building in new BuildingSettings[] { purifier, relay, driller, excavator, crib, hydrator, grubHut, techshroom, armory, fixycoil, recycler, printamp, bridge, obliterator, vigilant })
                 Building(building.name, building);
@@ -193,7 +194,7 @@ public static class GameSceneSettings
     /// The prison and its trap's settings (under "Attachments"): the trap lures the first creature that comes within
     /// its range (none missed), a hologram of the targeted creature over it once upgraded.
     /// </summary>
-    static void Prison(Prefabs prefabs, GameScenePrefabs units)
+    static BuildingSettings Prison(Prefabs prefabs, GameScenePrefabs units)
     {
         var trap = Common<PrisonTrapSettings>("PrisonTrap");
         SceneKit.Set(trap, "_prefab", GameScenePrefabs.PrisonTrapPrefab());
@@ -219,6 +220,7 @@ public static class GameSceneSettings
         SceneKit.Set(prison.gameObject.AddComponent<PrisonSubsettings>(), "_trapSettings", trap);
         prefabs.byPath["Units/Structures/Buildings/Prison"] = prison;
         prefabs.buildings.Add("Prison");
+        return prison;
     }
 
     /// <summary>The GameSettings object: one instantiator a settings prefab, on the prefab's path.</summary>
@@ -448,6 +450,20 @@ public static class GameSceneSettings
         SceneKit.Set(printer, "_addToQueueSound", Sound("add_to_queue"));
     }
 
+    /// <summary>
+    /// What a printer prints: its structures, each in the print menu's slot of its place in the list (the menu shows
+    /// three tabs of ten slots).
+    /// </summary>
+    static void Prints(BuildingWithPrintingSettings printer, params StructureSettings[] structures)
+    {
+        SceneKit.Set(printer, "_availableStructures", new List<StructureSettings>(structures));
+        for (int i = 0; i < structures.Length; i++)
+        {
+            SceneKit.Set(structures[i], "_uiPrintIndex", i);
+            SceneKit.Set(structures[i], "_uiConsolePrintIndex", i);
+        }
+    }
+
     static StructureInfluenceOut[] Out(StructureInfluenceType type, int radius)
     {
         return new[] { new StructureInfluenceOut { type = type, radius = radius } };
@@ -470,8 +486,6 @@ public static class GameSceneSettings
         SceneKit.Set(settings, "_printTimeInSeconds", printTime);
         SceneKit.Set(settings, "_essentialInfluencesIn", essentialIn);
         SceneKit.Set(settings, "_influencesOut", influencesOut ?? new StructureInfluenceOut[0]);
-        SceneKit.Set(settings, "_uiPrintIndex", (int)type);
-        SceneKit.Set(settings, "_uiConsolePrintIndex", (int)type);
         if (settings is BuildingSettings)
             SceneKit.Set(settings, "_onSelectSound", Sound("voice.select.structure"));
         return settings;

@@ -23,7 +23,7 @@ public class StructureJobTests
         PlayerResources resources = game.player.resources;
         UsableResources before = resources.usableResources;
         // The tutorial opens the relay first: its button is the relay's slot of the first tab.
-        Session.Do("key H", "frames 5", "click " + Panel + "UIBuildingPrintList/grpPrintButtons/PrintButton2/btnPrint", "frames 5");
+        Session.Do("key H", "frames 5", "click " + Panel + "UIBuildingPrintList/grpPrintButtons/PrintButton0/btnPrint", "frames 5");
         UsableResources cost = game.gameSettings.Structure(EStructure.Relay).printCost;
         Assert.Equal(before.resourceA - cost.resourceA, resources.usableResources.resourceA);
         Assert.Null(Structure<BuildingController>(game, EStructure.Relay));
@@ -122,7 +122,7 @@ public class StructureJobTests
         HQController hq = game.player.structures.hq;
         Session.Do("key BackQuote", "frames 5", "type resources usable set 10 10 10", "key Return", "frames 5", "key BackQuote", "frames 5");
         UsableResources shortOf = game.player.resources.usableResources;
-        Session.Do("key H", "frames 5", "click " + Panel + "UIBuildingPrintList/grpPrintButtons/PrintButton2/btnPrint", "frames 5");
+        Session.Do("key H", "frames 5", "click " + Panel + "UIBuildingPrintList/grpPrintButtons/PrintButton0/btnPrint", "frames 5");
         Assert.Equal("Dialog/MissingResources", Warning());
         Assert.Empty(hq.printQueue);
         Assert.Equal(shortOf, game.player.resources.usableResources);
