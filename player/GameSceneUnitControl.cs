@@ -43,6 +43,7 @@ public static class GameSceneUnitControl
         var obliterator = Block<UIObliterator>("UIObliterator", t);
         UIMultipleStructures selection = Selection(t);
         var prison = Block<UIPrison>("UIPrison", t);
+        UIAmplification amplification = Amplification(t);
 
         UIUnitControlBlock[] structure = { title, image, health, influences, actions };
         var map = new List<object>
@@ -55,7 +56,7 @@ public static class GameSceneUnitControl
             Entry("Mining", UnitType.BUILDING_WITH_MINING, With(structure, activity, deposit)),
             Entry("Printing", UnitType.BUILDING_WITH_PRINTING, With(structure, printList, printQueue, consoleQueue)),
             Entry("Research", UnitType.BUILDING_WITH_RESEARCH, With(structure, activity, research)),
-            Entry("Amplification", UnitType.BUILDING_WITH_AMPLIFICATION, structure),
+            Entry("Amplification", UnitType.BUILDING_WITH_AMPLIFICATION, With(structure, amplification, (UISlidingBlock)Field(amplification, "uiSlidingBlock"))),
             Entry("Tower", UnitType.TOWER, With(structure, towerUpgrade)),
             Entry("MeteorDetection", UnitType.BUILDING_WITH_METEOR_DETECTION, With(structure, meteorInfo)),
             Entry("Portal", UnitType.PORTAL, With(structure, portal)),
@@ -168,6 +169,40 @@ public static class GameSceneUnitControl
             GameScene.Fill(SceneKit.UI("Cell" + i, selection.transform).AddComponent<UIMultipleStructuresCell>());
         GameScene.Fill(selection);
         return selection;
+    }
+
+    /// <summary>
+    /// The printamp's amplifications: a button an amplification in the panel shown while none is deployed (pressed, the
+    /// deploy panel slides out with the amplification's cost, time and the structures it lets be printed; its Confirm
+    /// deploys it; the panel is a block of its own, given the printamp); the structures' icons (five slots in each
+    /// panel) carry the tooltips the block fills with their names.
+    /// </summary>
+    static UIAmplification Amplification(Transform parent)
+    {
+        var amplification = Block<UIAmplification>("UIAmplification", parent);
+        var slide = (UISlidingBlock)Field(amplification, "uiSlidingBlock");
+        SceneKit.Set(slide, "imgArray", new UIImageObject[5]);
+        GameScene.Fill(slide, 1);
+        var buttons = new List<UIAmpButton>();
+        Transform undeployed = ((GameObject)Field(amplification, "pnlUndeployed")).transform;
+        foreach (ETechCenterAmplification amp in Enum.GetValues(typeof(ETechCenterAmplification)))
+        {
+            if (amp == ETechCenterAmplification.None)
+                continue;
+            GameObject go = SceneKit.UI("btnAmp" + amp, undeployed);
+            var button = go.AddComponent<Button>();
+            button.targetGraphic = go.AddComponent<Image>();
+            var ampButton = go.AddComponent<UIAmpButton>();
+            SceneKit.Set(ampButton, "_amp", amp);
+            SceneKit.Set(ampButton, "uiAmplification", amplification);
+            SceneKit.Set(ampButton, "btnAmp", button);
+            GameScene.Fill(ampButton);
+            buttons.Add(ampButton);
+        }
+        SceneKit.Set(amplification, "ampButtons", buttons.ToArray());
+        foreach (UIImageObject icon in amplification.GetComponentsInChildren<UIImageObject>(true))
+            icon.img.gameObject.AddComponent<Tooltip>();
+        return amplification;
     }
 
     static object Field(object owner, string name)

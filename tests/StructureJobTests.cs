@@ -1,11 +1,12 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 /// <summary>
-/// Jobs of the player's structures in a deployed game: printing from the HQ's print menu, relocating and landing,
-/// towers shooting creatures, and the actions of the selection panel, driven as a user does (keys, the panel's
-/// buttons, the mouse on the planet).
+/// Jobs of the player's structures in a deployed game: printing from the HQ's and the armory's print menus, relocating
+/// and landing, towers shooting creatures, the printamp's amplification, and the actions of the selection panel, driven
+/// as a user does (keys, the panel's buttons, the mouse on the planet).
 /// </summary>
 public class StructureJobTests
 {
@@ -132,14 +133,27 @@ public class StructureJobTests
         Assert.False(hq.isBeingRepaired);
     }
 
-    /// <summary>A tower landed at the edge of the HQ's energy and working.</summary>
-    static TowerController OperationalTower(GameLogic game, EStructure type)
+    /// <summary>
+    /// A tower printed from the print menu of an armory beside the HQ (unlocked at the terminal, the button of its slot
+    /// there), then selected in flight, relocated and landed where the user clicks at the edge of the HQ's energy, and
+    /// working.
+    /// </summary>
+    static TowerController OperationalTower(GameLogic game, EStructure type, int slot)
     {
         Vector3 hq = game.player.structures.hq.transform.position;
-        TowerController tower = game.structureManager.SpawnTower(game.player, game.gameSettings.Tower(type), hq + new Vector3(90f, 0f, 0f), Quaternion.identity);
-        Session.Do("frames 5");
-        Assert.True(tower.Land());
-        Session.Do("frames 150");
+        var armory = Landed<BuildingPrintControllerBase>(game, EStructure.Armory, hq + new Vector3(-50f, 0f, 0f));
+        Session.Do("key BackQuote", "frames 5", "type unlock structure " + type, "key Return", "frames 5", "key BackQuote", "frames 150");
+        Session.ClickOn(armory.transform.position);
+        Assert.Same(armory, UIManager.instance.selectedUnit);
+        Session.Do("click " + Panel + "UIBuildingPrintList/grpPrintButtons/PrintButton" + slot + "/btnPrint", "frames 480");
+        TowerController tower = Structure<TowerController>(game, type);
+        Assert.NotNull(tower);
+        Assert.Empty(armory.printQueue);
+        Vector3 spot = hq + new Vector3(90f, 0f, 0f);
+        Session.Do("key F", "frames 5", "click " + Panel + "UIStructureActions/btnRelocate", "frames 2");
+        Session.ClickOn(spot);
+        Session.Do("frames 750");
+        Assert.True(tower.IsOnGround());
         Assert.True(tower.isOperational);
         return tower;
     }
@@ -150,7 +164,7 @@ public class StructureJobTests
         GameLogic game = GameJobTests.NewGameDeployed();
         Vector3 hq = game.player.structures.hq.transform.position;
         // At the edge of the HQ's energy; the creature comes from beyond the reach of the HQ's own drones.
-        TowerController blaster = OperationalTower(game, EStructure.Blaster);
+        TowerController blaster = OperationalTower(game, EStructure.Blaster, 0);
         EnemyController creature = game.enemyManager.SpawnEnemy(null, game.gameSettings.Enemy("Kamikaze"), hq + new Vector3(145f, 0f, 0f), Quaternion.identity);
         int killed = game.player.Enemies.TotalEnemiesKilledCount;
         Session.Do("frames 150");
@@ -166,7 +180,18 @@ public class StructureJobTests
     {
         GameLogic game = GameJobTests.NewGameDeployed();
         Vector3 hq = game.player.structures.hq.transform.position;
-        TowerController droner = OperationalTower(game, EStructure.Droner);
+        // The droner needs the defense amplification: a printamp beside the HQ, clicked, its panel's defense button
+        // pressed and the deploy panel's Confirm.
+        var printamp = Landed<TechCenterController>(game, EStructure.Printamp, hq + new Vector3(0f, 0f, 50f));
+        Session.Do("frames 150");
+        Session.ClickOn(printamp.transform.position);
+        Assert.Same(printamp, UIManager.instance.selectedUnit);
+        ExecuteEvents.Execute(GameObject.Find(Panel + "UIAmplification/pnlUndeployed/btnAmpDefense"), new PointerEventData(EventSystem.current), ExecuteEvents.pointerDownHandler);
+        Session.Do("frames 30", "click " + Panel + "UIAmplification/uiSlidingBlock/btnConfirm", "frames 5");
+        Assert.Equal(TechCenterController.EDeployState.Deploying, printamp.DeployState);
+        Session.Do("frames 600");
+        Assert.Equal(TechCenterController.EDeployState.Deployed, printamp.DeployState);
+        TowerController droner = OperationalTower(game, EStructure.Droner, 1);
         DroneManager drones = droner.GetComponent<DroneManager>();
         Assert.Equal(2, drones.drones.Count());
         Assert.True(drones.dronesDocked);
