@@ -20,7 +20,10 @@ public static class GameSceneSettings
             byPath["Units"] = Common<CommonUnitSettings>("Units");
             byPath["Units/Hives"] = CommonHives();
             byPath["Units/Structures"] = CommonStructures();
-            byPath["Units/MultipleStructures"] = Common<MultipleStructuresSettings>("MultipleStructures");
+            // A multiple selection is a unit of its own: the selection panel shows its unit type's blocks.
+            var multipleStructures = new GameObject("MultipleStructures").AddComponent<MultipleStructuresSettings>();
+            Unit(multipleStructures, null, UnitType.UNIT, "MultipleStructures");
+            byPath["Units/MultipleStructures"] = multipleStructures;
             byPath["Units/Characters/Enemies"] = Common<CommonEnemySettings>("Enemies");
             byPath["Bullet"] = Bullet();
             byPath["Player"] = Player();

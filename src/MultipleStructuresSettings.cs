@@ -2,11 +2,11 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Settings of multiple-structure selection (drag select, shift-click, control groups): how many
-/// structures one MultipleStructuresUnit may hold. GameSettings finds it under
-/// "Units/MultipleStructures".
+/// Settings of multiple-structure selection (drag select, shift-click, control groups): the
+/// MultipleStructuresUnit's unit settings and how many structures one may hold. GameSettings finds
+/// it under "Units/MultipleStructures".
 /// </summary>
-public class MultipleStructuresSettings : BaseSettings
+public class MultipleStructuresSettings : UnitSettings
 {
     /// <summary>
     /// The multiple-selection panel shows one cell a structure, so this should not exceed its cell

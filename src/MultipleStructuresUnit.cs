@@ -816,12 +816,14 @@ public class MultipleStructuresUnit : IUnit, ISaveLoad
         }
     }
 
+    /// <summary>
+    /// The unit's own settings (Units/MultipleStructures): the selection panel shows the blocks of their unit type.
+    /// </summary>
     public UnitSettings settings
     {
         get
         {
-            var structure = selectedStructure;
-            return structure != null ? structure.settings : null;
+            return GameLogic.instance.gameSettings.multipleStructures;
         }
     }
 

@@ -58,6 +58,11 @@ public class ViewJobTests
             "point " + Session.At(at + new Vector3(60f, 0f, 20f)), "frames 1", "release Mouse0", "frames 2");
         Assert.NotNull(ui.selectedMultipleStructures);
         Assert.Equal(new StructureController[] { left, right }, ui.selectedMultipleStructures.structures.OrderBy(s => s.transform.position.x));
+        // The selection panel shows the multiple selection: a cell a structure.
+        GameObject panel = GameObject.Find(UIRoot + "UIUnitControlManager/UIMultipleStructures");
+        Assert.NotNull(panel);
+        Assert.Same(ui.selectedMultipleStructures, panel.GetComponent<UIMultipleStructures>().MultipleStructuresUnit);
+        Assert.Equal(2, panel.GetComponentsInChildren<UIMultipleStructuresCell>().Length);
     }
 
     [Fact]
