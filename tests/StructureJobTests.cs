@@ -1,6 +1,5 @@
 using System.Linq;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 /// <summary>
@@ -186,8 +185,8 @@ public class StructureJobTests
         Session.Do("frames 150");
         Session.ClickOn(printamp.transform.position);
         Assert.Same(printamp, UIManager.instance.selectedUnit);
-        ExecuteEvents.Execute(GameObject.Find(Panel + "UIAmplification/pnlUndeployed/btnAmpDefense"), new PointerEventData(EventSystem.current), ExecuteEvents.pointerDownHandler);
-        Session.Do("frames 30", "click " + Panel + "UIAmplification/uiSlidingBlock/btnConfirm", "frames 5");
+        Session.Do("press " + Panel + "UIAmplification/pnlUndeployed/btnAmpDefense 0.5 0.5", "frames 30",
+            "click " + Panel + "UIAmplification/uiSlidingBlock/btnConfirm", "frames 5");
         Assert.Equal(TechCenterController.EDeployState.Deploying, printamp.DeployState);
         Session.Do("frames 600");
         Assert.Equal(TechCenterController.EDeployState.Deployed, printamp.DeployState);
