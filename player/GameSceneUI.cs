@@ -6,9 +6,9 @@ using UnityEngine.UI;
 
 /// <summary>
 /// The game UI of the game scene: the UIManager object (tag UIManager) with every panel it finds in its children,
-/// the terminal (input field and output text), the debug spawner and the HQ deploy panel. The panels' widgets are
-/// filled as a designer laid them out (GameScene.Fill); what the game reads off a widget besides its own fields
-/// (tooltips on the action bar's toggles...) is added here.
+/// the terminal (input field and output text) and the debug spawner beside the UI root, and the HQ deploy panel. The
+/// panels' widgets are filled as a designer laid them out (GameScene.Fill); what the game reads off a widget besides
+/// its own fields (tooltips on the action bar's toggles...) is added here.
 /// </summary>
 public static class GameSceneUI
 {
@@ -35,8 +35,9 @@ public static class GameSceneUI
 
         GameObject uiRoot = SceneKit.UI("UIRoot", root.transform);
         // The terminal and the spawner first: they wake before any panel can wake the manager, which hides them.
-        Terminal terminal = Terminal(uiRoot.transform);
-        Spawner(uiRoot.transform);
+        // They stand beside the UI root, not in it: `ui hide` switches the root off, and `ui show` is typed after.
+        Terminal terminal = Terminal(root.transform);
+        Spawner(root.transform);
         foreach (Type type in panels)
         {
             var panel = (Component)SceneKit.UI(type.Name, uiRoot.transform).AddComponent(type);

@@ -11,14 +11,12 @@ using Xunit;
 /// </summary>
 public class DebugToolJobTests
 {
-    const string UIRoot = "GameUI/UIManager/UIRoot/";
-
     [Fact]
     public void TheSpawnerShownFromTheTerminalPlacesTheChosenTowerWhereTheTerrainIsClicked()
     {
         GameLogic game = GameJobTests.NewGameDeployed();
         Session.Do("key BackQuote", "frames 5", "type ui spawner show", "key Return", "frames 5", "key BackQuote", "frames 5",
-            "set " + UIRoot + "UISpawner/rctTowers/tglTemplateTower(Clone)#2 true");
+            "set GameUI/UIManager/UISpawner/rctTowers/tglTemplateTower(Clone)#2 true");
         UnitSettings chosen = Object.FindObjectsOfType<UISpawnerUnitToggle>().Single(t => t.isOn).unitSettings;
         Assert.IsType<TowerDronesSettings>(chosen);
         Vector3 point = game.player.structures.hq.transform.position + new Vector3(40f, 0f, 0f);

@@ -28,7 +28,7 @@ public class GameJobTests
         Session.Do("key BackQuote", "frames 5");
         foreach (string command in commands)
             Session.Do("type " + command, "key Return", "frames 5");
-        return GameObject.Find(UIRoot + "Terminal/Output/Text").GetComponent<TMP_Text>().text;
+        return GameObject.Find("GameUI/UIManager/Terminal/Output/Text").GetComponent<TMP_Text>().text;
     }
 
     [Fact]
@@ -49,6 +49,11 @@ public class GameJobTests
         Assert.Equal(population + 5000, game.player.resources.population);
         Assert.Contains("Unknown command 'populaton'", output);
         Assert.Contains("peace", output);
+        // The terminal (still open) stays up when the UI is hidden, so the UI can be shown again from it.
+        Session.Do("type ui hide", "key Return", "frames 5");
+        Assert.False(UIManager.instance.isShown);
+        Session.Do("type ui show", "key Return", "frames 5");
+        Assert.True(UIManager.instance.isShown);
     }
 
     [Fact]

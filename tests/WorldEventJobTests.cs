@@ -17,7 +17,7 @@ public class WorldEventJobTests
         Session.Do("key BackQuote", "frames 5");
         foreach (string command in commands)
             Session.Do("type " + command, "key Return", "frames 5");
-        string output = GameObject.Find(UIRoot + "Terminal/Output/Text").GetComponent<TMP_Text>().text;
+        string output = GameObject.Find("GameUI/UIManager/Terminal/Output/Text").GetComponent<TMP_Text>().text;
         Session.Do("key BackQuote", "frames 5");
         return output;
     }
