@@ -112,7 +112,7 @@ public static class GameSceneUI
         actionBar.tglResearch.group = windows;
         actionBar.tglHelp.group = windows;
         var portal = SceneKit.UI("PortalToggles", actionBar.transform).AddComponent<ToggleGroup>();
-        portal.allowSwitchOff = true;
+        portal.allowSwitchOff = false;
         actionBar.tglPortalResources.group = portal;
         actionBar.tglPortalStages.group = portal;
         actionBar.tglCreatureCapture.group = portal;

@@ -16,8 +16,7 @@ public class GameJobTests
     {
         Session.Start();
         Session.Do("frames 5", "click MainMenuCanvas/MainMenu/TglNewGame", "frames 10",
-            "click MainMenuCanvas/MainMenu/NewGameWindow/BtnPlay", "frames 1500",
-            "click " + UIRoot + "UIIHeadWindow/BtnClose", "frames 300",
+            "click MainMenuCanvas/MainMenu/NewGameWindow/BtnPlay", "frames 1800",
             "click " + UIRoot + "UIHQDeploy/btnHQLand", "frames 5",
             "click " + UIRoot + "UIHQDeploy/btnConfirm", "frames 600");
         return GameLogic.instance;

@@ -100,6 +100,10 @@ public class ProgressJobTests
     public void TheTutorialGuidesThroughTheRelayToThePurifierAndTheHelpOpensTheDatabase()
     {
         GameLogic game = GameJobTests.NewGameDeployed();
+        // No help page at the start (the stellar bridge's opens with its panel), and the collectable resources shown.
+        Assert.False(Shown(UIRoot + "UIIHeadWindow"));
+        Assert.True(Shown(UIRoot + "UIResourcesManager/pnlCollectableResources"));
+        Assert.False(Shown(UIRoot + "UIResourcesManager/pnlStellarBridgeStages"));
         Assert.Equal("Tutorial/TutorialStageRelayPrint", Text(UIRoot + "UIGuide/txtGuide"));
         // A relay as the HQ prints it, out of the HQ's energy as the guide asks, then landed.
         Landed(game, "Power_Generator", new Vector3(60f, 0f, 60f));
