@@ -234,6 +234,112 @@ public static class GameSceneUI
             SceneKit.Set(topic.AddComponent<IHed>(), "_Data", data);
             SceneKit.UI("Page1", topic.transform).AddComponent<TextMeshProUGUI>().text = "Tutorial/" + type;
         }
+        Database(window, prefabs);
+    }
+
+    /// <summary>
+    /// The help database: in the database panel, the home panel (the Database) and beside it its categories (a row a
+    /// building, tower, creature and resource; the tutorial's pages in groups), the entry panel and the minimap legend.
+    /// </summary>
+    static void Database(UIIHeadWindow window, GameScenePrefabs prefabs)
+    {
+        Transform database = ((GameObject)Field(window, "_DatabasePanel")).transform;
+        var home = (UIIHedHomeDB)Field(window, "_HomeDBPanel");
+        SceneKit.Set(home, "_Type", EIHedHologram.Database);
+        home.transform.SetParent(database, false);
+        ((Component)Field(window, "_DBEntryPanel")).transform.SetParent(database, false);
+        var legend = Panel<UIIHeadMinimapLenged>(window, "_MinimapLegendDB", EIHedHologram.Tutorial, database);
+        SceneKit.Set(window, "_MinimapLegendDB", legend);
+        Rows(Panel<UIIHedBuildings>(home, "_Buildings", EIHedHologram.Buildings, database), prefabs, typeof(BuildingSettings));
+        Rows(Panel<UIIHedTowers>(home, "_Towers", EIHedHologram.Towers, database), prefabs, typeof(TowerSettings));
+        Rows(Panel<UIIHedEnemies>(home, "_Enemies", EIHedHologram.Enemies, database), prefabs, typeof(EnemySettings));
+        Rows(Panel<UIIHedGroupDB>(home, "_Resources", EIHedHologram.Resources, database), prefabs, typeof(GameResourceSettings));
+        var tutorial = (UIIHedTutorial)Field(window, "_UIIHedTutorial");
+        SceneKit.Set(tutorial, "_Type", EIHedHologram.Tutorial);
+        tutorial.transform.SetParent(database, false);
+        UnityEngine.Object.DestroyImmediate(((Component)Field(home, "_Tutorial")).gameObject);
+        SceneKit.Set(home, "_Tutorial", tutorial);
+        TutorialGroups(tutorial, (GameObject)Field(window, "_TutorialPanels"));
+    }
+
+    /// <summary>A panel of the database of its own kind in place of the plain one the layout gave the field.</summary>
+    static T Panel<T>(Component owner, string field, EIHedHologram type, Transform database) where T : UIIHedDatabase
+    {
+        UnityEngine.Object.DestroyImmediate(((Component)Field(owner, field)).gameObject);
+        var panel = SceneKit.UI(field.TrimStart('_'), database).AddComponent<T>();
+        GameScene.Fill(panel);
+        SceneKit.Set(panel, "_Type", type);
+        SceneKit.Set(owner, field, panel);
+        return panel;
+    }
+
+    /// <summary>A category's rows beside its template, a row a unit of the kind (its name, icon and button, and their
+    /// locked look).</summary>
+    static void Rows(UIIHedGroupDB panel, GameScenePrefabs prefabs, Type kind)
+    {
+        var template = (UIIHedItemDB)Field(panel, "_Template");
+        Transform items = SceneKit.UI("Items", panel.transform).transform;
+        template.transform.SetParent(items, false);
+        foreach (BaseSettings settings in prefabs.settings.byPath.Values)
+        {
+            if (!kind.IsInstanceOfType(settings))
+                continue;
+            var row = SceneKit.UI(settings.name, items).AddComponent<UIIHedItemDB>();
+            SceneKit.Widgets(row);
+            SceneKit.Set(row, "_Settings", settings);
+        }
+    }
+
+    /// <summary>
+    /// The tutorial's pages in the database: a button a page in one grid, and a toggle a group of pages (as the
+    /// IHed types are grouped: the starting structures, the windows and panels, the terrain areas), one open at a time.
+    /// </summary>
+    static void TutorialGroups(UIIHedTutorial tutorial, GameObject tutorialPanels)
+    {
+        UnityEngine.Object.DestroyImmediate((GameObject)Field(tutorial, "_TutorialPanelInstantiator"));
+        SceneKit.Set(tutorial, "_TutorialPanelInstantiator", tutorialPanels);
+        var buttons = (UIConsoleGridNavigator)Field(tutorial, "tutorialNavigator");
+        var grid = buttons.gameObject.AddComponent<GridLayoutGroup>();
+        var template = (UIIHedTutorialItemDB)Field(tutorial, "_Template");
+        template.transform.SetParent(buttons.transform, false);
+        var items = new Dictionary<EIHeadType, UIIHedTutorialItemDB>();
+        foreach (EIHeadType type in Enum.GetValues(typeof(EIHeadType)))
+        {
+            items[type] = SceneKit.UI(type.ToString(), buttons.transform).AddComponent<UIIHedTutorialItemDB>();
+            SceneKit.Widgets(items[type]);
+            items[type].Type = type;
+        }
+        var groupLists = new[]
+        {
+            new[] { EIHeadType.PurifierGuide, EIHeadType.DrillerGuide, EIHeadType.Residential, EIHeadType.Armory,
+                EIHeadType.Research, EIHeadType.MissionObjectives },
+            new[] { EIHeadType.Database, EIHeadType.InfluencePanel, EIHeadType.MessagePanel, EIHeadType.StellarBridgePanel,
+                EIHeadType.ProgressWindow, EIHeadType.ResearchCenter, EIHeadType.RallyPoint, EIHeadType.MinimapLegend },
+            new[] { EIHeadType.Volcano, EIHeadType.Swamp, EIHeadType.Drylands, EIHeadType.Hills, EIHeadType.Gardens,
+                EIHeadType.Islands, EIHeadType.Floodplain, EIHeadType.Static },
+        };
+        var groupNavigator = (UIConsoleGridNavigator)Field(tutorial, "tutorialGroupNavigator");
+        var exclusive = groupNavigator.gameObject.AddComponent<ToggleGroup>();
+        Type entryType = typeof(UIIHedTutorial).GetNestedType("TutorialGroup", System.Reflection.BindingFlags.NonPublic);
+        Array groups = Array.CreateInstance(entryType, groupLists.Length);
+        var toggles = new Toggle[groupLists.Length];
+        for (int i = 0; i < groupLists.Length; i++)
+        {
+            var group = SceneKit.UI("TutorialGroup" + i, groupNavigator.transform).AddComponent<UIIHedTutorialGroup>();
+            SceneKit.Set(group, "rctTutorialButtons", tutorial.GetComponent<RectTransform>());
+            SceneKit.Set(group, "glgTutorialButtons", grid);
+            SceneKit.Set(group, "scbTutorialButtons", Field(tutorial, "verticalScrollbar"));
+            GameScene.Fill(group);
+            toggles[i] = (Toggle)Field(group, "_tglTutorialGroup");
+            toggles[i].group = exclusive;
+            object entry = System.Activator.CreateInstance(entryType);
+            SceneKit.Set(entry, "Group", group);
+            SceneKit.Set(entry, "TypeArray", groupLists[i]);
+            SceneKit.Set(entry, "TutorialArray", Array.ConvertAll(groupLists[i], type => items[type]));
+            groups.SetValue(entry, i);
+        }
+        SceneKit.Set(tutorial, "_TutorialGroupArray", groups);
+        SceneKit.Set(tutorial, "_TutorialGroupToggleArray", toggles);
     }
 
     /// <summary>

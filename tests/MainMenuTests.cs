@@ -209,6 +209,13 @@ public class MainMenuTests
         Assert.False(MainLogic.KeyboardInput);
         Assert.True(Shown("GameUI/UIManager/crosshair"));
         Assert.False(Shown("GameUI/UIManager/UIRoot/UIActionBarManager/btnMainMenu"));
+        // The help database's tutorial pages: the pad's selection starts on the first group of pages.
+        const string database = "GameUI/UIManager/UIRoot/UIIHeadWindow/DatabasePanel/";
+        Session.Do("click GameUI/UIManager/UIRoot/UIActionBarManager/tglHelp", "frames 60",
+            "click " + database + "HomeDBPanel/BtnTutorial", "frames 60");
+        Assert.Same(GameObject.Find(database + "UIIHedTutorial/tutorialGroupNavigator/TutorialGroup0/tglTutorialGroup"),
+            UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject);
+        Session.Do("click GameUI/UIManager/UIRoot/UIActionBarManager/tglHelp", "frames 60");
 
         // The pad's Start button now opens the menu, and Escape no longer does.
         Session.Do("key Escape", "frames 5");

@@ -117,7 +117,25 @@ public class ProgressJobTests
         Session.Do("click " + UIRoot + "UIActionBarManager/tglHelp", "frames 30");
         Assert.True(Shown(UIRoot + "UIIHeadWindow/TutorialPanels/IHeds/Database"));
         Session.Do("click " + UIRoot + "UIIHeadWindow/BtnClose", "frames 60");
-        Assert.True(Shown(UIRoot + "UIIHeadWindow/HomeDBPanel"));
+        const string database = UIRoot + "UIIHeadWindow/DatabasePanel/";
+        Assert.True(Shown(database + "HomeDBPanel"));
+        // A category from the home, an entry of it (the breadcrumbs name both), the home again from its breadcrumb.
+        Session.Do("click " + database + "HomeDBPanel/BtnBuildings", "frames 60");
+        Assert.False(Shown(database + "HomeDBPanel"));
+        Assert.Equal("Common/Buildings", Text(UIRoot + "UIIHeadWindow/TxtBreadcrumbs2"));
+        Session.Do("click " + database + "Buildings/Items/Power_Generator/BtnItem", "frames 60");
+        Assert.Equal("Descriptions/Relay", Text(database + "DBEntryPanel/TxtDescription"));
+        Assert.Equal(game.gameSettings.Building("Power_Generator").localizedName, Text(UIRoot + "UIIHeadWindow/TxtBreadcrumbs3"));
+        Session.Do("click " + UIRoot + "UIIHeadWindow/BtnBreadcrumbs1", "frames 60");
+        Assert.True(Shown(database + "HomeDBPanel"));
+        Assert.False(Shown(database + "DBEntryPanel"));
+        // The tutorial's pages by group; the Database key closes the database and opens it at its home.
+        Session.Do("click " + database + "HomeDBPanel/BtnTutorial", "frames 60");
+        Assert.True(Shown(database + "UIIHedTutorial/tutorialNavigator/PurifierGuide"));
+        Session.Do("key I", "frames 60");
+        Assert.False(Shown(UIRoot + "UIIHeadWindow"));
+        Session.Do("key I", "frames 60");
+        Assert.True(Shown(database + "HomeDBPanel"));
     }
 
     [Fact]
