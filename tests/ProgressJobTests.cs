@@ -191,6 +191,10 @@ public class ProgressJobTests
         for (int i = 0; i < 30 && !bridge.areAllStagesActive; i++)
             Session.Do("frames 60");
         Assert.True(bridge.areAllStagesActive);
+        // Its parts built, the bridge's stages panel opens, and with it (the first time) the bridge's help page.
+        Assert.True(Shown(UIRoot + "UIResourcesManager/pnlStellarBridgeStages"));
+        Assert.True(Shown(UIRoot + "UIIHeadWindow/TutorialPanels/IHeds/StellarBridgePanel"));
+        Session.Do("click " + UIRoot + "UIIHeadWindow/BtnClose", "frames 30");
         // The final battle's countdown, shortened; the bridge selected (B), its panel's button initiates it.
         StandInPlayer.SetField(bridge.portalSettings, "_activeCountdownInSec", 10f);
         Session.Do("key B", "frames 5", "click " + UIRoot + "UIUnitControlManager/UIPortalInfo/btnInitiatePortal", "frames 5");
