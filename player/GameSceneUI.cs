@@ -360,13 +360,14 @@ public static class GameSceneUI
         Branch(root, EResearchEvent.None, EResearch.Capacity1, EResearch.Capacity2, EResearch.Capacity3, EResearch.Capacity4, EResearch.Capacity5);
         Branch(root, up, EResearch.DrillerUpgrade);
         Branch(root, up, EResearch.FlightLogistics1, EResearch.FlightLogistics2, EResearch.FasterFlying);
-        Transform radarbot = Branch(root, unlock, EResearch.Radarbot);
-        Node(radarbot, EResearch.RadarbotUpgrade, EResearchEvent.RadarbotUpgrade, 2);
-        Transform trapper = Branch(root, unlock, EResearch.Trapper);
-        Node(trapper, EResearch.TrapperUpgrade, up, 2);
-        Transform droner = Branch(root, unlock, EResearch.Droner);
-        Node(droner, EResearch.DronerUpgrade, EResearchEvent.TowerUpgrade, 2);
-        Branch(root, unlock, EResearch.Maintainer);
+        // The researches the population events reveal (ResearchManager.ShowHiddenResearch) start hidden.
+        Transform radarbot = Hidden(Branch(root, unlock, EResearch.Radarbot));
+        Hidden(Node(radarbot, EResearch.RadarbotUpgrade, EResearchEvent.RadarbotUpgrade, 2));
+        Transform trapper = Hidden(Branch(root, unlock, EResearch.Trapper));
+        Hidden(Node(trapper, EResearch.TrapperUpgrade, up, 2));
+        Transform droner = Hidden(Branch(root, unlock, EResearch.Droner));
+        Hidden(Node(droner, EResearch.DronerUpgrade, EResearchEvent.TowerUpgrade, 2));
+        Hidden(Branch(root, unlock, EResearch.Maintainer));
         Branch(root, up, EResearch.VigilantUpgrade);
         Branch(root, up, EResearch.FixycoilUpgrade);
         Branch(root, up, EResearch.GunkVatUpgrade);
@@ -387,6 +388,14 @@ public static class GameSceneUI
             }
         }
         return first;
+    }
+
+    /// <summary>A node kept out of the tree until an event shows it: open or not, as it would be shown.</summary>
+    static Transform Hidden(Transform node)
+    {
+        var research = node.GetComponent<ResearchNode>();
+        SceneKit.Set(research, "_State", research.State == EResearchState.Unlocked ? EResearchState.HiddenUnlocked : EResearchState.HiddenLocked);
+        return node;
     }
 
     static Transform Node(Transform parent, EResearch research, EResearchEvent researchEvent, int depth)

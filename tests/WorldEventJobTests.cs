@@ -26,10 +26,16 @@ public class WorldEventJobTests
     public void CrossingThePopulationThresholdsStartsTheirEvents()
     {
         GameLogic game = GameJobTests.NewGameDeployed();
+        // The researches the events reveal are hidden until then.
+        EResearch[] revealed = { EResearch.Maintainer, EResearch.Droner, EResearch.Radarbot, EResearch.Trapper };
+        foreach (EResearch research in revealed)
+            Assert.Equal(EResearchState.HiddenUnlocked, game.ResearchManager.GetResearchNode(research).State);
         Assert.False(game.maintenanceManager.EventStarted);
         Terminal("population add 25000");
         Session.Do("frames 60");
         Assert.True(game.maintenanceManager.EventStarted);
+        Assert.Equal(EResearchState.Unlocked, game.ResearchManager.GetResearchNode(EResearch.Maintainer).State);
+        Assert.Equal(EResearchState.HiddenUnlocked, game.ResearchManager.GetResearchNode(EResearch.Droner).State);
         Assert.False(game.enemyManager.IsSpring);
         Terminal("population add 50000");
         Session.Do("frames 60");
@@ -38,6 +44,9 @@ public class WorldEventJobTests
         Assert.True(game.MeteorManager.asteroidBeltEntered);
         Assert.True(game.moleEsterManager.EventStarted);
         Assert.True(game.player.CreatureCapture.IsCaptureActive);
+        foreach (EResearch research in revealed)
+            Assert.Equal(EResearchState.Unlocked, game.ResearchManager.GetResearchNode(research).State);
+        Assert.Equal(EResearchState.Locked, game.ResearchManager.GetResearchNode(EResearch.DronerUpgrade).State);
     }
 
     [Fact]
