@@ -53,6 +53,7 @@ public static class GameSceneUI
         ProgressWindow(uiRoot.GetComponentInChildren<UIProgressWindow>(), prefabs);
         IHedWindow(uiRoot.GetComponentInChildren<UIIHeadWindow>(), prefabs);
         ResearchTree(uiRoot.GetComponentInChildren<UIResearchWindow>());
+        ResearchQueue(uiRoot.GetComponentInChildren<UIResearchWindow>());
         Tipson();
         TooltipPanel(uiRoot.GetComponentInChildren<TooltipManager>());
         ActionBarGroups(uiRoot.GetComponentInChildren<UIActionBarManager>());
@@ -372,6 +373,30 @@ public static class GameSceneUI
         Branch(root, up, EResearch.FixycoilUpgrade);
         Branch(root, up, EResearch.GunkVatUpgrade);
         Branch(root, bridge, EResearch.WarpRing, EResearch.ParticleReactor, EResearch.AntimatterBattery, EResearch.MassTransferUnit);
+    }
+
+    /// <summary>
+    /// The research queue beside the research in progress: a slot a research the queue holds (three), showing its
+    /// place's number while empty, else the queued research's icon, and a button taking it out of the queue.
+    /// </summary>
+    static void ResearchQueue(UIResearchWindow window)
+    {
+        Transform queue = SceneKit.UI("Queue", window.transform).transform;
+        window.queueNumberObjectList = new List<GameObject>();
+        window.queueIconObjectList = new List<GameObject>();
+        window.queueButtonList = new List<Button>();
+        for (int i = 0; i < 3; i++)
+        {
+            GameObject slot = SceneKit.UI("QueueSlot" + i, queue);
+            slot.AddComponent<Image>();
+            window.queueButtonList.Add(slot.AddComponent<Button>());
+            GameObject number = SceneKit.UI("Number", slot.transform);
+            number.AddComponent<TextMeshProUGUI>().text = (i + 2).ToString();
+            window.queueNumberObjectList.Add(number);
+            GameObject icon = SceneKit.UI("Icon", slot.transform);
+            icon.AddComponent<Image>();
+            window.queueIconObjectList.Add(icon);
+        }
     }
 
     /// <summary>A branch from the root: each research beneath the one before it; the first is open from the start.</summary>

@@ -47,9 +47,19 @@ public class ProgressJobTests
         Session.Do("click " + UIRoot + "UIResearchWindow/ResearchTree/Root/Capacity1/Leaf/btnResearch", "frames 10");
         Assert.Equal(EResearchState.Researching, capacity.State);
         Assert.Equal(capacity.LocalizedName, Text(UIRoot + "UIResearchWindow/txtInResearch"));
+        // A second research chosen meanwhile is queued: its leaf shows its place, the queue's first slot its icon.
+        const string driller = UIRoot + "UIResearchWindow/ResearchTree/Root/DrillerUpgrade/Leaf/";
+        Session.Do("click " + driller + "btnResearch", "frames 10");
+        Assert.Equal(EResearchState.Queued, game.ResearchManager.GetResearchNode(EResearch.DrillerUpgrade).State);
+        Assert.True(Shown(driller + "pnlQueuePosition"));
+        Assert.Equal("2", Text(driller + "txtQueuePosition"));
+        Assert.True(Shown(UIRoot + "UIResearchWindow/Queue/QueueSlot0/Icon"));
+        Assert.False(Shown(UIRoot + "UIResearchWindow/Queue/QueueSlot0/Number"));
         Session.Do("frames 120");
         Assert.Equal(EResearchState.Researched, capacity.State);
         Assert.Equal("1", Text(UIRoot + "UIResearchWindow/txtResearched"));
+        Assert.Equal(EResearchState.Researching, game.ResearchManager.GetResearchNode(EResearch.DrillerUpgrade).State);
+        Assert.True(Shown(UIRoot + "UIResearchWindow/Queue/QueueSlot0/Number"));
     }
 
     /// <summary>Clicks a toggle of the action bar; a help page shown on its first opening is closed.</summary>
