@@ -56,7 +56,7 @@ public class MainMenuTests
     }
 
     [Fact]
-    public void AQualityChosenInTheVideoOptionsIsAppliedAndKeptAcrossARestart()
+    public void AQualityAndAScreenChosenInTheVideoOptionsAreAppliedAndKeptAcrossARestart()
     {
         const string quality = Options + "VideoContent/AdvancedContent/Quality/";
         Session.Start();
@@ -65,11 +65,23 @@ public class MainMenuTests
             "click " + quality + "TglQualityDropdown", "frames 10",
             "click " + quality + "QualityInstatiator/DropdownPopup/ScrollRect/Content/ItemParent/Item2/Toggle", "frames 10");
         Assert.Equal(2, QualitySettings.GetQualityLevel());
+        // A smaller screen, windowed, applied on the basic page.
+        const string basic = Options + "VideoContent/BasicContent/";
+        Session.Do("click " + Options + "VideoContent/TglVideoBasic", "frames 10",
+            "click " + basic + "ScreenResolution/TglScreenResolutionDropdown", "frames 10",
+            "click " + basic + "ScreenResolution/ScreenResolutionInstatiator/DropdownPopup/ScrollRect/Content/ItemParent/Item3/Toggle",
+            "frames 10", "click " + basic + "TglFullScreen", "click " + Options + "ApplyButtonGO/BtnApply", "frames 5");
+        Assert.Equal(1600, Screen.width);
+        Assert.False(Screen.fullScreen);
         Session.Do("click " + Options + "BtnClose", "frames 30");
 
         Session.Restart();
         Assert.Equal(2, QualitySettings.GetQualityLevel());
-        Session.Do("click " + Menu + "TglOptions", "frames 30", "click " + Options + "VideoContent/TglVideoAdvanced");
+        Assert.Equal(new Vector2(1600, 900), new Vector2(Screen.width, Screen.height));
+        Assert.False(Screen.fullScreen);
+        Session.Do("click " + Menu + "TglOptions", "frames 30");
+        Assert.Contains("\"1600 x 900\"", Program.Dump(basic + "ScreenResolution/ScreenResolutionDropdownLable"));
+        Session.Do("click " + Options + "VideoContent/TglVideoAdvanced");
         Assert.Contains("\"MainMenu/Simple\"", Program.Dump(quality + "QualityDropdownLable"));
     }
 

@@ -456,6 +456,7 @@ namespace UnityEngine
             Application.Reset();
             PlayerPrefs.Reset();
             QualitySettings.Reset();
+            Screen.Reset();
             Resources.Reset();
             SceneManager.Reset();
             if (OnReset != null) OnReset();

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: Screen, Resolution, Display and QualitySettings. One 1920x1080 display; the
-// screen starts full screen at that size. Set values are kept and read back; nothing changes on a real display.
+// screen starts full screen at that size, then, as in Unity, at the size and mode the last run left (kept in
+// PlayerPrefs under Unity's keys). Set values are kept and read back; nothing changes on a real display.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -17,9 +18,41 @@ namespace UnityEngine
 
     public sealed class Screen
     {
-        static int _width = 1920;
-        static int _height = 1080;
-        static FullScreenMode _fullScreenMode = FullScreenMode.FullScreenWindow;
+        const string WidthKey = "Screenmanager Resolution Width";
+        const string HeightKey = "Screenmanager Resolution Height";
+        const string ModeKey = "Screenmanager Fullscreen mode";
+
+        static bool loaded;
+        static int w, h;
+        static FullScreenMode mode;
+
+        // Read from PlayerPrefs on first use in a run.
+        static int _width { get { Load(); return w; } }
+        static int _height { get { Load(); return h; } }
+        static FullScreenMode _fullScreenMode { get { Load(); return mode; } }
+
+        static void Load()
+        {
+            if (loaded) return;
+            loaded = true;
+            w = PlayerPrefs.GetInt(WidthKey, 1920);
+            h = PlayerPrefs.GetInt(HeightKey, 1080);
+            mode = (FullScreenMode)PlayerPrefs.GetInt(ModeKey, (int)FullScreenMode.FullScreenWindow);
+        }
+
+        static void Store(int width, int height, FullScreenMode fullScreenMode)
+        {
+            Load();
+            w = width;
+            h = height;
+            mode = fullScreenMode;
+            PlayerPrefs.SetInt(WidthKey, width);
+            PlayerPrefs.SetInt(HeightKey, height);
+            PlayerPrefs.SetInt(ModeKey, (int)fullScreenMode);
+        }
+
+        // A new run reads the kept size and mode again.
+        internal static void Reset() { loaded = false; }
 
         static readonly int[] sizes =
         {
@@ -34,10 +67,10 @@ namespace UnityEngine
         public static bool fullScreen
         {
             get { return _fullScreenMode != FullScreenMode.Windowed; }
-            set { _fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed; }
+            set { Store(_width, _height, value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed); }
         }
 
-        public static FullScreenMode fullScreenMode { get { return _fullScreenMode; } set { _fullScreenMode = value; } }
+        public static FullScreenMode fullScreenMode { get { return _fullScreenMode; } set { Store(_width, _height, value); } }
 
         /// <summary>The sizes the display supports, smallest first.</summary>
         public static Resolution[] resolutions
@@ -74,9 +107,7 @@ namespace UnityEngine
 
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode)
         {
-            _width = width;
-            _height = height;
-            _fullScreenMode = fullscreenMode;
+            Store(width, height, fullscreenMode);
         }
     }
 
