@@ -377,16 +377,10 @@ public static class GameScene
         var neutralEnemies = SceneKit.On<NeutralEnemiesManager>(neutral);
         SceneKit.Set(neutralEnemies, "_NeutralEnemy", prefabs.neutralEnemy);
         SceneKit.Set(neutralEnemies, "_NeutralEnemyModelArray", new[] { new NeutralEnemiesManager.NeutralEnemyModel { Model = prefabs.neutralEnemyModel, speed = 3f } });
-        // Their zone: a meadow off the landing site, which they keep to until a working structure comes into it.
-        GameObject zone = SceneKit.Object("NeutralEnemyZone", neutral.transform);
+        // Their zone: a meadow off the landing site (the prefab placed in the scene keeps its name).
+        GameObject zone = UnityEngine.Object.Instantiate(prefabs.neutralEnemyZone, neutral.transform);
+        zone.name = prefabs.neutralEnemyZone.name;
         zone.transform.position = LevelCenter + new Vector3(170f, 0f, 0f);
-        // Its area stands on the ground, up to the height of a structure.
-        var meadow = zone.AddComponent<BoxCollider>();
-        meadow.center = new Vector3(0f, 10f, 0f);
-        meadow.size = new Vector3(50f, 18f, 50f);
-        meadow.isTrigger = true;
-        SceneKit.Set(zone.AddComponent<NeutralEnemyZone>(), "_walkableAreaRadius", 20f);
-        SceneKit.Set(zone.GetComponent<NeutralEnemyZone>(), "_enemyAmount", 2);
 
         GameObject messages = SceneKit.Object("MessageManager");
         messages.tag = MessageManager.SINGLETON_GAME_OBJECT_TAG;

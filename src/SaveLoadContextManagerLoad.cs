@@ -48,6 +48,15 @@ public partial class SaveLoadContextManager
         _instantiators = null;
         _SceneDictionary.Clear();
         CheckDuplicateRoots();
+        // An object placed in a scene from a prefab the save makes again (an ISaveLoad whose prefab loads by its
+        // name) is the save's to make: one the save holds comes back below, one it lacks stays gone.
+        foreach (MonoBehaviour placed in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>())
+        {
+            if (placed != null && placed is ISaveLoad && Resources.Load(placed.name) is GameObject)
+            {
+                UnityEngine.Object.DestroyImmediate(placed.gameObject);
+            }
+        }
         // Instances are made in their saved scenes; the active scene is put back afterwards.
         Scene activeScene = SceneManager.GetActiveScene();
 

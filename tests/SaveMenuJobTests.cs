@@ -43,7 +43,12 @@ public class SaveMenuJobTests
     [Fact]
     public void ASaveChosenInTheSaveWindowLoadsBackItsGame()
     {
-        SavedGame("Outpost");
+        GameJobTests.NewGameDeployed();
+        // The neutral creatures' zone gone before the save (as a working structure coming into it removes it).
+        var zone = Session.Find<NeutralEnemyZone>();
+        GameLogic.instance.neutralEnemiesManager.RemoveZone(zone);
+        zone.Remove();
+        SaveInWindow("Outpost");
         UsableResources saved = GameLogic.instance.player.resources.usableResources;
         GameLogic before = GameLogic.instance;
         Session.Do("call MainMenuLogic.Continue", "frames 30");
@@ -55,6 +60,7 @@ public class SaveMenuJobTests
         Assert.NotSame(before, GameLogic.instance);
         Assert.Equal(GameLogic.GameState.Game, GameLogic.instance.gameState);
         Assert.Equal(saved, GameLogic.instance.player.resources.usableResources);
+        Assert.Null(Session.Find<NeutralEnemyZone>());
     }
 
     [Fact]
@@ -74,6 +80,9 @@ public class SaveMenuJobTests
         Session.Do("click " + Menu + "TglContinue", "frames 600");
         Assert.Equal(GameLogic.GameState.Game, GameLogic.instance.gameState);
         Assert.Equal(saved, GameLogic.instance.player.resources.usableResources);
+        // The neutral creatures' zone, there at the save, is there again (once), its creatures walking it.
+        NeutralEnemyZone zone = Assert.Single(Object.FindObjectsOfType<NeutralEnemyZone>());
+        Assert.Equal(2, zone.GetComponentsInChildren<NeutralEnemyController>().Length);
     }
 
     [Fact]
