@@ -196,6 +196,8 @@ public static class GameScene
         if (menu != null && StandInField(menu, "_PPP") != null)
             ppp = (PostProcessingProfile)StandInField(menu, "_PPP");
         go.AddComponent<PostProcessingBehaviour>().profile = ppp;
+        // Impacts shake the camera through its shaker (RtsCamera.ShakeCamera).
+        go.AddComponent<CameraShaker>();
         var rtsCamera = go.AddComponent<RtsCamera>();
         rtsCamera.layerMask = LayerMask.GetMask(NavigationManager.TERRAIN_LAYER_NAME);
         rtsCamera.MinimapIndicator = SceneKit.Object("MinimapIndicator", rig.transform).transform;

@@ -556,6 +556,7 @@ public static class GameSceneSettings
         {
             typeof(CommonStructureSettings), typeof(CommonHiveSettings), typeof(CommonUnitSettings), typeof(MineSubsettings),
             typeof(ResearchManager), typeof(MoleEsterManager), typeof(MeteorManager), typeof(UIIHeadWindow), typeof(PrisonTrapSettings),
+            typeof(MaintenanceManager),
         };
         foreach (System.Type type in types)
         {

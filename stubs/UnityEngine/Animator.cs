@@ -399,6 +399,9 @@ namespace UnityEngine
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
             Layer layer = GetLayer(layerIndex);
+            // As in Unity, an animator enabled (or activated) is in its default state before its first update.
+            if (layer.state == null)
+                return Info(layer.pending, layer.pendingTime);
             return Info(layer.state, layer.time);
         }
 
