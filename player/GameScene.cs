@@ -196,9 +196,11 @@ public static class GameScene
         if (menu != null && StandInField(menu, "_PPP") != null)
             ppp = (PostProcessingProfile)StandInField(menu, "_PPP");
         go.AddComponent<PostProcessingBehaviour>().profile = ppp;
-        // Impacts shake the camera through its shaker (RtsCamera.ShakeCamera).
+        // Impacts shake the camera through its shaker (RtsCamera.ShakeCamera), those in its sight at any of its heights
+        // (from 150 up: a shake reaching 100 away, the code's default, never reached it).
         go.AddComponent<CameraShaker>();
         var rtsCamera = go.AddComponent<RtsCamera>();
+        rtsCamera.maxCameraShakeDistance = 400f;
         rtsCamera.layerMask = LayerMask.GetMask(NavigationManager.TERRAIN_LAYER_NAME);
         rtsCamera.MinimapIndicator = SceneKit.Object("MinimapIndicator", rig.transform).transform;
         return rtsCamera;

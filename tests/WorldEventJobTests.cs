@@ -95,10 +95,18 @@ public class WorldEventJobTests
         float health = crib.HealthValue();
         var impacts = new System.Collections.Generic.List<Vector3>();
         game.Volcano.OnVolcanicRockImpact += impacts.Add;
+        // The camera over the spot: a rock's impact there shakes it.
+        Session.Find<RtsCamera>().SetPointOfInterestPosition(target);
+        CameraShaker shaker = Camera.main.GetComponent<CameraShaker>();
+        float shaken = 0f;
         Assert.Contains("volcano on", Terminal("volcano on"));
-        for (int i = 0; i < 110 && crib.HealthValue() == health; i++)
-            Session.Do("frames 30");
+        for (int i = 0; i < 660 && crib.HealthValue() == health; i++)
+        {
+            Session.Do("frames 5");
+            shaken = Mathf.Max(shaken, shaker.CurrentMagnitude);
+        }
         Assert.True(crib.HealthValue() < health);
+        Assert.True(shaken > 0f);
         Vector3 impact = impacts.Last();
         Assert.True(new Vector2(impact.x - target.x, impact.z - target.z).magnitude < 10f);
     }
