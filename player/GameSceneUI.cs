@@ -6,9 +6,9 @@ using UnityEngine.UI;
 
 /// <summary>
 /// The game UI of the game scene: the UIManager object (tag UIManager) with every panel it finds in its children,
-/// the terminal (input field and output text), the debug spawner and the HQ deploy panel. The panels' widgets are
-/// filled as a designer laid them out (GameScene.Fill); what the game reads off a widget besides its own fields
-/// (tooltips on the action bar's toggles...) is added here.
+/// the terminal (input field and output text) and the debug spawner beside the UI root, and the HQ deploy panel. The
+/// panels' widgets are filled as a designer laid them out (GameScene.Fill); what the game reads off a widget besides
+/// its own fields (tooltips on the action bar's toggles...) is added here.
 /// </summary>
 public static class GameSceneUI
 {
@@ -35,8 +35,9 @@ public static class GameSceneUI
 
         GameObject uiRoot = SceneKit.UI("UIRoot", root.transform);
         // The terminal and the spawner first: they wake before any panel can wake the manager, which hides them.
-        Terminal terminal = Terminal(uiRoot.transform);
-        Spawner(uiRoot.transform);
+        // They stand beside the UI root, not in it: `ui hide` switches the root off, and `ui show` is typed after.
+        Terminal terminal = Terminal(root.transform);
+        Spawner(root.transform);
         foreach (Type type in panels)
         {
             var panel = (Component)SceneKit.UI(type.Name, uiRoot.transform).AddComponent(type);
@@ -52,6 +53,7 @@ public static class GameSceneUI
         ProgressWindow(uiRoot.GetComponentInChildren<UIProgressWindow>(), prefabs);
         IHedWindow(uiRoot.GetComponentInChildren<UIIHeadWindow>(), prefabs);
         ResearchTree(uiRoot.GetComponentInChildren<UIResearchWindow>());
+        ResearchQueue(uiRoot.GetComponentInChildren<UIResearchWindow>());
         Tipson();
         TooltipPanel(uiRoot.GetComponentInChildren<TooltipManager>());
         ActionBarGroups(uiRoot.GetComponentInChildren<UIActionBarManager>());
@@ -111,7 +113,7 @@ public static class GameSceneUI
         actionBar.tglResearch.group = windows;
         actionBar.tglHelp.group = windows;
         var portal = SceneKit.UI("PortalToggles", actionBar.transform).AddComponent<ToggleGroup>();
-        portal.allowSwitchOff = true;
+        portal.allowSwitchOff = false;
         actionBar.tglPortalResources.group = portal;
         actionBar.tglPortalStages.group = portal;
         actionBar.tglCreatureCapture.group = portal;
@@ -233,6 +235,112 @@ public static class GameSceneUI
             SceneKit.Set(topic.AddComponent<IHed>(), "_Data", data);
             SceneKit.UI("Page1", topic.transform).AddComponent<TextMeshProUGUI>().text = "Tutorial/" + type;
         }
+        Database(window, prefabs);
+    }
+
+    /// <summary>
+    /// The help database: in the database panel, the home panel (the Database) and beside it its categories (a row a
+    /// building, tower, creature and resource; the tutorial's pages in groups), the entry panel and the minimap legend.
+    /// </summary>
+    static void Database(UIIHeadWindow window, GameScenePrefabs prefabs)
+    {
+        Transform database = ((GameObject)Field(window, "_DatabasePanel")).transform;
+        var home = (UIIHedHomeDB)Field(window, "_HomeDBPanel");
+        SceneKit.Set(home, "_Type", EIHedHologram.Database);
+        home.transform.SetParent(database, false);
+        ((Component)Field(window, "_DBEntryPanel")).transform.SetParent(database, false);
+        var legend = Panel<UIIHeadMinimapLenged>(window, "_MinimapLegendDB", EIHedHologram.Tutorial, database);
+        SceneKit.Set(window, "_MinimapLegendDB", legend);
+        Rows(Panel<UIIHedBuildings>(home, "_Buildings", EIHedHologram.Buildings, database), prefabs, typeof(BuildingSettings));
+        Rows(Panel<UIIHedTowers>(home, "_Towers", EIHedHologram.Towers, database), prefabs, typeof(TowerSettings));
+        Rows(Panel<UIIHedEnemies>(home, "_Enemies", EIHedHologram.Enemies, database), prefabs, typeof(EnemySettings));
+        Rows(Panel<UIIHedGroupDB>(home, "_Resources", EIHedHologram.Resources, database), prefabs, typeof(GameResourceSettings));
+        var tutorial = (UIIHedTutorial)Field(window, "_UIIHedTutorial");
+        SceneKit.Set(tutorial, "_Type", EIHedHologram.Tutorial);
+        tutorial.transform.SetParent(database, false);
+        UnityEngine.Object.DestroyImmediate(((Component)Field(home, "_Tutorial")).gameObject);
+        SceneKit.Set(home, "_Tutorial", tutorial);
+        TutorialGroups(tutorial, (GameObject)Field(window, "_TutorialPanels"));
+    }
+
+    /// <summary>A panel of the database of its own kind in place of the plain one the layout gave the field.</summary>
+    static T Panel<T>(Component owner, string field, EIHedHologram type, Transform database) where T : UIIHedDatabase
+    {
+        UnityEngine.Object.DestroyImmediate(((Component)Field(owner, field)).gameObject);
+        var panel = SceneKit.UI(field.TrimStart('_'), database).AddComponent<T>();
+        GameScene.Fill(panel);
+        SceneKit.Set(panel, "_Type", type);
+        SceneKit.Set(owner, field, panel);
+        return panel;
+    }
+
+    /// <summary>A category's rows beside its template, a row a unit of the kind (its name, icon and button, and their
+    /// locked look).</summary>
+    static void Rows(UIIHedGroupDB panel, GameScenePrefabs prefabs, Type kind)
+    {
+        var template = (UIIHedItemDB)Field(panel, "_Template");
+        Transform items = SceneKit.UI("Items", panel.transform).transform;
+        template.transform.SetParent(items, false);
+        foreach (BaseSettings settings in prefabs.settings.byPath.Values)
+        {
+            if (!kind.IsInstanceOfType(settings))
+                continue;
+            var row = SceneKit.UI(settings.name, items).AddComponent<UIIHedItemDB>();
+            SceneKit.Widgets(row);
+            SceneKit.Set(row, "_Settings", settings);
+        }
+    }
+
+    /// <summary>
+    /// The tutorial's pages in the database: a button a page in one grid, and a toggle a group of pages (as the
+    /// IHed types are grouped: the starting structures, the windows and panels, the terrain areas), one open at a time.
+    /// </summary>
+    static void TutorialGroups(UIIHedTutorial tutorial, GameObject tutorialPanels)
+    {
+        UnityEngine.Object.DestroyImmediate((GameObject)Field(tutorial, "_TutorialPanelInstantiator"));
+        SceneKit.Set(tutorial, "_TutorialPanelInstantiator", tutorialPanels);
+        var buttons = (UIConsoleGridNavigator)Field(tutorial, "tutorialNavigator");
+        var grid = buttons.gameObject.AddComponent<GridLayoutGroup>();
+        var template = (UIIHedTutorialItemDB)Field(tutorial, "_Template");
+        template.transform.SetParent(buttons.transform, false);
+        var items = new Dictionary<EIHeadType, UIIHedTutorialItemDB>();
+        foreach (EIHeadType type in Enum.GetValues(typeof(EIHeadType)))
+        {
+            items[type] = SceneKit.UI(type.ToString(), buttons.transform).AddComponent<UIIHedTutorialItemDB>();
+            SceneKit.Widgets(items[type]);
+            items[type].Type = type;
+        }
+        var groupLists = new[]
+        {
+            new[] { EIHeadType.PurifierGuide, EIHeadType.DrillerGuide, EIHeadType.Residential, EIHeadType.Armory,
+                EIHeadType.Research, EIHeadType.MissionObjectives },
+            new[] { EIHeadType.Database, EIHeadType.InfluencePanel, EIHeadType.MessagePanel, EIHeadType.StellarBridgePanel,
+                EIHeadType.ProgressWindow, EIHeadType.ResearchCenter, EIHeadType.RallyPoint, EIHeadType.MinimapLegend },
+            new[] { EIHeadType.Volcano, EIHeadType.Swamp, EIHeadType.Drylands, EIHeadType.Hills, EIHeadType.Gardens,
+                EIHeadType.Islands, EIHeadType.Floodplain, EIHeadType.Static },
+        };
+        var groupNavigator = (UIConsoleGridNavigator)Field(tutorial, "tutorialGroupNavigator");
+        var exclusive = groupNavigator.gameObject.AddComponent<ToggleGroup>();
+        Type entryType = typeof(UIIHedTutorial).GetNestedType("TutorialGroup", System.Reflection.BindingFlags.NonPublic);
+        Array groups = Array.CreateInstance(entryType, groupLists.Length);
+        var toggles = new Toggle[groupLists.Length];
+        for (int i = 0; i < groupLists.Length; i++)
+        {
+            var group = SceneKit.UI("TutorialGroup" + i, groupNavigator.transform).AddComponent<UIIHedTutorialGroup>();
+            SceneKit.Set(group, "rctTutorialButtons", tutorial.GetComponent<RectTransform>());
+            SceneKit.Set(group, "glgTutorialButtons", grid);
+            SceneKit.Set(group, "scbTutorialButtons", Field(tutorial, "verticalScrollbar"));
+            GameScene.Fill(group);
+            toggles[i] = (Toggle)Field(group, "_tglTutorialGroup");
+            toggles[i].group = exclusive;
+            object entry = System.Activator.CreateInstance(entryType);
+            SceneKit.Set(entry, "Group", group);
+            SceneKit.Set(entry, "TypeArray", groupLists[i]);
+            SceneKit.Set(entry, "TutorialArray", Array.ConvertAll(groupLists[i], type => items[type]));
+            groups.SetValue(entry, i);
+        }
+        SceneKit.Set(tutorial, "_TutorialGroupArray", groups);
+        SceneKit.Set(tutorial, "_TutorialGroupToggleArray", toggles);
     }
 
     /// <summary>
@@ -253,17 +361,42 @@ public static class GameSceneUI
         Branch(root, EResearchEvent.None, EResearch.Capacity1, EResearch.Capacity2, EResearch.Capacity3, EResearch.Capacity4, EResearch.Capacity5);
         Branch(root, up, EResearch.DrillerUpgrade);
         Branch(root, up, EResearch.FlightLogistics1, EResearch.FlightLogistics2, EResearch.FasterFlying);
-        Transform radarbot = Branch(root, unlock, EResearch.Radarbot);
-        Node(radarbot, EResearch.RadarbotUpgrade, EResearchEvent.RadarbotUpgrade, 2);
-        Transform trapper = Branch(root, unlock, EResearch.Trapper);
-        Node(trapper, EResearch.TrapperUpgrade, up, 2);
-        Transform droner = Branch(root, unlock, EResearch.Droner);
-        Node(droner, EResearch.DronerUpgrade, EResearchEvent.TowerUpgrade, 2);
-        Branch(root, unlock, EResearch.Maintainer);
+        // The researches the population events reveal (ResearchManager.ShowHiddenResearch) start hidden.
+        Transform radarbot = Hidden(Branch(root, unlock, EResearch.Radarbot));
+        Hidden(Node(radarbot, EResearch.RadarbotUpgrade, EResearchEvent.RadarbotUpgrade, 2));
+        Transform trapper = Hidden(Branch(root, unlock, EResearch.Trapper));
+        Hidden(Node(trapper, EResearch.TrapperUpgrade, up, 2));
+        Transform droner = Hidden(Branch(root, unlock, EResearch.Droner));
+        Hidden(Node(droner, EResearch.DronerUpgrade, EResearchEvent.TowerUpgrade, 2));
+        Hidden(Branch(root, unlock, EResearch.Maintainer));
         Branch(root, up, EResearch.VigilantUpgrade);
         Branch(root, up, EResearch.FixycoilUpgrade);
         Branch(root, up, EResearch.GunkVatUpgrade);
         Branch(root, bridge, EResearch.WarpRing, EResearch.ParticleReactor, EResearch.AntimatterBattery, EResearch.MassTransferUnit);
+    }
+
+    /// <summary>
+    /// The research queue beside the research in progress: a slot a research the queue holds (three), showing its
+    /// place's number while empty, else the queued research's icon, and a button taking it out of the queue.
+    /// </summary>
+    static void ResearchQueue(UIResearchWindow window)
+    {
+        Transform queue = SceneKit.UI("Queue", window.transform).transform;
+        window.queueNumberObjectList = new List<GameObject>();
+        window.queueIconObjectList = new List<GameObject>();
+        window.queueButtonList = new List<Button>();
+        for (int i = 0; i < 3; i++)
+        {
+            GameObject slot = SceneKit.UI("QueueSlot" + i, queue);
+            slot.AddComponent<Image>();
+            window.queueButtonList.Add(slot.AddComponent<Button>());
+            GameObject number = SceneKit.UI("Number", slot.transform);
+            number.AddComponent<TextMeshProUGUI>().text = (i + 2).ToString();
+            window.queueNumberObjectList.Add(number);
+            GameObject icon = SceneKit.UI("Icon", slot.transform);
+            icon.AddComponent<Image>();
+            window.queueIconObjectList.Add(icon);
+        }
     }
 
     /// <summary>A branch from the root: each research beneath the one before it; the first is open from the start.</summary>
@@ -280,6 +413,14 @@ public static class GameSceneUI
             }
         }
         return first;
+    }
+
+    /// <summary>A node kept out of the tree until an event shows it: open or not, as it would be shown.</summary>
+    static Transform Hidden(Transform node)
+    {
+        var research = node.GetComponent<ResearchNode>();
+        SceneKit.Set(research, "_State", research.State == EResearchState.Unlocked ? EResearchState.HiddenUnlocked : EResearchState.HiddenLocked);
+        return node;
     }
 
     static Transform Node(Transform parent, EResearch research, EResearchEvent researchEvent, int depth)

@@ -47,9 +47,19 @@ public class ProgressJobTests
         Session.Do("click " + UIRoot + "UIResearchWindow/ResearchTree/Root/Capacity1/Leaf/btnResearch", "frames 10");
         Assert.Equal(EResearchState.Researching, capacity.State);
         Assert.Equal(capacity.LocalizedName, Text(UIRoot + "UIResearchWindow/txtInResearch"));
+        // A second research chosen meanwhile is queued: its leaf shows its place, the queue's first slot its icon.
+        const string driller = UIRoot + "UIResearchWindow/ResearchTree/Root/DrillerUpgrade/Leaf/";
+        Session.Do("click " + driller + "btnResearch", "frames 10");
+        Assert.Equal(EResearchState.Queued, game.ResearchManager.GetResearchNode(EResearch.DrillerUpgrade).State);
+        Assert.True(Shown(driller + "pnlQueuePosition"));
+        Assert.Equal("2", Text(driller + "txtQueuePosition"));
+        Assert.True(Shown(UIRoot + "UIResearchWindow/Queue/QueueSlot0/Icon"));
+        Assert.False(Shown(UIRoot + "UIResearchWindow/Queue/QueueSlot0/Number"));
         Session.Do("frames 120");
         Assert.Equal(EResearchState.Researched, capacity.State);
         Assert.Equal("1", Text(UIRoot + "UIResearchWindow/txtResearched"));
+        Assert.Equal(EResearchState.Researching, game.ResearchManager.GetResearchNode(EResearch.DrillerUpgrade).State);
+        Assert.True(Shown(UIRoot + "UIResearchWindow/Queue/QueueSlot0/Number"));
     }
 
     /// <summary>Clicks a toggle of the action bar; a help page shown on its first opening is closed.</summary>
@@ -100,6 +110,10 @@ public class ProgressJobTests
     public void TheTutorialGuidesThroughTheRelayToThePurifierAndTheHelpOpensTheDatabase()
     {
         GameLogic game = GameJobTests.NewGameDeployed();
+        // No help page at the start (the stellar bridge's opens with its panel), and the collectable resources shown.
+        Assert.False(Shown(UIRoot + "UIIHeadWindow"));
+        Assert.True(Shown(UIRoot + "UIResourcesManager/pnlCollectableResources"));
+        Assert.False(Shown(UIRoot + "UIResourcesManager/pnlStellarBridgeStages"));
         Assert.Equal("Tutorial/TutorialStageRelayPrint", Text(UIRoot + "UIGuide/txtGuide"));
         // A relay as the HQ prints it, out of the HQ's energy as the guide asks, then landed.
         Landed(game, "Power_Generator", new Vector3(60f, 0f, 60f));
@@ -113,7 +127,25 @@ public class ProgressJobTests
         Session.Do("click " + UIRoot + "UIActionBarManager/tglHelp", "frames 30");
         Assert.True(Shown(UIRoot + "UIIHeadWindow/TutorialPanels/IHeds/Database"));
         Session.Do("click " + UIRoot + "UIIHeadWindow/BtnClose", "frames 60");
-        Assert.True(Shown(UIRoot + "UIIHeadWindow/HomeDBPanel"));
+        const string database = UIRoot + "UIIHeadWindow/DatabasePanel/";
+        Assert.True(Shown(database + "HomeDBPanel"));
+        // A category from the home, an entry of it (the breadcrumbs name both), the home again from its breadcrumb.
+        Session.Do("click " + database + "HomeDBPanel/BtnBuildings", "frames 60");
+        Assert.False(Shown(database + "HomeDBPanel"));
+        Assert.Equal("Common/Buildings", Text(UIRoot + "UIIHeadWindow/TxtBreadcrumbs2"));
+        Session.Do("click " + database + "Buildings/Items/Power_Generator/BtnItem", "frames 60");
+        Assert.Equal("Descriptions/Relay", Text(database + "DBEntryPanel/TxtDescription"));
+        Assert.Equal(game.gameSettings.Building("Power_Generator").localizedName, Text(UIRoot + "UIIHeadWindow/TxtBreadcrumbs3"));
+        Session.Do("click " + UIRoot + "UIIHeadWindow/BtnBreadcrumbs1", "frames 60");
+        Assert.True(Shown(database + "HomeDBPanel"));
+        Assert.False(Shown(database + "DBEntryPanel"));
+        // The tutorial's pages by group; the Database key closes the database and opens it at its home.
+        Session.Do("click " + database + "HomeDBPanel/BtnTutorial", "frames 60");
+        Assert.True(Shown(database + "UIIHedTutorial/tutorialNavigator/PurifierGuide"));
+        Session.Do("key I", "frames 60");
+        Assert.False(Shown(UIRoot + "UIIHeadWindow"));
+        Session.Do("key I", "frames 60");
+        Assert.True(Shown(database + "HomeDBPanel"));
     }
 
     [Fact]
@@ -169,6 +201,10 @@ public class ProgressJobTests
         for (int i = 0; i < 30 && !bridge.areAllStagesActive; i++)
             Session.Do("frames 60");
         Assert.True(bridge.areAllStagesActive);
+        // Its parts built, the bridge's stages panel opens, and with it (the first time) the bridge's help page.
+        Assert.True(Shown(UIRoot + "UIResourcesManager/pnlStellarBridgeStages"));
+        Assert.True(Shown(UIRoot + "UIIHeadWindow/TutorialPanels/IHeds/StellarBridgePanel"));
+        Session.Do("click " + UIRoot + "UIIHeadWindow/BtnClose", "frames 30");
         // The final battle's countdown, shortened; the bridge selected (B), its panel's button initiates it.
         StandInPlayer.SetField(bridge.portalSettings, "_activeCountdownInSec", 10f);
         Session.Do("key B", "frames 5", "click " + UIRoot + "UIUnitControlManager/UIPortalInfo/btnInitiatePortal", "frames 5");

@@ -17,7 +17,7 @@ public class WorldEventJobTests
         Session.Do("key BackQuote", "frames 5");
         foreach (string command in commands)
             Session.Do("type " + command, "key Return", "frames 5");
-        string output = GameObject.Find(UIRoot + "Terminal/Output/Text").GetComponent<TMP_Text>().text;
+        string output = GameObject.Find("GameUI/UIManager/Terminal/Output/Text").GetComponent<TMP_Text>().text;
         Session.Do("key BackQuote", "frames 5");
         return output;
     }
@@ -26,10 +26,16 @@ public class WorldEventJobTests
     public void CrossingThePopulationThresholdsStartsTheirEvents()
     {
         GameLogic game = GameJobTests.NewGameDeployed();
+        // The researches the events reveal are hidden until then.
+        EResearch[] revealed = { EResearch.Maintainer, EResearch.Droner, EResearch.Radarbot, EResearch.Trapper };
+        foreach (EResearch research in revealed)
+            Assert.Equal(EResearchState.HiddenUnlocked, game.ResearchManager.GetResearchNode(research).State);
         Assert.False(game.maintenanceManager.EventStarted);
         Terminal("population add 25000");
         Session.Do("frames 60");
         Assert.True(game.maintenanceManager.EventStarted);
+        Assert.Equal(EResearchState.Unlocked, game.ResearchManager.GetResearchNode(EResearch.Maintainer).State);
+        Assert.Equal(EResearchState.HiddenUnlocked, game.ResearchManager.GetResearchNode(EResearch.Droner).State);
         Assert.False(game.enemyManager.IsSpring);
         Terminal("population add 50000");
         Session.Do("frames 60");
@@ -38,6 +44,9 @@ public class WorldEventJobTests
         Assert.True(game.MeteorManager.asteroidBeltEntered);
         Assert.True(game.moleEsterManager.EventStarted);
         Assert.True(game.player.CreatureCapture.IsCaptureActive);
+        foreach (EResearch research in revealed)
+            Assert.Equal(EResearchState.Unlocked, game.ResearchManager.GetResearchNode(research).State);
+        Assert.Equal(EResearchState.Locked, game.ResearchManager.GetResearchNode(EResearch.DronerUpgrade).State);
     }
 
     [Fact]
@@ -86,10 +95,18 @@ public class WorldEventJobTests
         float health = crib.HealthValue();
         var impacts = new System.Collections.Generic.List<Vector3>();
         game.Volcano.OnVolcanicRockImpact += impacts.Add;
+        // The camera over the spot: a rock's impact there shakes it.
+        Session.Find<RtsCamera>().SetPointOfInterestPosition(target);
+        CameraShaker shaker = Camera.main.GetComponent<CameraShaker>();
+        float shaken = 0f;
         Assert.Contains("volcano on", Terminal("volcano on"));
-        for (int i = 0; i < 110 && crib.HealthValue() == health; i++)
-            Session.Do("frames 30");
+        for (int i = 0; i < 660 && crib.HealthValue() == health; i++)
+        {
+            Session.Do("frames 5");
+            shaken = Mathf.Max(shaken, shaker.CurrentMagnitude);
+        }
         Assert.True(crib.HealthValue() < health);
+        Assert.True(shaken > 0f);
         Vector3 impact = impacts.Last();
         Assert.True(new Vector2(impact.x - target.x, impact.z - target.z).magnitude < 10f);
     }
