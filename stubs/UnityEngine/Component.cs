@@ -8,8 +8,8 @@ namespace UnityEngine
     public class Component : Object
     {
         internal GameObject gameObject_;
-        // Lifecycle state kept by the frame loop (Engine).
-        internal bool awoken, started, enableCalled;
+        // Lifecycle state kept by the frame loop (Engine); retired once OnDestroy has been sent.
+        internal bool awoken, started, enableCalled, retired;
 
         public GameObject gameObject { get { return gameObject_; } }
         public Transform transform { get { return gameObject_ != null ? gameObject_.transform_ : null; } }

@@ -198,16 +198,29 @@ namespace UnityEngine
         {
             var all = new List<GameObject>();
             CollectTree(go, all);
+            Deactivate(all);
+            // As in Unity, every component of the tree hears OnDestroy before any of them is gone: an OnDestroy still
+            // finds the other components of its object and of the tree.
             foreach (var g in all)
-                foreach (var c in g.components.ToArray())
-                    if (c.enableCalled) { c.enableCalled = false; SendMessage(c, "OnDisable"); }
-            foreach (var g in all)
-                foreach (var c in g.components.ToArray()) Retire(c);
+                foreach (var c in g.components.ToArray()) Retire(c, false);
             var parent = go.transform_.parentTransform;
             if (parent != null) parent.children.Remove(go.transform_);
             else go.sceneData.roots.Remove(go);
-            foreach (var g in all) g.destroyed = true;
+            foreach (var g in all)
+            {
+                foreach (var c in g.components) c.destroyed = true;
+                g.destroyed = true;
+            }
             compactDue = true;
+        }
+
+        // Unity deactivates what it destroys: the objects count as inactive and their components hear OnDisable.
+        static void Deactivate(List<GameObject> all)
+        {
+            foreach (var g in all) g.dying = true;
+            foreach (var g in all)
+                foreach (var c in g.components.ToArray())
+                    if (c.enableCalled) { c.enableCalled = false; SendMessage(c, "OnDisable"); }
         }
 
         static void CollectTree(GameObject go, List<GameObject> into)
@@ -216,13 +229,18 @@ namespace UnityEngine
             foreach (var child in go.transform_.children.ToArray()) CollectTree(child.gameObject_, into);
         }
 
-        static void Retire(Component c)
+        // Sends OnDestroy (once) and, unless its whole tree is being destroyed, marks the component destroyed.
+        static void Retire(Component c, bool now = true)
         {
             if (c.destroyed) return;
-            var mb = c as MonoBehaviour;
-            if (mb != null) { StopCoroutines(mb, co => true); CancelInvoke(mb, null); }
-            if (c.awoken) SendMessage(c, "OnDestroy");
-            c.destroyed = true;
+            if (!c.retired)
+            {
+                c.retired = true;
+                var mb = c as MonoBehaviour;
+                if (mb != null) { StopCoroutines(mb, co => true); CancelInvoke(mb, null); }
+                if (c.awoken) SendMessage(c, "OnDestroy");
+            }
+            if (now) c.destroyed = true;
             compactDue = true;
         }
 
@@ -422,9 +440,29 @@ namespace UnityEngine
         {
             quit = true;
             foreach (var c in components.ToArray()) if (!c.destroyed && c is MonoBehaviour) SendMessage(c, "OnApplicationQuit");
+            DestroyAll();
+            Compact();
+        }
+
+        // Tears the world down as Unity unloads the scenes at quit, one after another: a scene's objects are all
+        // deactivated first (OnDisable), then destroyed tree by tree (OnDestroy); the prefabs and assets they reference
+        // are still there meanwhile, and go last.
+        static void DestroyAll()
+        {
+            var scenes = new List<SceneData>();
+            foreach (var go in gameObjects)
+                if (!go.destroyed && !go.sceneData.isAsset && !scenes.Contains(go.sceneData)) scenes.Add(go.sceneData);
+            foreach (var scene in scenes)
+            {
+                var roots = scene.roots.FindAll(go => !go.destroyed);
+                var all = new List<GameObject>();
+                foreach (var root in roots) CollectTree(root, all);
+                Deactivate(all);
+                foreach (var root in roots)
+                    if (!root.destroyed) DestroyTree(root);
+            }
             foreach (var go in gameObjects.ToArray())
                 if (!go.destroyed && go.transform_.parentTransform == null) DestroyTree(go);
-            Compact();
         }
 
         internal static void SendToAll(string message, object arg)
@@ -437,8 +475,7 @@ namespace UnityEngine
         {
             // The world is torn down as unloading would do it (OnDisable, OnDestroy), so that the game's static
             // state kept by objects (singletons) is let go before the next run starts.
-            foreach (var go in gameObjects.ToArray())
-                if (!go.destroyed && go.transform_.parentTransform == null) DestroyTree(go);
+            DestroyAll();
             foreach (var go in gameObjects) go.destroyed = true;
             foreach (var c in components) c.destroyed = true;
             gameObjects.Clear();

@@ -12,6 +12,8 @@ namespace UnityEngine
         internal readonly List<Component> components = new List<Component>();
         internal Transform transform_;
         internal SceneData sceneData;
+        // Set while the object's tree is being destroyed: Unity deactivates what it destroys before OnDisable.
+        internal bool dying;
         bool active = true;
         string tagName = "Untagged";
 
@@ -55,7 +57,7 @@ namespace UnityEngine
         {
             get
             {
-                if (destroyed || sceneData.isAsset) return false;
+                if (destroyed || dying || sceneData.isAsset) return false;
                 for (var t = transform_; t != null; t = t.parentTransform) if (!t.gameObject_.active) return false;
                 return true;
             }
