@@ -313,7 +313,8 @@ public abstract partial class StructureController : MonoBehaviour, IUnit, IHealt
 
     /// <summary>
     /// Registers the structure with the player: the structure lists, energy sources, attack
-    /// warnings and the maintenance protection. printed is true when the structure came out of a
+    /// warnings and the maintenance protection (not the HQ's: it takes no air in, so the maintenance
+    /// would hold it in the fog). printed is true when the structure came out of a
     /// printer (its capacity was reserved when it was queued).
     /// </summary>
     void RegisterInGame(bool printed)
@@ -329,7 +330,7 @@ public abstract partial class StructureController : MonoBehaviour, IUnit, IHealt
             player.structures.RegisterEnergySource(this);
         player.structures.RegisterAttackWarningManager(this);
 
-        if (GameLogic.instanceExists && GameLogic.instance.maintenanceManager != null)
+        if (!(this is HQController) && GameLogic.instanceExists && GameLogic.instance.maintenanceManager != null)
             GameLogic.instance.maintenanceManager.AddStructure(this);
 
         if (IsDamaged())
