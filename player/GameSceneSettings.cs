@@ -118,6 +118,12 @@ public static class GameSceneSettings
                 new[] { StructureInfluenceType.Air, StructureInfluenceType.Energy });
             SceneKit.Set(recycler, "_recyclingSound", Sound("recycling"));
             SceneKit.Set(recycler, "_antimatterBallSound", Sound("antimatter_ball"));
+            // The antimatter ball that swallows the recycled structure (shrinking it after a second, gone in three).
+            var recycleEffect = new GameObject("RecycleEffect").AddComponent<RecycleEffect>();
+            GameScenePrefabs.Model(recycleEffect.transform, "AntimatterBall", Vector3.one);
+            SceneKit.Set(recycleEffect, "recycleTime", 3f);
+            SceneKit.Set(recycleEffect, "startStructureScaleTime", 1f);
+            SceneKit.Set(recycler, "recycleEffectPrefab", recycleEffect);
             // The obliterator builds a missile (at a cost, in a while) and launches it at a point of the planet; the
             // vigilant (a radar) sees the creatures and hives in its range, and the resources once upgraded.
             var obliterator = Structure<BuildingSettings>(units, "Obliterator", "Obliterator", EStructure.Obliterator, UnitType.OBLITERATOR, 150, 100, 50, 30f,

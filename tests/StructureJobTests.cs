@@ -79,7 +79,7 @@ public class StructureJobTests
     }
 
     [Fact]
-    public void TheRepairButtonHasAFixycoilMendAStructureAndARecyclerRelocatedOntoItGivesBackPartOfItsCost()
+    public void TheRepairButtonHasAFixycoilMendAStructureAndARecyclerRelocatedOntoStructuresGivesBackPartOfTheirCost()
     {
         GameLogic game = GameJobTests.NewGameDeployed();
         PlayerResources resources = game.player.resources;
@@ -108,6 +108,13 @@ public class StructureJobTests
         Assert.True(relay == null);
         Assert.True(recycler.IsOnGround());
         Assert.True(resources.usableResources.resourceA > before.resourceA);
+        // Done, it recycles again: relocated onto the fixycoil, it takes it too.
+        Session.ClickOn(recycler.transform.position);
+        Session.Do("click " + Panel + "UIStructureActions/btnRelocate", "frames 2");
+        Session.ClickOn(fixycoil.transform.position);
+        Session.Do("frames 900");
+        Assert.True(fixycoil == null);
+        Assert.True(recycler.IsOnGround());
     }
 
     static string Warning()
