@@ -314,7 +314,32 @@ public static class GameSceneSettings
         SceneKit.Set(structures, "_liftCost", new UsableResources(0f));
         SceneKit.Set(structures, "_repairPrintCostTakeRatio", new UsableResources(0.5f));
         SceneKit.Set(structures, "_recyclePrintCostReturnRatio", new UsableResources(0.5f));
+        // The area each influence reaches about its sender: shown while the sender is selected or moved, and on the
+        // influence layer.
+        var types = (StructureInfluenceType[])System.Enum.GetValues(typeof(StructureInfluenceType));
+        System.Type entryType = typeof(CommonStructureSettings).GetNestedType("InfluenceOutEffectData", System.Reflection.BindingFlags.NonPublic);
+        System.Array effects = System.Array.CreateInstance(entryType, types.Length);
+        for (int i = 0; i < types.Length; i++)
+        {
+            object entry = System.Activator.CreateInstance(entryType);
+            SceneKit.Set(entry, "influenceType", types[i]);
+            SceneKit.Set(entry, "selectedInfluenceOutEffect", InfluenceArea("Selected" + types[i] + "Area"));
+            SceneKit.Set(entry, "layerInfluenceOutEffect", InfluenceArea(types[i] + "Area"));
+            effects.SetValue(entry, i);
+        }
+        SceneKit.Set(structures, "_influenceOutEffects", effects);
         return structures;
+    }
+
+    /// <summary>An influence's area: a decal on the ground about the sender, as wide as the influence reaches.</summary>
+    static GameObject InfluenceArea(string name)
+    {
+        var area = new GameObject(name).AddComponent<StructureInfluenceOutEffect>();
+        var decal = new GameObject("Decal").AddComponent<ch.sycoforge.Decal.EasyDecal>();
+        decal.transform.SetParent(area.transform, false);
+        decal.DecalMaterial = GameScenePrefabs.Blank(name);
+        decal.DecalMaterial.SetFloat("_Radius", 1f);
+        return area.gameObject;
     }
 
     /// <summary>The scorch a destroyed unit leaves on the ground.</summary>

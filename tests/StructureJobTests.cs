@@ -50,11 +50,14 @@ public class StructureJobTests
         Session.Do("frames 5");
         Assert.True(relay.Land());
         Session.Do("frames 120");
-        // Click the relay to select it, Relocate, then click the spot it goes to: it lifts, flies there and lands.
+        // Click the relay to select it, Relocate (its key, the pointer on the planet: the relay's energy reach is shown
+        // about the pointer's destination), then click the spot it goes to: it lifts, flies there and lands.
         Session.ClickOn(relay.transform.position);
         Assert.Same(relay, UIManager.instance.selectedUnit);
         Vector3 spot = hq + new Vector3(0f, 0f, 50f);
-        Session.Do("click " + Panel + "UIStructureActions/btnRelocate", "frames 2");
+        Session.PointAt(spot);
+        Session.Do("key M", "frames 2");
+        Assert.Contains(UnityEngine.Object.FindObjectsOfType<StructureInfluenceOutEffect>(), e => e.GetComponentInParent<UIPointerMoveDestination>() != null);
         Session.ClickOn(spot);
         Session.Do("frames 30");
         Assert.False(relay.IsOnGround());
