@@ -41,7 +41,7 @@ public class StructureJobTests
     }
 
     [Fact]
-    public void AStructureIsRelocatedWhereTheUserClicksAndTheHQsRallyPointIsSet()
+    public void AStructureIsRelocatedWhereTheUserClicksButNotOntoTheHQAndTheHQsRallyPointIsSet()
     {
         GameLogic game = GameJobTests.NewGameDeployed();
         Vector3 hq = game.player.structures.hq.transform.position;
@@ -62,6 +62,13 @@ public class StructureJobTests
         Session.Do("frames 30");
         Assert.False(relay.IsOnGround());
         Session.Do("frames 600");
+        Assert.True(relay.IsOnGround());
+        Assert.True(Vector3.Distance(relay.transform.position, spot) < 10f);
+        // Sent onto the HQ, it stays where it is: nothing lands on a structure.
+        Session.ClickOn(relay.transform.position);
+        Session.Do("click " + Panel + "UIStructureActions/btnRelocate", "frames 2");
+        Session.ClickOn(hq);
+        Session.Do("frames 450");
         Assert.True(relay.IsOnGround());
         Assert.True(Vector3.Distance(relay.transform.position, spot) < 10f);
         // The HQ's rally point: Set Rally Point, then the click on the planet.
