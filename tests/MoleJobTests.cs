@@ -4,12 +4,12 @@ using Xunit;
 
 /// <summary>
 /// The mole event in a deployed game: past its population threshold a mole comes up near the structures, where the
-/// mothership's defences take it as a target, and killed it earns its achievement.
+/// mothership's defences take it as a target, throws its rock at them, and killed it earns its achievement.
 /// </summary>
 public class MoleJobTests
 {
     [Fact]
-    public void AMoleComesUpNearTheStructuresAndKilledEarnsItsAchievement()
+    public void AMoleComesUpNearTheStructuresThrowsItsRockAtThemAndKilledEarnsItsAchievement()
     {
         GameLogic game = GameJobTests.NewGameDeployed();
         // The level's five minutes before the first mole made a second.
@@ -23,6 +23,14 @@ public class MoleJobTests
         }
         Assert.True(mole.isInteractive);
         Assert.Contains(mole, game.player.structures.hq.GetComponentInChildren<DroneManager>().targets);
+        // It throws its rock at the structures (a second after it came out, not the level's ten, before the HQ's drones
+        // can kill it): the rock flies through the HQ's attack range onto the HQ and hurts it.
+        StandInPlayer.SetField(mole, "_minAttackInterval", 1f);
+        HQController hq = game.player.structures.hq;
+        float health = hq.HealthValue();
+        for (int i = 0; i < 20 && hq.HealthValue() == health; i++)
+            Session.Do("frames 30");
+        Assert.True(hq.HealthValue() < health);
         int moleester = AchievementManager.instance.GetAmount(EAchievement.Moleester);
         // A shot of the defences hits it: it dies, sinks back into its molehill and is gone.
         mole.Damage(new Damage("Blaster", 1000f));

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: Physics queries (ray and sphere casts, overlap tests) against the enabled colliders
 // of active objects, with layer masks and trigger filtering; Physics.Simulate, run each fixed step, moves the bodies
-// that were given a velocity and sends OnTriggerEnter/Stay/Exit from overlap tests.
+// that were given a velocity and sends OnTriggerEnter/Stay/Exit from overlap tests between layers that collide (the
+// layer collision matrix: IgnoreLayerCollision).
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 
@@ -73,6 +74,7 @@ namespace UnityEngine
                 s_Colliders.Clear();
                 s_Bodies.Clear();
                 s_Contacts.Clear();
+                System.Array.Clear(s_IgnoredLayers, 0, s_IgnoredLayers.Length);
                 s_Gravity = new Vector3(0f, -9.81f, 0f);
                 s_QueriesHitTriggers = true;
                 s_AutoSimulation = true;
@@ -92,6 +94,28 @@ namespace UnityEngine
         private static Vector3 s_Gravity = new Vector3(0f, -9.81f, 0f);
         private static bool s_QueriesHitTriggers = true;
         private static bool s_AutoSimulation = true;
+
+        // The layer collision matrix: bit j of entry i set when layers i and j ignore each other.
+        private static readonly int[] s_IgnoredLayers = new int[32];
+
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        {
+            if (ignore)
+            {
+                s_IgnoredLayers[layer1] |= 1 << layer2;
+                s_IgnoredLayers[layer2] |= 1 << layer1;
+            }
+            else
+            {
+                s_IgnoredLayers[layer1] &= ~(1 << layer2);
+                s_IgnoredLayers[layer2] &= ~(1 << layer1);
+            }
+        }
+
+        public static bool GetIgnoreLayerCollision(int layer1, int layer2)
+        {
+            return (s_IgnoredLayers[layer1] & (1 << layer2)) != 0;
+        }
 
         public static Vector3 gravity { get { return s_Gravity; } set { s_Gravity = value; } }
 
@@ -260,10 +284,10 @@ namespace UnityEngine
 
         /// <summary>
         /// One physics step: bodies given a velocity move (Rigidbody.Step), then each trigger collider is tested
-        /// against the other colliders (at least one of the two needs a Rigidbody, and colliders of one body never
-        /// touch each other, as in Unity) and OnTriggerEnter/Stay/Exit(Collider) go to both objects, and to the
-        /// objects of their bodies. A collider that is disabled, deactivated or destroyed leaves without an exit,
-        /// as in Unity.
+        /// against the other colliders (at least one of the two needs a Rigidbody, and colliders of one body or on
+        /// layers that ignore each other never touch, as in Unity) and OnTriggerEnter/Stay/Exit(Collider) go to both
+        /// objects, and to the objects of their bodies. A collider that is disabled, deactivated or destroyed leaves
+        /// without an exit, as in Unity.
         /// </summary>
         public static void Simulate(float step)
         {
@@ -295,7 +319,8 @@ namespace UnityEngine
                     if (i == j || (o.isTrigger && j < i && convex[j]))
                         continue;
                     Rigidbody ob = o.attachedRigidbody;
-                    if ((tb == null && ob == null) || (tb != null && ReferenceEquals(tb, ob)))
+                    if ((tb == null && ob == null) || (tb != null && ReferenceEquals(tb, ob))
+                        || GetIgnoreLayerCollision(t.gameObject.layer, o.gameObject.layer))
                         continue;
                     if (bounds[i].Intersects(bounds[j]) && o.Overlaps(volumes[i]))
                         now.Add(new Contact(t, o));
