@@ -224,7 +224,7 @@ public class StructureJobTests
     }
 
     [Fact]
-    public void PauseAndResumeStopAndRestartADrillersMiningAndAConfirmedSelfDestructDestroysIt()
+    public void PauseAndResumeStopAndRestartADrillersMiningAConfirmedSelfDestructDestroysItAndAMissilesBlastWipesACreature()
     {
         GameLogic game = GameJobTests.NewGameDeployed();
         Vector3 hq = game.player.structures.hq.transform.position;
@@ -250,5 +250,21 @@ public class StructureJobTests
         Assert.Equal("Dialog/ConfirmSelfDestroy", GameObject.Find("GameUI/UIManager/UIRoot/UIMessageBox/txtBody").GetComponent<TMPro.TMP_Text>().text);
         Session.Do("click GameUI/UIManager/UIRoot/UIMessageBox/btnConfirm", "frames 5");
         Assert.False(driller.IsAlive());
+        // An obliterator's missile, built from its panel and launched at a point of the planet (Deploy, then the
+        // click): the blast wipes a creature it reaches as it grows.
+        var obliterator = Landed<ObliteratorController>(game, EStructure.Obliterator, hq + new Vector3(-45f, 0f, 35f));
+        Session.Do("frames 150");
+        Session.ClickOn(obliterator.transform.position);
+        Session.Do("click " + Panel + "UIObliterator/btnBake", "frames 1000");
+        Assert.Equal(ObliteratorController.EState.ReadyToLaunch, obliterator.obliteratorState);
+        GameObject blast = obliterator.GetComponentInChildren<MissileController>().transform.Find("ExplosionCollider").gameObject;
+        Session.Do("click " + Panel + "UIObliterator/btnDeploy", "frames 2");
+        Session.ClickOn(hq + new Vector3(150f, 0f, 0f));
+        for (int i = 0; i < 600 && !blast.activeSelf; i++)
+            Session.Do("frames 1");
+        Vector3 ground = blast.transform.position;
+        EnemyController creature = game.enemyManager.SpawnEnemy(null, game.gameSettings.Enemy("Kamikaze"), new Vector3(ground.x, 0f, ground.z), Quaternion.identity);
+        Session.Do("frames 15");
+        Assert.False(creature.IsAlive());
     }
 }
