@@ -22,6 +22,9 @@ public static class GameScene
     const float LevelSize = 800f;
     const float FlyHeight = 30f;
     static readonly Vector3 LevelCenter = new Vector3(TerrainSize / 2f, 0f, TerrainSize / 2f);
+    // The lowland's water, which the floods raise, and how wide it lies.
+    public static readonly Vector3 FloodWaterPosition = LevelCenter + new Vector3(-250f, -2f, -150f);
+    public const float FloodWaterSize = 200f;
 
     public static void Build()
     {
@@ -64,8 +67,8 @@ public static class GameScene
         // The lowland's water (tag FloodWater), which the floods raise.
         GameObject water = SceneKit.Object("FloodWater", world.transform);
         water.tag = "FloodWater";
-        water.transform.position = LevelCenter + new Vector3(-250f, -2f, -150f);
-        GameScenePrefabs.Model(water.transform, "Water", new Vector3(200f, 0.1f, 200f));
+        water.transform.position = FloodWaterPosition;
+        GameScenePrefabs.Model(water.transform, "Water", new Vector3(FloodWaterSize, 0.1f, FloodWaterSize));
 
         // The fossils half buried about the level: each found (selected) counts towards the paleontologist's
         // achievement; the pointer finds them on the UI interaction layer.
@@ -374,6 +377,10 @@ public static class GameScene
         SceneKit.Set(storm, "_maxStormCalm", 1500f);
         SceneKit.Set(storm, "_minStormDuration", 30f);
         SceneKit.Set(storm, "_maxStormDuration", 60f);
+        // The stormnado wanders: legs of up to 60 metres, each at a walking pace of its own.
+        SceneKit.Set(storm, "_maxStormDistance", 60f);
+        SceneKit.Set(storm, "_minStormSpeed", 3f);
+        SceneKit.Set(storm, "_maxStormSpeed", 8f);
 
         // Found by tag.
         GameObject neutral = SceneKit.Object("NeutralEnemiesManager");

@@ -82,7 +82,7 @@ public class WorldEventJobTests
     }
 
     [Fact]
-    public void TheVolcanoThrowsItsRocksAtAStructureInTheirWay()
+    public void TheVolcanoAndTheFloodHurtAStructureInTheirWayTheStormMovesAndTheHQNeverCorrodes()
     {
         GameLogic game = GameJobTests.NewGameDeployed();
         // Testing, the volcano throws its next rocks a second apart to one spot beside its crater.
@@ -109,6 +109,37 @@ public class WorldEventJobTests
         Assert.True(shaken > 0f);
         Vector3 impact = impacts.Last();
         Assert.True(new Vector2(impact.x - target.x, impact.z - target.z).magnitude < 10f);
+        // A structure standing in the lowland's water: the flood (due in seconds, not the level's quarter of an hour)
+        // warns of it and, risen, hurts it.
+        Vector3 water = GameObject.FindWithTag("FloodWater").transform.position;
+        BuildingController flooded = game.structureManager.SpawnBuilding(game.player, game.gameSettings.Building("Residential"),
+            new Vector3(water.x + 30f, 0f, water.z - 40f), Quaternion.identity);
+        Session.Do("frames 5");
+        Assert.True(flooded.Land());
+        Session.Do("frames 150");
+        health = flooded.HealthValue();
+        StandInPlayer.SetField(game.Flood, "_betweenFloodTime", 12f);
+        Session.Do("frames 600");
+        Assert.True(flooded.HealthValue() < health);
+        Assert.True(game.Flood.WasStructureDamagedByFlood);
+        // The electric storm (due at once) wanders about its area.
+        StandInPlayer.SetField(game.ElectricStorm, "_stormTimer", 0.1f);
+        Session.Do("frames 30");
+        float travelled = 0f;
+        for (int i = 0; i < 15; i++)
+        {
+            Vector3 storm = game.ElectricStorm.StormPosition;
+            Session.Do("frames 10");
+            travelled += Vector3.Distance(storm, game.ElectricStorm.StormPosition);
+        }
+        Assert.True(travelled > 5f);
+        // Minutes on (the game sped up), the HQ, in its own air, has not corroded in the fog.
+        Terminal("speed 10");
+        Session.Do("frames 450");
+        Terminal("speed 1");
+        Assert.DoesNotContain(game.player.structures.hq, game.maintenanceManager.CorrodingList);
+        Session.Do("key L", "frames 5");
+        Assert.Contains(GameObject.Find(UIRoot + "UIMessageLog").GetComponentsInChildren<TMP_Text>(), t => t.text == "Alerts/FloodHeader");
     }
 
 
