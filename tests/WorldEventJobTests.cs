@@ -50,7 +50,7 @@ public class WorldEventJobTests
     }
 
     [Fact]
-    public void AWaveFromAWokenLairHeadsForTheStructuresAndTheWarStatusShowsIt()
+    public void AWaveFromAWokenLairHeadsForTheStructuresTheWarStatusShowsItAndAQuitThenEndsCleanly()
     {
         GameLogic game = GameJobTests.NewGameDeployed();
         Vector3 hq = game.player.structures.hq.transform.position;
@@ -79,6 +79,12 @@ public class WorldEventJobTests
         Assert.Equal(1f, warStatus.GetComponentInChildren<UIBlink>().imgBlink.color.r);
         UIHiveWaveStatus panel = warStatus.GetComponentsInChildren<UIHiveWaveStatus>().Single();
         Assert.Same(lair.waveStatus, panel.hiveWaveStatus);
+        // Quit in the middle of it, the world (the attacking lair, the neutral creatures...) is torn down without an error.
+        var exceptions = new System.Collections.Generic.List<string>();
+        Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Exception) exceptions.Add(message); };
+        Session.Do("quit");
+        Assert.True(StandInPlayer.HasQuit);
+        Assert.Empty(exceptions);
     }
 
     [Fact]
