@@ -128,8 +128,10 @@ public static class Program
     /// sibling objects that share its name.</summary>
     public static GameObject Find(string path)
     {
-        GameObject found = GameObject.Find(path);
-        if (path.IndexOf('#') >= 0)
+        GameObject found;
+        if (path.IndexOf('#') < 0)
+            found = GameObject.Find(path);
+        else
         {
             IEnumerable<Transform> candidates = UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null);
             Transform current = null;
@@ -155,9 +157,11 @@ public static class Program
     public static void Point(string text)
     {
         string[] words = text.Split(' ');
-        float[] xyz = new float[3];
-        bool isPoint = words.Length == 3 && words.Select((w, i) => float.TryParse(w, NumberStyles.Float, CultureInfo.InvariantCulture, out xyz[i])).All(ok => ok);
-        Vector3 world = isPoint ? new Vector3(xyz[0], xyz[1], xyz[2]) : Find(text).transform.position;
+        float x = 0f, y = 0f, z = 0f;
+        bool isPoint = words.Length == 3 && float.TryParse(words[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x)
+            && float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y)
+            && float.TryParse(words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out z);
+        Vector3 world = isPoint ? new Vector3(x, y, z) : Find(text).transform.position;
         Hover(null, new PointerEventData(EventSystem.current));
         Vector3 screen = Camera.main.WorldToScreenPoint(world);
         StandInPlayer.SetMousePosition(new Vector3(screen.x, screen.y, 0f));
