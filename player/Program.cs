@@ -185,18 +185,23 @@ public static class Program
         EventSystem.pointerOverGameObjectFromHost = target != null;
     }
 
-    /// <summary>Clicks the Button or Toggle at the path, as a mouse click on it would (the pointer enters it first).</summary>
+    /// <summary>Clicks the Button or Toggle at the path, as a mouse click on it would (the pointer enters it first), in
+    /// the next frame's Update.</summary>
     public static void Click(string path)
     {
         GameObject target = Find(path);
-        var eventData = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
-        Hover(target, eventData);
-        if (!ExecuteEvents.Execute(target, eventData, ExecuteEvents.pointerClickHandler))
+        if (!ExecuteEvents.CanHandleEvent<IPointerClickHandler>(target))
             throw new ArgumentException(path + " takes no click");
+        StandInPlayer.SendPointerEvents(() =>
+        {
+            var eventData = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
+            Hover(target, eventData);
+            ExecuteEvents.Execute(target, eventData, ExecuteEvents.pointerClickHandler);
+        });
     }
 
     /// <summary>Presses and releases the pointer on the UI element at the path, at a fraction of its rectangle ("PATH FX
-    /// FY", 0 0 its lower left corner), as a mouse press there would.</summary>
+    /// FY", 0 0 its lower left corner), as a mouse press there would, in the next frame's Update.</summary>
     public static void Press(string text)
     {
         string[] words = text.Split(' ');
@@ -206,11 +211,14 @@ public static class Program
         Rect rect = element.rect;
         float fx = float.Parse(words[words.Length - 2], CultureInfo.InvariantCulture), fy = float.Parse(words[words.Length - 1], CultureInfo.InvariantCulture);
         Vector3 point = element.TransformPoint(new Vector3(rect.xMin + rect.width * fx, rect.yMin + rect.height * fy, 0f));
-        var eventData = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = new Vector2(point.x, point.y) };
-        Hover(element.gameObject, eventData);
-        ExecuteEvents.ExecuteHierarchy(element.gameObject, eventData, ExecuteEvents.pointerDownHandler);
-        ExecuteEvents.ExecuteHierarchy(element.gameObject, eventData, ExecuteEvents.pointerUpHandler);
-        ExecuteEvents.ExecuteHierarchy(element.gameObject, eventData, ExecuteEvents.pointerClickHandler);
+        StandInPlayer.SendPointerEvents(() =>
+        {
+            var eventData = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = new Vector2(point.x, point.y) };
+            Hover(element.gameObject, eventData);
+            ExecuteEvents.ExecuteHierarchy(element.gameObject, eventData, ExecuteEvents.pointerDownHandler);
+            ExecuteEvents.ExecuteHierarchy(element.gameObject, eventData, ExecuteEvents.pointerUpHandler);
+            ExecuteEvents.ExecuteHierarchy(element.gameObject, eventData, ExecuteEvents.pointerClickHandler);
+        });
     }
 
     /// <summary>Sets the Slider, Toggle or input field at the path to the value, as dragging, ticking or typing into it

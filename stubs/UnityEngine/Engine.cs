@@ -18,6 +18,7 @@ namespace UnityEngine
         static readonly List<KeyValuePair<Object, double>> destroyQueue = new List<KeyValuePair<Object, double>>();
         static readonly List<Component> deferred = new List<Component>();
         static readonly HashSet<Component> deferredSet = new HashSet<Component>(RefEq.Instance);
+        static readonly List<Action> pointerEvents = new List<Action>();
         static int deferDepth;
         static bool compactDue;
         internal static bool quit;
@@ -399,6 +400,7 @@ namespace UnityEngine
                 Time.EndFixedStep();
             }
             CallStarts();
+            RunPointerEvents();
             CallAll("Update", true);
             RunInvokes();
             RunCoroutines(Phase.Update);
@@ -412,6 +414,21 @@ namespace UnityEngine
             if (Application.quitRequested) Quit();
             Compact();
             return !quit;
+        }
+
+        // The pointer events the host sent for this frame, delivered in its Update as Unity's input module does them
+        // (that frame's LateUpdate follows them).
+        internal static void SendPointerEvents(Action events) { pointerEvents.Add(events); }
+
+        static void RunPointerEvents()
+        {
+            var events = pointerEvents.ToArray();
+            pointerEvents.Clear();
+            foreach (var e in events)
+            {
+                try { e(); }
+                catch (Exception x) { Debug.LogException(x); }
+            }
         }
 
         // Rendering draws nothing; it only tells each renderer whether it was seen, and the scripts on its object when
@@ -482,6 +499,7 @@ namespace UnityEngine
             components.Clear();
             coroutines.Clear();
             invokes.Clear();
+            pointerEvents.Clear();
             destroyQueue.Clear();
             deferred.Clear();
             deferredSet.Clear();
