@@ -79,7 +79,10 @@ public class WorldEventJobTests
         Assert.Equal(1f, warStatus.GetComponentInChildren<UIBlink>().imgBlink.color.r);
         UIHiveWaveStatus panel = warStatus.GetComponentsInChildren<UIHiveWaveStatus>().Single();
         Assert.Same(lair.waveStatus, panel.hiveWaveStatus);
-        // Quit in the middle of it, the world (the attacking lair, the neutral creatures...) is torn down without an error.
+        // Quit in the middle of it with the HQ selected, the world (the attacking lair, the neutral creatures, the
+        // selection...) is torn down without an error.
+        Session.Do("point GameLogic/StructureManager/HQ", "key Mouse0", "frames 2");
+        Assert.Same(game.player.structures.hq, UIManager.instance.selectedUnit);
         var exceptions = new System.Collections.Generic.List<string>();
         Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Exception) exceptions.Add(message); };
         Session.Do("quit");

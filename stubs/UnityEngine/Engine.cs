@@ -200,9 +200,12 @@ namespace UnityEngine
             var all = new List<GameObject>();
             CollectTree(go, all);
             Deactivate(all);
-            // As in Unity, every component of the tree hears OnDestroy before any of them is gone: an OnDestroy still
-            // finds the other components of its object and of the tree.
-            foreach (var g in all)
+            // As in Unity, the tree is destroyed from its leaves up (an object's children hear OnDestroy before it), and
+            // every component of the tree hears OnDestroy before any of them is gone: an OnDestroy still finds the
+            // other components of its object and of the tree.
+            var leavesFirst = new List<GameObject>();
+            CollectTreeLeavesFirst(go, leavesFirst);
+            foreach (var g in leavesFirst)
                 foreach (var c in g.components.ToArray()) Retire(c, false);
             var parent = go.transform_.parentTransform;
             if (parent != null) parent.children.Remove(go.transform_);
@@ -228,6 +231,12 @@ namespace UnityEngine
         {
             into.Add(go);
             foreach (var child in go.transform_.children.ToArray()) CollectTree(child.gameObject_, into);
+        }
+
+        static void CollectTreeLeavesFirst(GameObject go, List<GameObject> into)
+        {
+            foreach (var child in go.transform_.children.ToArray()) CollectTreeLeavesFirst(child.gameObject_, into);
+            into.Add(go);
         }
 
         // Sends OnDestroy (once) and, unless its whole tree is being destroyed, marks the component destroyed.
@@ -461,14 +470,16 @@ namespace UnityEngine
             Compact();
         }
 
-        // Tears the world down as Unity unloads the scenes at quit, one after another: a scene's objects are all
-        // deactivated first (OnDisable), then destroyed tree by tree (OnDestroy); the prefabs and assets they reference
-        // are still there meanwhile, and go last.
+        // Tears the world down as Unity unloads the scenes at quit, one after another, the last loaded first (the
+        // scenes loaded beside the first one lean on what it holds, such as the event system): a scene's objects are
+        // all deactivated first (OnDisable), then destroyed tree by tree (OnDestroy); the prefabs and assets they
+        // reference are still there meanwhile, and go last.
         static void DestroyAll()
         {
             var scenes = new List<SceneData>();
             foreach (var go in gameObjects)
                 if (!go.destroyed && !go.sceneData.isAsset && !scenes.Contains(go.sceneData)) scenes.Add(go.sceneData);
+            scenes.Reverse();
             foreach (var scene in scenes)
             {
                 var roots = scene.roots.FindAll(go => !go.destroyed);
