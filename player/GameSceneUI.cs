@@ -349,9 +349,12 @@ public static class GameSceneUI
     /// </summary>
     static void ResearchTree(UIResearchWindow window)
     {
-        // The pop-up's population row, which a research needing no population hides.
+        // The pop-up's population row, which a research needing no population hides; its number blinks while the
+        // population is short.
         Transform populationRow = SceneKit.UI("PopulationRequired", window.transform.Find("pnlPopUp")).transform;
-        window.transform.Find("txtPopulationRequired").SetParent(populationRow, false);
+        Transform populationRequired = window.transform.Find("txtPopulationRequired");
+        populationRequired.SetParent(populationRow, false);
+        populationRequired.gameObject.AddComponent<UIBlink>();
         GameObject treeRoot = SceneKit.UI("ResearchTree", window.transform);
         treeRoot.tag = "ResearchTreeRoot";
         Transform root = SceneKit.UI("Root", treeRoot.transform).AddComponent<ResearchRoot>().transform;

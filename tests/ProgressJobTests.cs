@@ -60,6 +60,11 @@ public class ProgressJobTests
         Assert.Equal("1", Text(UIRoot + "UIResearchWindow/txtResearched"));
         Assert.Equal(EResearchState.Researching, game.ResearchManager.GetResearchNode(EResearch.DrillerUpgrade).State);
         Assert.True(Shown(UIRoot + "UIResearchWindow/Queue/QueueSlot0/Number"));
+        // The pointer over a research that needs more people than there are: its pop-up shows the number, blinking.
+        Session.Do("click " + UIRoot + "UIResearchWindow/ResearchTree/Root/Capacity1/Capacity2/Leaf/btnResearch", "frames 5");
+        const string required = UIRoot + "UIResearchWindow/pnlPopUp/PopulationRequired/txtPopulationRequired";
+        Assert.Equal(game.ResearchManager.GetResearchNode(EResearch.Capacity2).populationRequired.ToString(), Text(required));
+        Assert.True(GameObject.Find(required).GetComponent<UIBlink>().enabled);
     }
 
     /// <summary>Clicks a toggle of the action bar; a help page shown on its first opening is closed.</summary>
