@@ -1,6 +1,6 @@
 // Stand-in for TextMesh Pro (namespace TMPro), an outside Unity package that is not here: the input field.
-// It works as uGUI's InputField: while focused and interactable it takes the typed text of each frame
-// (backspace deletes, Enter submits), keeps the character limit and raises its events.
+// It works as uGUI's InputField: selecting or clicking it focuses it; while focused and interactable it takes the
+// typed text of each frame (backspace deletes, Enter submits), keeps the character limit and raises its events.
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -8,7 +8,7 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    public class TMP_InputField : Selectable
+    public class TMP_InputField : Selectable, IPointerClickHandler
     {
         public class SubmitEvent : UnityEvent<string> { }
         public class OnChangeEvent : UnityEvent<string> { }
@@ -103,6 +103,13 @@ namespace TMPro
             DeactivateInputField();
             onDeselect.Invoke(m_Text);
             base.OnDeselect(eventData);
+        }
+
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (eventData.button != PointerEventData.InputButton.Left)
+                return;
+            ActivateInputField();
         }
 
         protected override void OnDisable()
