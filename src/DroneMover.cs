@@ -225,6 +225,7 @@ public class DroneMover : MonoBehaviour, IColliderTriggerComponent, Updater.IEle
         this.animator = animator;
 
         _terrainRaycastAreasCounter = 0;
+        GetFlyingPointData = FlyUtils.CreateFlyingPointData(navAgent.radius, navAgent.speed);
 
         if (!gameLoading)
         {
@@ -233,7 +234,6 @@ public class DroneMover : MonoBehaviour, IColliderTriggerComponent, Updater.IEle
 
             _isTargetLocked = false;
 
-            GetFlyingPointData = FlyUtils.CreateFlyingPointData(navAgent.radius, navAgent.speed);
             ReparentingReparent(ReparentData.EReparentingTarget.Ground);
 
             currentVerticalSpeed = 0f;

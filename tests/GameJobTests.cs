@@ -105,5 +105,12 @@ public class GameJobTests
         Assert.NotSame(game, GameLogic.instance);
         Assert.Equal(GameLogic.GameState.Game, GameLogic.instance.gameState);
         Assert.Equal(saved, GameLogic.instance.player.resources.usableResources);
+        // The loaded HQ's drones fly out at a creature that comes near it and kill it.
+        game = GameLogic.instance;
+        EnemyController creature = game.enemyManager.SpawnEnemy(null, game.gameSettings.Enemy("Kamikaze"),
+            game.player.structures.hq.transform.position + new Vector3(100f, 0f, 0f), Quaternion.identity);
+        Session.Do("frames 240");
+        Assert.False(creature.IsAlive());
+        Assert.Equal(1, game.player.Enemies.TotalEnemiesKilledCount);
     }
 }
