@@ -264,8 +264,9 @@ public static class MainScene
         Transform advanced = Panel(window, "_AdvancedContent", video).transform;
         DropdownRow(window, "AspectRatio", "_AspectRatioInstatiator", "_AspectRatioDropdownLable", basic, dropdownPrefab);
         DropdownRow(window, "ScreenResolution", "_ScreenResolutionInstatiator", "_ScreenResolutionDropdownLable", basic, dropdownPrefab);
-        Widget<Toggle>(window, "_TglFullScreen", basic);
-        Widget<TextMeshProUGUI>(window, "_TxtFullScreenState", basic);
+        // Made in the editor, the full-screen toggle starts on, its label reading On.
+        Widget<Toggle>(window, "_TglFullScreen", basic).isOn = true;
+        Widget<TextMeshProUGUI>(window, "_TxtFullScreenState", basic).text = I2.Loc.ScriptLocalization.Get("MainMenu/On");
         DropdownRow(window, "Displays", "_DisplaysInstatiator", "_DisplaysDropdownLable", basic, dropdownPrefab);
 
         DropdownRow(window, "Quality", "_QualityInstatiator", "_QualityDropdownLable", advanced, dropdownPrefab);
