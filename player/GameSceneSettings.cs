@@ -166,6 +166,7 @@ public static class GameSceneSettings
             SceneKit.Set(bridge, "_parts", parts);
 
             var prison = Prison(this, units);
+            ResearchUnlocks(radarbot, prison, droner);
             var hq = HQ(units);
             // The mothership defends itself with the same attack drones, docked on it.
             SceneKit.Set(hq, "_attackDrone", attackDrone);
@@ -230,6 +231,25 @@ public static class GameSceneSettings
         prefabs.byPath["Units/Structures/Buildings/Prison"] = prison;
         prefabs.buildings.Add("Prison");
         return prison;
+    }
+
+    /// <summary>
+    /// The structures a research unlocks (Player.ResearchManager_OnStructureUnlock_Handler): locked at the start, printable
+    /// once the research the population events reveal is done.
+    /// </summary>
+    static void ResearchUnlocks(StructureSettings radarbot, StructureSettings prison, StructureSettings droner)
+    {
+        var unlocks = new Dictionary<StructureSettings, EResearch>
+        {
+            { radarbot, EResearch.Radarbot },
+            { prison, EResearch.Trapper },
+            { droner, EResearch.Droner },
+        };
+        foreach (KeyValuePair<StructureSettings, EResearch> unlock in unlocks)
+        {
+            SceneKit.Set(unlock.Key, "_startUnlocked", false);
+            SceneKit.Set(unlock.Key, "_researchUnlock", unlock.Value);
+        }
     }
 
     /// <summary>The GameSettings object: one instantiator a settings prefab, on the prefab's path.</summary>

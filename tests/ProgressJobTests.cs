@@ -60,6 +60,18 @@ public class ProgressJobTests
         Assert.Equal("1", Text(UIRoot + "UIResearchWindow/txtResearched"));
         Assert.Equal(EResearchState.Researching, game.ResearchManager.GetResearchNode(EResearch.DrillerUpgrade).State);
         Assert.True(Shown(UIRoot + "UIResearchWindow/Queue/QueueSlot0/Number"));
+
+        // The asteroid belt's population reveals the radarbot's research; once researched, the HQ prints the radarbot
+        // (its button in the second tab of the print menu).
+        Session.Do("key BackQuote", "frames 5", "type population add 50100", "key Return", "frames 60", "key BackQuote", "frames 5");
+        StandInPlayer.SetField(game.ResearchManager.GetResearchNode(EResearch.DrillerUpgrade), "_researchTime", 3);
+        StandInPlayer.SetField(game.ResearchManager.GetResearchNode(EResearch.Radarbot), "_researchTime", 3);
+        Session.Do("click " + UIRoot + "UIResearchWindow/ResearchTree/Root/Radarbot/Leaf/btnResearch", "frames 240");
+        Assert.Equal(EResearchState.Researched, game.ResearchManager.GetResearchNode(EResearch.Radarbot).State);
+        const string print = UIRoot + "UIUnitControlManager/UIBuildingPrintList/";
+        Session.Do("click " + UIRoot + "UIActionBarManager/tglResearch", "frames 30", "key H", "frames 5", "click " + print + "tglSecondTab", "frames 5");
+        Assert.True(Shown(print + "grpPrintButtons/PrintButton2/btnPrint"));
+        Assert.Same(game.gameSettings.Building(EStructure.Radarbot), GameObject.Find(print + "grpPrintButtons/PrintButton2").GetComponent<UIPrintButton>().StructureSettings);
     }
 
     /// <summary>Clicks a toggle of the action bar; a help page shown on its first opening is closed.</summary>
