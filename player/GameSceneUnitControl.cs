@@ -17,6 +17,8 @@ public static class GameSceneUnitControl
     const int PrintSlots = 10;
     const int QueueSlots = 5;
     const int SelectionCells = 12;
+    /// <summary>Rows of the stat block: the most a unit fills is the gunk vat's four (range, capacity, growth, production).</summary>
+    const int StatRows = 4;
 
     public static void Build(UIUnitControlManager manager)
     {
@@ -65,11 +67,53 @@ public static class GameSceneUnitControl
             Entry("Prison", UnitType.PRISON, With(structure, prison)),
             Entry("Enemy", UnitType.ENEMY, title, image, health),
         };
+        StatBlocks(t, map);
         Type entryType = typeof(UIUnitControlManager).GetNestedType("UnitTypeToBlocks", BindingFlags.NonPublic);
         Array entries = Array.CreateInstance(entryType, map.Count);
         for (int i = 0; i < map.Count; i++)
             entries.SetValue(map[i], i);
         SceneKit.Set(manager, "unitTypeToBlocksList", entries);
+    }
+
+    /// <summary>
+    /// The selected unit's stat rows (UIRowDataManager) for the kinds whose controllers it reads (a tower's range, fire
+    /// rate and damage, a creature's attack, a driller's mining, a crib's growth, a booster's reach and bonus, the
+    /// fixycoil's repair, the gunk vat's production a minute), and the capacity (UICapacityInfo) of every structure.
+    /// </summary>
+    static void StatBlocks(Transform parent, List<object> map)
+    {
+        var rows = SceneKit.UI("UIRowDataManager", parent).AddComponent<UIRowDataManager>();
+        // The rows in child order, each its name and its value.
+        Transform group = SceneKit.UI("grpRows", rows.transform).transform;
+        for (int i = 0; i < StatRows; i++)
+        {
+            Transform row = SceneKit.UI("Row" + i, group).transform;
+            SceneKit.UI("txtName", row).AddComponent<TextMeshProUGUI>();
+            SceneKit.UI("txtValue", row).AddComponent<TextMeshProUGUI>();
+        }
+        SceneKit.Set(rows, "grpRows", group);
+        // The gunk vat's production a minute, a text a resource.
+        GameObject resources = SceneKit.UI("pnlResources", rows.transform);
+        SceneKit.Set(rows, "pnlResources", resources);
+        foreach (string text in new[] { "txtOmnifoam", "txtMulticrete", "txtZapp" })
+            SceneKit.Set(rows, text, SceneKit.UI(text, resources.transform).AddComponent<TextMeshProUGUI>());
+        GameScene.Fill(rows);
+        var capacity = Block<UICapacityInfo>("UICapacityInfo", parent);
+
+        UnitType[] withRows = { UnitType.BUILDING_WITH_INFLUENCE, UnitType.BUILDING_WITH_POPULATION_MODIFIER, UnitType.BUILDING_WITH_POPULATION,
+            UnitType.BUILDING_WITH_MINING, UnitType.TOWER, UnitType.ENEMY };
+        Type entryType = typeof(UIUnitControlManager).GetNestedType("UnitTypeToBlocks", BindingFlags.NonPublic);
+        FieldInfo blocks = entryType.GetField("blocks");
+        foreach (object entry in map)
+        {
+            var unitType = (UnitType)entryType.GetField("unitType").GetValue(entry);
+            var more = new List<UIUnitControlBlock>();
+            if (Array.IndexOf(withRows, unitType) >= 0)
+                more.Add(rows);
+            if (unitType != UnitType.UNIT && unitType != UnitType.HIVE && unitType != UnitType.ENEMY)
+                more.Add(capacity);
+            blocks.SetValue(entry, With((UIUnitControlBlock[])blocks.GetValue(entry), more.ToArray()));
+        }
     }
 
     static T Block<T>(string name, Transform parent) where T : UIUnitControlBlock

@@ -54,6 +54,12 @@ public class ViewJobTests
         Session.Do("frames 5");
         Assert.True(left.Land() && right.Land());
         Session.Do("frames 150");
+        // A crib clicked: the selection panel's stat rows show its growth, and its capacity block the capacity it takes.
+        Session.ClickAt(left.transform.position);
+        Assert.Same(left, ui.selectedUnit);
+        Assert.Equal("Common/Growth", Text(UIRoot + "UIUnitControlManager/UIRowDataManager/grpRows/Row0/txtName"));
+        Assert.Equal(((ResidentialController)left).populationProductionPerMinute.PerMinute(), Text(UIRoot + "UIUnitControlManager/UIRowDataManager/grpRows/Row0/txtValue"));
+        Assert.Equal("<sprite=\"Capacity\" index=0>1", Text(UIRoot + "UIUnitControlManager/UICapacityInfo/txtCapacity"));
         Session.Do("point " + Session.At(at + new Vector3(-60f, 0f, 70f)), "hold Mouse0", "frames 2",
             "point " + Session.At(at + new Vector3(60f, 0f, 20f)), "frames 1", "release Mouse0", "frames 2");
         Assert.NotNull(ui.selectedMultipleStructures);
@@ -102,6 +108,11 @@ public class ViewJobTests
         Assert.Equal("Alerts/HQLandHeader", GameObject.Find(UIRoot + "UIMessageAlert/TxtTitle").GetComponent<TMP_Text>().text);
         Session.Do("key L", "frames 5");
         Assert.Contains(GameObject.Find(UIRoot + "UIMessageLog").GetComponentsInChildren<TMP_Text>(), t => t.text == "Alerts/HQLandHeader");
+    }
+
+    static string Text(string path)
+    {
+        return GameObject.Find(path).GetComponent<TMP_Text>().text;
     }
 
     static GameObject Notifications(string part)
