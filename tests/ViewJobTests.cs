@@ -103,6 +103,10 @@ public class ViewJobTests
         Session.Do("frames 30");
         Assert.Equal("1", Notifications("txtDamagedCount").GetComponent<TMP_Text>().text);
         Assert.True(Notifications("pnlDamagedStructures").GetComponent<UIPanelSlide>().IsAtEndPosition);
+        // Its health bar stands over it, three quarters full.
+        HealthBar bar = game.healthBarManager.GetComponentInChildren<HealthBar>();
+        Assert.Equal(0.75f, bar.ratio, 2);
+        Assert.Equal(hq.transform.Find("HealthBarTarget").position, bar.transform.position);
 
         // The landing's message came up on the alert strip (its time there is over by now) and is in the log.
         Assert.Equal("Alerts/HQLandHeader", GameObject.Find(UIRoot + "UIMessageAlert/TxtTitle").GetComponent<TMP_Text>().text);
