@@ -98,8 +98,8 @@ public static class GameSceneSettings
             SceneKit.Set(droner, "_upgradedIcon", Sprite.Create(new Texture2D(64, 64), new Rect(0, 0, 64, 64), Vector2.zero));
             SceneKit.Set(droner, "_progressDisabledIcon", Sprite.Create(new Texture2D(64, 64), new Rect(0, 0, 64, 64), Vector2.zero));
             SceneKit.Set(droner.prefab.GetComponent<TowerDronesController>(), "attackDroneSettings", attackDrone);
-            Prints(armory, blaster, droner);
             byPath["Units/Structures/Towers/Droner"] = droner;
+            Prints(armory, ArmoryTowers(this, units, blaster, droner));
 
             // The radarbot (a comet detector) gives warning of the meteors sooner and nearer their impact.
             var radarbot = Structure<BuildingSettings>(units, "Radarbot", "Radarbot", EStructure.Radarbot, UnitType.BUILDING_WITH_METEOR_DETECTION,
@@ -230,6 +230,33 @@ public static class GameSceneSettings
         prefabs.byPath["Units/Structures/Buildings/Prison"] = prison;
         prefabs.buildings.Add("Prison");
         return prison;
+    }
+
+    /// <summary>
+    /// What the armory prints: the towers given, then the flamatron, frostyfier, plasmator and mortizer, gun towers
+    /// each with its own shot (GameScenePrefabs.GunTower), in the order of their kinds. No research names them (nor
+    /// their upgrades) and no amplification of the code does, so, as the blaster, they need neither (a printamp's
+    /// amplification panels show five structures at most, and the defense one already holds the droner and the
+    /// obliterator). The frostyfier's shot only slows (its freeze passes over hives), so it aims at creatures only; it
+    /// slows them along the creatures' common freeze curve, at full strength as it hits, worn off by its end.
+    /// </summary>
+    static StructureSettings[] ArmoryTowers(Prefabs prefabs, GameScenePrefabs units, params StructureSettings[] first)
+    {
+        var towers = new List<StructureSettings>(first);
+        var kinds = new[] { EStructure.Flamatron, EStructure.Frostyfier, EStructure.Plasmator, EStructure.Mortizer };
+        for (int i = 0; i < kinds.Length; i++)
+        {
+            string name = kinds[i].ToString();
+            var tower = Structure<TowerGunsSettings>(units, name, name, kinds[i], UnitType.TOWER, 50 + 10 * i, 40 + 10 * i, 10 + 5 * i, 15f,
+                new[] { StructureInfluenceType.Air, StructureInfluenceType.Energy });
+            SceneKit.Set(tower, "_attackTargetTags", kinds[i] == EStructure.Frostyfier ? new[] { "Enemy" } : new[] { "Enemy", "Hive" });
+            SceneKit.Set(tower, "_upgradedIcon", Sprite.Create(new Texture2D(64, 64), new Rect(0, 0, 64, 64), Vector2.zero));
+            SceneKit.Set(tower, "_progressDisabledIcon", Sprite.Create(new Texture2D(64, 64), new Rect(0, 0, 64, 64), Vector2.zero));
+            prefabs.byPath["Units/Structures/Towers/" + name] = tower;
+            towers.Add(tower);
+        }
+        SceneKit.Set(prefabs.byPath["Units/Characters/Enemies"], "_freezeEffectAffectRatio", AnimationCurve.Linear(0f, 1f, 1f, 0f));
+        return towers.ToArray();
     }
 
     /// <summary>The GameSettings object: one instantiator a settings prefab, on the prefab's path.</summary>

@@ -189,6 +189,29 @@ public class StructureJobTests
         // It fell on its way, before it could reach the tower and blow up on it.
         Assert.True(Vector3.Distance(creature.transform.position, blaster.transform.position) > 20f);
         Assert.Equal(blaster.MaxHealthValue(), blaster.HealthValue());
+        // The armory's other towers, unlocked, have their print buttons after the blaster's and the droner's. Each,
+        // landed at the edge of the HQ's energy (a fifth of a turn from the last), hits a creature coming at it with its
+        // own shot before the HQ's drones could: the frostyfier's slows it, the others' kill it.
+        var armory = Structure<BuildingPrintControllerBase>(game, EStructure.Armory);
+        EStructure[] kinds = { EStructure.Flamatron, EStructure.Frostyfier, EStructure.Plasmator, EStructure.Mortizer };
+        Session.Do("key BackQuote", "frames 5", "type unlock structure all", "key Return", "frames 5", "key BackQuote", "frames 5");
+        Session.ClickOn(armory.transform.position);
+        for (int i = 0; i < kinds.Length; i++)
+        {
+            Assert.NotNull(GameObject.Find(Panel + "UIBuildingPrintList/grpPrintButtons/PrintButton" + (2 + i) + "/btnPrint"));
+            Vector3 direction = Quaternion.Euler(0f, 72f * (i + 1), 0f) * Vector3.right;
+            TowerController tower = game.structureManager.SpawnTower(game.player, game.gameSettings.Tower(kinds[i]), hq + direction * 90f, Quaternion.identity);
+            Session.Do("frames 5");
+            Assert.True(tower.Land());
+            Session.Do("frames 150");
+            Assert.True(tower.isOperational);
+            creature = game.enemyManager.SpawnEnemy(null, game.gameSettings.Enemy("Kamikaze"), hq + direction * 145f, Quaternion.identity);
+            Session.Do("frames 150");
+            if (kinds[i] == EStructure.Frostyfier)
+                Assert.True(creature.IsEnemyFrozen && creature.speedRatio < 1f);
+            else
+                Assert.False(creature.IsAlive());
+        }
     }
 
     [Fact]
