@@ -166,12 +166,13 @@ public static class GameSceneSettings
             SceneKit.Set(bridge, "_parts", parts);
 
             var prison = Prison(this, units);
+            BuildingSettings[] people = PeoplesBuildings(this, units);
             var hq = HQ(units);
             // The mothership defends itself with the same attack drones, docked on it.
             SceneKit.Set(hq, "_attackDrone", attackDrone);
             // The mothership prints every building, in the order of their kinds (EStructure).
-            Prints(hq, relay, purifier, hydrator, grubHut, crib, driller, excavator, techshroom, armory, prison, printamp, vigilant, radarbot, fixycoil,
-                recycler, obliterator, bridge);
+            Prints(hq, relay, purifier, hydrator, grubHut, crib, driller, excavator, techshroom, armory, prison, printamp, vigilant, radarbot,
+                people[0], people[1], people[2], people[3], people[4], fixycoil, recycler, obliterator, bridge);
             Building("HQ", hq);
             foreach (BuildingSettings building in new BuildingSettings[] { purifier, relay, driller, excavator, crib, hydrator, grubHut, techshroom, armory, fixycoil, recycler, printamp, bridge, obliterator, vigilant })
                 Building(building.name, building);
@@ -230,6 +231,31 @@ public static class GameSceneSettings
         prefabs.byPath["Units/Structures/Buildings/Prison"] = prison;
         prefabs.buildings.Add("Prison");
         return prison;
+    }
+
+    /// <summary>
+    /// The people's buildings, in the order of their kinds: the educator, relaxyfier, healthshack and sanctum, and the
+    /// gunk vat, which makes usable resources out of the colony's waste once its upgrade is researched. The
+    /// achievement of the people's champion counts them by these names.
+    /// </summary>
+    static BuildingSettings[] PeoplesBuildings(Prefabs prefabs, GameScenePrefabs units)
+    {
+        var airAndEnergy = new[] { StructureInfluenceType.Air, StructureInfluenceType.Energy };
+        var people = new[]
+        {
+            Structure<BuildingSettings>(units, "Education", "Educator", EStructure.Educator, UnitType.BUILDING, 60, 40, 20, 15f, airAndEnergy),
+            Structure<BuildingSettings>(units, "Entertainment", "Relaxyfier", EStructure.Relaxyfier, UnitType.BUILDING, 60, 40, 20, 15f, airAndEnergy),
+            Structure<BuildingSettings>(units, "Hospital", "Healthshack", EStructure.Healthshack, UnitType.BUILDING, 60, 40, 20, 15f, airAndEnergy),
+            Structure<BuildingSettings>(units, "Temple", "Sanctum", EStructure.Sanctum, UnitType.BUILDING, 60, 40, 20, 15f, airAndEnergy),
+            Structure<BuildingSettings>(units, "Waste", "GunkVat", EStructure.GunkVat, UnitType.BUILDING, 80, 40, 20, 20f, airAndEnergy),
+        };
+        SceneKit.Set(people[4].gameObject.AddComponent<WasteSubsettings>(), "_usableResourcesProductionPerSecond", new UsableResources(1f, 0.5f, 0.25f));
+        foreach (BuildingSettings building in people)
+        {
+            prefabs.byPath["Units/Structures/Buildings/" + building.name] = building;
+            prefabs.buildings.Add(building.name);
+        }
+        return people;
     }
 
     /// <summary>The GameSettings object: one instantiator a settings prefab, on the prefab's path.</summary>

@@ -56,7 +56,7 @@ public class GameJobTests
     }
 
     [Fact]
-    public void ACribBesideTheHQBreedsAndADrillerOnADepositMines()
+    public void ACribBesideTheHQBreedsADrillerOnADepositMinesAndAGunkVatProducesOnceUpgraded()
     {
         GameLogic game = NewGameDeployed();
         PlayerResources resources = game.player.resources;
@@ -71,13 +71,26 @@ public class GameJobTests
             hq + new Vector3(30f, 0f, 30f), Quaternion.identity);
         var driller = (MineController)game.structureManager.SpawnBuilding(game.player, game.gameSettings.Building("Mine"),
             sector.sectorResource.transform.position, Quaternion.identity);
+        // A gunk vat, one of the people's buildings (the achievement counts them).
+        var gunkVat = (WasteController)game.structureManager.SpawnBuilding(game.player, game.gameSettings.Building("Waste"),
+            hq + new Vector3(-30f, 0f, -30f), Quaternion.identity);
+        Assert.True(SteamManager.StatsAndAchievements.GetStatValue("ThePeoplesChampion") > 0);
         Session.Do("frames 5");
-        Assert.True(crib.Land() && driller.Land());
+        Assert.True(crib.Land() && driller.Land() && gunkVat.Land());
         Session.Do("frames 900");
         Assert.True(driller.isMining);
         Assert.True(resources.population > population);
         Assert.True(resources.usableResources.AnyBiggerThan(usable));
         Assert.True(sector.usableResources.AnyLowerThan(deposit));
+        // Working, the gunk vat makes all three usable resources only once its upgrade is researched.
+        Assert.True(gunkVat.isOperational);
+        Assert.False(gunkVat.isProducingResources);
+        Terminal("research all");
+        Session.Do("key BackQuote", "frames 5");
+        Assert.True(gunkVat.isProducingResources);
+        usable = resources.usableResources;
+        Session.Do("frames 90");
+        Assert.True(resources.usableResources.AllBiggerThan(usable));
     }
 
     [Fact]
