@@ -66,7 +66,8 @@ public static class GameSceneSettings
                 new PopulationProducerSubsettings.PopulationModifier { type = StructureInfluenceType.Population, size = 100, growth = 10f },
                 new PopulationProducerSubsettings.PopulationModifier { type = StructureInfluenceType.Health, size = 100, growth = 10f },
             });
-            SceneKit.Set(crib, "_nonessentialInfluencesIn", new[] { StructureInfluenceType.Repair, StructureInfluenceType.Population, StructureInfluenceType.Health });
+            SceneKit.Set(crib, "_nonessentialInfluencesIn", new[] { StructureInfluenceType.Repair, StructureInfluenceType.Maintenance, StructureInfluenceType.Population,
+                StructureInfluenceType.Health });
             var hydrator = Modifier(units, "Hydrator", EStructure.Hydrator, StructureInfluenceType.Population, crib);
             var grubHut = Modifier(units, "GrubHut", EStructure.GrubHut, StructureInfluenceType.Health, crib);
             var techshroom = Structure<BuildingSettings>(units, "Research", "Techshroom", EStructure.Techshroom, UnitType.BUILDING_WITH_RESEARCH, 80, 40, 20, 20f,
@@ -166,12 +167,13 @@ public static class GameSceneSettings
             SceneKit.Set(bridge, "_parts", parts);
 
             var prison = Prison(this, units);
+            var maintainer = Maintainer(this, units);
             BuildingSettings[] people = PeoplesBuildings(this, units);
             var hq = HQ(units);
             // The mothership defends itself with the same attack drones, docked on it.
             SceneKit.Set(hq, "_attackDrone", attackDrone);
             // The mothership prints every building, in the order of their kinds (EStructure).
-            Prints(hq, relay, purifier, hydrator, grubHut, crib, driller, excavator, techshroom, armory, prison, printamp, vigilant, radarbot,
+            Prints(hq, relay, purifier, hydrator, grubHut, crib, driller, excavator, techshroom, armory, prison, printamp, maintainer, vigilant, radarbot,
                 people[0], people[1], people[2], people[3], people[4], fixycoil, recycler, obliterator, bridge);
             Building("HQ", hq);
             foreach (BuildingSettings building in new BuildingSettings[] { purifier, relay, driller, excavator, crib, hydrator, grubHut, techshroom, armory, fixycoil, recycler, printamp, bridge, obliterator, vigilant })
@@ -231,6 +233,26 @@ public static class GameSceneSettings
         prefabs.byPath["Units/Structures/Buildings/Prison"] = prison;
         prefabs.buildings.Add("Prison");
         return prison;
+    }
+
+    /// <summary>
+    /// The maintainer: its maintenance keeps the structures it reaches from corroding once the maintenance event has
+    /// begun (the event reveals its research, which unlocks it). It is the maintenance's producer in the influence panel.
+    /// </summary>
+    static BuildingSettings Maintainer(Prefabs prefabs, GameScenePrefabs units)
+    {
+        var maintainer = Structure<BuildingSettings>(units, "Maintenance", "Maintainer", EStructure.Maintainer, UnitType.BUILDING_WITH_INFLUENCE, 60, 40, 10, 15f,
+            new[] { StructureInfluenceType.Air, StructureInfluenceType.Energy }, Out(StructureInfluenceType.Maintenance, 80));
+        SceneKit.Set(maintainer, "_startUnlocked", false);
+        SceneKit.Set(maintainer, "_researchUnlock", EResearch.Maintainer);
+        foreach (InfluenceSettings influence in (InfluenceSettings[])Field(prefabs.byPath["Influences"], "influencesSettings"))
+        {
+            if (influence.type == StructureInfluenceType.Maintenance)
+                influence.PrimaryProducer = maintainer;
+        }
+        prefabs.byPath["Units/Structures/Buildings/Maintenance"] = maintainer;
+        prefabs.buildings.Add("Maintenance");
+        return maintainer;
     }
 
     /// <summary>
@@ -545,6 +567,8 @@ public static class GameSceneSettings
         SceneKit.Set(settings, "_printCost", new UsableResources(costA, costB, costC));
         SceneKit.Set(settings, "_printTimeInSeconds", printTime);
         SceneKit.Set(settings, "_essentialInfluencesIn", essentialIn);
+        // Each takes a maintainer's influence (the maintenance keeps it from corroding while it reaches it).
+        SceneKit.Set(settings, "_nonessentialInfluencesIn", new[] { StructureInfluenceType.Repair, StructureInfluenceType.Maintenance });
         SceneKit.Set(settings, "_influencesOut", influencesOut ?? new StructureInfluenceOut[0]);
         if (settings is BuildingSettings)
             SceneKit.Set(settings, "_onSelectSound", Sound("voice.select.structure"));

@@ -47,6 +47,31 @@ public class WorldEventJobTests
         foreach (EResearch research in revealed)
             Assert.Equal(EResearchState.Unlocked, game.ResearchManager.GetResearchNode(research).State);
         Assert.Equal(EResearchState.Locked, game.ResearchManager.GetResearchNode(EResearch.DronerUpgrade).State);
+        // The maintainer is locked until its research (which the maintenance event revealed) is done. Then it keeps
+        // a crib in its reach from corroding while one out of it corrodes (the level's half hour of protection and
+        // of corrosion made seconds).
+        BuildingSettings maintainer = game.gameSettings.Building(EStructure.Maintainer);
+        Assert.False(game.player.structures.IsStructureUnlocked(maintainer));
+        Terminal("research all");
+        Assert.True(game.player.structures.IsStructureUnlocked(maintainer));
+        StandInPlayer.SetField(game.maintenanceManager, "_printedProtectionTime", 10);
+        StandInPlayer.SetField(game.maintenanceManager, "_protectionTimeOneStructure", 10);
+        Vector3 hq = game.player.structures.hq.transform.position;
+        BuildingController kept = game.structureManager.SpawnBuilding(game.player, game.gameSettings.Building("Residential"),
+            hq + new Vector3(0f, 0f, -90f), Quaternion.identity);
+        BuildingController left = game.structureManager.SpawnBuilding(game.player, game.gameSettings.Building("Residential"),
+            hq + new Vector3(0f, 0f, 90f), Quaternion.identity);
+        BuildingController keeper = game.structureManager.SpawnBuilding(game.player, maintainer, hq + new Vector3(0f, 0f, -50f), Quaternion.identity);
+        Session.Do("frames 5");
+        Assert.True(kept.Land() && left.Land() && keeper.Land());
+        for (int i = 0; i < 60 && !game.maintenanceManager.CorrodingList.Contains(left); i++)
+            Session.Do("frames 30");
+        Assert.Contains(left, game.maintenanceManager.CorrodingList);
+        // Run on for longer than the others left unprotected need: the maintainer itself (not in its own reach) has
+        // corroded, the crib in its reach has not.
+        Session.Do("frames 1200");
+        Assert.Contains(keeper, game.maintenanceManager.CorrodingList);
+        Assert.DoesNotContain(kept, game.maintenanceManager.CorrodingList);
     }
 
     [Fact]
