@@ -66,7 +66,8 @@ public static class GameSceneSettings
                 new PopulationProducerSubsettings.PopulationModifier { type = StructureInfluenceType.Population, size = 100, growth = 10f },
                 new PopulationProducerSubsettings.PopulationModifier { type = StructureInfluenceType.Health, size = 100, growth = 10f },
             });
-            SceneKit.Set(crib, "_nonessentialInfluencesIn", new[] { StructureInfluenceType.Repair, StructureInfluenceType.Population, StructureInfluenceType.Health });
+            SceneKit.Set(crib, "_nonessentialInfluencesIn", new[] { StructureInfluenceType.Repair, StructureInfluenceType.Maintenance, StructureInfluenceType.Population,
+                StructureInfluenceType.Health });
             var hydrator = Modifier(units, "Hydrator", EStructure.Hydrator, StructureInfluenceType.Population, crib);
             var grubHut = Modifier(units, "GrubHut", EStructure.GrubHut, StructureInfluenceType.Health, crib);
             var techshroom = Structure<BuildingSettings>(units, "Research", "Techshroom", EStructure.Techshroom, UnitType.BUILDING_WITH_RESEARCH, 80, 40, 20, 20f,
@@ -166,13 +167,15 @@ public static class GameSceneSettings
             SceneKit.Set(bridge, "_parts", parts);
 
             var prison = Prison(this, units);
-            ResearchUnlocks(radarbot, prison, droner);
+            var maintainer = Maintainer(this, units);
+            BuildingSettings[] people = PeoplesBuildings(this, units);
+            ResearchUnlocks(radarbot, prison, droner, maintainer);
             var hq = HQ(units);
             // The mothership defends itself with the same attack drones, docked on it.
             SceneKit.Set(hq, "_attackDrone", attackDrone);
             // The mothership prints every building, in the order of their kinds (EStructure).
-            Prints(hq, relay, purifier, hydrator, grubHut, crib, driller, excavator, techshroom, armory, prison, printamp, vigilant, radarbot, fixycoil,
-                recycler, obliterator, bridge);
+            Prints(hq, relay, purifier, hydrator, grubHut, crib, driller, excavator, techshroom, armory, prison, printamp, maintainer, vigilant, radarbot,
+                people[0], people[1], people[2], people[3], people[4], fixycoil, recycler, obliterator, bridge);
             Building("HQ", hq);
             foreach (BuildingSettings building in new BuildingSettings[] { purifier, relay, driller, excavator, crib, hydrator, grubHut, techshroom, armory, fixycoil, recycler, printamp, bridge, obliterator, vigilant })
                 Building(building.name, building);
@@ -237,13 +240,14 @@ public static class GameSceneSettings
     /// The structures a research unlocks (Player.ResearchManager_OnStructureUnlock_Handler): locked at the start, printable
     /// once the research the population events reveal is done.
     /// </summary>
-    static void ResearchUnlocks(StructureSettings radarbot, StructureSettings prison, StructureSettings droner)
+    static void ResearchUnlocks(StructureSettings radarbot, StructureSettings prison, StructureSettings droner, StructureSettings maintainer)
     {
         var unlocks = new Dictionary<StructureSettings, EResearch>
         {
             { radarbot, EResearch.Radarbot },
             { prison, EResearch.Trapper },
             { droner, EResearch.Droner },
+            { maintainer, EResearch.Maintainer },
         };
         foreach (KeyValuePair<StructureSettings, EResearch> unlock in unlocks)
         {
@@ -277,6 +281,51 @@ public static class GameSceneSettings
         }
         SceneKit.Set(prefabs.byPath["Units/Characters/Enemies"], "_freezeEffectAffectRatio", AnimationCurve.Linear(0f, 1f, 1f, 0f));
         return towers.ToArray();
+    }
+
+    /// <summary>
+    /// The maintainer: its maintenance keeps the structures it reaches from corroding once the maintenance event has
+    /// begun (the event reveals its research, which unlocks it). It is the maintenance's producer in the influence panel.
+    /// </summary>
+    static BuildingSettings Maintainer(Prefabs prefabs, GameScenePrefabs units)
+    {
+        var maintainer = Structure<BuildingSettings>(units, "Maintenance", "Maintainer", EStructure.Maintainer, UnitType.BUILDING_WITH_INFLUENCE, 60, 40, 10, 15f,
+            new[] { StructureInfluenceType.Air, StructureInfluenceType.Energy }, Out(StructureInfluenceType.Maintenance, 80));
+        foreach (InfluenceSettings influence in (InfluenceSettings[])Field(prefabs.byPath["Influences"], "influencesSettings"))
+        {
+            if (influence.type == StructureInfluenceType.Maintenance)
+                influence.PrimaryProducer = maintainer;
+        }
+        prefabs.byPath["Units/Structures/Buildings/Maintenance"] = maintainer;
+        prefabs.buildings.Add("Maintenance");
+        return maintainer;
+    }
+
+    /// <summary>
+    /// The people's buildings, in the order of their kinds: the educator, relaxyfier, healthshack and sanctum, and the
+    /// gunk vat, a booster of the cribs' health (the selection panel shows its reach and bonus as a booster's) which
+    /// makes usable resources out of the colony's waste once its upgrade is researched. The achievement of the people's
+    /// champion counts them by these names.
+    /// </summary>
+    static BuildingSettings[] PeoplesBuildings(Prefabs prefabs, GameScenePrefabs units)
+    {
+        var airAndEnergy = new[] { StructureInfluenceType.Air, StructureInfluenceType.Energy };
+        var people = new[]
+        {
+            Structure<BuildingSettings>(units, "Education", "Educator", EStructure.Educator, UnitType.BUILDING, 60, 40, 20, 15f, airAndEnergy),
+            Structure<BuildingSettings>(units, "Entertainment", "Relaxyfier", EStructure.Relaxyfier, UnitType.BUILDING, 60, 40, 20, 15f, airAndEnergy),
+            Structure<BuildingSettings>(units, "Hospital", "Healthshack", EStructure.Healthshack, UnitType.BUILDING, 60, 40, 20, 15f, airAndEnergy),
+            Structure<BuildingSettings>(units, "Temple", "Sanctum", EStructure.Sanctum, UnitType.BUILDING, 60, 40, 20, 15f, airAndEnergy),
+            Modifier(units, "Waste", EStructure.GunkVat, StructureInfluenceType.Health, null),
+        };
+        SceneKit.Set(people[4], "_localizationKey", "GunkVat");
+        SceneKit.Set(people[4].gameObject.AddComponent<WasteSubsettings>(), "_usableResourcesProductionPerSecond", new UsableResources(1f, 0.5f, 0.25f));
+        foreach (BuildingSettings building in people)
+        {
+            prefabs.byPath["Units/Structures/Buildings/" + building.name] = building;
+            prefabs.buildings.Add(building.name);
+        }
+        return people;
     }
 
     /// <summary>The GameSettings object: one instantiator a settings prefab, on the prefab's path.</summary>
@@ -566,6 +615,8 @@ public static class GameSceneSettings
         SceneKit.Set(settings, "_printCost", new UsableResources(costA, costB, costC));
         SceneKit.Set(settings, "_printTimeInSeconds", printTime);
         SceneKit.Set(settings, "_essentialInfluencesIn", essentialIn);
+        // Each takes a maintainer's influence (the maintenance keeps it from corroding while it reaches it).
+        SceneKit.Set(settings, "_nonessentialInfluencesIn", new[] { StructureInfluenceType.Repair, StructureInfluenceType.Maintenance });
         SceneKit.Set(settings, "_influencesOut", influencesOut ?? new StructureInfluenceOut[0]);
         if (settings is BuildingSettings)
             SceneKit.Set(settings, "_onSelectSound", Sound("voice.select.structure"));
