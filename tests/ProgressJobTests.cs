@@ -74,8 +74,8 @@ public class ProgressJobTests
         Assert.Equal(EResearchState.Researched, game.ResearchManager.GetResearchNode(EResearch.Radarbot).State);
         const string print = UIRoot + "UIUnitControlManager/UIBuildingPrintList/";
         Session.Do("click " + UIRoot + "UIActionBarManager/tglResearch", "frames 30", "key H", "frames 5", "click " + print + "tglSecondTab", "frames 5");
-        Assert.True(Shown(print + "grpPrintButtons/PrintButton2/btnPrint"));
-        Assert.Same(game.gameSettings.Building(EStructure.Radarbot), GameObject.Find(print + "grpPrintButtons/PrintButton2").GetComponent<UIPrintButton>().StructureSettings);
+        Assert.True(Shown(print + "grpPrintButtons/PrintButton3/btnPrint"));
+        Assert.Same(game.gameSettings.Building(EStructure.Radarbot), GameObject.Find(print + "grpPrintButtons/PrintButton3").GetComponent<UIPrintButton>().StructureSettings);
     }
 
     /// <summary>Clicks a toggle of the action bar; a help page shown on its first opening is closed.</summary>
