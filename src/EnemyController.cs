@@ -774,9 +774,16 @@ public abstract class EnemyController : MonoBehaviour, IUnit, ITargetable, IMove
         return moverDestination == null || !UnitLocator.IsInArea(moverDestination.Value, _attackRange + radius, targetStructure, false);
     }
 
+    /// <summary>
+    /// Only a mover whose agent is on the nav mesh takes a destination: a flying one has its agent off while it
+    /// lifts off, and is sent again once it flies (TryToMove).
+    /// </summary>
     public void SetDestination(Vector3 position)
     {
-        characterMover.SetDestination(position);
+        if (characterMover.isOnNavMesh)
+        {
+            characterMover.SetDestination(position);
+        }
     }
 
     public void ForcePathRecalc(bool ignoreHasPath)
