@@ -461,7 +461,7 @@ public class GameSettings: MonoBehaviour {
             return Structure(ctx.ObjectData.PrefabName).gameObject;
         }
         
-        if (ctx.ObjectData.ObjectType == typeof(EnemySettings)) {
+        if (typeof(EnemySettings).IsAssignableFrom(ctx.ObjectData.ObjectType)) {
             return Enemy(ctx.ObjectData.PrefabName).gameObject;
         }
 
