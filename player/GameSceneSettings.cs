@@ -37,9 +37,10 @@ public static class GameSceneSettings
             var tipson = new GameObject("Tipsons").AddComponent<TipsonSettings>();
             Unit(tipson, units.tipson, UnitType.UNIT, "Tipson");
             byPath["Units/Characters/Tipsons"] = tipson;
-            byPath["Units/Hives/Hive_Lair"] = Lair(units, kamikaze);
-            byPath["Units/Hives/Hive_Tree"] = Tree(units);
-            byPath["AI/Hives"] = AIHives(kamikaze);
+            List<AIHivesSettings.EnemyData> hiveCreatures = HiveCreatures(this, units);
+            byPath["Units/Hives/Hive_Lair"] = Lair(units, hiveCreatures);
+            byPath["Units/Hives/Hive_Tree"] = Tree(units, hiveCreatures);
+            byPath["AI/Hives"] = AIHives(hiveCreatures);
             // The structures the mothership prints first (the tutorial's order), then the armory's tower.
             var purifier = Structure<BuildingSettings>(units, "Terraformer", "Purifier", EStructure.Purifier, UnitType.BUILDING_WITH_INFLUENCE, 50, 20, 0, 10f,
                 new[] { StructureInfluenceType.Energy }, Out(StructureInfluenceType.Air, 100));
@@ -386,16 +387,15 @@ public static class GameSceneSettings
         return player;
     }
 
-    /// <summary>The hives' AI: the Kamikaze comes in the first waves.</summary>
-    static AIHivesSettings AIHives(EnemySettings kamikaze)
+    /// <summary>The hives' AI: the creatures the hives breed, each with its rules (see HiveCreatures).</summary>
+    static AIHivesSettings AIHives(List<AIHivesSettings.EnemyData> hiveCreatures)
     {
         var go = new GameObject("Hives");
         go.AddComponent<AIHivesFinalBattleSubsettings>();
         var ai = go.AddComponent<AIHivesSettings>();
-        SceneKit.Set(ai, "_enemyList", new List<AIHivesSettings.EnemyData>
-        {
-            new AIHivesSettings.EnemyData { enemySettings = kamikaze, startUnlocked = true, minMaxWaveCount = new Vector2(3f, 12f) },
-        });
+        SceneKit.Set(ai, "_enemyList", hiveCreatures);
+        // A wave may hold every kind the lairs and a tree hive supporting them breed (the elite comes on top of them).
+        SceneKit.Set(ai, "_maxWaveEnemyTypes", hiveCreatures.FindAll(c => !c.enemySettings.isElite).Count);
         return ai;
     }
 
@@ -409,15 +409,60 @@ public static class GameSceneSettings
     }
 
     /// <summary>
-    /// The creature the spring unlocks. Its own body is not among the game's classes: it has the body the level's
-    /// creatures share, and no hive of this level breeds it.
+    /// The creature the spring unlocks, which the tree hives breed: it flies. Its own body is not among the game's
+    /// classes: it has the body the level's creatures share (see GameScenePrefabs.HiveCreatures).
     /// </summary>
     static EnemySettings SpitFly(GameScenePrefabs units)
     {
-        var settings = new GameObject("SpitFly").AddComponent<EnemySettings>();
-        Unit(settings, units.kamikaze, UnitType.ENEMY, "SpitFly");
+        var settings = new GameObject("SpitFly").AddComponent<FlyingEnemySettings>();
+        Unit(settings, units.hiveCreatures[EEnemy.SpitFly], UnitType.ENEMY, "SpitFly");
         SceneKit.Set(settings, "_EnemyType", EEnemy.SpitFly);
         SceneKit.Set(settings, "_targetTag", "Enemy");
+        return settings;
+    }
+
+    /// <summary>
+    /// The creatures the hives breed and the AI's rules for each (their settings go beside the kamikaze's): the
+    /// kamikaze from the start; the boney, the hammer, the rhino and the elite pixer (a wave takes one elite, on top of
+    /// the others) unlocked one after the other as the play time or the waves' power grows, each in peace once a war
+    /// has been fought; the spitfly when the spring comes (EnemyManager.EnterSpringTime), never by time or power. The
+    /// lairs breed the walking ones, the tree hives the flying one.
+    /// </summary>
+    static List<AIHivesSettings.EnemyData> HiveCreatures(Prefabs prefabs, GameScenePrefabs units)
+    {
+        var boney = HiveCreature(prefabs, units, EEnemy.Boney, 0.8f);
+        var hammer = HiveCreature(prefabs, units, EEnemy.Hammer, 2f);
+        var rhino = HiveCreature(prefabs, units, EEnemy.Rhino, 3f);
+        rhino.gameObject.AddComponent<RhinoSubsetting>();
+        var pixer = HiveCreature(prefabs, units, EEnemy.Pixer, 6f);
+        SceneKit.Set(pixer, "_isElite", true);
+        return new List<AIHivesSettings.EnemyData>
+        {
+            new AIHivesSettings.EnemyData { enemySettings = (EnemySettings)prefabs.byPath["Units/Characters/Enemies/Kamikaze"],
+                startUnlocked = true, minMaxWaveCount = new Vector2(3f, 12f) },
+            new AIHivesSettings.EnemyData { enemySettings = boney, minMaxUnlockTimeInMin = new Vector2(6f, 8f),
+                minMaxUnlockWavePowerRatio = new Vector2(0.05f, 0.1f), minMaxWaveCount = new Vector2(2f, 10f) },
+            new AIHivesSettings.EnemyData { enemySettings = hammer, minMaxUnlockTimeInMin = new Vector2(10f, 14f),
+                minMaxUnlockWavePowerRatio = new Vector2(0.1f, 0.2f), minMaxWaveCount = new Vector2(1f, 8f) },
+            new AIHivesSettings.EnemyData { enemySettings = rhino, minMaxUnlockTimeInMin = new Vector2(16f, 20f),
+                minMaxUnlockWavePowerRatio = new Vector2(0.2f, 0.3f), minMaxWaveCount = new Vector2(1f, 6f) },
+            new AIHivesSettings.EnemyData { enemySettings = pixer, minMaxUnlockTimeInMin = new Vector2(24f, 30f),
+                minMaxUnlockWavePowerRatio = new Vector2(0.3f, 0.4f), minMaxWaveCount = new Vector2(1f, 1f) },
+            new AIHivesSettings.EnemyData { enemySettings = (EnemySettings)prefabs.byPath["Units/Characters/Enemies/SpitFly"],
+                ignoreUnlock = true, minMaxWaveCount = new Vector2(2f, 10f) },
+        };
+    }
+
+    /// <summary>A creature a hive breeds: its settings on its prefab, its strength in a wave's power.</summary>
+    static EnemySettings HiveCreature(Prefabs prefabs, GameScenePrefabs units, EEnemy kind, float combatStrength)
+    {
+        string name = kind.ToString();
+        var settings = new GameObject(name).AddComponent<EnemySettings>();
+        Unit(settings, units.hiveCreatures[kind], UnitType.ENEMY, name);
+        SceneKit.Set(settings, "_EnemyType", kind);
+        SceneKit.Set(settings, "_targetTag", "Enemy");
+        SceneKit.Set(settings, "_combatStrength", combatStrength);
+        prefabs.byPath["Units/Characters/Enemies/" + name] = settings;
         return settings;
     }
 
@@ -431,20 +476,21 @@ public static class GameSceneSettings
         return settings;
     }
 
-    static HiveSettings Lair(GameScenePrefabs units, EnemySettings kamikaze)
+    /// <summary>The lairs' settings: they breed the walking creatures.</summary>
+    static HiveSettings Lair(GameScenePrefabs units, List<AIHivesSettings.EnemyData> hiveCreatures)
     {
         var settings = new GameObject("Hive_Lair").AddComponent<HiveSettings>();
         Unit(settings, units.lairHive, UnitType.HIVE, "Lair");
-        SceneKit.Set(settings, "_availableEnemies", new List<EnemySettings> { kamikaze });
+        SceneKit.Set(settings, "_availableEnemies", hiveCreatures.ConvertAll(c => c.enemySettings).FindAll(c => !(c is FlyingEnemySettings)));
         return settings;
     }
 
-    /// <summary>The tree hives' settings (the hive manager reads them always; no tree hive stands in this level).</summary>
-    static HiveSettings Tree(GameScenePrefabs units)
+    /// <summary>The tree hives' settings: they breed the flying creatures (and stay hidden until one is unlocked).</summary>
+    static HiveSettings Tree(GameScenePrefabs units, List<AIHivesSettings.EnemyData> hiveCreatures)
     {
         var settings = new GameObject("Hive_Tree").AddComponent<HiveSettings>();
         Unit(settings, units.treeHive, UnitType.HIVE, "Tree");
-        SceneKit.Set(settings, "_availableEnemies", new List<EnemySettings>());
+        SceneKit.Set(settings, "_availableEnemies", hiveCreatures.ConvertAll(c => c.enemySettings).FindAll(c => c is FlyingEnemySettings));
         return settings;
     }
 
