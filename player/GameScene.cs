@@ -158,7 +158,7 @@ public static class GameScene
         return x * SectorsPerSide + z;
     }
 
-    /// <summary>The creatures' lairs around the landing site.</summary>
+    /// <summary>The creatures' lairs around the landing site, and a tree hive.</summary>
     static void Hives(GameScenePrefabs prefabs)
     {
         GameObject hives = SceneKit.Object("Hives");
@@ -169,6 +169,15 @@ public static class GameScene
             hive.name = prefabs.lairHive.name;
             hive.transform.SetParent(hives.transform, true);
         }
+        TreeHive(prefabs, hives.transform);
+    }
+
+    /// <summary>A tree hive, its eggs about its trunk, beyond the lairs to the north of the landing site.</summary>
+    static void TreeHive(GameScenePrefabs prefabs, Transform hives)
+    {
+        GameObject tree = UnityEngine.Object.Instantiate(prefabs.treeHive, LevelCenter + new Vector3(40f, 0f, 330f), Quaternion.identity);
+        tree.name = prefabs.treeHive.name;
+        tree.transform.SetParent(hives, true);
     }
 
     static void Plane(Transform parent, string name, string tag, float height)

@@ -79,6 +79,49 @@ public class WorldEventJobTests
         Assert.Equal(1f, warStatus.GetComponentInChildren<UIBlink>().imgBlink.color.r);
         UIHiveWaveStatus panel = warStatus.GetComponentsInChildren<UIHiveWaveStatus>().Single();
         Assert.Same(lair.waveStatus, panel.hiveWaveStatus);
+        // The war stopped and the population past the spring (which unlocks the spitfly and shows the tree hive), the
+        // waves' grown power unlocks the other creatures one after the other, once the war's last creatures are gone.
+        AIHivesSettings ai = game.hiveManager.aiHivesSettings;
+        EnemySettings[] kinds = ai.enemyList.Select(data => data.enemySettings).ToArray();
+        Assert.Equal(6, kinds.Select(kind => kind.EnemyType).Distinct().Count());
+        Terminal("hives war stop", "population add 40000");
+        for (int i = 0; i < 100 && !kinds.All(game.enemyManager.unlockedEnemyTypes.Contains); i++)
+            Session.Do("frames 30");
+        Assert.All(kinds, kind => Assert.Contains(kind, game.enemyManager.unlockedEnemyTypes));
+        TreeHive tree = hives.OfType<TreeHive>().Single();
+        Assert.False(tree.hiddenFromGame);
+        // The next war's first wave, at its full power with an elite on top, holds every kind: the lair's walking ones,
+        // and the flying one from the tree hive supporting it, which comes out at its eggs and flies. Each reaches the
+        // HQ and attacks it (the HQ's drones holding their fire: its attack range off).
+        game.player.structures.hq.transform.Find("Attack_Range").gameObject.SetActive(false);
+        StandInPlayer.SetField(ai, "_maxActiveHives", 1);
+        StandInPlayer.SetField(ai, "_supportSelectProbability", 1f);
+        StandInPlayer.SetField(ai, "_wavePowerStartRatio", 1f);
+        var spawned = new System.Collections.Generic.List<EnemyController>();
+        var eggSpawns = new System.Collections.Generic.List<Vector3>();
+        foreach (Hive hive in hives)
+            hive.GetComponentInChildren<HiveEnemySpawner>().spawned += (spawner, creature) =>
+            {
+                spawned.Add(creature);
+                if (spawner.hive == tree)
+                    eggSpawns.Add(creature.transform.position);
+            };
+        var attackers = new System.Collections.Generic.HashSet<EEnemy>();
+        game.player.structures.hq.healthValueChanged += (structure, value) => attackers.UnionWith(
+            UnityEngine.Object.FindObjectsOfType<EnemyController>().Where(creature => creature.targetStructureInRange).Select(creature => creature.enemySettings.EnemyType));
+        float flown = 0f;
+        Terminal("hives war start");
+        for (int i = 0; i < 120 && attackers.Count < kinds.Length; i++)
+        {
+            Session.Do("frames 30");
+            foreach (EnemyController creature in spawned.Where(creature => creature.enemySettings.EnemyType == EEnemy.SpitFly && creature.IsAlive()))
+                flown = Mathf.Max(flown, creature.transform.position.y);
+        }
+        Assert.Equal(kinds.Select(kind => kind.EnemyType).OrderBy(kind => kind), spawned.Select(creature => creature.enemySettings.EnemyType).Distinct().OrderBy(kind => kind));
+        Assert.NotEmpty(eggSpawns);
+        Assert.All(eggSpawns, at => Assert.Contains(tree.GetComponentsInChildren<TreeHiveEgg>(), egg => Vector3.Distance(egg.spawnTransform.position, at) < 0.1f));
+        Assert.True(flown > 20f);
+        Assert.Equal(kinds.Length, attackers.Count);
         // Quit in the middle of it, the world (the attacking lair, the neutral creatures...) is torn down without an error.
         var exceptions = new System.Collections.Generic.List<string>();
         Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Exception) exceptions.Add(message); };
