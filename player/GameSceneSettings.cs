@@ -255,6 +255,8 @@ public static class GameSceneSettings
             SceneKit.Set(unlock.Key, "_startUnlocked", false);
             SceneKit.Set(unlock.Key, "_researchUnlock", unlock.Value);
         }
+        // The droner's upgrade opens with its own research (Player.ResearchManager_OnTowerUpgrade_Handler).
+        SceneKit.Set(droner, "_researchUnlockTowerUpgrade", EResearch.DronerUpgrade);
     }
 
     /// <summary>

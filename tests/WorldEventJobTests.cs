@@ -52,8 +52,11 @@ public class WorldEventJobTests
         // of corrosion made seconds).
         BuildingSettings maintainer = game.gameSettings.Building(EStructure.Maintainer);
         Assert.False(game.player.structures.IsStructureUnlocked(maintainer));
+        Assert.False(game.player.structures.IsTowerUpgradeUnlocked(EStructure.Droner));
         Terminal("research all");
         Assert.True(game.player.structures.IsStructureUnlocked(maintainer));
+        // The droner's upgrade research opened its upgrade.
+        Assert.True(game.player.structures.IsTowerUpgradeUnlocked(EStructure.Droner));
         StandInPlayer.SetField(game.maintenanceManager, "_printedProtectionTime", 10);
         StandInPlayer.SetField(game.maintenanceManager, "_protectionTimeOneStructure", 10);
         Vector3 hq = game.player.structures.hq.transform.position;
