@@ -157,31 +157,37 @@ public static class GameSceneUI
         SizeStates((UISizeAnimator)Field(manager, "uiSizeAnimator"));
     }
 
+    /// <summary>A column of the statistics window, in its tab's panel: the template, and beside it a panel a kind of
+    /// the settings (its settings and its name's localization set, as the editor makes them).</summary>
+    static void Column<TSettings, TPanel>(UIProgressWindow window, GameScenePrefabs prefabs, string tab, string template, string name,
+        string kinds) where TSettings : UnitSettings where TPanel : MonoBehaviour
+    {
+        Transform column = SceneKit.UI("Column", ((GameObject)Field(window, tab)).transform).transform;
+        ((GameObject)Field(window, template)).transform.SetParent(column, false);
+        var settings = new List<TSettings>();
+        foreach (BaseSettings unit in prefabs.settings.byPath.Values)
+        {
+            if (unit is TSettings)
+                settings.Add((TSettings)unit);
+        }
+        foreach (TSettings unit in settings)
+        {
+            var panel = SceneKit.UI("pnl" + unit.name, column).AddComponent<TPanel>();
+            GameScene.Fill(panel);
+            SceneKit.Set(panel, "_Settings", unit);
+            SceneKit.Set(panel, name, SceneKit.UI(name.TrimStart('_'), panel.transform).AddComponent<I2.Loc.Localize>());
+        }
+        SceneKit.Set(window, kinds, settings.ToArray());
+    }
+
     /// <summary>
-    /// The statistics window's tower and creature columns: a template, and beside it one panel a tower type (none
-    /// yet) and a creature type; the capacity panel's row templates; the population panel's graph.
+    /// The statistics window's tower and creature columns, each in its tab's panel: a template, and beside it one panel
+    /// a tower type and a creature type; the capacity panel's row templates; the population panel's graph.
     /// </summary>
     static void ProgressWindow(UIProgressWindow window, GameScenePrefabs prefabs)
     {
-        Transform towers = SceneKit.UI("Towers", window.transform).transform;
-        ((GameObject)Field(window, "_TowerTemplate")).transform.SetParent(towers, false);
-        Transform enemies = SceneKit.UI("Enemies", window.transform).transform;
-        ((GameObject)Field(window, "_EnemyTemplate")).transform.SetParent(enemies, false);
-        var creatures = new List<EnemySettings>();
-        foreach (BaseSettings settings in prefabs.settings.byPath.Values)
-        {
-            if (settings is EnemySettings)
-                creatures.Add((EnemySettings)settings);
-        }
-        foreach (EnemySettings creature in creatures)
-        {
-            var panel = SceneKit.UI("pnl" + creature.name, enemies).AddComponent<UIEnemyPanel>();
-            GameScene.Fill(panel);
-            SceneKit.Set(panel, "_Settings", creature);
-            SceneKit.Set(panel, "_locEnemyName", SceneKit.UI("locEnemyName", panel.transform).AddComponent<I2.Loc.Localize>());
-        }
-        SceneKit.Set(window, "_EnemyArray", creatures.ToArray());
-        SceneKit.Set(window, "_TowerArray", new TowerSettings[0]);
+        Column<TowerSettings, UITowerPanel>(window, prefabs, "_pnlTowers", "_TowerTemplate", "_locTowerName", "_TowerArray");
+        Column<EnemySettings, UIEnemyPanel>(window, prefabs, "_pnlEnemies", "_EnemyTemplate", "_locEnemyName", "_EnemyArray");
         // The capacity panel's columns: each holds one row, the template of the rows the window clones.
         foreach (string group in new[] { "grpTowers", "grpBuildings" })
             GameScene.Fill(SceneKit.UI("CapacityRow", ((Transform)Field(window, group))).AddComponent<UICapacityRow>());

@@ -102,6 +102,9 @@ public class ProgressJobTests
         WMG_Series population = GameObject.Find(UIRoot + "UIProgressWindow/pnlPopulation/StatisticsGraph/PopulationSeries").GetComponent<WMG_Series>();
         Assert.Equal(new Vector2(statistics.dataCount, game.player.resources.population), population.pointValues.Last());
         Assert.Equal(population.pointValues.Count, population.getPoints().Count);
+        // The towers' tab shows a panel a tower type.
+        Session.Do("click " + UIRoot + "UIProgressWindow/TglTowers", "frames 5");
+        Assert.True(Shown(UIRoot + "UIProgressWindow/pnlTowers/Column/pnlBlaster"));
     }
 
     [Fact]
