@@ -112,13 +112,34 @@ public class GameJobTests
         GameLogic game = NewGameDeployed();
         UsableResources start = game.player.resources.usableResources;
         Terminal("resources usable add 100 100 100");
-        Session.Do("key BackQuote", "frames 5", "key F5", "frames 60");
+        // The quick save is made while the shell of a mortizer at the edge of the HQ's energy flies at a creature.
+        Vector3 hq = game.player.structures.hq.transform.position;
+        TowerController mortizer = game.structureManager.SpawnTower(game.player, game.gameSettings.Tower(EStructure.Mortizer),
+            hq + new Vector3(-90f, 0f, 0f), Quaternion.identity);
+        Session.Do("key BackQuote", "frames 5");
+        Assert.True(mortizer.Land());
+        Session.Do("frames 150");
+        game.enemyManager.SpawnEnemy(null, game.gameSettings.Enemy("Kamikaze"), hq + new Vector3(-145f, 0f, 0f), Quaternion.identity);
+        for (int i = 0; i < 300 && Shell() == null; i++)
+            Session.Do("frames 1");
+        Assert.NotNull(Shell());
+        Session.Do("key F5", "frames 60");
         UsableResources saved = game.player.resources.usableResources;
         Assert.NotEqual(start, saved);
         Terminal("resources usable add 100 100 100");
         Session.Do("key BackQuote", "frames 5");
         Assert.NotEqual(saved, game.player.resources.usableResources);
-        Session.Do("key F9", "frames 600");
+        var errors = new System.Collections.Generic.List<string>();
+        Application.logMessageReceived += (message, stack, type) => { if (type == LogType.Error) errors.Add(message); };
+        Session.Do("key F9");
+        for (int i = 0; i < 600 && (GameLogic.instance == game || GameLogic.instance.GameLoading); i++)
+            Session.Do("frames 1");
+        // The saved shell flies on in the loaded game.
+        Vector3 shell = Shell().transform.position;
+        Session.Do("frames 5");
+        Assert.NotEqual(shell, Shell().transform.position);
+        Session.Do("frames 600");
+        Assert.Empty(errors);
         Assert.NotSame(game, GameLogic.instance);
         Assert.Equal(GameLogic.GameState.Game, GameLogic.instance.gameState);
         Assert.Equal(saved, GameLogic.instance.player.resources.usableResources);
@@ -126,8 +147,14 @@ public class GameJobTests
         game = GameLogic.instance;
         EnemyController creature = game.enemyManager.SpawnEnemy(null, game.gameSettings.Enemy("Kamikaze"),
             game.player.structures.hq.transform.position + new Vector3(100f, 0f, 0f), Quaternion.identity);
+        int killed = game.player.Enemies.TotalEnemiesKilledCount;
         Session.Do("frames 240");
         Assert.False(creature.IsAlive());
-        Assert.Equal(1, game.player.Enemies.TotalEnemiesKilledCount);
+        Assert.Equal(killed + 1, game.player.Enemies.TotalEnemiesKilledCount);
+    }
+
+    static BulletCurveMoverProjectile Shell()
+    {
+        return Object.FindObjectOfType<BulletCurveMoverProjectile>();
     }
 }
