@@ -396,11 +396,6 @@ public class UISlidingBlock : UIUnitControlBlock
                         $"{(nextLevelData.bulletPrefab.damageArea as BulletDamageAreaSphere).radius:N0}";
                 }
             }
-
-            txtTime.text = nextLevelData.upgradeTime.SecondsToDigitime();
-
-            upgradeResources.SetUsableResources(nextLevelData.cost);
-            upgradeResources.transform.gameObject.SetActive(true);
         }
         else
         {
@@ -408,6 +403,11 @@ public class UISlidingBlock : UIUnitControlBlock
             txtUpgradedDamage.text = $"{tower.nextLevelData.maxDamage:N0}";
             pnlFireRate.SetActive(false);
         }
+
+        txtTime.text = tower.nextLevelData.upgradeTime.SecondsToDigitime();
+
+        upgradeResources.SetUsableResources(tower.nextLevelData.cost);
+        upgradeResources.transform.gameObject.SetActive(true);
     }
 
     private float GetFreezeSpeedReductionRatio(IEnumerable<BulletDamager> damagers)
