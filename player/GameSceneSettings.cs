@@ -83,6 +83,8 @@ public static class GameSceneSettings
             SceneKit.Set(blaster, "_onFireSound", Sound("blaster_fire"));
             SceneKit.Set(blaster, "_upgradedIcon", Sprite.Create(new Texture2D(64, 64), new Rect(0, 0, 64, 64), Vector2.zero));
             SceneKit.Set(blaster, "_progressDisabledIcon", Sprite.Create(new Texture2D(64, 64), new Rect(0, 0, 64, 64), Vector2.zero));
+            // No research names the gun towers' upgrades: they are open from the start.
+            SceneKit.Set(blaster, "_startTowerUpgradeUnlocked", true);
             byPath["Units/Structures/Towers/Blaster"] = blaster;
             // The droner's drones (an attachment the tower's settings name): two levels, as the tower has.
             var attackDrone = new GameObject("AttackDrone").AddComponent<AttackDroneSettings>();
@@ -262,7 +264,7 @@ public static class GameSceneSettings
     /// <summary>
     /// What the armory prints: the towers given, then the flamatron, frostyfier, plasmator and mortizer, gun towers
     /// each with its own shot (GameScenePrefabs.GunTower), in the order of their kinds. No research names them (nor
-    /// their upgrades) and no amplification of the code does, so, as the blaster, they need neither (a printamp's
+    /// their upgrades, open from the start) and no amplification of the code does, so, as the blaster, they need neither (a printamp's
     /// amplification panels show five structures at most, and the defense one already holds the droner and the
     /// obliterator). The frostyfier's shot only slows (its freeze passes over hives), so it aims at creatures only; it
     /// slows them along the creatures' common freeze curve, at full strength as it hits, worn off by its end.
@@ -279,6 +281,7 @@ public static class GameSceneSettings
             SceneKit.Set(tower, "_attackTargetTags", kinds[i] == EStructure.Frostyfier ? new[] { "Enemy" } : new[] { "Enemy", "Hive" });
             SceneKit.Set(tower, "_upgradedIcon", Sprite.Create(new Texture2D(64, 64), new Rect(0, 0, 64, 64), Vector2.zero));
             SceneKit.Set(tower, "_progressDisabledIcon", Sprite.Create(new Texture2D(64, 64), new Rect(0, 0, 64, 64), Vector2.zero));
+            SceneKit.Set(tower, "_startTowerUpgradeUnlocked", true);
             prefabs.byPath["Units/Structures/Towers/" + name] = tower;
             towers.Add(tower);
         }

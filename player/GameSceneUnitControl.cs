@@ -59,7 +59,7 @@ public static class GameSceneUnitControl
             Entry("Printing", UnitType.BUILDING_WITH_PRINTING, With(structure, printList, printQueue, consoleQueue)),
             Entry("Research", UnitType.BUILDING_WITH_RESEARCH, With(structure, activity, research)),
             Entry("Amplification", UnitType.BUILDING_WITH_AMPLIFICATION, With(structure, amplification, (UISlidingBlock)Field(amplification, "uiSlidingBlock"))),
-            Entry("Tower", UnitType.TOWER, With(structure, towerUpgrade)),
+            Entry("Tower", UnitType.TOWER, With(structure, towerUpgrade, (UISlidingBlock)Field(actions, "uiSlidingBlock"))),
             Entry("MeteorDetection", UnitType.BUILDING_WITH_METEOR_DETECTION, With(structure, meteorInfo)),
             Entry("Portal", UnitType.PORTAL, With(structure, portal)),
             Entry("Obliterator", UnitType.OBLITERATOR, With(structure, obliterator)),

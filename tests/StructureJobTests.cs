@@ -174,6 +174,28 @@ public class StructureJobTests
         return tower;
     }
 
+    /// <summary>
+    /// The tower selected, its Upgrade button slides in the panel with the next level's cost, and its Confirm takes the
+    /// cost and upgrades the tower, which then reaches as far as that level.
+    /// </summary>
+    static void UpgradedThroughThePanel(GameLogic game, TowerController tower)
+    {
+        const string Upgrade = Panel + "UIStructureActions/uiSlidingBlock/";
+        Session.ClickOn(tower.transform.position);
+        Assert.Same(tower, UIManager.instance.selectedUnit);
+        TowerController.LevelData next = tower.nextLevelData;
+        UsableResources resources = game.player.resources.usableResources;
+        Session.Do("click " + Panel + "UIStructureActions/btnUpgrade", "frames 30");
+        Assert.Equal(((int)next.cost.resourceA).ToString(),
+            GameObject.Find(Upgrade + "upgradeResources/txtUsableResourceA").GetComponent<TMPro.TMP_Text>().text);
+        Session.Do("click " + Upgrade + "btnConfirm", "frames 5");
+        Assert.True(tower.isUpgrading);
+        Assert.Equal(resources - next.cost, game.player.resources.usableResources);
+        Session.Do("frames " + (next.upgradeTime * 30 + 30));
+        Assert.Equal(1, tower.level);
+        Assert.Equal(next.attackRangeRadius, tower.levelData.attackRangeRadius);
+    }
+
     [Fact]
     public void ABlasterShootsDeadACreatureThatComesInItsRange()
     {
@@ -189,6 +211,7 @@ public class StructureJobTests
         // It fell on its way, before it could reach the tower and blow up on it.
         Assert.True(Vector3.Distance(creature.transform.position, blaster.transform.position) > 20f);
         Assert.Equal(blaster.MaxHealthValue(), blaster.HealthValue());
+        UpgradedThroughThePanel(game, blaster);
         // The armory's other towers, unlocked, have their print buttons after the blaster's and the droner's. Each,
         // landed at the edge of the HQ's energy (a fifth of a turn from the last), hits a creature coming at it with its
         // own shot before the HQ's drones could: the frostyfier's slows it, the others' kill it.
@@ -244,6 +267,13 @@ public class StructureJobTests
         Assert.Equal(droner.MaxHealthValue(), droner.HealthValue());
         Session.Do("frames 150");
         Assert.True(drones.dronesDocked);
+        // Its upgrade opens with its research, which the spring reveals; a techshroom makes it for 2,000 people.
+        Assert.False(game.player.structures.IsTowerUpgradeUnlocked(EStructure.Droner));
+        game.enemyManager.EnterSpringTime();
+        Landed<ResearchController>(game, EStructure.Techshroom, hq + new Vector3(0f, 0f, -50f));
+        Session.Do("frames 150", "key BackQuote", "frames 5", "type population add 2000", "key Return", "frames 5",
+            "type research all", "key Return", "frames 5", "key BackQuote", "frames 5");
+        UpgradedThroughThePanel(game, droner);
     }
 
     [Fact]
