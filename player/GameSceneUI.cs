@@ -205,6 +205,12 @@ public static class GameSceneUI
         }
         SceneKit.Set(graphController, "defaultTimeScale", 10);
         SceneKit.Set(graphController, "numberOfPoints", 10);
+        // The population bar counts in hundredths of the population target.
+        ((Slider)Field(window, "_sliPopulation")).maxValue = 100f;
+        // The five tabs are one toggle group: one is always on, and turning another on turns it off.
+        var tabs = SceneKit.UI("Tabs", window.transform).AddComponent<ToggleGroup>();
+        foreach (string tab in new[] { "_TglPopulation", "_TglCapacity", "_TglTowers", "_TglStellarBridge", "_TglEnemies" })
+            ((Toggle)Field(window, tab)).group = tabs;
     }
 
     /// <summary>

@@ -102,9 +102,17 @@ public class ProgressJobTests
         WMG_Series population = GameObject.Find(UIRoot + "UIProgressWindow/pnlPopulation/StatisticsGraph/PopulationSeries").GetComponent<WMG_Series>();
         Assert.Equal(new Vector2(statistics.dataCount, game.player.resources.population), population.pointValues.Last());
         Assert.Equal(population.pointValues.Count, population.getPoints().Count);
-        // The towers' tab shows a panel a tower type.
-        Session.Do("click " + UIRoot + "UIProgressWindow/TglTowers", "frames 5");
+        // The population bar shows the share of the population target reached.
+        Assert.Equal(Mathf.RoundToInt(100f * game.player.resources.population / game.player.resources.populationTarget),
+            GameObject.Find(UIRoot + "UIProgressWindow/sliPopulation").GetComponent<UnityEngine.UI.Slider>().value);
+        // The towers' tab shows a panel a tower type. One tab is always on: a click on the open tab keeps it, a click on
+        // another turns it off.
+        Session.Do("click " + UIRoot + "UIProgressWindow/TglTowers", "frames 5", "click " + UIRoot + "UIProgressWindow/TglTowers", "frames 5");
         Assert.True(Shown(UIRoot + "UIProgressWindow/pnlTowers/Column/pnlBlaster"));
+        Assert.False(Shown(UIRoot + "UIProgressWindow/pnlPopulation"));
+        Session.Do("click " + UIRoot + "UIProgressWindow/TglEnemies", "frames 5");
+        Assert.False(Shown(UIRoot + "UIProgressWindow/pnlTowers"));
+        Assert.True(Shown(UIRoot + "UIProgressWindow/pnlEnemies"));
     }
 
     [Fact]
