@@ -70,8 +70,9 @@ public class HiveStructurePriority : StructurePriority
     {
         ctx.Custom("hive", hive);
         ctx.Custom("attackStrategy", attackStrategy);
-        ctx.Custom("overrideTarget", overrideTarget);
-        ctx.Custom("_fallback", _fallback);
+        // A structure destroyed since (equal to null, not null) is saved as null.
+        ctx.Custom("overrideTarget", overrideTarget == null ? null : overrideTarget);
+        ctx.Custom("_fallback", _fallback == null ? null : _fallback);
     }
 
     public override void LoadGame(ISaveLoadContext ctx)
