@@ -750,12 +750,11 @@ public class GameLogic : SingletonMonoBehaviour<GameLogic>, ISaveLoad {
                         _producersUpdateProducerState = 0;
                         break;
                 }
-                // Records when this producer step last ran, so the next pass hands each producer
-                // the time elapsed since its own previous run, not since the last cycle. When Done
-                // resets the step to 0, this stamps slot 0; the ResourceProducers step overwrites
-                // it on the next cycle anyway.
-                _producerUpdateTimeArray[(int)_producersUpdateProducerState] = playTime;
                 if (_producersUpdateState == EProducersUpdate.Update) {
+                    // Records when this producer step last ran, so the next pass hands each producer
+                    // the time elapsed since its own previous run, not since the last cycle. Done
+                    // (now Wait) stamps nothing, so slot 0 keeps the ResourceProducers step's time.
+                    _producerUpdateTimeArray[(int)_producersUpdateProducerState] = playTime;
                     // Only advances while still updating; after Done the state is Wait, so the
                     // counter stays at 0 for the next cycle.
                     ++_producersUpdateProducerState;

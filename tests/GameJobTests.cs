@@ -91,6 +91,13 @@ public class GameJobTests
         usable = resources.usableResources;
         Session.Do("frames 90");
         Assert.True(resources.usableResources.AllBiggerThan(usable));
+        // Over a minute of play it makes its full rate a minute, beside what the driller takes from its deposit.
+        usable = resources.usableResources;
+        deposit = sector.usableResources;
+        Session.Do("frames 1800");
+        UsableResources made = resources.usableResources - usable - (deposit - sector.usableResources);
+        Assert.Equal(gunkVat.usableResourcesProductionPerSecond.resourceA * 60f, made.resourceA, 2);
+        Assert.Equal(gunkVat.usableResourcesProductionPerSecond.resourceC * 60f, made.resourceC, 2);
         // Selected, it shows what it makes a minute.
         Session.ClickOn(gunkVat.transform.position);
         Assert.Equal((gunkVat.usableResourcesProductionPerSecond.resourceA * 60).ToString("N0"),
