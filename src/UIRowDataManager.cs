@@ -174,6 +174,11 @@ public class UIRowDataManager : UIUnitControlBlock
 		{
 			this.ResidentialWithModifierRefresh ();
 		}
+		else
+		{
+			// A unit with no rows of its own shows none, not the previous unit's.
+			this.SetRowData (null);
+		}
 	}
 
 	/// <summary>

@@ -51,8 +51,9 @@ public class ViewJobTests
         Vector3 at = hq.transform.position;
         BuildingController left = game.structureManager.SpawnBuilding(game.player, game.gameSettings.Building("Residential"), at + new Vector3(-30f, 0f, 40f), Quaternion.identity);
         BuildingController right = game.structureManager.SpawnBuilding(game.player, game.gameSettings.Building("Residential"), at + new Vector3(30f, 0f, 40f), Quaternion.identity);
+        BuildingController relay = game.structureManager.SpawnBuilding(game.player, game.gameSettings.Building("Power_Generator"), at + new Vector3(0f, 0f, -50f), Quaternion.identity);
         Session.Do("frames 5");
-        Assert.True(left.Land() && right.Land());
+        Assert.True(left.Land() && right.Land() && relay.Land());
         Session.Do("frames 150");
         // A crib clicked: the selection panel's stat rows show its growth, and its capacity block the capacity it takes.
         Session.ClickAt(left.transform.position);
@@ -60,6 +61,10 @@ public class ViewJobTests
         Assert.Equal("Common/Growth", Text(UIRoot + "UIUnitControlManager/UIRowDataManager/grpRows/Row0/txtName"));
         Assert.Equal(((ResidentialController)left).populationProductionPerMinute.PerMinute(), Text(UIRoot + "UIUnitControlManager/UIRowDataManager/grpRows/Row0/txtValue"));
         Assert.Equal("<sprite=\"Capacity\" index=0>1", Text(UIRoot + "UIUnitControlManager/UICapacityInfo/txtCapacity"));
+        // A relay clicked next has no stat rows: none of the crib's are left.
+        Session.ClickAt(relay.transform.position);
+        Assert.Same(relay, ui.selectedUnit);
+        Assert.Null(GameObject.Find(UIRoot + "UIUnitControlManager/UIRowDataManager/grpRows/Row0"));
         Session.Do("point " + Session.At(at + new Vector3(-60f, 0f, 70f)), "hold Mouse0", "frames 2",
             "point " + Session.At(at + new Vector3(60f, 0f, 20f)), "frames 1", "release Mouse0", "frames 2");
         Assert.NotNull(ui.selectedMultipleStructures);
