@@ -64,7 +64,7 @@ public static class GameSceneUnitControl
             Entry("Portal", UnitType.PORTAL, With(structure, portal)),
             Entry("Obliterator", UnitType.OBLITERATOR, With(structure, obliterator)),
             Entry("Hive", UnitType.HIVE, title, image, health, waves),
-            Entry("Prison", UnitType.PRISON, With(structure, prison)),
+            Entry("Prison", UnitType.PRISON, With(structure, prison, (UISlidingBlock)Field(prison, "uiSlidingBlock"))),
             Entry("Enemy", UnitType.ENEMY, title, image, health),
         };
         StatBlocks(t, map);

@@ -41,5 +41,20 @@ public class PrisonJobTests
         Assert.Null(prison.trapTrappedEnemy);
         Assert.False(prison.trapContainsTrappedEnemy);
         Assert.Equal(1, game.player.CreatureCapture.GetCreatureCaptureCount(EEnemy.Kamikaze));
+        // Upgraded by its research (which the capture event reveals and a techshroom makes for 2,000 people), it is
+        // given the kind its trap lures in its panel: the target button, the kind's button and Confirm.
+        game.player.CreatureCapture.StartCreatureCaptureEvent();
+        var techshroom = game.structureManager.SpawnBuilding(game.player, game.gameSettings.Building(EStructure.Techshroom),
+            hq + new Vector3(0f, 0f, -50f), Quaternion.identity);
+        Session.Do("frames 5");
+        Assert.True(techshroom.Land());
+        Session.Do("frames 150", "key BackQuote", "frames 5", "type population add 2000", "key Return", "frames 5",
+            "type research all", "key Return", "frames 5", "key BackQuote", "frames 5");
+        Assert.True(prison.IsUpgraded);
+        Session.ClickOn(prison.transform.position);
+        Session.Do("click " + Panel + "UIPrison/btnChooseTarget", "frames 30",
+            "click " + Panel + "UIPrison/uiSlidingBlock/btnTrapTargets0/btnMonstro", "frames 5",
+            "click " + Panel + "UIPrison/uiSlidingBlock/btnConfirm", "frames 5");
+        Assert.Same(game.gameSettings.Enemy("Kamikaze"), prison.targetedEnemyType);
     }
 }
