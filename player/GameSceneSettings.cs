@@ -264,9 +264,9 @@ public static class GameSceneSettings
     /// <summary>
     /// What the armory prints: the towers given, then the flamatron, frostyfier, plasmator and mortizer, gun towers
     /// each with its own shot (GameScenePrefabs.GunTower), in the order of their kinds. No research names them (nor
-    /// their upgrades, open from the start) and no amplification of the code does, so, as the blaster, they need neither (a printamp's
-    /// amplification panels show five structures at most, and the defense one already holds the droner and the
-    /// obliterator). The frostyfier's shot only slows (its freeze passes over hives), so it aims at creatures only; it
+    /// their upgrades, open from the start) and no amplification of the code does, so, as the blaster, they need
+    /// neither (a printamp's amplification panels show five structures at most, and the defense one already holds the
+    /// droner and the obliterator). The frostyfier's shot only slows (its freeze passes over hives), so it aims at creatures only; it
     /// slows them along the creatures' common freeze curve, at full strength as it hits, worn off by its end.
     /// </summary>
     static StructureSettings[] ArmoryTowers(Prefabs prefabs, GameScenePrefabs units, params StructureSettings[] first)
