@@ -119,17 +119,20 @@ public class GameJobTests
         GameLogic game = NewGameDeployed();
         UsableResources start = game.player.resources.usableResources;
         Terminal("resources usable add 100 100 100");
-        // The quick save is made while the shell of a mortizer at the edge of the HQ's energy flies at a creature.
+        // The quick save is made while the shell of a mortizer at the edge of the HQ's energy flies at a creature, after
+        // an earlier shell has burst.
         Vector3 hq = game.player.structures.hq.transform.position;
         TowerController mortizer = game.structureManager.SpawnTower(game.player, game.gameSettings.Tower(EStructure.Mortizer),
             hq + new Vector3(-90f, 0f, 0f), Quaternion.identity);
         Session.Do("key BackQuote", "frames 5");
         Assert.True(mortizer.Land());
         Session.Do("frames 150");
-        game.enemyManager.SpawnEnemy(null, game.gameSettings.Enemy("Kamikaze"), hq + new Vector3(-145f, 0f, 0f), Quaternion.identity);
-        for (int i = 0; i < 300 && Shell() == null; i++)
+        game.enemyManager.SpawnEnemy(null, game.gameSettings.Enemy("Kamikaze"), hq + new Vector3(-185f, 0f, 0f), Quaternion.identity);
+        game.enemyManager.SpawnEnemy(null, game.gameSettings.Enemy("Kamikaze"), hq + new Vector3(-180f, 0f, 40f), Quaternion.identity);
+        for (int i = 0; i < 600 && !(Shells().Any(s => s.SkipOnLoad()) && Shells().Any(s => !s.SkipOnLoad())); i++)
             Session.Do("frames 1");
-        Assert.NotNull(Shell());
+        Assert.Contains(Shells(), s => s.SkipOnLoad());
+        Assert.Contains(Shells(), s => !s.SkipOnLoad());
         Session.Do("key F5", "frames 60");
         UsableResources saved = game.player.resources.usableResources;
         Assert.NotEqual(start, saved);
@@ -163,5 +166,10 @@ public class GameJobTests
     static BulletCurveMoverProjectile Shell()
     {
         return Object.FindObjectOfType<BulletCurveMoverProjectile>();
+    }
+
+    static BulletControllerProjectile[] Shells()
+    {
+        return Object.FindObjectsOfType<BulletControllerProjectile>();
     }
 }
