@@ -620,9 +620,12 @@ namespace AL.SoundManager
             }
 
             OverloadSoundEffects OverloadSoundEffects = GetComponent<OverloadSoundEffects>();
-            OverloadSoundEffects.Initialize();
+            if (OverloadSoundEffects != null)
+            {
+                OverloadSoundEffects.Initialize();
+            }
 
-            for (int i = 0; i < OverloadSoundEffects.Overloads.Length; ++i)
+            for (int i = 0; OverloadSoundEffects != null && i < OverloadSoundEffects.Overloads.Length; ++i)
             {
                 OverloadSoundEffect OverloadSoundEffect = OverloadSoundEffects.Overloads[i];
                 SoundEffectsClip SoundEffectsClip;
@@ -638,7 +641,14 @@ namespace AL.SoundManager
 
                     for (int j = 1; j < audioClipsCombined.Length; ++j)
                     {                        
-                        _SoundEffects.Add(audioClipsCombined[j].name, SoundEffectsClip);
+                        if (_SoundEffects.ContainsKey(audioClipsCombined[j].name))
+                        {
+                            Log.LogWarning("Sound effect '" + audioClipsCombined[j].name + "' already exists in the dictionary.");
+                        }
+                        else
+                        {
+                            _SoundEffects.Add(audioClipsCombined[j].name, SoundEffectsClip);
+                        }
                     }
 
                     SoundEffectsClip.OverloadedClips = audioClipsCombined;
