@@ -543,7 +543,7 @@ public class AirCharacterMover : CharacterMover
 		}
 
 		// Rebuilds the agent and obstacle setup for the loaded state. Init is not handled here,
-		// and Landed ends with both agent and obstacle off.
+		// and Landed ends with the agent off and the obstacle on.
 		switch (state)
 		{
 			case State.Flying:
@@ -554,7 +554,7 @@ public class AirCharacterMover : CharacterMover
 				break;
 			case State.Landed:
 				SetNavAgentEnabled(false);
-				SetNavObstacleEnabled(false);
+				SetNavObstacleEnabled(true);
 				KeepNavAgentAndObstacleRotationYUp();
 				UnstretchNavObstacle();
 				break;
