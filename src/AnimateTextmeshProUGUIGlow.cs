@@ -33,6 +33,7 @@ public class AnimateTextmeshProUGUIGlow : MonoBehaviour
 		_Txt = GetComponent<TextMeshProUGUI>();
 		DefaultMaterial = _Txt.fontMaterial;
 		// A copy keeps the glow settings from changing the shared font material.
+		if (GlowMaterial != null) Destroy(GlowMaterial);
 		GlowMaterial = new Material(DefaultMaterial);
 		GlowMaterial.SetColor(ShaderUtilities.ID_GlowColor, _GlowColor);
 		GlowMaterial.SetFloat(ShaderUtilities.ID_GlowOffset, _GlowOffset);
@@ -56,6 +57,11 @@ public class AnimateTextmeshProUGUIGlow : MonoBehaviour
 	private void OnDisable()
 	{
 		_Txt.fontMaterial = DefaultMaterial;
+	}
+
+	private void OnDestroy()
+	{
+		if (GlowMaterial != null) Destroy(GlowMaterial);
 	}
 
 	private void Update()
