@@ -24,6 +24,7 @@ public class AnimatorLowerIntoGround : StateMachineBehaviour
     {
 		root = animator.gameObject;
 		startPosition = root.transform.position;
+		fallingTime = 0f;
 	}
  
     public override void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
