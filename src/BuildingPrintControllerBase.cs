@@ -585,6 +585,8 @@ public abstract class BuildingPrintControllerBase : BuildingController
                 player.resources.ReturnUsableResources(resourcesToReturn);
                 printingController.CancelPrint(); // cancel current printing process
             }
+            else
+                player.resources.ReturnUsableResources(structureSettings.printCost);
             // register this new printable count
             player.structures.RegisterRemoveFromPrintQueue(structureSettings, false);
 
@@ -638,14 +640,12 @@ public abstract class BuildingPrintControllerBase : BuildingController
         }
         else
         {
-            // return partial resources
+            // cancel the running print
             if (isPrintingQueued && isPrinting)
             {
-                // Losing operation cancels the running print with a partial refund but keeps it at
-                // the head of the queue. CheckNextAction then starts it again from zero when the
-                // building is operational again, with its full cost already paid.
-                UsableResources resourcesToReturn = GetPartialPrintCostReturn(_printQueue[0].structureData.structureSettings, printingController.printRatioDone);
-                player.resources.ReturnUsableResources(resourcesToReturn);
+                // Losing operation cancels the running print but keeps it at the head of the
+                // queue with its full cost paid, so nothing is returned. CheckNextAction then
+                // starts it again from zero when the building is operational again.
                 printingController.CancelPrint(); // cancel current printing process
                 // After a cancel the time left reported by printTimeLeft becomes the full print
                 // time of the head item, so listeners get that value.

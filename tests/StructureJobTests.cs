@@ -38,6 +38,27 @@ public class StructureJobTests
         Session.Do("frames 600");
         Assert.True(relay.IsOnGround());
         Assert.True(Vector3.Distance(relay.transform.position, spot) < 10f);
+        // An armory beyond the HQ's energy, fed by the relay, is given two blasters to print: the first prints, the
+        // second waits. The relay destroyed, the armory stops and keeps both, paid, giving nothing back; destroyed,
+        // it gives back both.
+        var armory = Landed<BuildingPrintControllerBase>(game, EStructure.Armory, spot + new Vector3(85f, 0f, 0f));
+        Session.Do("key BackQuote", "frames 5", "type unlock structure Blaster", "key Return", "frames 5",
+            "type resources usable set 5000 5000 5000", "key Return", "frames 5", "key BackQuote", "frames 150");
+        Assert.True(armory.isOperational);
+        Session.ClickOn(armory.transform.position);
+        Session.Do("click " + Panel + "UIBuildingPrintList/grpPrintButtons/PrintButton0/btnPrint", "frames 2",
+            "click " + Panel + "UIBuildingPrintList/grpPrintButtons/PrintButton0/btnPrint", "frames 30");
+        Assert.Equal(2, armory.printQueue.Count());
+        UsableResources queued = resources.usableResources;
+        relay.Damage(relay.HealthValue(), null);
+        Session.Do("frames 5");
+        Assert.False(armory.isOperational);
+        Assert.Equal(queued, resources.usableResources);
+        Assert.Equal(2, armory.printQueue.Count());
+        armory.Damage(armory.HealthValue(), null);
+        Session.Do("frames 5");
+        UsableResources blaster = game.gameSettings.Structure(EStructure.Blaster).printCost;
+        Assert.Equal(queued + blaster + blaster, resources.usableResources);
     }
 
     [Fact]
