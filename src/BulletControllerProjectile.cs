@@ -112,7 +112,7 @@ public class BulletControllerProjectile : BulletControllerBase, Updater.IElement
 		// takes the target and this controller keeps none.
 		if (mover == null) {
 			this.target = target;
-			if (!effectSettings.UseMoveVector) {
+			if (!effectSettings.UseMoveVector && !target.IsNull()) {
 				targetPosition = target.aimTarget.transform.position;
 			}
 
