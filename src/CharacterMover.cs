@@ -272,7 +272,8 @@ public abstract class CharacterMover : MonoBehaviour, IColliderTriggerComponent,
 	private void SetNotWalking()
 	{
 		walking = false;
-		animator.SetBool(animWalkingID, false);
+		if (animator != null)
+			animator.SetBool(animWalkingID, false);
 	}
 
 	private void RefreshWalking()
