@@ -38,7 +38,8 @@ public abstract class Effect : MonoBehaviour
 
 		if (autoInit && !isInitialized)
 		{
-			InitEffect(transform.parent != null ? transform.parent.gameObject : null);
+			target = transform.parent != null ? transform.parent.gameObject : null;
+			InitEffect(target);
 			isInitialized = true;
 		}
 	}
@@ -55,6 +56,7 @@ public abstract class Effect : MonoBehaviour
 
 		if (!isInitialized)
 		{
+			this.target = target;
 			InitEffect(target);
 			isInitialized = true;
 		}
