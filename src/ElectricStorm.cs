@@ -127,14 +127,14 @@ public class ElectricStorm : MonoBehaviour, IShooter, ISaveLoad
                 center.y = _navMeshY;
                 _stormAreaCenterArray[i] = center;
 
-                // A single center off the terrain disables the whole component. The return comes
-                // before the storm is instantiated, so the disabled check in InnerUpdate must stay
+                // A single center off the terrain disables the whole component. The storm is still
+                // instantiated so it can be saved, and the disabled check in InnerUpdate must stay
                 // first there.
                 if (!GameLogic.instance.navigationManager.IsPointInsideTerrain(_stormAreaCenterArray[i]))
                 {
                     Log.Warning("Storm area is not inside terrain.");
                     _disabled = true;
-                    return;
+                    break;
                 }
             }
 
@@ -406,6 +406,8 @@ public class ElectricStorm : MonoBehaviour, IShooter, ISaveLoad
         _spawnPoint_Save = (Vector3)ctx.Custom("_spawnPoint_Save");
         // If the key is missing, the current list is kept as the default.
         _stormAreaCenterArray = (List<Vector3>)ctx.Custom<List<Vector3>>("_stormAreaCenterArray", _stormAreaCenterArray);
+        // A center off the terrain disables the storm again, as it did in the saved game.
+        _disabled = _stormAreaCenterArray.Exists(center => !GameLogic.instance.navigationManager.IsPointInsideTerrain(center));
         _stormAreaIndex = (int)ctx.Custom("_stormAreaIndex");
         ctx.Custom<float>("_scaleInTimer", _scaleInTimer);
 
