@@ -147,6 +147,7 @@ public class EnemyBuffFreeze : EnemyBuff, ISaveLoad
 		// Visuals are restored only if the freeze is still running.
 		if (timeLeft > 0f)
 		{
+			prototypeFreezeMaterial = enemy.enemySettings.commonEnemySettings.freezeEffectMaterial;
 			ShowFreezeEffect();
 			Update(enemy, 0f);
 		}
