@@ -167,9 +167,10 @@ public class EnemyManager : MonoBehaviour, ISaveLoad
         poolManager = PoolManager.tryInstance;
         maxUnlockedEnemyTypeCombatStrength = 1.0f;
         // The peace retry delay is capped at 30 seconds and at three quarters of the minimum peace
-        // time, so a retry can fall inside the next peace phase. Reads aiHivesSettings before the
-        // null check below.
-        unlockWaitForPeaceTimeInterval = Mathf.Min(UNLOCK_WAIT_FOR_PEACE_TIME_INTERVAL, aiHivesSettings.minMaxPeaceTime.x * 0.75f);
+        // time, so a retry can fall inside the next peace phase. Without hive settings the default
+        // interval is kept.
+        if (aiHivesSettings != null)
+            unlockWaitForPeaceTimeInterval = Mathf.Min(UNLOCK_WAIT_FOR_PEACE_TIME_INTERVAL, aiHivesSettings.minMaxPeaceTime.x * 0.75f);
 
         if (aiHivesSettings != null && !gameLoading)
         {
