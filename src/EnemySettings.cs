@@ -312,13 +312,13 @@ public class EnemySettings : UnitSettings, ISaveLoad
     }
 
     /// <summary>
-    /// Multiplies in place, so calling it twice applies the difficulty twice.
+    /// Scales in place, so calling it twice applies the difficulty twice.
     /// </summary>
     public void SetDifficulty(GamePlayerSettings.Difficulty difficulty)
     {
         speed *= difficulty.EnemySpeed;
         angularSpeed *= difficulty.EnemySpeed;
-        attackInterval *= difficulty.EnemySpeed;
+        attackInterval /= difficulty.EnemySpeed;
     }
 
     public void SaveGame(ISaveLoadContext ctx)

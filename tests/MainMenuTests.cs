@@ -170,6 +170,9 @@ public class MainMenuTests
         Assert.Null(Session.Find<IntroLogic>());
         Assert.Equal(GameLogic.GameState.Deploying, logic.gameState);
         Assert.Equal(GamePlayerSettings.EDifficulty.Hard, logic.difficulty);
+        // Hard creatures are faster, and attack more often as well.
+        EnemySettings rhino = logic.gameSettings.Enemy(EEnemy.Rhino);
+        Assert.True(rhino.attackInterval < rhino.prefab.GetComponent<EnemyController>().attackInterval);
         // Without the tutorial every structure that starts unlocked is there to print at once.
         Assert.NotEmpty(logic.player.structures.UnlockedStructures);
     }
