@@ -370,7 +370,10 @@ public class Flood : MonoBehaviour, IShooter, ISaveLoad
 		ctx.Custom("_showMessageChecked", _showMessageChecked);
 		// The water transform position is saved so a mid-rise or mid-recede flood resumes at the
 		// same height.
-		ctx.Trans("floodPosition", _FloodWaters.transform, true, false, false);
+		if (_FloodWaters != null)
+		{
+			ctx.Trans("floodPosition", _FloodWaters.transform, true, false, false);
+		}
 	}
 
 	public void LoadGame(ISaveLoadContext ctx)
@@ -382,7 +385,10 @@ public class Flood : MonoBehaviour, IShooter, ISaveLoad
 		_showMessageChecked = (bool)ctx.Custom("_showMessageChecked");
 		// The load order must match SaveGame, because the Trans call reads and writes through the
 		// same key.
-		ctx.Trans("floodPosition", _FloodWaters.transform, true, false, false);
+		if (_FloodWaters != null)
+		{
+			ctx.Trans("floodPosition", _FloodWaters.transform, true, false, false);
+		}
 	}
 
 	public void OnLoadFinished()
