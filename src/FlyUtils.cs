@@ -105,7 +105,7 @@ public static class FlyUtils
 
     public static void SetGroundNavObstaclesEnabled(NavMeshAgent navAgent, Transform groundNavObstaclesRoot, bool navObstaclesEnabled)
     {
-        if (AreGroundNavObstaclesEnabled(groundNavObstaclesRoot) != navObstaclesEnabled)
+        if (groundNavObstaclesRoot != null && AreGroundNavObstaclesEnabled(groundNavObstaclesRoot) != navObstaclesEnabled)
         {
             // Ground obstacles are toggled only while the agent is disabled, for the same reason
             // as the air obstacle.
