@@ -178,7 +178,10 @@ public class FogManager : MonoBehaviour
     foreach (var instantClearNode in instantClearQueue)
     {
       var radius = AlteredFoWRadius(instantClearNode.radius);
-      fog.AL_SetFogOfWarAlpha(instantClearNode.position, radius, FOG_CLEAR);
+      if (fog != null)
+      {
+        fog.AL_SetFogOfWarAlpha(instantClearNode.position, radius, FOG_CLEAR);
+      }
     }
     instantClearQueue.Clear();
     instantClearQueue = null;
@@ -211,9 +214,10 @@ public class FogManager : MonoBehaviour
 
           fog.fogVoidPosition = new Vector3(voidPosition.x, fog.baselineHeight, voidPosition.z);
           
-          // Speed may turn negative when the current radius exceeds speedRadius, which is how the
+          // Speed is negated when the current radius exceeds the target radius, which is how the
           // single void shrinks.
           var speed = SpeedSLerp(startAngle, endAngle, fog.fogVoidRadius, speedRadius);
+          if (targetRadius < fog.fogVoidRadius) speed = -speed;
           var step = speed * Time.deltaTime;
           if (0 < step)
           {
@@ -223,8 +227,8 @@ public class FogManager : MonoBehaviour
           {
             fog.fogVoidRadius = Mathf.Max(fog.fogVoidRadius + step, targetRadius);
           }
-          // Falloff uses currentNode.radius, the last multi-area node, not the single void radius.
-          fog.fogVoidFallOff = Mathf.Lerp(0, 1, fog.fogVoidRadius / currentNode.radius);
+          // Falloff uses the single void's speed curve radius, which is at least 1 while shown.
+          fog.fogVoidFallOff = Mathf.Lerp(0, 1, fog.fogVoidRadius / voidSpeedRadius);
         }
         break;
       case EOperatingMode.MultipleAreas:
@@ -384,7 +388,10 @@ public class FogManager : MonoBehaviour
     if (started)
     {
       var area = AlteredFoWRadius(radius);
-      fog.AL_SetFogOfWarAlpha(position, area, FOG_CLEAR);
+      if (fog != null)
+      {
+        fog.AL_SetFogOfWarAlpha(position, area, FOG_CLEAR);
+      }
     }
     else
     {
