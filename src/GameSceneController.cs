@@ -92,8 +92,9 @@ public class GameSceneController : SceneController
                         // Do nothing;
                     };
                 }
-                catch(System.Exception)
+                catch(System.Exception ex)
                 {
+                    Debug.LogError(ex);
                     if(context.LoadGame != null)
                     {
                         gameLogic.GameLoadFailed = true;
@@ -137,8 +138,9 @@ public class GameSceneController : SceneController
 
             coroutine = gameLogic.Init(this, context);
         }
-        catch(System.Exception)
+        catch(System.Exception ex)
         {
+            Debug.LogError(ex);
             coroutine = null;
 
             if(context.LoadGame != null)
@@ -155,8 +157,9 @@ public class GameSceneController : SceneController
             {
                 done = coroutine.MoveNext();
             }
-            catch(System.Exception)
+            catch(System.Exception ex)
             {
+                Debug.LogError(ex);
                 if(context.LoadGame != null)
                 {
                     gameLogic.GameLoadFailed = true;
