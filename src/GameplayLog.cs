@@ -611,13 +611,13 @@ public class GameplayLog : MonoBehaviour
 
 
     /// <summary>
-    /// Builds a log path from the text before the first "_" in the current path, or before ".log"
+    /// Builds a log path from the text before the first "_" after the log folder, or before ".log"
     /// if there is no "_". A non-empty save ID is joined with "_": stem "abc" with ID "s2" gives
     /// "abc_s2.log".
     /// </summary>
     private string NewFilename(string saveGameID)
     {
-        int endIndex = _filename.IndexOf(FILENAME_DELIMITER);
+        int endIndex = _filename.IndexOf(FILENAME_DELIMITER, (GameplayLogFolder + "/").Length);
         if (endIndex < 0)
         {
             endIndex = _filename.IndexOf(FILENAME_EXTENSION);
