@@ -193,13 +193,15 @@ public class GraphicsSettings
 
         List<AspectRatio> aspectRatioList = new List<AspectRatio>();
         // Empty groups are dropped. Walking backwards keeps the remaining indices valid and keeps
-        // the two arrays aligned. CurrentAspectRatio was set before this removal and is not
-        // shifted.
+        // the two arrays aligned. CurrentAspectRatio was set before this removal and is shifted
+        // down for each group removed before it.
         for (int j = _DefaultAspectRatioArray.Length - 1; j >= 0; j--)
         {
             if (Resolution2DList[j].Count == 0)
             {
                 Resolution2DList.RemoveAt(j);
+                if (j < CurrentAspectRatio)
+                    CurrentAspectRatio--;
             }
             else
             {
@@ -294,7 +296,11 @@ public class GraphicsSettings
         // the lists for that monitor before notifying listeners.
         PlayerPrefs.SetInt("UnitySelectMonitor", monitorNumber);
         yield return null;
-        SetResolution(NativeAspetcRatio, NativeResolution, true);
+        int nativeResolution = NativeResolution;
+        if (nativeResolution >= 0)
+            SetResolution(NativeAspetcRatio, nativeResolution, true);
+        else
+            Screen.SetResolution(width, height, true);
         yield return null;
         InitResolutions();
         if (OnMonitorChanged != null)
