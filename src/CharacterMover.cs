@@ -48,7 +48,7 @@ public abstract class CharacterMover : MonoBehaviour, IColliderTriggerComponent,
 
 	public int avoidancePriority { get { return navAgent.avoidancePriority; } set { navAgent.avoidancePriority = value; } }
 
-	public Vector3? finalDestination { get; private set; }
+	public Vector3? finalDestination { get; protected set; }
 
 	public bool isFlyingType { get; private set; }
 	public bool land { get; protected set; }

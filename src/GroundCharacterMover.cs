@@ -129,6 +129,7 @@ public class GroundCharacterMover : CharacterMover
             if ((bool) ctx.Custom("has_finalDestination"))
             {
                 _destination_Save = (Vector3)ctx.Custom("finalDestination");
+                finalDestination = _destination_Save;
             }
         }
     }
