@@ -239,8 +239,8 @@ public class Health : MonoBehaviour {
                         this.onDamaged.Invoke();
                     } else if (prevHealth < effectiveValue) {
                         if (_healed != null) {
-                            // The healed delta is negative as well: going from 7 to 10 passes -3.
-                            _healed(prevHealth - effectiveValue);
+                            // The healed delta is positive: going from 7 to 10 passes 3.
+                            _healed(effectiveValue - prevHealth);
                         }
                         this.onHealed.Invoke();
                     }
