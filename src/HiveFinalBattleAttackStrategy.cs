@@ -553,10 +553,11 @@ public class HiveFinalBattleAttackStrategy : HiveAttackStrategy
         base.OnLoadFinished();
         // The helper is rebuilt because it holds delegates and settings that are not saved.
         CreateLimitedDamageHelper();
-        // Timers that had not yet run out are resumed from their saved absolute deadlines.
-        if (_nextWaveIngameTime > _GameLogic.playTime)
+        // Queued timers are resumed from their saved absolute deadlines, including one already
+        // due; -1 (nothing queued) starts nothing.
+        if (0 <= _nextWaveIngameTime)
             CoroutineHelper.CheckedStartCoroutine(_Hive, out _HandleNextWaveCoroutine, DelayedHandleNextWave);
-        if (_findNextTargetIngameTime > _GameLogic.playTime)
+        if (0 <= _findNextTargetIngameTime)
             CoroutineHelper.CheckedStartCoroutine(_Hive, out _FindAndSetNextTargetStructureCoroutine, FindAndSetNextTargetStructureCoroutine);
         // Event hooks are restored only for an active strategy, matching DoActivate.
         if (IsActive)

@@ -695,9 +695,9 @@ public class HiveFinalBattleRandomAttackStrategy : HiveAttackStrategy
 
         CreateLimitedDamageHelper();
 
-        // Only a pending wave timer is restarted; -1 (nothing queued) or a time already passed
-        // starts nothing, so a wave that was due at save time is not handled on load.
-        if (_GameLogic.playTime < _nextWaveIngameTime)
+        // Any queued wave timer is restarted, including one already due; -1 (nothing queued)
+        // starts nothing.
+        if (0 <= _nextWaveIngameTime)
         {
             CoroutineHelper.CheckedStartCoroutine(_Hive, out _HandleNextWaveCoroutine, DelayedHandleNextWave);
         }

@@ -1799,7 +1799,7 @@ public class HiveManager : MonoBehaviour, ISaveLoad {
             _loadedEnemyWaveDatas = null;
         }
         TryShowingTreeHivesToGame();
-        if (startWarIngameTime > gameLogic.playTime) {
+        if (0 <= startWarIngameTime) {
             CoroutineHelper.CheckedStopAndStartCoroutine(this, ref _StartWarAfterCoroutine, StartWarAfter);
         }
         // If no hive reported in, the list may still be null here.
