@@ -112,8 +112,8 @@ public class HiveForceWaves_test : MonoBehaviour
 
     Hive.AttackStrategyType savedAttackStrategyType;
     /// <summary>
-    /// This loop has no yield in its body, so if GenerateAndAssignWaveOverride keeps returning
-    /// false while the hive stays idle, the frame never finishes.
+    /// The loop waits a frame after each try, so a hive that stays idle (no wave, or the attack
+    /// did not start) is tried again on the next frame.
     /// </summary>
     IEnumerator DelayedStartAttacking()
     {
@@ -125,6 +125,7 @@ public class HiveForceWaves_test : MonoBehaviour
                 hive.SetAttackStrategy(Hive.AttackStrategyType.Normal);
                 hive.StartAttacking(Hive.AttackingState.Normal, wavePause);
             }
+            yield return null;
         }
     }
 
