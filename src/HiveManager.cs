@@ -317,9 +317,10 @@ public class HiveManager : MonoBehaviour, ISaveLoad {
                 if (state == State.Peace) {
                     _overridePeaceTime = null;
 
-                    // During peace the new time applies to the running countdown, whose loop picks
-                    // up the change. Otherwise it is stored for the next peace.
+                    // During peace the new time applies to the countdown, which is restarted with
+                    // it. Otherwise it is stored for the next peace.
                     startWarIngameTime = gameLogic.playTime + time.Value;
+                    CoroutineHelper.CheckedStopAndStartCoroutine(this, ref _StartWarAfterCoroutine, StartWarAfter);
                 } else {
                     _overridePeaceTime = time;
                 }
@@ -1760,9 +1761,11 @@ public class HiveManager : MonoBehaviour, ISaveLoad {
         startWarIngameTime = (double)ctx.Custom("startWarIngameTime");
         colorPool = (ColorPool)ctx.Custom("colorPool", colorPool);
         // The colour ranges come from the current settings, not from the save.
-        colorPool.saturationMinMax = gameSettings.hive.generatedColorSaturationMinMax;
-        colorPool.valueMinMax = gameSettings.hive.generatedColorValueMinMax;
-        colorPool.alphaMinMax = gameSettings.hive.generatedColorAlphaMinMax;
+        if (gameSettings.hive != null) {
+            colorPool.saturationMinMax = gameSettings.hive.generatedColorSaturationMinMax;
+            colorPool.valueMinMax = gameSettings.hive.generatedColorValueMinMax;
+            colorPool.alphaMinMax = gameSettings.hive.generatedColorAlphaMinMax;
+        }
 
         // Older saves have no override peace time.
         if (ctx.Version >= 6) {
