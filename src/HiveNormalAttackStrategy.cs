@@ -1188,10 +1188,10 @@ public class HiveNormalAttackStrategy : HiveAttackStrategy
         {
             attackableTowersHittingHive.Add(tower);
 
-            if (attackableTowersHittingHive.Any())
+            if (attackableTowersHittingHive.Count == 1)
             {
-                // Subtracted once per newly added tower, while removal adds it back only when the
-                // set empties. The two sides balance only while at most one tower is in the set.
+                // Subtracted once when the first tower is added, and added back only when the
+                // set empties, so the two sides stay balanced.
                 overrideTargetEnemiesSkipModifier -= aiHivesSettings.startEnemiesSkipAttackTower
                     - aiHivesSettings.startEnemiesSkipAttackTowerIfHiveUnderAttack;
             }
@@ -1833,7 +1833,7 @@ public class HiveNormalAttackStrategy : HiveAttackStrategy
 
         // Only whether a next wave was pending is saved, not the coroutine itself.
         if ((bool)ctx.Custom("Has_HandleNextWaveCoroutine"))
-            DelayedHandleNextWave();
+            QueueHandleNextWave();
 
         _stayHyperactiveAtLeastUntilTime = (float)ctx.Custom("_stayHyperactiveAtLeastUntilTime");
 
