@@ -70,7 +70,8 @@ public class KeyBindingInputField : MonoBehaviour
             // input until it removes itself.
             MainMenuUIManager.KeyDownControlAdd(InputControl);
 
-            _RaycastBlocker.gameObject.SetActive(true);
+            if(_RaycastBlocker != null)
+                _RaycastBlocker.gameObject.SetActive(true);
         }
         else
         {
@@ -87,7 +88,8 @@ public class KeyBindingInputField : MonoBehaviour
                 _RaycastBlocker.onClick.RemoveListener(OnRaycastBlockerClick_Handler);
             MainMenuUIManager.KeyDownControlRemove(InputControl);
 
-            _RaycastBlocker.gameObject.SetActive(false);
+            if(_RaycastBlocker != null)
+                _RaycastBlocker.gameObject.SetActive(false);
         }
     }
 
