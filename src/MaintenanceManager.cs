@@ -596,7 +596,7 @@ public class MaintenanceManager : MonoBehaviour, ISaveLoad
             }
             else
             {
-                RemoveFromCollections(structure, ECollection.Corroding);
+                RemoveFromCollections(structure, ECollection.Corroding | ECollection.Unprotected);
             }
         }
     }
