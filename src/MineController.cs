@@ -233,7 +233,7 @@ public class MineController : BuildingController {
     // Signed difference between the wanted heading and the resource's own yaw, wrapped into [0,
     // 360) so it can be bucketed into quarter turns.
     float delta = r - resourceRotation;
-    if (delta < 0f) {
+    while (delta < 0f) {
       delta += 360f;
     }
     float destinationRotation;
