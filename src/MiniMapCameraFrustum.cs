@@ -33,8 +33,8 @@ public class MiniMapCameraFrustum : MonoBehaviour
         // Calculate world space coordinates of several points on projection space and minimap rect check
         float fov = _Camera.fieldOfView;
         float aspect = _Camera.aspect;
-        float phi = Mathf.Atan(fov);
-        float horizTan = 1 / phi;
+        float phi = fov * 0.5f * Mathf.Deg2Rad;
+        float horizTan = Mathf.Tan(phi) * aspect;
         float vertTan = horizTan / aspect;
         Transform cameraTransform = _Camera.transform;
 
