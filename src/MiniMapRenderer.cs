@@ -477,14 +477,16 @@ public class MiniMapRenderer: MonoBehaviour{
 					pos = _StationaryPositionArray[index];
 					
 					//might have changed
+					bool wasShrinking = _UnitRadiusArray[index] > 0;
 					_UnitRadiusArray[index] -= deltaTime / _indicatorIconDuration;
 					if( _UnitRadiusArray[index] <= 0)
 					{
 						_UnitRadiusArray[index] = 0;
 						// With a delay of 0, removal waits through any loading or saving first.
-						// This loop keeps seeing a radius of 0 each frame until then, and it
-						// starts one more coroutine each of those frames.
-						StartCoroutine(HideAfterDelay(_IndexArray[index], 0));
+						// This loop keeps seeing a radius of 0 each frame until then, but it
+						// starts the coroutine only once.
+						if( wasShrinking )
+							StartCoroutine(HideAfterDelay(_IndexArray[index], 0));
 					}
 					
 					
@@ -669,7 +671,7 @@ public class MiniMapRenderer: MonoBehaviour{
 			for(int index = (nextOffset == 0 ? 0 : _layerUnitOffsetArray[nextOffset - 1, 1]); index < _layerUnitOffsetArray[nextOffset, 1]; index ++){
 							
 				//read stationary position
-				pos = _UnitArray[index].position;
+				pos = index < _layerUnitOffsetArray[nextOffset, 0] ? _StationaryPositionArray[index] : _UnitArray[index].position;
 				
 				//is the icon inside minimap manually?
 				if(pos.x >= minimapBounds.x && pos.x <= minimapBounds.z && 
