@@ -216,6 +216,7 @@ public class MissileController : MonoBehaviour
                     PlayShockWaveSound();
 
                     StopFlyingSound();
+                    StopShockWaveSound();
 
                     if (onMissileStopFlying != null)
                     {
