@@ -13,16 +13,16 @@ public class ModelHealthEffect {
     private HealthEffectData[] healthEffectDatas;
 
     /// <summary>
-    /// Both flags read only element 0, so they depend on the first renderer not being ignored.
+    /// Both flags check every element, so ignored renderers with empty slots do not affect them.
     /// </summary>
     public bool lowHealthEffectShown {
         get {
-            return healthEffectDatas != null && healthEffectDatas[0].lowHealthMaterial != null;
+            return healthEffectDatas != null && healthEffectDatas.Any(d => d.lowHealthMaterial != null);
         }
     }
     public bool midHealthEffectShown {
         get {
-            return healthEffectDatas != null && healthEffectDatas[0].midHealthMaterial != null;
+            return healthEffectDatas != null && healthEffectDatas.Any(d => d.midHealthMaterial != null);
         }
     }
     public bool anyHealthEffectShown {
