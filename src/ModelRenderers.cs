@@ -41,6 +41,8 @@ public struct ModelRenderers
     /// </summary>
     public void Init(UnityEngine.Object ctx, Vector3 position, InitFlags flags = InitFlags.None)
     {
+        if ((flags & InitFlags.NoRendererShadow) != 0)
+            _rendererShadow = null;
         if (_lodGroup != null)
         {
             _lods = _lodGroup.GetLODs();
