@@ -638,7 +638,7 @@ public class MoleEsterController : MonoBehaviour, IHealth, IIdentifiable,IMover,
 		SetUntargetable ();
 		// If the mole dies with the rock still in hand, that rock is shown breaking apart where
 		// the held model was.
-		if (!_rockHit)
+		if (_rockHit)
 		{
 			_RockModel.SetActive (false);
 			_RockTrail.Stop (true);
