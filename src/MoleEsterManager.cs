@@ -194,9 +194,9 @@ public class MoleEsterManager : MonoBehaviour, ISaveLoad
                 {
                     OnMoleKilled(null);
                 }
-                // After the first widening, each further exhausted pass also restarts the wait.
-                // This means the distance grows by one band and then the search starts over.
-                if (_currentPreferredDistance.y != _preferredDistance.y)
+                // When the band has no width, widening cannot reach new spots, so each exhausted
+                // pass restarts the wait instead.
+                if (_preferredDistance.y <= _preferredDistance.x)
                 {
                     OnMoleKilled(null);
                 }
