@@ -133,7 +133,7 @@ public class NeutralEnemyController : MonoBehaviour
         }
         // An invalid path deletes the current leg's cached paths and point, and a new random point
         // is chosen.
-        if (_CharacterMover.pathStatus == NavMeshPathStatus.PathInvalid && _CharacterMover.hasPath)
+        if (_CharacterMover.pathStatus == NavMeshPathStatus.PathInvalid && (_CharacterMover.hasPath || !_CharacterMover.pathPending))
         {
             DeletePaths();
             return;
