@@ -826,9 +826,9 @@ public class OptionsWindowManager : MainMenuUIWindow
                 _TglTerrainBasemapDistance.isOn = true;
                 OnTerrainBasemapDistanceValueChanged_handler(_TglTerrainBasemapDistance.isOn);
 
-                _UIManager.Logic.Profile.fpsCunterShown = false;
-                _TglFPSCounter.isOn = _UIManager.Logic.Profile.fpsCunterShown;
+                _TglFPSCounter.isOn = false;
                 OnFPSCounterValueChanged_Handler(_TglFPSCounter.isOn);
+                _UIManager.Logic.Profile.fpsCunterShown = false;
 
                 _saveProfileOnClose = true;
             }
