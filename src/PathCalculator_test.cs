@@ -67,6 +67,7 @@ public class PathCalculator_test : MonoBehaviour
 
             NavMeshPath path = new NavMeshPath();
             Vector3 source = sources[srcIndex], destination = sources[dstIndex];
+            Vector3 previous = source;
             // Partial paths are continued from their last corner until the path completes; the
             // time for every leg is counted.
             do
@@ -77,6 +78,7 @@ public class PathCalculator_test : MonoBehaviour
                     break;
                 }
 
+                previous = source;
                 if (path.corners.Length > 0)
                     source = path.corners[path.corners.Length - 1];
 
@@ -102,7 +104,7 @@ public class PathCalculator_test : MonoBehaviour
                     }
                 }
             }
-            while (path.status == NavMeshPathStatus.PathPartial);
+            while (path.status == NavMeshPathStatus.PathPartial && source != previous);
         }
         timer.Stop();
         Debug.Log(string.Format("Time taken: {0}", timer.Elapsed));
