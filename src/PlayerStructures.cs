@@ -164,7 +164,7 @@ public class PlayerStructures : ISaveLoad
 						);
 					}
 
-					CloseToStructuresCapacityLimit = true;
+					CloseToStructuresCapacityLimit = (float)_structuresCapacity / (float)this.StructuresCapacityLimit >= this.StructuresCapacityCloseToLimitTreshold;
 				}
 				else
 				{
@@ -175,7 +175,7 @@ public class PlayerStructures : ISaveLoad
 						OnStructuresCapacityChanged(this, this._structuresCapacity);
 					}
 
-					CloseToStructuresCapacityLimit = false;
+					CloseToStructuresCapacityLimit = (float)_structuresCapacity / (float)this.StructuresCapacityLimit >= this.StructuresCapacityCloseToLimitTreshold;
 				}
 			}
 		}
@@ -1490,17 +1490,17 @@ public class PlayerStructures : ISaveLoad
 			    case EStructure.Healthshack:
 			    case EStructure.Sanctum:
 			    case EStructure.GunkVat:
-				    // Counts how many of these five building types have an entry in the type
-				    // dictionary.
-				    if (_structureTypeDataBySettings.ContainsKey(GameLogic.instance.gameSettings.Building("Hospital")))
+				    // Counts how many of these five building types have at least one standing
+				    // structure.
+				    if (GetStructuresCount(GameLogic.instance.gameSettings.Building("Hospital")) > 0)
 					    res++;
-				    if (_structureTypeDataBySettings.ContainsKey(GameLogic.instance.gameSettings.Building("Education")))
+				    if (GetStructuresCount(GameLogic.instance.gameSettings.Building("Education")) > 0)
 					    res++;
-				    if (_structureTypeDataBySettings.ContainsKey(GameLogic.instance.gameSettings.Building("Entertainment")))
+				    if (GetStructuresCount(GameLogic.instance.gameSettings.Building("Entertainment")) > 0)
 					    res++;
-				    if (_structureTypeDataBySettings.ContainsKey(GameLogic.instance.gameSettings.Building("Temple")))
+				    if (GetStructuresCount(GameLogic.instance.gameSettings.Building("Temple")) > 0)
 					    res++;
-				    if (_structureTypeDataBySettings.ContainsKey(GameLogic.instance.gameSettings.Building("Waste")))
+				    if (GetStructuresCount(GameLogic.instance.gameSettings.Building("Waste")) > 0)
 					    res++;
 						
 				    AchievementManager.instance.SetAmount(EAchievement.ThePeoplesChampion, res);
@@ -1778,7 +1778,7 @@ public class PlayerStructures : ISaveLoad
 
 		// The close-to-limit flag is written straight to the field, so
 		// OnCloseToStructuresCapacityLimitChanged does not fire during load.
-		_closeToStructuresCapacityLimit = (float)_structuresCapacity / (float)StructuresCapacityLimit < StructuresCapacityCloseToLimitTreshold;
+		_closeToStructuresCapacityLimit = (float)_structuresCapacity / (float)StructuresCapacityLimit >= StructuresCapacityCloseToLimitTreshold;
 
 		foreach (StructureInfluenceType influenceType in Enum.GetValues(typeof(StructureInfluenceType)))
 		{

@@ -75,6 +75,8 @@ public class GameJobTests
         var gunkVat = (WasteController)game.structureManager.SpawnBuilding(game.player, game.gameSettings.Building("Waste"),
             hq + new Vector3(-30f, 0f, -30f), Quaternion.identity);
         Assert.True(SteamManager.StatsAndAchievements.GetStatValue("ThePeoplesChampion") > 0);
+        // Only the kind standing counts, not the four others that can merely be printed.
+        Assert.Equal(1, SteamManager.StatsAndAchievements.GetStatValue("ThePeoplesChampion"));
         Session.Do("frames 5");
         Assert.True(crib.Land() && driller.Land() && gunkVat.Land());
         Session.Do("frames 900");
