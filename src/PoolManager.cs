@@ -59,7 +59,7 @@ public class PoolManager
     public Pool GetPool(Scene scene, GameObject prefab)
     {
         // The active scene is checked first to skip the dictionary lookup.
-        if (activeSceneScenePoolManager.scene == scene)
+        if (activeSceneScenePoolManager != null && activeSceneScenePoolManager.scene == scene)
         {
             return activeSceneScenePoolManager.GetPool(prefab);
         }
@@ -76,7 +76,7 @@ public class PoolManager
     public bool TryGetPool(Scene scene, GameObject prefab, out Pool pool)
     {
         // A lookup for an unseen scene still creates that scene's manager and container object.
-        if (activeSceneScenePoolManager.scene == scene)
+        if (activeSceneScenePoolManager != null && activeSceneScenePoolManager.scene == scene)
         {
             return activeSceneScenePoolManager.TryGetPool(prefab, out pool);
         }
