@@ -56,6 +56,7 @@ public class PrefabSpawner : MonoBehaviour
             else
             {
                 var inactiveInstance = prefab.InstantiateInactive();
+                inactiveInstance.transform.position = transform.position;
                 if (useRotation)
                 {
                     inactiveInstance.transform.rotation = transform.rotation;
