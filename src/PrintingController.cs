@@ -112,7 +112,7 @@ public class PrintingController : MonoBehaviour
 		// Clamped so a late frame never gives a negative time or a ratio above 1.
 		printTimeLeft = Mathf.Clamp(printFinishTime - Time.time, 0.0f, printTime);
 
-        float ratioPrinted = 1.0f - (printTimeLeft / printTime);
+        float ratioPrinted = printTime > 0.0f ? 1.0f - (printTimeLeft / printTime) : 1.0f;
 		structureInstance.transform.position = GetPrintPosition(structureInstance, ratioPrinted);
 
 		if(printTimeLeftSecsChanged != null)
