@@ -1035,6 +1035,7 @@ public class PrisonTrap : PooledMonoBehaviour, IIdentifiable, IMover, IUnitProxy
             {
                 if (activeHologram != null)
                     activeHologramPool.ReturnInstance(activeHologram);
+                activeHologram = null;
 
                 activeHologramPool = hologramPool;
                 if (hologramPool != null)

@@ -56,5 +56,14 @@ public class PrisonJobTests
             "click " + Panel + "UIPrison/uiSlidingBlock/btnTrapTargets0/btnMonstro", "frames 5",
             "click " + Panel + "UIPrison/uiSlidingBlock/btnConfirm", "frames 5");
         Assert.Same(game.gameSettings.Enemy("Kamikaze"), prison.targetedEnemyType);
+        // Sent out again, its trap shows the kamikaze's hologram; a kind without one (the mole) takes it away, and
+        // the kamikaze chosen again brings it back.
+        Session.Do("click " + Panel + "UIPrison/btnRelocatePrisonTrap", "frames 2");
+        Session.ClickOn(hq + new Vector3(90f, 0f, 0f));
+        Session.Do("frames 360");
+        Assert.Equal(PrisonTrap.EState.Trapping, prison.trapState);
+        Assert.True(prison.TargetEnemy(game.gameSettings.Enemy("MoleEster")));
+        Session.Do("frames 2");
+        Assert.True(prison.TargetEnemy(game.gameSettings.Enemy("Kamikaze")));
     }
 }
