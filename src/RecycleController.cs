@@ -147,7 +147,7 @@ public class RecycleController : BuildingController {
 
 			// The effect may already have finished and returned itself to the pool; only an active
 			// instance is returned here.
-			if(this.recycleEffectInstance.enabled)
+			if(this.recycleEffectInstance != null && this.recycleEffectInstance.enabled)
 				this.recycleSettings.recycleEffectPool.ReturnInstance(this.recycleEffectInstance.gameObject);
 			this.recycleEffectInstance = null;
 
@@ -198,7 +198,11 @@ public class RecycleController : BuildingController {
 	}
 
 	protected override void OnDied() {
-		if(this.recycleTarget != null)
+		if(this.isMovingToRecycle) {
+			this.DisconnectTargetRecycleStructure();
+			this.recycleTarget.UnmarkedForRecycling();
+			this.recycleTarget = null;
+		} else if(this.recycleTarget != null)
 			this.FinishRecycling();
 		base.OnDied();
 	}
