@@ -245,12 +245,12 @@ public class ResearchManager : MonoBehaviour, ISaveLoad
 					// once this reaches _missingResourcesAlertTime, and it is reset to 0 after
 					// each alert.
 					_missingResourcesTime++;
-					// Fast mode gives a rate of researchCost / FAST_RESEARCH_TIME per second.
+					// Fast mode gives a rate of unscaledResearchTime / FAST_RESEARCH_TIME per second.
 					// Normal mode adds researchSpeed, which lies between 0.5 and 2 when at least
 					// one techshroom operates.
 					float researchTime =
 						UseFastResearchTime ?
-							CurrentResearch.researchCost / FAST_RESEARCH_TIME :
+							CurrentResearch.unscaledResearchTime / FAST_RESEARCH_TIME :
 							researchSpeed;
 					float updatedResearchedTime = _researchedTime + 1.0f * researchTime;
 					// Divide execution path depending on whether research would Complete or not within the next step time
