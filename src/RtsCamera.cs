@@ -255,7 +255,7 @@ public class RtsCamera : BaseCamera, ISaveLoad
         // The ray starts maxHeight above the camera's target point and reaches 4 times maxHeight
         // down, so it covers ground well below the focus.
         if (snapToCollision && Physics.Raycast(PointOfInterest.transform.position +
-            localPositionSet + Vector3.up * maxHeight,
+            PointOfInterest.transform.rotation * localPositionSet + Vector3.up * maxHeight,
             Vector3.down,
             out hit,
             maxHeight * 4,
