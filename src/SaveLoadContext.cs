@@ -203,7 +203,7 @@ public class SaveLoadContext : ISaveLoadContext
         if (SavedFieldData == null)
         {
             SLM.LogError("The variable '" + fieldName + "' has not been saved!", ActiveObjectReference);
-            return ReturnObject;
+            return fieldObject;
         }
 
         _addedFields = _addedFields + 1;
@@ -1030,17 +1030,17 @@ public class SaveLoadContext : ISaveLoadContext
 			// the fields as not saved.
 			if(savePosition)
 			{
-				Vector3 position = (Vector3)LoadCustomField(customName + "_#P");
+				Vector3 position = (Vector3)LoadCustomField(customName + "_#P", reference.position);
 				reference.position = position;
 			}
 			if(saveRotation)
 			{
-				Quaternion rotation = (Quaternion)LoadCustomField(customName + "_#R");
+				Quaternion rotation = (Quaternion)LoadCustomField(customName + "_#R", reference.localRotation);
 				reference.localRotation = rotation;
 			}
 			if(saveScale)
 			{
-				Vector3 scale = (Vector3)LoadCustomField(customName + "_#S");
+				Vector3 scale = (Vector3)LoadCustomField(customName + "_#S", reference.localScale);
 				reference.localScale = scale;
 			}
         }
