@@ -449,9 +449,10 @@ public class SaveLoadManager : MonoBehaviour
             //We're done here
             return true;
         }
-        catch (Exception)
+        catch (Exception e)
         {
             //Will only happen here if the serialization fails
+            LogError(string.Format("Save to {0} failed: {1}", fileName, e));
             return false;
         }
 
