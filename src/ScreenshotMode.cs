@@ -60,14 +60,14 @@ public class ScreenshotMode : MonoBehaviour
         sliVignetting.onValueChanged.AddListener(sliVignetting_OnValueChanged);
         sliBloom.onValueChanged.AddListener(sliBloom_OnValueChanged);
 
-        tglUI.isOn = UIManager.instance.isShown;
+        tmpUI = tglUI.isOn = UIManager.instance.isShown;
         
-        tglAntialiasing.isOn = ppp.antialiasing.enabled;
-        tglVignetting.isOn = ppp.vignette.enabled;
-        tglBloom.isOn = ppp.bloom.enabled;
+        tmpAntialiasing = tglAntialiasing.isOn = ppp.antialiasing.enabled;
+        tmpVignetting = tglVignetting.isOn = ppp.vignette.enabled;
+        tmpBloom = tglBloom.isOn = ppp.bloom.enabled;
 
-        sliVignetting.value = ppp.vignette.settings.intensity;
-        sliBloom.value = ppp.bloom.settings.bloom.intensity;
+        tmpVignettingIntensity = sliVignetting.value = ppp.vignette.settings.intensity;
+        tmpBloomIntensity = sliBloom.value = ppp.bloom.settings.bloom.intensity;
 
         Show(false);
 
