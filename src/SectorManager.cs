@@ -276,7 +276,8 @@ public class SectorManager : MonoBehaviour, ISaveLoad {
                             int amount = sectorsWithResource[i];
                             for (int j = 0; j < amount; ++j) {
                                 var sector = sectorsUsable[sectorIdx + j];
-                                InitSector(false, sector, currentResourceSettings, playerSettings);
+                                if (!sector.hasAnyResources)
+                                    InitSector(false, sector, currentResourceSettings, playerSettings);
                             }
                             sectorIdx += amount;
                         }
