@@ -24,10 +24,12 @@ public class SettingsInstantiator: MonoBehaviour {
             result.transform.SetSiblingIndex(transform.GetSiblingIndex());
 
             // Moves children from the last to the first, so the changing child count does not skip
-            // any.
+            // any; each goes in front of those already moved, which keeps their order.
+            int firstIndex = result.transform.childCount;
             for (int i = transform.childCount - 1; i >= 0; i--) {
                 Transform child = transform.GetChild(i);
                 child.SetParent(result.transform, false);
+                child.SetSiblingIndex(firstIndex);
             }
 
             // Detached and deactivated before Destroy, so the hierarchy searches in GameSettings
