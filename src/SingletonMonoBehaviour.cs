@@ -56,12 +56,14 @@ where TSingleton : SingletonMonoBehaviour<TSingleton>
     }
 
     /// <summary>
-    /// Destroying a duplicate also clears the static reference, so the next lookup searches the
+    /// Destroying the instance clears the static reference, so the next lookup searches the
     /// scene again.
     /// </summary>
     protected virtual void OnDestroy()
     {
-        ResetInstance();
+        if (ReferenceEquals(singleton, this)) {
+            ResetInstance();
+        }
     }
 
     protected abstract void AwakeSingleton();
