@@ -667,10 +667,9 @@ public class StructureInfluences : MonoBehaviour, ISaveLoad // NOTE: Icludes som
             if(col.attachedRigidbody == null) { continue; }
 
             var structInfluences = col.attachedRigidbody.GetComponent<StructureInfluences>();
-            if(structInfluences != null)
+            if(structInfluences != null && Array.IndexOf(_FindStructureInfluencesInRange_structureInfluences, structInfluences, 0, structureInfluencesCount) < 0)
             {
-                // A structure with several colliders in range is added once per collider, which
-                // can count its influence more than once.
+                // A structure with several colliders in range is added only once.
                 _FindStructureInfluencesInRange_structureInfluences[structureInfluencesCount] = structInfluences;
                 structureInfluencesCount++;
             }
