@@ -855,9 +855,9 @@ public class StructureMover : MonoBehaviour, IColliderTriggerComponent, ITerrain
     }
 
     public bool SetDestination(Vector3 destination, Quaternion? destinationRotation, bool force) {
-        // Precedence: && binds tighter than ||, so the force/CanSetDestination check guards only
-        // the Flying case; Lifting, Lift and Grounded accept any destination.
-        if ((force || CanSetDestination(destination, out _, destinationRotation)) && internalState == InternalState.Flying || internalState == InternalState.Lifting || internalState == InternalState.Lift || internalState == InternalState.Grounded) {
+        // The force/CanSetDestination check guards every state that accepts a destination:
+        // Flying, Lifting, Lift and Grounded.
+        if ((force || CanSetDestination(destination, out _, destinationRotation)) && (internalState == InternalState.Flying || internalState == InternalState.Lifting || internalState == InternalState.Lift || internalState == InternalState.Grounded)) {
             this.destinationRotation = destinationRotation;
             this.destination = navigationManager.GetGroundPoint(NavigationManager.SamplingType.TerrainRaycast, destination);
             setDestination = true;
