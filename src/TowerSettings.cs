@@ -121,10 +121,9 @@ public class TowerSettings : StructureSettings
             if( range == string.Empty ) range = levelData.attackRangeRadius.ToString("N0");
             else range = string.Format("{0}<sprite=\"ArrowSprite\" index=0>{1:N0}", range, levelData.attackRangeRadius);
 
-            // Only the first fire rate goes through PerMinute; later levels are appended as raw
-            // numbers.
+            // Every fire rate goes through PerMinute, so all levels are shown in the same unit.
             if( fireRate == string.Empty ) fireRate = levelData.fireRate.PerMinute();
-            else fireRate = string.Format("{0}<sprite=\"ArrowSprite\" index=0>{1:N0}", fireRate, levelData.fireRate);
+            else fireRate = string.Format("{0}<sprite=\"ArrowSprite\" index=0>{1}", fireRate, levelData.fireRate.PerMinute());
         }
 
         return string.Format("{0}\n{1}\n{2}\n{3}", health, damage, range, fireRate);
