@@ -318,6 +318,10 @@ public class UIConsolePrintQueue : UIUnitControlBlock
                 buttons[selected].btnQueue.interactable = false;
             }
         }
+        else if (building.printQueue.Count() == 0)
+        {
+            RefreshPlaceholder();
+        }
         UpdatePrintingProgressAndButtons(printQueue);
         dataToCancel = null;
     }
