@@ -21,7 +21,7 @@ public class UIDragSelect : MonoBehaviour
     bool awoken;
 
     private List<StructureController> _sortedContainedStructures = new List<StructureController>();
-    private SortedDictionary<float, StructureData> _sortedStructuresCache = new SortedDictionary<float, StructureData>();
+    private SortedDictionary<float, StructureData> _sortedStructuresCache = new SortedDictionary<float, StructureData>(Comparer<float>.Create((a, b) => { int c = a.CompareTo(b); return c == 0 ? 1 : c; }));
     private struct StructureData
     {
         public StructureController structure;
