@@ -110,6 +110,11 @@ public class UIHiveWaveStatusManager : MonoBehaviour
 			warStatus.hiveAdded -= OnHiveWaveStatusAdded;
 			warStatus.hiveRemoved -= OnHiveWaveStatusRemoved;
 
+			// Inactive hives have no panel in the list but are still subscribed.
+			foreach (IHiveWaveStatus hiveWaveStatus in warStatus.hives) {
+				hiveWaveStatus.activeChanged -= OnHiveWaveStatusChanged;
+			}
+
 			warStatus = null;
 
 			// Goes backwards because each deregistration removes that entry from the list.
