@@ -27,6 +27,7 @@ public class UIMessageBox : MonoBehaviour
 
     ConfirmDelegate confirmDelegate;
     RenameDelegate renameDelegate;
+    BuildingPrintControllerBase _printUnit;
 
     [SerializeField] Button btnConfirm;
     RectTransform rctConfirm { get { return btnConfirm.transform as RectTransform; } }
@@ -97,10 +98,11 @@ public class UIMessageBox : MonoBehaviour
 
         if (_type == WarningType.UnitControl)
         {
-            // Only a BuildingPrintControllerBase selection gets a subscription; Hide re-reads the
-            // selection, so it unsubscribes only if the same unit is still selected.
+            // Only a BuildingPrintControllerBase selection gets a subscription; the subscribed unit
+            // is kept so Hide unsubscribes from it even if the selection has changed.
             if (UIManager.instance.selectedUnit is BuildingPrintControllerBase unit)
             {
+                _printUnit = unit;
                 unit.OnPrintingFinished += Disable;
             }
         }
@@ -195,9 +197,10 @@ public class UIMessageBox : MonoBehaviour
 
         if (_type == WarningType.UnitControl)
         {
-            if (UIManager.instance.selectedUnit is BuildingPrintControllerBase unit)
+            if (_printUnit != null)
             {
-                unit.OnPrintingFinished -= Disable;
+                _printUnit.OnPrintingFinished -= Disable;
+                _printUnit = null;
             }
         }
 
