@@ -145,10 +145,10 @@ public class UIMiniMapCameraGraphic : MaskableGraphic
     float fieldOfView = camera.fieldOfView;
     float aspectRatio = camera.aspect;
 
-    float tanFoVHalf = Mathf.Atan(fieldOfView);
+    float tanFoVHalf = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
 
-    float factorY = 1 / tanFoVHalf;
-    float factorX = 1 / tanFoVHalf / aspectRatio;
+    float factorY = tanFoVHalf * aspectRatio;
+    float factorX = tanFoVHalf;
 
     float dist;
 

@@ -272,10 +272,10 @@ public class UIMiniMapController : MonoBehaviour
             float fieldOfView = mainCameraCameraComponent.fieldOfView;
             float aspectRatio = mainCameraCameraComponent.aspect;
 
-            float tanFoVHalf = Mathf.Atan(fieldOfView);
+            float tanFoVHalf = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
 
-            float factorY = 1.0f / tanFoVHalf;
-            float factorX = 1.0f / tanFoVHalf / aspectRatio;
+            float factorY = tanFoVHalf * aspectRatio;
+            float factorX = tanFoVHalf;
 
             float dist;
 
