@@ -66,8 +66,13 @@ public class UIPrintButton : MonoBehaviour, IPointerEnterHandler, IPointerExitHa
 
     public void OnPointerEnter( PointerEventData eventData )
     {
+        // An empty slot (null data) has nothing to mark or describe, so its hover is ignored.
+        if( data == null )
+        {
+            return;
+        }
         // Hovering marks the entry as seen on the shared print data, so the mark stays off from
-        // then on. data is used without a null check here.
+        // then on.
         if( data.unlocked && !data.uiPrintEntrySeen )
         {
             data.uiPrintEntrySeen = true;
