@@ -844,14 +844,20 @@ public class UIProgressWindow : MonoBehaviour
 	/// </summary>
 	private void RefreshStellarBridgePanel()
 	{
+		_Player.resources.collectableResourcesChanged -= RefreshCollectableResources;
 		_Player.resources.collectableResourcesChanged += RefreshCollectableResources;
+		GameLogic.instance.ResearchManager.OnStellarBridgeStageUnlocked -= OnStellarBridgeStageUnlocked_Handler;
 		GameLogic.instance.ResearchManager.OnStellarBridgeStageUnlocked += OnStellarBridgeStageUnlocked_Handler;
+		GameLogic.instance.ResearchManager.OnResearchStarted -= OnStellarBridgeStageResearchStarted_Handler;
 		GameLogic.instance.ResearchManager.OnResearchStarted += OnStellarBridgeStageResearchStarted_Handler;
+		_Player.structures.OnStellarBridgeLost -= RefreshStages;
 		_Player.structures.OnStellarBridgeLost += RefreshStages;
+		_Player.structures.OnStellarBridgePrinted -= OnStellarBridgePrinted_Handler;
 		_Player.structures.OnStellarBridgePrinted += OnStellarBridgePrinted_Handler;
 		PortalController portal = _Player.structures.Portal;
 		if (portal != null)
 		{
+			portal.OnStageStateChanged -= OnStageStateChanged_Handler;
 			portal.OnStageStateChanged += OnStageStateChanged_Handler;
 		}
 		RefreshCollectableResources(null, _Player.resources.collectableResources);
@@ -862,6 +868,7 @@ public class UIProgressWindow : MonoBehaviour
 	{
 		// Portal is not checked for null here; this relies on the portal existing once the printed
 		// event has fired.
+		_Player.structures.Portal.OnStageStateChanged -= OnStageStateChanged_Handler;
 		_Player.structures.Portal.OnStageStateChanged += OnStageStateChanged_Handler;
 		RefreshStages();
 	}
@@ -1059,10 +1066,15 @@ public class UIProgressWindow : MonoBehaviour
 
 	private void RefreshTowersPanel()
 	{
+		_Player.structures.OnStructurePrinted -= OnTowerPrinted_Handler;
 		_Player.structures.OnStructurePrinted += OnTowerPrinted_Handler;
+		_Player.structures.OnStructureLost -= OnTowerLost_Handler;
 		_Player.structures.OnStructureLost += OnTowerLost_Handler;
+		GameLogic.instance.player.structures.OnStructureUnlocked -= OnTowerUnlock_Handler;
 		GameLogic.instance.player.structures.OnStructureUnlocked += OnTowerUnlock_Handler;
+		GameLogic.instance.player.structures.OnTowerUpgradeUnlocked -= OnTowerUpgrade_Handler;
 		GameLogic.instance.player.structures.OnTowerUpgradeUnlocked += OnTowerUpgrade_Handler;
+		GameLogic.instance.enemyManager.OnEnemyTypeUnlocked -= OnSpitflyUnlocked_Handler;
 		GameLogic.instance.enemyManager.OnEnemyTypeUnlocked += OnSpitflyUnlocked_Handler;
 		RefreshTotalTowersCount();
 		RefreshTotalTowersLost();
@@ -1182,10 +1194,15 @@ public class UIProgressWindow : MonoBehaviour
 
 	private void RefreshEnemiesPanel()
 	{
+		_Player.Enemies.OnEnemyKilled -= OnEnemyKilled_Handler;
 		_Player.Enemies.OnEnemyKilled += OnEnemyKilled_Handler;
+		_Player.Enemies.OnHiveDestroyed -= RefreshHivesDestroyed;
 		_Player.Enemies.OnHiveDestroyed += RefreshHivesDestroyed;
+		_Player.CreatureCapture.OnCreatureCaptured -= OnCreatureCaptured_Handler;
 		_Player.CreatureCapture.OnCreatureCaptured += OnCreatureCaptured_Handler;
+		_Player.CreatureCapture.OnStartCaptureEvent -= RefreshEnemies;
 		_Player.CreatureCapture.OnStartCaptureEvent += RefreshEnemies;
+		GameLogic.instance.enemyManager.OnEnemyTypeUnlocked -= OnEnemyTypeUnlocked_Handler;
 		GameLogic.instance.enemyManager.OnEnemyTypeUnlocked += OnEnemyTypeUnlocked_Handler;
 		RefreshTotalEnemiesKilled();
 		RefreshHivesDestroyed();
@@ -1246,11 +1263,17 @@ public class UIProgressWindow : MonoBehaviour
 
 	private void RefreshPopulationPanel()
 	{
+		_Player.resources.OnTotalUsableResourcesChanged -= RefreshUsableResources;
 		_Player.resources.OnTotalUsableResourcesChanged += RefreshUsableResources;
+		_Player.resources.populationChanged -= RefreshPopulationSlider;
 		_Player.resources.populationChanged += RefreshPopulationSlider;
+		_Player.structures.OnStructurePrinted -= OnBuildingCountChanged;
 		_Player.structures.OnStructurePrinted += OnBuildingCountChanged;
+		_Player.structures.OnStructureLost -= OnBuildingCountChanged;
 		_Player.structures.OnStructureLost += OnBuildingCountChanged;
+		_Player.structures.OnStructureLost -= RefreshBuildingsTotalCount;
 		_Player.structures.OnStructureLost += RefreshBuildingsTotalCount;
+		_Player.structures.OnStructurePrinted -= RefreshBuildingsTotalCount;
 		_Player.structures.OnStructurePrinted += RefreshBuildingsTotalCount;
 		RefreshBuildingsOwned();
 		// Null as the structure means the total is refreshed no matter what kind of structure
