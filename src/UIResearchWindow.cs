@@ -158,7 +158,15 @@ public class UIResearchWindow : MonoBehaviour
         }
 
         UpdateResearchCounters();
-        ResetCostAndTimer();
+        if (rm.CurrentResearch == null)
+        {
+            ResetCostAndTimer();
+        }
+        else
+        {
+            txtCostRemaining.text = rm.CurrentResearch.remainingCost.ToString();
+            SetTimer(rm.CurrentResearch.remainingTime, rm.CurrentResearch.scaledResearchTime);
+        }
 
         populationBlink = txtPopulationRequired.GetComponent<UIBlink>();
 
