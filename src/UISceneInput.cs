@@ -127,7 +127,7 @@ public class UISceneInput
         }
         set
         {
-            SetActiveSceneInputHandler(_type, value);
+            SetActiveSceneInputHandler(!delayedChange ? _type : delayedType, value);
         }
     }
 
