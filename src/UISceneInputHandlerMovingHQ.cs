@@ -217,7 +217,7 @@ public class UISceneInputHandlerMovingHQ : UISceneInputHandlerMovingPrintBuildin
             });
         
         //Only update the destination when landing or sitting at destination and keep the pointer available.
-        if (this.hq.destination.HasValue && GameLogic.instance.gameState != GameLogic.GameState.Intro)
+        if (this.pointerDestination != null && this.hq.destination.HasValue && GameLogic.instance.gameState != GameLogic.GameState.Intro)
         {
             this.pointerDestination.gameObject.SetActive(true);
             var canLand = false;
@@ -240,7 +240,7 @@ public class UISceneInputHandlerMovingHQ : UISceneInputHandlerMovingPrintBuildin
             this.pointerDestination.UpdateState(false, true, canLand, canLand, hq.destination.Value, hq.destinationRotation, overlappingMovers, overlappingLandDestinations);
             this.pointerDestination.ShowRotation(hq.destinationRotation);
         }
-        else {
+        else if (this.pointerDestination != null) {
             this.pointerDestination.gameObject.SetActive(false);
         }
 
