@@ -94,8 +94,8 @@ public class UISceneInputHandlerMovingRecycle : UISceneInputHandlerMoving
 		}
 		else
 		{
-			// Outside relocation this runs the base effects update, not the base utils update.
-			base.UpdateEffects(pointerInsideScene, uiSceneInputInfo.mouseHit, uiSceneInputInfo.mouseTerrainHit);
+			// Outside relocation this runs the base utils update.
+			base.UpdateUtils(pointerInsideScene, uiSceneInputInfo);
 		}
 	}
 
