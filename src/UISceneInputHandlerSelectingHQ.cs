@@ -18,6 +18,10 @@ public class UISceneInputHandlerSelectingHQ : UISceneInputHandlerSelectingPrintB
     }
 
     public override UISceneInputHandler.ModeChange Update(bool pointerInsideScene, UISceneInputInfo uiSceneInputInfo) {
+        if (hq == null) {
+            return base.Update(pointerInsideScene, uiSceneInputInfo);
+        }
+
         // Once airborne, neither grounded nor landing, dragging and the radial menu are switched
         // off and control passes to movement mode.
         if (!hq.IsOnGround() && !hq.IsLanding()) {
