@@ -71,8 +71,8 @@ public class UISceneInputHandlerSelectingPrintBuilding : UISceneInputHandlerSele
             ShowRallyLine();
         }
 
-        // Each OnEnable subscribes again; the handlers unsubscribe themselves when the building is
-        // deselected.
+        // Each OnEnable subscribes again; OnDisable unsubscribes, and the handlers unsubscribe
+        // themselves when the building is deselected.
         printBuilding.isOnGroundChanged += IsOnGroundChanged_Handler;
         printBuilding.isSelectedChanged += IsSelectedChanged_Handler;
     }
@@ -93,6 +93,12 @@ public class UISceneInputHandlerSelectingPrintBuilding : UISceneInputHandlerSele
 
         // OnEnable creates a new controller, so nothing from this one is reused.
         rallyPointEffectController = null;
+
+        if (printBuilding != null)
+        {
+            printBuilding.isOnGroundChanged -= IsOnGroundChanged_Handler;
+            printBuilding.isSelectedChanged -= IsSelectedChanged_Handler;
+        }
 
         base.OnDisable();
 
