@@ -79,9 +79,8 @@ public class UISceneInputUtilMovingPrisonTrap
 		utilPointer.DisableHighlighting();
 		utilMoving.SetMover(prisonTrap);
 		utilMoving.DisableHiveRangesHighlighting();
-		// The range effect is only created when a destination transform exists, so OnDisable must
-		// not be reached without that path having run, since it calls Hide on the controller
-		// unconditionally.
+		// The range effect is only created when a destination transform exists, so OnDisable hides
+		// the controller only when it was created.
 		if (utilMoving.pointerDestinationTransform != null)
 		{
 			rangeEffectController = new EffectController(((Component)prisonTrap).gameObject, prisonTrap.settings.prisonTrapRangeEffect);
@@ -102,7 +101,10 @@ public class UISceneInputUtilMovingPrisonTrap
 	/// </summary>
 	public void OnDisable()
 	{
-		rangeEffectController.Hide();
+		if (rangeEffectController != null)
+		{
+			rangeEffectController.Hide();
+		}
 		rangeEffectController = null;
 		moveButtonDown = false;
 		utilPointer.SetAction(null);
