@@ -42,6 +42,8 @@ public class UIWarningBox : MonoBehaviour, IPointerClickHandler
 
     public void Show(WarningType type, Vector3 position, string body)
     {
+	    UIManager.instance.researchWindowActiveChanged -= ResearchWindowToggled;
+	    UIManager.instance.selectedUnitChanged -= SelectedUnitChanged;
 	    _type = type;
         transform.position = position;
          txtBody.text = body;
@@ -86,7 +88,7 @@ public class UIWarningBox : MonoBehaviour, IPointerClickHandler
     public void Hide()
     {
 	    if(_type == WarningType.ResearchPlacement) UIManager.instance.researchWindowActiveChanged -= ResearchWindowToggled;
-		else if(_type == WarningType.UnitControl) UIManager.instance.selectedUnitChanged -= SelectedUnitChanged;
+		else UIManager.instance.selectedUnitChanged -= SelectedUnitChanged;
         
 		if (_isShown)
         {
