@@ -45,10 +45,10 @@ public class UnitProjectorEffect : Effect {
 
     protected override void DeinitEffect()
     {
-        if(projector != null && sharedMaterial != null)
+        if(projector != null && sharedMaterial != null && projector.material != sharedMaterial)
         {
-            // Only copies are destroyed, never the template, because sharedMaterial is set only
-            // when a copy is made.
+            // Only copies are destroyed, never the template, which stays in place when no copy
+            // was made.
             Destroy(projector.material);
             projector.material = null;
         }
