@@ -59,10 +59,10 @@ public class KamikazeController : EnemyController {
 		if( shouldShowBackEffect == false && isTargetable == true && isSpawned == true ) {
 			if( state == State.GoingForStructure || state == State.Attacking ) {
 				if( luredIntoTrap == false && isWandering == false ) {
-					bool sonUndOrb = targetStructure && targetStructure.CanBeAttacked();
+					bool canAttackTarget = targetStructure && targetStructure.CanBeAttacked();
 					// Remaining distance is only trusted once the path is computed and the mover
 					// is still travelling.
-					if( sonUndOrb == true && characterMover.pathPending == false && characterMover.isMovingToDestination == true && characterMover.remainingDistance <= distanceShowBackEffect ) {
+					if( canAttackTarget == true && characterMover.pathPending == false && characterMover.isMovingToDestination == true && characterMover.remainingDistance <= distanceShowBackEffect ) {
 						shouldShowBackEffect = true;
 					}
 				}
