@@ -568,12 +568,12 @@ public class HiveFinalBattleAttackStrategy : HiveAttackStrategy
         }
         // Health and death handlers are not saved, so they are attached again to the restored
         // structures and enemies.
-        foreach (var tas in _targetAreaStructures)
+        foreach (var structure in _targetAreaStructures)
         {
-            if (_LimitedDamageHelper.IsLimitedDamageStructure(tas))
-                tas.healthValueChanged += TargetAreaStructure_healthValueChanged;
+            if (_LimitedDamageHelper.IsLimitedDamageStructure(structure))
+                structure.healthValueChanged += TargetAreaStructure_healthValueChanged;
         }
-        foreach (var eeq in waveAliveEnemies)
-            eeq.died += OnDied_Handler;
+        foreach (var eEnemy in waveAliveEnemies)
+            eEnemy.died += OnDied_Handler;
     }
 }
