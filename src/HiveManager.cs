@@ -595,8 +595,7 @@ public class HiveManager : MonoBehaviour, ISaveLoad {
         // Progress is the larger of the population and structure-capacity ratios, clamped to 0..1,
         // passed through the curve and kept within 0.01..1. Example: population 50/200 and
         // capacity 0.4 use 0.4.
-        var ratio = Mathf.Clamp(aiHivesSettings.wavePowerCurve.Evaluate(Mathf.Clamp01(Mathf.Max(rulerMaxLevelPopulationRatio, rulerMaxLevelStructureRatio))), .01f, 1);
-        return ratio;
+        return Mathf.Clamp(aiHivesSettings.wavePowerCurve.Evaluate(Mathf.Clamp01(Mathf.Max(rulerMaxLevelPopulationRatio, rulerMaxLevelStructureRatio))), .01f, 1);
     }
     private void UpdateMaxWavePower(float ratio) {
         // Both maximums only grow, so losing population or buildings never weakens later waves.
@@ -1053,17 +1052,17 @@ public class HiveManager : MonoBehaviour, ISaveLoad {
         public float minAngleToFinalBattleHives;
     }
     private float GetHiveAngle(Hive hive) {
-        var angle = UnitLocator.Location(hive.worldPosition) - gameLogic.player.structures.CenterOfLandedStructures;
+        var direction = UnitLocator.Location(hive.worldPosition) - gameLogic.player.structures.CenterOfLandedStructures;
         // A hive sitting exactly on the base centre gets an arbitrary direction so Normalize has
         // something to work on.
-        if (angle == Vector2.zero) {
-            angle = Vector2.one;
+        if (direction == Vector2.zero) {
+            direction = Vector2.one;
         }
-        angle.Normalize();
+        direction.Normalize();
         // Vector2.Angle gives 0..180, and the mirror for negative x turns this into a clockwise
         // bearing from up in 0..360. Example: a hive due left gives 270.
-        var partialAngle = UnityEngine.Vector2.Angle(Vector2.up, angle);
-        if (angle.x < 0f) {
+        var partialAngle = UnityEngine.Vector2.Angle(Vector2.up, direction);
+        if (direction.x < 0f) {
             partialAngle = 360f - partialAngle;
         }
         return partialAngle;
@@ -1396,16 +1395,15 @@ public class HiveManager : MonoBehaviour, ISaveLoad {
         // one slice later. Example: window 60..300 with a goal of 4 gives slices of 48. With 2
         // ready, the next try is 156..204 seconds from now.
         var timespan = (aiHivesSettings.minMaxTryNextHiveWakeUp.y - aiHivesSettings.minMaxTryNextHiveWakeUp.x)/(readyHivesSoFar + 1);
-        var fromTen = aiHivesSettings.minMaxTryNextHiveWakeUp.x + hivesWithLairsCount*timespan;
-        var result = (float)gameLogic.playTime + fromTen + UnityEngine.Random.Range(0, timespan);
-        return result;
+        var fromNow = aiHivesSettings.minMaxTryNextHiveWakeUp.x + hivesWithLairsCount*timespan;
+        return (float)gameLogic.playTime + fromNow + UnityEngine.Random.Range(0, timespan);
     }
     #region Tree Hives
     private IEnumerable<EnemySettings> treeHivesSettingsAvailableEnemies;
 
     private void HideTreeHivesFromGame() {
         foreach (var hive in _onSceneHives.OfType<TreeHive>()) {
-            ((TreeHive)hive).HideFromGame();
+            hive.HideFromGame();
         }
 
         if (!treeHivesHidden) {
@@ -1418,7 +1416,7 @@ public class HiveManager : MonoBehaviour, ISaveLoad {
 			// never hidden again by this check.
 			if (treeHivesSettingsAvailableEnemies.Where(x => (enemyManager.unlockedEnemyTypes.Contains(x))).Any()) {
 				foreach (var hive in _onSceneHives.OfType<TreeHive>()) {
-					((TreeHive)hive).ShowToGame();
+					hive.ShowToGame();
 				}
 
 				treeHivesHidden = false;
