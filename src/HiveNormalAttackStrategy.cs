@@ -423,14 +423,14 @@ public class HiveNormalAttackStrategy : HiveAttackStrategy
 
         if (attackingType == EAttackingType.Normal)
         {
-            int tmpWarCycleCount = _Hive.hiveManager.WarCycleCount + 1;
+            int currentWarCycle = _Hive.hiveManager.WarCycleCount + 1;
             // First cycle is reset unless the previous normal attack happened in the immediately
             // preceding war cycle. The pair therefore tracks a run of consecutive attacking
             // cycles.
-            if (lastAttackingWarCycle == null || lastAttackingWarCycle != tmpWarCycleCount - 1)
-                firstAttackingWarCycle = tmpWarCycleCount;
+            if (lastAttackingWarCycle == null || lastAttackingWarCycle != currentWarCycle - 1)
+                firstAttackingWarCycle = currentWarCycle;
 
-            lastAttackingWarCycle = tmpWarCycleCount;
+            lastAttackingWarCycle = currentWarCycle;
         }
 
         if (attackingType == EAttackingType.Normal && !wantsToBeHyperactive)
@@ -664,7 +664,7 @@ public class HiveNormalAttackStrategy : HiveAttackStrategy
                 availableSupportingHive = GetHiveForSupport();
         }
 
-        float rs = 0;
+        float uncappedWavePower = 0;
         bool canTowerSpawnedElite = false;
 
         bool isHyperactiveAttack = wantsAndCanHyperAttack;
@@ -692,11 +692,12 @@ public class HiveNormalAttackStrategy : HiveAttackStrategy
             wavePower = (_HiveManager.maxWavePower * aiHivesSettings.wavePowerStartRatio) +
                 (_HiveManager.maxWavePower * wavePowerIncreaseMultiplier * aiHivesSettings.wavePowerIncreaseRatio);
 
-            // rs is what power would be if it had grown on every wave. Once it passes maxWavePower
-            // the normal attack fails and stops, which bounds how many waves one attack can have.
-            rs = (_HiveManager.maxWavePower * aiHivesSettings.wavePowerStartRatio) +
+            // uncappedWavePower is what power would be if it had grown on every wave. Once it passes
+            // maxWavePower the normal attack fails and stops, which bounds how many waves one attack
+            // can have.
+            uncappedWavePower = (_HiveManager.maxWavePower * aiHivesSettings.wavePowerStartRatio) +
                 (_HiveManager.maxWavePower * (attackingStateWaveCount - 1) * aiHivesSettings.wavePowerIncreaseRatio);
-            float nextWavePower = rs + (_HiveManager.maxWavePower * aiHivesSettings.wavePowerIncreaseRatio);
+            float nextWavePower = uncappedWavePower + (_HiveManager.maxWavePower * aiHivesSettings.wavePowerIncreaseRatio);
 
             // An elite may be added only when one more step would exceed maxWavePower, meaning the
             // escalation is at its top.
@@ -743,7 +744,7 @@ public class HiveNormalAttackStrategy : HiveAttackStrategy
             || (attackingType == EAttackingType.Normal && !canAttack)
             || (attackingType == EAttackingType.Normal && targetStructureDestroyed)
             || (attackingType == EAttackingType.Normal && aiHivesSettings.maxWarTime <= (float)_GameLogic.playTime - attackingStartTime)
-            || (attackingType == EAttackingType.Normal && _HiveManager.maxWavePower < rs)
+            || (attackingType == EAttackingType.Normal && _HiveManager.maxWavePower < uncappedWavePower)
             || (attackingType == EAttackingType.Hyperactive && !firstWave)
             || (attackingType == EAttackingType.Hyperactive && !isHyperactiveAttack)
             ))
