@@ -83,8 +83,8 @@ public class GameLevelData : MonoBehaviour
     // sizeDelta spans terrain x and z.
     if ((levelBoundary == null) && (navigationManager != null))
     {
-      var lbo = new GameObject("LevelBoundary", typeof(RectTransform));
-      _levelBoundary = lbo.GetComponent<RectTransform>();
+      var levelBoundaryObject = new GameObject("LevelBoundary", typeof(RectTransform));
+      _levelBoundary = levelBoundaryObject.GetComponent<RectTransform>();
       levelBoundary.SetParent(transform, false);
 
       levelBoundary.rotation = Quaternion.Euler(90, 0, 0);
