@@ -111,7 +111,7 @@ public class HQController : BuildingPrintControllerBase
                 {
                     bool isInArea = false;
                     bool isCurrentArea = false;
-                    var nIndex = EIHeadType.Volcano;
+                    var newArea = EIHeadType.Volcano;
 
                     foreach (var ihTerrainArea in GameLogic.instance.IHeadManager.IHeadTerrainAreaList)
                     {
@@ -141,11 +141,11 @@ public class HQController : BuildingPrintControllerBase
 
                                         // When several areas overlap, the last one that differs
                                         // from the current area wins. If the HQ is still inside
-                                        // the current area, that area is kept and nIndex is
+                                        // the current area, that area is kept and newArea is
                                         // ignored.
                                         if (_CurrentArea == null || _CurrentArea.Value != ihTerrainArea.IHeadType)
                                         {
-                                            nIndex = ihTerrainArea.IHeadType;
+                                            newArea = ihTerrainArea.IHeadType;
                                         }
                                     }
                                 }
@@ -158,7 +158,7 @@ public class HQController : BuildingPrintControllerBase
                     // every frame.
                     if (isInArea && isCurrentArea == false)
                     {
-                        _CurrentArea = nIndex;
+                        _CurrentArea = newArea;
 
                         if (OnAreaChanged != null)
                             OnAreaChanged(_CurrentArea);
@@ -444,9 +444,8 @@ public class HQController : BuildingPrintControllerBase
     /// </summary>
     private bool HeuristicsIsValidTarget(ITargetable target)
     {
-        float squaredSencerRadius = _sqrAttackRangeRadius;
         float sqrDistance = UnitLocator.SqrDistance(this.transform.position, target.gameObject.transform.position);
-        return (sqrDistance <= squaredSencerRadius);
+        return (sqrDistance <= _sqrAttackRangeRadius);
     }
 
     private void HeuristicsTargetRemoved(ITargetable target)
