@@ -198,7 +198,7 @@ public class GamePlayerSettings : BaseSettings, ISaveLoad
         private float _hyperactiveUnderAttackEliteSpawn;
 
 
-        public Difficulty(float miningSpeed, float regenSpeed, float researchCost, float energyCapacity, float enemyHealth, float enemySpeed, float hiveHealth, int bLocations, float hyperactiveEliteSpawn, float hyperactiveUnderAttackEliteSpawn)
+        public Difficulty(float miningSpeed, float regenSpeed, float researchCost, float energyCapacity, float enemyHealth, float enemySpeed, float hiveHealth, int additionalCollectableResourceLocations, float hyperactiveEliteSpawn, float hyperactiveUnderAttackEliteSpawn)
         {
             _miningSpeed = miningSpeed;
             _regenSpeed = regenSpeed;
@@ -207,7 +207,7 @@ public class GamePlayerSettings : BaseSettings, ISaveLoad
             _enemyHealth = enemyHealth;
             _enemySpeed = enemySpeed;
             _hiveHealth = hiveHealth;
-            _additionalCollectableResourceLocations = bLocations;
+            _additionalCollectableResourceLocations = additionalCollectableResourceLocations;
             _hyperactiveEliteSpawn = hyperactiveEliteSpawn;
             _hyperactiveUnderAttackEliteSpawn = hyperactiveUnderAttackEliteSpawn;
         }
