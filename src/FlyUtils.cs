@@ -165,8 +165,7 @@ public static class FlyUtils
         {
             if (scaled)
             {
-                var scale = groundedScale;
-                groundNavObstaclesRoot.localScale = new Vector3(scale, 1f, scale);
+                groundNavObstaclesRoot.localScale = new Vector3(groundedScale, 1f, groundedScale);
             }
         }
 
@@ -214,8 +213,8 @@ public static class FlyUtils
             // destination, count as a nav mesh edge; the first such hit ends the search.
             if (hit.rigidbody != null)
             {
-                var avoidanceWall = hit.rigidbody.gameObject.GetComponent<IMover>();
-                if (avoidanceWall == null)
+                var avoidanceMover = hit.rigidbody.gameObject.GetComponent<IMover>();
+                if (avoidanceMover == null)
                 {
                     return true;
                 }
