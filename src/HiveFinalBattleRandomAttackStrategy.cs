@@ -384,7 +384,7 @@ public class HiveFinalBattleRandomAttackStrategy : HiveAttackStrategy
     private StructureController GetSemiRandomStructure(EnemyController enemy)
     {
         StructureController targetStructure = null;
-        float distanceSquared = float.PositiveInfinity;
+        float distance = float.PositiveInfinity;
 
         int randomCount = _GameLogic.player.structures.landedStructuresCount;
         if (0 < randomCount)
@@ -396,11 +396,11 @@ public class HiveFinalBattleRandomAttackStrategy : HiveAttackStrategy
                 StructureController randomStructure = randomStructures[Random.Range(0, randomCount)];
                 if (_LimitedDamageHelper.CanStructureBeTargeted(randomStructure))
                 {
-                    float newDistanceSquared = UnitLocator.Distance(enemy.transform.position, randomStructure.transform.position);
-                    if ((targetStructure == null) || (newDistanceSquared < distanceSquared))
+                    float newDistance = UnitLocator.Distance(enemy.transform.position, randomStructure.transform.position);
+                    if ((targetStructure == null) || (newDistance < distance))
                     {
                         targetStructure = randomStructure;
-                        distanceSquared = newDistanceSquared;
+                        distance = newDistance;
                     }
                 }
             }
