@@ -39,8 +39,8 @@ public static class FormatTextUtils {
     /// </summary>
     public static string FormatTime_HHmm(int minutes) {
         string timeFormat = "00";
-        int mins2 = (int)minutes % 60;
-        int hours = (int)minutes / 60;
+        int mins2 = minutes % 60;
+        int hours = minutes / 60;
 
         return hours.ToString(timeFormat) + ":" + mins2.ToString(timeFormat);
     }
