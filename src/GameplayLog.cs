@@ -235,12 +235,11 @@ public class GameplayLog : MonoBehaviour
         string newFilename = NewFilename(saveGameID);
         File.Copy(_filename, newFilename, true);
 
-        string filename = newFilename;
         // Strips the folder prefix and everything from ".log" onward. The second Substring
         // argument is a length, which is why startIndex is subtracted.
         int startIndex = (GameplayLogFolder + "/").Length;
-        int endIndex   = filename.IndexOf(FILENAME_EXTENSION) - startIndex;
-        return filename.Substring(startIndex, endIndex);
+        int endIndex   = newFilename.IndexOf(FILENAME_EXTENSION) - startIndex;
+        return newFilename.Substring(startIndex, endIndex);
     }
 
 
