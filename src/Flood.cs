@@ -339,7 +339,7 @@ public class Flood : MonoBehaviour, IShooter, ISaveLoad
 	{
 		// Any status other than Normal, that is from flood start until the water has receded,
 		// warns about structures placed in the flood area.
-		if (_floodStatus != 0)
+		if (_floodStatus != EFloodStatus.Normal)
 		{
 			ShowMessageWarning(true, true);
 		}
@@ -399,7 +399,7 @@ public class Flood : MonoBehaviour, IShooter, ISaveLoad
 		}
 		// Sprays are re-armed when the warning had already fired, or was due, before the save,
 		// since that arming is not saved.
-		if (_floodStatus != 0 || _floodTimer >= _betweenFloodTime - _warningTime)
+		if (_floodStatus != EFloodStatus.Normal || _floodTimer >= _betweenFloodTime - _warningTime)
 		{
 			for (int j = 0; j < _SprayArray.Length; j++)
 			{
