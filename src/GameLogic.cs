@@ -745,9 +745,8 @@ public class GameLogic : SingletonMonoBehaviour<GameLogic>, ISaveLoad {
                         break;
                     case EProducer.Done:
                         _producersUpdateState = EProducersUpdate.Wait;
-                        // Resets to the first producer (ResourceProducers); the enum value 0 is
-                        // relied on here.
-                        _producersUpdateProducerState = 0;
+                        // Resets to the first producer.
+                        _producersUpdateProducerState = EProducer.ResourceProducers;
                         break;
                 }
                 if (_producersUpdateState == EProducersUpdate.Update) {
