@@ -779,12 +779,12 @@ public static class InputManager
 
     public static bool GetControllerButtonDown(string buttonName)
     {
-        return ControllerButton(buttonName, 1);
+        return ControllerButton(buttonName, DOWN);
     }
 
     public static bool GetControllerButtonUp(string buttonName)
     {
-        return ControllerButton(buttonName, 2);
+        return ControllerButton(buttonName, UP);
     }
 
     const int DOWN = 1, UP = 2;
