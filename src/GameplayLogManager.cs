@@ -577,10 +577,9 @@ public class GameplayLogManager : MonoBehaviour
 		float Max = 0.0f;
 		foreach (float NodeValue in NodeValuesPerXValues.Values)
 		{
-			float Value = NodeValue;
-			if (Max < Value)
+			if (Max < NodeValue)
 			{
-				Max = Value;
+				Max = NodeValue;
 			}
 		}
 
@@ -628,7 +627,7 @@ public class GameplayLogManager : MonoBehaviour
 
 		while ((line = file.ReadLine()) != null)
 		{
-			string[] data = line.Split(';');
+			string[] data = line.Split(GameplayLog.DELIMITER);
 			// Column 1 holds the data ID and column 0 the tick. Lines too short for DataPosition
 			// are skipped.
 			if (data.Length > Statistics.DataPosition && data[1] == Statistics.DataID)
@@ -705,7 +704,7 @@ public class GameplayLogManager : MonoBehaviour
 
 			while ((line = file.ReadLine()) != null)
 			{
-				string[] data = line.Split(';');
+				string[] data = line.Split(GameplayLog.DELIMITER);
 				if (data.Length > 0)
 				{
 					float tick;
