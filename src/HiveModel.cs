@@ -25,7 +25,7 @@ public class HiveModel : MonoBehaviour {
         if (hiveRenderer != null && material == null && lowHealthMaterial != null) {
             oldMaterial = hiveRenderer.sharedMaterial;
             // A private copy, so the effect does not change the shared asset used by other lairs.
-            material = Instantiate(lowHealthMaterial) as Material;
+            material = Instantiate(lowHealthMaterial);
             hiveRenderer.material = material;
         }
     }
