@@ -11,8 +11,7 @@ public class GameLoadInstantiator : MonoBehaviour, ISaveLoadInstantiator
         object o = Resources.Load(ctx.ObjectData.PrefabName);
         if (o != null && o is GameObject)
         {
-            var go = Instantiate<GameObject>(o as GameObject);
-            return go;
+            return Instantiate<GameObject>(o as GameObject);
         }
 
         return null;
