@@ -413,15 +413,15 @@ public class HeavyLoad_test : MonoBehaviour
                     if (!_availableSectorResources.Contains(sectorResource))
                         continue;
 
-                    StructureSettings minStructureSettings = null;
+                    StructureSettings mineStructureSettings = null;
                     if (sectorResource.sector.hasUsableResources)
-                        minStructureSettings = mineSettings;
+                        mineStructureSettings = mineSettings;
                     else if (sectorResource.sector.hasCollectableResources)
-                        minStructureSettings = minePortalSettings;
+                        mineStructureSettings = minePortalSettings;
                     
-                    if(minStructureSettings != null && CanSpawnMineAt(minStructureSettings, sectorResource, out var spawnPosition) && CanSpawnAnother(minStructureSettings))
+                    if(mineStructureSettings != null && CanSpawnMineAt(mineStructureSettings, sectorResource, out var spawnPosition) && CanSpawnAnother(mineStructureSettings))
                     {
-                        MineController mineController = SpawnStructure(minStructureSettings, spawnPosition) as MineController;
+                        MineController mineController = SpawnStructure(mineStructureSettings, spawnPosition) as MineController;
                         // Snaps the spawned mine onto the resource; the result is not
                         // null-checked, so the settings must spawn a MineController.
                         mineController.RelocateOnResource(sectorResource, mineController.transform.rotation);
