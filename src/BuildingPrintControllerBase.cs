@@ -483,7 +483,7 @@ public abstract class BuildingPrintControllerBase : BuildingController
         // The fixed 2 second time overrides the tutorial ratio. Example: a ratio of 0.5 on a 40
         // second print gives 20 seconds.
         if (player.structures.UseFastPrintTime)
-            result = printingController.Print(structureSettings, 2f);
+            result = printingController.Print(structureSettings, PlayerStructures.FAST_PRINT_TIME);
         else if (GameLogic.instance.startingStructuresTutorial.ShouldPrintFast(structureSettings))
             result = printingController.Print(structureSettings, structureSettings.printTimeInSeconds * GameLogic.instance.gameSettings.player.tutorialPrintTimeRatio);
         else
@@ -729,8 +729,7 @@ public abstract class BuildingPrintControllerBase : BuildingController
             StartPrintingSound();
             if (rendererEvents.isVisible && onPrintingShow != null)
                 onPrintingShow.Invoke();
-            StructureController structure = Spawn(structureSettings, position, rotation);
-            return structure;
+            return Spawn(structureSettings, position, rotation);
         }
 		
 		return null;
