@@ -52,7 +52,7 @@ public class PrintingController : MonoBehaviour
 	private bool canPrint { get { return !isPrinting; } }
 	
 	private Animator animator;
-	private static int animWorkingPrintingID = Animator.StringToHash("working_printing");
+	private static int animWorkingPrintingID = Animator.StringToHash(ANIM_WORKING_PRINTING_NAME);
 	private const string ANIM_WORKING_PRINTING_NAME = "working_printing";
 
     void Awake()
@@ -100,11 +100,11 @@ public class PrintingController : MonoBehaviour
         // Fast print rescales the remaining work onto a 2 second total while keeping the ratio
         // done, e.g. 30 of 60 s left becomes 1 of 2 s. Once it has been applied, printTimeLeft is
         // at most 2, so it only takes effect once.
-        if(printTimeLeft > 2.0f && GameLogic.instance.player.structures.UseFastPrintTime)
+        if(printTimeLeft > PlayerStructures.FAST_PRINT_TIME && GameLogic.instance.player.structures.UseFastPrintTime)
         {
             float printTimeRatioLeft = printTimeLeft / printTime;
 
-            printTime = 2.0f;
+            printTime = PlayerStructures.FAST_PRINT_TIME;
             printFinishTime = Time.time + printTimeRatioLeft * printTime;
         }
 
