@@ -46,8 +46,8 @@ public class EnemyBuffFreeze : EnemyBuff, ISaveLoad
 			timeLeft -= deltaTime;
 			timeLeft = Mathf.Max(timeLeft, 0f);
 			// Progress from 0 at start to 1 at expiry, fed to the curve.
-			float num = 1f - timeLeft / parameters.time;
-			speedReductionRatio = parameters.speedReductionRatio * enemy.enemySettings.commonEnemySettings.freezeEffectAffectRatio.Evaluate(num);
+			float progress = 1f - timeLeft / parameters.time;
+			speedReductionRatio = parameters.speedReductionRatio * enemy.enemySettings.commonEnemySettings.freezeEffectAffectRatio.Evaluate(progress);
 			enemy.SetSpeedRatio(1f - speedReductionRatio);
 			UpdateFreezeEffect(speedReductionRatio);
 			return true;
@@ -68,11 +68,11 @@ public class EnemyBuffFreeze : EnemyBuff, ISaveLoad
 	public void InitParameters(Parameters parameters)
 	{
 		// Requires Assign first, since the stored enemy is read here.
-		float num = enemy.enemySettings.freezeModifier;
+		float freezeModifier = enemy.enemySettings.freezeModifier;
 		// Cap is the ratio plus half of what remains, at most 0.9: 0.4 gives 0.7, 0.8 gives 0.9.
-		float num2 = Mathf.Min(parameters.speedReductionRatio + (1f - parameters.speedReductionRatio) / 2f, 0.9f);
-		this.parameters.time = parameters.time * num;
-		this.parameters.speedReductionRatio = Mathf.Clamp(parameters.speedReductionRatio * num, 0f, num2);
+		float speedReductionRatioCap = Mathf.Min(parameters.speedReductionRatio + (1f - parameters.speedReductionRatio) / 2f, MAX_SPEED_REDUCTION_RATIO);
+		this.parameters.time = parameters.time * freezeModifier;
+		this.parameters.speedReductionRatio = Mathf.Clamp(parameters.speedReductionRatio * freezeModifier, 0f, speedReductionRatioCap);
 		timeLeft = this.parameters.time;
 		speedReductionRatio = this.parameters.speedReductionRatio;
 		// A zero-time Update applies the new speed and tint immediately.
@@ -81,13 +81,13 @@ public class EnemyBuffFreeze : EnemyBuff, ISaveLoad
 
 	public void UpdateParameters(Parameters parameters)
 	{
-		float num = enemy.enemySettings.freezeModifier;
-		float num2 = Mathf.Min(parameters.speedReductionRatio + (1f - parameters.speedReductionRatio) / 2f, 0.9f);
+		float freezeModifier = enemy.enemySettings.freezeModifier;
+		float speedReductionRatioCap = Mathf.Min(parameters.speedReductionRatio + (1f - parameters.speedReductionRatio) / 2f, MAX_SPEED_REDUCTION_RATIO);
 		// A refresh never shortens the remaining time or lowers the reduction; the stronger value
 		// wins.
-		this.parameters.time = Mathf.Max(timeLeft, parameters.time * num);
-		float value = parameters.speedReductionRatio * num;
-		this.parameters.speedReductionRatio = Mathf.Max(speedReductionRatio, Mathf.Clamp(value, 0f, num2));
+		this.parameters.time = Mathf.Max(timeLeft, parameters.time * freezeModifier);
+		float newSpeedReductionRatio = parameters.speedReductionRatio * freezeModifier;
+		this.parameters.speedReductionRatio = Mathf.Max(speedReductionRatio, Mathf.Clamp(newSpeedReductionRatio, 0f, speedReductionRatioCap));
 		timeLeft = this.parameters.time;
 		speedReductionRatio = this.parameters.speedReductionRatio;
 		Update(enemy, 0f);
@@ -100,7 +100,7 @@ public class EnemyBuffFreeze : EnemyBuff, ISaveLoad
 			Material material = freezeMaterials[i];
 			Color color = material.color;
 			// Alpha reaches 1 at the 0.9 reduction ceiling, e.g. 0.45 gives 0.5.
-			color.a = Mathf.Clamp01(speedReductionRatio / 0.9f);
+			color.a = Mathf.Clamp01(speedReductionRatio / MAX_SPEED_REDUCTION_RATIO);
 			material.color = color;
 		}
 	}
