@@ -253,15 +253,15 @@ public class EnemySettings : UnitSettings, ISaveLoad
     protected override void GetPrefabSettings()
     {
         base.GetPrefabSettings();
-        EnemyController component = prefab.GetComponent<EnemyController>();
-        if (component != null)
+        EnemyController enemyController = prefab.GetComponent<EnemyController>();
+        if (enemyController != null)
         {
-            maxHealth = component.MaxHealthValue();
-            speed = component.speed;
-            acceleration = component.acceleration;
-            angularSpeed = component.angularSpeed;
-            attackInterval = component.attackInterval;
-            damageOnAttack = component.damageOnAttack;
+            maxHealth = enemyController.MaxHealthValue();
+            speed = enemyController.speed;
+            acceleration = enemyController.acceleration;
+            angularSpeed = enemyController.angularSpeed;
+            attackInterval = enemyController.attackInterval;
+            damageOnAttack = enemyController.damageOnAttack;
             // Minimum spawn distance equals the unit radius.
             minSpawnDistance = radius;
         }
@@ -269,10 +269,10 @@ public class EnemySettings : UnitSettings, ISaveLoad
         {
             // Prefabs without an EnemyController must carry a MoleEsterController; its speed and
             // acceleration stay at zero.
-            MoleEsterController component2 = prefab.GetComponent<MoleEsterController>();
-            maxHealth = component2.MaxHealthValue();
-            attackInterval = component2.AttackInterval;
-            damageOnAttack = component2.DamageOnAttack;
+            MoleEsterController moleEsterController = prefab.GetComponent<MoleEsterController>();
+            maxHealth = moleEsterController.MaxHealthValue();
+            attackInterval = moleEsterController.AttackInterval;
+            damageOnAttack = moleEsterController.DamageOnAttack;
         }
     }
 
@@ -302,13 +302,13 @@ public class EnemySettings : UnitSettings, ISaveLoad
     {
         // Bands: health under 60 is Low, 100 and up High. Damage splits at 10 and 40, speed at 9
         // and 14.
-        string text = (!(maxHealth < 60f)) ? ((!(maxHealth >= 100f)) ? ScriptLocalization.Get("Common/Medium") : ScriptLocalization.Get("Common/High")) : ScriptLocalization.Get("Common/Low");
-        string text2 = (!(damageOnAttack < 10f)) ? ((!(damageOnAttack >= 40f)) ? ScriptLocalization.Get("Common/Medium") : ScriptLocalization.Get("Common/High")) : ScriptLocalization.Get("Common/Low");
-        string text3 = (!(speed < 9f)) ? ((!(speed >= 14f)) ? ScriptLocalization.Get("Common/Medium") : ScriptLocalization.Get("Common/High")) : ScriptLocalization.Get("Common/Low");
+        string healthDescr = (!(maxHealth < 60f)) ? ((!(maxHealth >= 100f)) ? ScriptLocalization.Get("Common/Medium") : ScriptLocalization.Get("Common/High")) : ScriptLocalization.Get("Common/Low");
+        string damageDescr = (!(damageOnAttack < 10f)) ? ((!(damageOnAttack >= 40f)) ? ScriptLocalization.Get("Common/Medium") : ScriptLocalization.Get("Common/High")) : ScriptLocalization.Get("Common/Low");
+        string speedDescr = (!(speed < 9f)) ? ((!(speed >= 14f)) ? ScriptLocalization.Get("Common/Medium") : ScriptLocalization.Get("Common/High")) : ScriptLocalization.Get("Common/Low");
         // Attack interval is reversed, since shorter means faster: under 5 is High, 7 and up is
         // Low.
-        string text4 = (!(attackInterval < 5f)) ? ((!(attackInterval >= 7f)) ? ScriptLocalization.Get("Common/Medium") : ScriptLocalization.Get("Common/Low")) : ScriptLocalization.Get("Common/High");
-        return $"{text}\n{text2}\n{text3}\n{text4}";
+        string attackSpeedDescr = (!(attackInterval < 5f)) ? ((!(attackInterval >= 7f)) ? ScriptLocalization.Get("Common/Medium") : ScriptLocalization.Get("Common/Low")) : ScriptLocalization.Get("Common/High");
+        return $"{healthDescr}\n{damageDescr}\n{speedDescr}\n{attackSpeedDescr}";
     }
 
     /// <summary>
