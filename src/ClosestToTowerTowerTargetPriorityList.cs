@@ -24,7 +24,7 @@ public class ClosestToTowerTowerTargetPriorityList : TowerTargetPriorityList
         float firstDistance = Mathf.Sqrt( firstSqrDistance );
         // Stays true only when no non-stale target was in range; that triggers a second pass that
         // clears all stale marks and considers every target again.
-        bool anyTargetInRange = true;
+        bool noTargetInRange = true;
         foreach( Target target in targetList )
         {
             if( target.isStale )
@@ -32,7 +32,7 @@ public class ClosestToTowerTowerTargetPriorityList : TowerTargetPriorityList
 
             if( IsTargetInRange( target.Targetable ) )
             {
-                anyTargetInRange = false;
+                noTargetInRange = false;
                 float targetSqrDist = UnitLocator.SqrDistance( towerPosition, target.Targetable.gameObject.transform.position );
                 if( targetSqrDist < firstSqrDistance )
                 {
@@ -46,7 +46,7 @@ public class ClosestToTowerTowerTargetPriorityList : TowerTargetPriorityList
                 }
             }
         }
-        if( anyTargetInRange )
+        if( noTargetInRange )
         {
             int Length = targetList.Count;
             for( int i = 0; i < Length; i++ )
@@ -55,7 +55,7 @@ public class ClosestToTowerTowerTargetPriorityList : TowerTargetPriorityList
                 target.isStale = false;
                 if( IsTargetInRange( target.Targetable ) )
                 {
-                    anyTargetInRange = false;
+                    noTargetInRange = false;
                     float targetSqrDist = UnitLocator.SqrDistance( towerPosition, target.Targetable.gameObject.transform.position );
                     if( targetSqrDist < firstSqrDistance )
                     {
