@@ -93,9 +93,9 @@ public class BaseCamera : MonoBehaviour
     /// <summary>
     /// The argument is true when the window gains focus. Listeners receive the same value.
     /// </summary>
-    void OnApplicationFocus(bool pauseStatus)
+    void OnApplicationFocus(bool hasFocus)
     {
-        if (pauseStatus)
+        if (hasFocus)
         {
             isWindowFocused = true;
             if (Screen.fullScreen)
@@ -105,6 +105,6 @@ public class BaseCamera : MonoBehaviour
         {
             isWindowFocused = false;
         }
-        OnWindowFocusedChanged?.Invoke(pauseStatus);
+        OnWindowFocusedChanged?.Invoke(hasFocus);
     }
 }
