@@ -235,15 +235,15 @@ public class BulletProjectileBallistic : BulletControllerBase, Updater.IElement
         diffXZ.y = 0f;
 
         // This angle is an arccos, so it lies in 0..π; the sign of z chooses which way to rotate.
-        var cosPhi = Mathf.Acos(Vector3.Dot(diffXZ, Vector3.right) / diffXZ.magnitude);
+        var phi = Mathf.Acos(Vector3.Dot(diffXZ, Vector3.right) / diffXZ.magnitude);
         var right = diff.z > 0f;
         if (right)
         {
-            diff = Quaternion.Euler(0f, cosPhi * Mathf.Rad2Deg, 0f) * diff;
+            diff = Quaternion.Euler(0f, phi * Mathf.Rad2Deg, 0f) * diff;
         }
         else
         {
-            diff = Quaternion.Euler(0f, -cosPhi * Mathf.Rad2Deg, 0f) * diff;
+            diff = Quaternion.Euler(0f, -phi * Mathf.Rad2Deg, 0f) * diff;
         }
 
         var start = Vector2.zero;
@@ -273,11 +273,11 @@ public class BulletProjectileBallistic : BulletControllerBase, Updater.IElement
 
         if (right)
         {
-            speed = Quaternion.Euler(0f, -cosPhi * Mathf.Rad2Deg, 0f) * speed;
+            speed = Quaternion.Euler(0f, -phi * Mathf.Rad2Deg, 0f) * speed;
         }
         else
         {
-            speed = Quaternion.Euler(0f, cosPhi * Mathf.Rad2Deg, 0f) * speed;
+            speed = Quaternion.Euler(0f, phi * Mathf.Rad2Deg, 0f) * speed;
         }
 
 		return speed;
