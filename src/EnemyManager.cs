@@ -252,8 +252,7 @@ public class EnemyManager : MonoBehaviour, ISaveLoad
     public EnemyController SpawnEnemy(Hive hive, EnemySettings enemySettings, StructurePriority structurePriority, Vector3 position, Quaternion rotation)
     {
         if (enemySettings == null || enemySettings.prefab == null) return null;
-        var enemy = InstantiateEnemy(false, hive, enemySettings, structurePriority, position, rotation);
-        return enemy;
+        return InstantiateEnemy(false, hive, enemySettings, structurePriority, position, rotation);
     }
 
     public EnemyController SpawnEnemy(Hive hive, GameObject prefab, Vector3 position, Quaternion rotation)
@@ -382,9 +381,8 @@ public class EnemyManager : MonoBehaviour, ISaveLoad
         int oldPriority = enemy.avoidancePriority;
         EnemyPositionPriority inputStuckEnemyData = new EnemyPositionPriority(enemy, enemy.transform.position, oldPriority, oldPriority);
 
-        // _StuckList stays sorted by newPriority. foundIdx is the chosen priority value and
-        // foundIdxPriority is the list index to insert at.
-        int idx = 0, idxPriority = 0, foundIdx = -1, foundIdxPriority = -1;
+        // _StuckList stays sorted by newPriority.
+        int idx = 0, idxPriority = 0, foundPriority = -1, foundIndex = -1;
         if (_StuckList.Count > 0)
         {
             for (; idx < _StuckList.Count; idx++)
@@ -400,11 +398,11 @@ public class EnemyManager : MonoBehaviour, ISaveLoad
                     EnemyPositionPriority stuckEnemyNewData = _StuckList[idx];
                     if (stuckEnemyNewData.newPriority > idxPriority)
                     {
-                        if (foundIdx == -1 || Mathf.Abs(idxPriority - oldPriority) < Mathf.Abs(foundIdx - oldPriority))
+                        if (foundPriority == -1 || Mathf.Abs(idxPriority - oldPriority) < Mathf.Abs(foundPriority - oldPriority))
                         {
-                            foundIdx = idxPriority;
-                            foundIdxPriority = idx;
-                            //check next because could be smaller then foundIdx
+                            foundPriority = idxPriority;
+                            foundIndex = idx;
+                            //check next because could be smaller then foundPriority
                             --idx;
                             ++idxPriority;
                         }
@@ -421,35 +419,35 @@ public class EnemyManager : MonoBehaviour, ISaveLoad
             if (lastElement.newPriority < 98)
             {
                 EnemyPositionPriority lastStuckEnemyData = _StuckList[_StuckList.Count - 1];
-                if (Mathf.Abs(lastStuckEnemyData.newPriority + 1 - oldPriority) < Mathf.Abs(foundIdx - oldPriority))
+                if (Mathf.Abs(lastStuckEnemyData.newPriority + 1 - oldPriority) < Mathf.Abs(foundPriority - oldPriority))
                 {
                     EnemyPositionPriority lastStuckEnemyNewData = _StuckList[_StuckList.Count - 1];
-                    foundIdx = lastStuckEnemyNewData.newPriority + 1;
-                    foundIdxPriority = _StuckList.Count;
-                    if (foundIdx < oldPriority) foundIdx = oldPriority;
+                    foundPriority = lastStuckEnemyNewData.newPriority + 1;
+                    foundIndex = _StuckList.Count;
+                    if (foundPriority < oldPriority) foundPriority = oldPriority;
                 }
             }
         }
         else
         {
-            foundIdx = oldPriority;
-            foundIdxPriority = 0;
+            foundPriority = oldPriority;
+            foundIndex = 0;
         }
 
         // No free slot was found, so a random priority is taken and inserted in sorted position,
         // which may duplicate an existing value.
-        if (foundIdx == -1)
+        if (foundPriority == -1)
         {
-            foundIdx = UnityEngine.Random.Range(0, 99); foundIdxPriority = 0;
-            for (; foundIdxPriority < _StuckList.Count; foundIdxPriority++)
+            foundPriority = UnityEngine.Random.Range(0, 99); foundIndex = 0;
+            for (; foundIndex < _StuckList.Count; foundIndex++)
             {
-                if (_StuckList[foundIdxPriority].newPriority > foundIdx) break;
+                if (_StuckList[foundIndex].newPriority > foundPriority) break;
             }
         }
 
-        inputStuckEnemyData.newPriority = foundIdx;
-        inputStuckEnemyData.enemy.avoidancePriority = foundIdx;
-        _StuckList.Insert(foundIdxPriority, inputStuckEnemyData);
+        inputStuckEnemyData.newPriority = foundPriority;
+        inputStuckEnemyData.enemy.avoidancePriority = foundPriority;
+        _StuckList.Insert(foundIndex, inputStuckEnemyData);
     }
     #region ENEMY TYPE UNLOCK MANAGEMENT
 
