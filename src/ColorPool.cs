@@ -145,8 +145,7 @@ public class ColorPool : ISaveLoad
         newHue = newHue - Mathf.Floor(newHue);
 
         // Equal hue bounds pin the hue, so only saturation, value and alpha are random.
-        var rgb = UnityEngine.Random.ColorHSV(newHue, newHue, saturationMinMax.x, saturationMinMax.y, valueMinMax.x, valueMinMax.y, alphaMinMax.x, alphaMinMax.y);
-        return rgb;
+        return UnityEngine.Random.ColorHSV(newHue, newHue, saturationMinMax.x, saturationMinMax.y, valueMinMax.x, valueMinMax.y, alphaMinMax.x, alphaMinMax.y);
     }
 
     public void SaveGame(ISaveLoadContext ctx)
