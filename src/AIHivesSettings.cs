@@ -318,12 +318,11 @@ public class AIHivesSettings : BaseSettings
         // clamped here or in InitInternal.
         _temprorarilyDecreaseActiveHivesAfterCycles.y = Mathf.Max(_temprorarilyDecreaseActiveHivesAfterCycles.x, _temprorarilyDecreaseActiveHivesAfterCycles.y);
 
-        int maxButOneActiveHives2 = Mathf.Max(0, maxActiveHives - 1);
         // Also sized to maxActiveHives - 1, because element i is the weight for lowering the max
         // active hives by i + 1. The largest possible drop therefore leaves one active hive.
-        if (_temporarilyDecreaseActiveHivesWeights == null || maxButOneActiveHives2 != _temporarilyDecreaseActiveHivesWeights.Length)
+        if (_temporarilyDecreaseActiveHivesWeights == null || maxButOneActiveHives != _temporarilyDecreaseActiveHivesWeights.Length)
         {
-            float[] values = new float[maxButOneActiveHives2];
+            float[] values = new float[maxButOneActiveHives];
 
             if (_temporarilyDecreaseActiveHivesWeights != null)
                 Array.Copy(_temporarilyDecreaseActiveHivesWeights, values, Mathf.Min(_temporarilyDecreaseActiveHivesWeights.Length, values.Length));
