@@ -67,8 +67,8 @@ public class BulletCurveMoverProjectile : MonoBehaviour, Updater.IElement, ISave
 
         // Angle in degrees of the curve's start direction at t = 0. Init divides the requested
         // launch angle by it to rescale the arc.
-        Vector3 initialPosition = AnimationVertical.GetDirection(Vector3.zero, Vector3.forward, curve, 0, verticalScale);
-        startVerticalAngle = Mathf.Atan2(initialPosition.y, initialPosition.z) * Mathf.Rad2Deg;
+        Vector3 initialDirection = AnimationVertical.GetDirection(Vector3.zero, Vector3.forward, curve, 0, verticalScale);
+        startVerticalAngle = Mathf.Atan2(initialDirection.y, initialDirection.z) * Mathf.Rad2Deg;
     }
 
     public void Init(BulletControllerProjectile bullet, Transform source, ITargetable target, float verticalAngleOffset)
