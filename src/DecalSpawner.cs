@@ -97,9 +97,9 @@ public static class DecalSpawner
         float alpha = maxHeight <= 0 ? 0 : ((originPoint - groundPoint).magnitude / maxHeight);
         if (alpha < 1)
         {
-            Vector3 normal = new Vector3(0, UnityEngine.Random.Range(0f, 360f), 0);
+            Vector3 eulerAngles = new Vector3(0, UnityEngine.Random.Range(0f, 360f), 0);
 
-            EasyDecal ed = EasyDecal.Project(decalPrefab, groundPoint, Quaternion.Euler(normal));
+            EasyDecal ed = EasyDecal.Project(decalPrefab, groundPoint, Quaternion.Euler(eulerAngles));
             ed.transform.localScale = new Vector3(scale, _verticalScale, scale);
 
             AnimationCurve ac = ed.FadeoutCurve;
