@@ -59,11 +59,11 @@ public abstract class TowerController : StructureController
     {
         if (CanUpgradeWithoutResourceCheck())
         {
-            actionStates[0x2] = ActState.Enabled;
+            actionStates[(int)EAction.Upgrade] = ActState.Enabled;
         }
         else
         {
-            actionStates[0x2] = ActState.Disabled;
+            actionStates[(int)EAction.Upgrade] = ActState.Disabled;
         }
 
         base.RefreshActionStates();
@@ -178,12 +178,12 @@ public abstract class TowerController : StructureController
     {
         // Every reason except missing resources must be clear; used to enable the upgrade action
         // even when the player cannot yet pay.
-        return (reason & ~ECanUpgradeReason.MissingResources) == 0;
+        return (reason & ~ECanUpgradeReason.MissingResources) == ECanUpgradeReason.Yes;
     }
 
     public bool CanUpgrade()
     {
-        return CanUpgradeReason() == 0;
+        return CanUpgradeReason() == ECanUpgradeReason.Yes;
     }
 
     public ECanUpgradeReason CanUpgradeReason()
