@@ -46,10 +46,10 @@ public class StructureMover : MonoBehaviour, IColliderTriggerComponent, ITerrain
 
     private const float DESTINATION_DISTANCE_TOLERANCE = 2f;
 
-    private static readonly int animStateIdleID = Animator.StringToHash("Idle");
-    private static readonly int animStateFlyID = Animator.StringToHash("Fly");
-    private static readonly int animStateLandID = Animator.StringToHash("Land");
-    private static readonly int animStateLiftID = Animator.StringToHash("Lift");
+    private static readonly int animStateIdleID = Animator.StringToHash(ANIM_STATE_IDLE_NAME);
+    private static readonly int animStateFlyID = Animator.StringToHash(ANIM_STATE_FLY_NAME);
+    private static readonly int animStateLandID = Animator.StringToHash(ANIM_STATE_LAND_NAME);
+    private static readonly int animStateLiftID = Animator.StringToHash(ANIM_STATE_LIFT_NAME);
 
     private const string ANIM_STATE_IDLE_NAME = "Idle";
     private const string ANIM_STATE_FLY_NAME = "Fly";
