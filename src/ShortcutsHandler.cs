@@ -162,10 +162,10 @@ public class ShortcutsHandler : ISaveLoad
 		if (InputManager.GetKeyBindingDown(EKeyBinding.SelectFlyingStructure))
 		{
 			// A selection that is not a StructureController is passed as null.
-			IUnit temp = _GameLogic.player.structures.GetNextFlyingStructure(Unit as StructureController);
-			if (SelectUnit(temp))
+			IUnit flyingStructure = _GameLogic.player.structures.GetNextFlyingStructure(Unit as StructureController);
+			if (SelectUnit(flyingStructure))
 			{
-				ShowUnitIndicator(temp);
+				ShowUnitIndicator(flyingStructure);
 			}
 		}
 
@@ -517,7 +517,7 @@ public class ShortcutsHandler : ISaveLoad
 	public void ShowUnitIndicator(IUnit Unit)
 	{
 		if (Unit.IsNull() == false)
-			GameLogic.instance.miniMapRenderer.ShowIcon(Unit.gameObject.transform, (float)0.0f, MiniMapRenderer.EMiniMapIcon.STRUCTURE_INDICATOR, MiniMapRenderer.EArrayOffset.STRUCTURE_INDICATOR, false);
+			GameLogic.instance.miniMapRenderer.ShowIcon(Unit.gameObject.transform, 0.0f, MiniMapRenderer.EMiniMapIcon.STRUCTURE_INDICATOR, MiniMapRenderer.EArrayOffset.STRUCTURE_INDICATOR, false);
 	}
 
 	private bool SelectUnit(IUnit Unit)
@@ -544,7 +544,7 @@ public class ShortcutsHandler : ISaveLoad
 
 			// Any other key-down cancels the pending press, while a left mouse click does not. For
 			// example, 1 then 2 never counts as a double press of 2 unless 2 is pressed again.
-			if(_doubleClickTimer > 0.5f || (InputManager.anyKeyDown && !InputManager.GetMouseButtonDown(0) && !InputManager.GetKeyBindingDown(_doubleClickKey.Value)))
+			if(_doubleClickTimer > InputManager.DOUBLE_CLICK_TIME || (InputManager.anyKeyDown && !InputManager.GetMouseButtonDown(0) && !InputManager.GetKeyBindingDown(_doubleClickKey.Value)))
 			{
 				_doubleClickKey = null;
 			}
