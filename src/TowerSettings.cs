@@ -134,18 +134,18 @@ public class TowerSettings : StructureSettings
     /// </summary>
     public override string GetStatDescr()
     {
-        TowerController.LevelData towerController = levels.First();
+        TowerController.LevelData levelData = levels.First();
         string HP = maxHealth < 100 ? ScriptLocalization.Get("Common/Low")
             : maxHealth < 140 ? ScriptLocalization.Get("Common/Medium") : ScriptLocalization.Get("Common/High");
 
-        string damage = towerController.maxDamage < 20 ? ScriptLocalization.Get("Common/Low")
-            : towerController.maxDamage < 50 ? ScriptLocalization.Get("Common/Medium") : ScriptLocalization.Get("Common/High");
+        string damage = levelData.maxDamage < 20 ? ScriptLocalization.Get("Common/Low")
+            : levelData.maxDamage < 50 ? ScriptLocalization.Get("Common/Medium") : ScriptLocalization.Get("Common/High");
 
-        string range = towerController.attackRangeRadius < 60 ? ScriptLocalization.Get("Common/Low")
-            : towerController.attackRangeRadius < 85 ? ScriptLocalization.Get("Common/Medium") : ScriptLocalization.Get("Common/High");
+        string range = levelData.attackRangeRadius < 60 ? ScriptLocalization.Get("Common/Low")
+            : levelData.attackRangeRadius < 85 ? ScriptLocalization.Get("Common/Medium") : ScriptLocalization.Get("Common/High");
 
-        string fireRate = towerController.fireRate < 14 ? ScriptLocalization.Get("Common/Low")
-            : towerController.fireRate < 18 ? ScriptLocalization.Get("Common/Medium") : ScriptLocalization.Get("Common/High");
+        string fireRate = levelData.fireRate < 14 ? ScriptLocalization.Get("Common/Low")
+            : levelData.fireRate < 18 ? ScriptLocalization.Get("Common/Medium") : ScriptLocalization.Get("Common/High");
 
         return string.Format("{0}\n{1}\n{2}\n{3}", HP, damage, range, fireRate);
     }
