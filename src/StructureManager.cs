@@ -117,8 +117,7 @@ public class StructureManager : MonoBehaviour, ISaveLoad {
 		prefab.transform.SetParent (gameObject.transform);
 
         // Get structure controller attached to prefab root.
-        var structure = prefab.GetComponent<StructureController>();
-		return structure;
+        return prefab.GetComponent<StructureController>();
     }
 
 	private void InitBuilding( bool gameLoading, BuildingController building, Player player, BuildingSettings buildingSettings, bool isBeingPrinted ) {
@@ -135,8 +134,8 @@ public class StructureManager : MonoBehaviour, ISaveLoad {
 	private void InitTower( bool gameLoading, TowerController tower, Player player, TowerSettings towerSettings, bool isBeingPrinted ) {
 		// Gun towers also need the game's bullet settings.
 		if (tower is TowerGunsController) {
-			TowerGunsController printTower = tower as TowerGunsController;
-			printTower.Init(gameLoading, player, navigationManager, sectorManager, towerSettings, gameSettings.bullet, isBeingPrinted );
+			TowerGunsController gunsTower = tower as TowerGunsController;
+			gunsTower.Init(gameLoading, player, navigationManager, sectorManager, towerSettings, gameSettings.bullet, isBeingPrinted );
         } else {
 			tower.Init( gameLoading, player, navigationManager, sectorManager, towerSettings, isBeingPrinted );
  		}
