@@ -122,9 +122,7 @@ public class SectorProjector : MonoBehaviour
 
     MeshCollider[] GetMeshes(Sector sector)
     {
-        MeshCollider[] meshes = sector.sectorMeshes;
-
-        return meshes;
+        return sector.sectorMeshes;
     }
 
     void CreateScene()
