@@ -328,12 +328,12 @@ public class SaveLoadWindowManager : MainMenuUIWindow
 
 		for (int i = 0; i < saveGameInfoArray.Length; i++)
 		{
-			if (saveGameInfoArray[i].filename == "auto")
+			if (saveGameInfoArray[i].filename == SaveManager.AUTO_SAVE_FILENAME)
 			{
 				_AutoSave.Header = saveGameInfoArray[i];
 			}
 			else
-			if (saveGameInfoArray[i].filename == "quick")
+			if (saveGameInfoArray[i].filename == SaveManager.QUICK_SAVE_FILENAME)
 			{
 				_QuickSave.Header = saveGameInfoArray[i];
 			}
@@ -722,10 +722,10 @@ public class SaveLoadWindowManager : MainMenuUIWindow
 		//Load save?
 		if (_UIManager.Logic.UnsavedProgress)
 		{
-			string cordYes = ScriptLocalization.Get("Dialog/ConfirmLoad");
+			string confirmLoad = ScriptLocalization.Get("Dialog/ConfirmLoad");
 			string unsavedProgressLost = ScriptLocalization.Get("Dialog/UnsavedProgressLost").Replace("{[MAT]}", "<material=\"Gidole Orange Glow\">").Replace("{[ENDMAT]}", "</material>");
 
-			_UIManager.ShowMessageBox(string.Format("{0} {1}", unsavedProgressLost, cordYes), ScriptLocalization.Get("Dialog/Yes"), ScriptLocalization.Get("Dialog/No"), OnContinue_Handler);
+			_UIManager.ShowMessageBox(string.Format("{0} {1}", unsavedProgressLost, confirmLoad), ScriptLocalization.Get("Dialog/Yes"), ScriptLocalization.Get("Dialog/No"), OnContinue_Handler);
 		}
 		else
 		{
