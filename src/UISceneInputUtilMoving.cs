@@ -143,7 +143,7 @@ public class UISceneInputUtilMoving {
             UpdateShowPointerDestination();
             UpdateHiveRanges(hitPoint);
 
-            bool overlapping = false;
+            bool canLandWhereMoved = false;
 
             if (relocating) {
                 // When relocating, the land position is the target. Overlap lists are filled by
@@ -158,8 +158,8 @@ public class UISceneInputUtilMoving {
 
                 if (canMove) {
                     // A reachable move point is still tested for landing only to learn what it
-                    // overlaps. Its result becomes the "overlapping" flag, not canLand.
-                    overlapping = canLandDelegate(mover, hitPoint.Value, out Vector3 _, out bool _, out bool _, overlappingMovers, overlappingLandDestinations);
+                    // overlaps. Its result becomes the canLandWhereMoved flag, not canLand.
+                    canLandWhereMoved = canLandDelegate(mover, hitPoint.Value, out Vector3 _, out bool _, out bool _, overlappingMovers, overlappingLandDestinations);
                 } else {
                     // Clear stale overlap lists so an unreachable point shows no overlaps.
                     overlappingMovers.Clear();
@@ -256,7 +256,7 @@ public class UISceneInputUtilMoving {
             }
 
             if (pointerDestination != null) {
-                pointerDestination.UpdateState(relocating, canMove, canLand, overlapping, targetPosition.Value, showRotation ? targetRotation : null, overlappingMovers, overlappingLandDestinations);
+                pointerDestination.UpdateState(relocating, canMove, canLand, canLandWhereMoved, targetPosition.Value, showRotation ? targetRotation : null, overlappingMovers, overlappingLandDestinations);
             }
         } else {
             targetPosition = null;
