@@ -147,28 +147,28 @@ public class UIMiniMapCameraGraphic : MaskableGraphic
 
     float tanFoVHalf = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
 
-    float factorY = tanFoVHalf * aspectRatio;
-    float factorX = tanFoVHalf;
+    float factorX = tanFoVHalf * aspectRatio;
+    float factorY = tanFoVHalf;
 
     float dist;
 
     var result = new Vector3[4];
 
-    ray.direction = camera.transform.TransformDirection(new Vector3(-factorY, -factorX, 1).normalized);
+    ray.direction = camera.transform.TransformDirection(new Vector3(-factorX, -factorY, 1).normalized);
     // Raycast leaves dist at 0 when a ray misses the plane or points away from it, so that corner
     // collapses onto the camera.
     landPlane.Raycast(ray, out dist);
     result[0] = ray.direction * dist;
 
-    ray.direction = camera.transform.TransformDirection(new Vector3(-factorY, factorX, 1).normalized);
+    ray.direction = camera.transform.TransformDirection(new Vector3(-factorX, factorY, 1).normalized);
     landPlane.Raycast(ray, out dist);
     result[1] = ray.direction * dist;
 
-    ray.direction = camera.transform.TransformDirection(new Vector3(factorY, factorX, 1).normalized);
+    ray.direction = camera.transform.TransformDirection(new Vector3(factorX, factorY, 1).normalized);
     landPlane.Raycast(ray, out dist);
     result[2] = ray.direction * dist;
 
-    ray.direction = camera.transform.TransformDirection(new Vector3(factorY, -factorX, 1).normalized);
+    ray.direction = camera.transform.TransformDirection(new Vector3(factorX, -factorY, 1).normalized);
     landPlane.Raycast(ray, out dist);
     result[3] = ray.direction * dist;
 

@@ -274,8 +274,8 @@ public class UIMiniMapController : MonoBehaviour
 
             float tanFoVHalf = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
 
-            float factorY = tanFoVHalf * aspectRatio;
-            float factorX = tanFoVHalf;
+            float factorX = tanFoVHalf * aspectRatio;
+            float factorY = tanFoVHalf;
 
             float dist;
 
@@ -285,11 +285,11 @@ public class UIMiniMapController : MonoBehaviour
             Ray ray = new Ray();
             ray.origin = Vector3.zero;
 
-            ray.direction = mainCameraCameraComponent.transform.TransformDirection(new Vector3(-factorY, factorX, 1).normalized);
+            ray.direction = mainCameraCameraComponent.transform.TransformDirection(new Vector3(-factorX, factorY, 1).normalized);
             landPlane.Raycast(ray, out dist);
             Vector3 point1 = ray.direction * dist;
 
-            ray.direction = mainCameraCameraComponent.transform.TransformDirection(new Vector3(factorY, factorX, 1).normalized);
+            ray.direction = mainCameraCameraComponent.transform.TransformDirection(new Vector3(factorX, factorY, 1).normalized);
             landPlane.Raycast(ray, out dist);
             Vector3 point2 = ray.direction * dist;
 
