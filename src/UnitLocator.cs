@@ -254,12 +254,11 @@ public static class UnitLocator
     // b) pass targetRadius = 0, if you're simulating a source-less area of effect which cares about the exact point
     public static float DistanceFromAreaEdge(Vector3 areaSource, float areaRadius, Vector3 target, float targetRadius, bool fullOverlap)
     {
-        var a = Distance(areaSource, target);
+        var distance = Distance(areaSource, target);
         // Without full overlap the result is the gap between the two circles; with full overlap it
         // is how far the target's far edge lies past the area edge. For a 10-unit area and a
         // target of radius 2 that is 8 away, the results are -4 and 0.
-        var b = !fullOverlap ? (a - targetRadius - areaRadius) : (a + targetRadius - areaRadius);
-        return b;
+        return !fullOverlap ? (distance - targetRadius - areaRadius) : (distance + targetRadius - areaRadius);
     }
 
     // if any piece of a structure crosses inside the defined area, we count that structure as inside of it
@@ -272,11 +271,10 @@ public static class UnitLocator
     // distance from area center : for a structure to be considered in the area, its CENTER (overlap) must be inside the area
     public static float DistanceFromAreaCenter(Vector3 areaSource, Vector3 target, float targetRadius, bool fullOverlap)
     {
-        var a = Distance(areaSource, target);
+        var distance = Distance(areaSource, target);
         // A negative result is possible without full overlap, so the caller's range filter drops a
         // target whose radius is larger than its distance from the source.
-        var b = !fullOverlap ? (a - targetRadius) : (a + targetRadius);
-        return b;
+        return !fullOverlap ? (distance - targetRadius) : (distance + targetRadius);
     }
 
     public static bool IsInArea(Vector3 areaSource, float areaRadius, Vector3 target, float targetRadius, bool fullOverlap)
