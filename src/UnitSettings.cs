@@ -74,13 +74,11 @@ public abstract class UnitSettings : BaseSettings
 	/// </summary>
 	public virtual Dictionary<string,string> GetBaseStatsDictionary()
 	{
-		Dictionary<string, string> StatsDict = new Dictionary<string, string>();
-		return StatsDict;
+		return new Dictionary<string, string>();
 	}
 	public virtual string[] GetBaseStatsArray()
 	{
-		string[] Stats = new string[0];
-		return Stats;
+		return new string[0];
 	}
 	public virtual string GetStatNames()
 	{
