@@ -178,9 +178,7 @@ public class UISpawner : MonoBehaviour {
     }
 
     private MoleEsterController SpawnMoleEster(Vector3 position) {
-        MoleEsterController newMoleEster = _GameLogic.moleEsterManager.SpawnMoleEsterAt(position);
-
-        return newMoleEster;
+        return _GameLogic.moleEsterManager.SpawnMoleEsterAt(position);
     }
 
     /// <summary>
