@@ -74,7 +74,7 @@ public class UIResearchWindow : MonoBehaviour
     public float popupDelay = 0.2f;
 
     private int populationRequired;
-    private Transform tmpLeaf;
+    private Transform hoveredLeaf;
     private float _popUpWidth;
     private float _leafCenterToPopupCenterDistance;
     private float _leafCenterToPopupFarEdgeDistance;
@@ -89,13 +89,13 @@ public class UIResearchWindow : MonoBehaviour
 
     private ResearchNode _researchBeingCanceled;
 
-    private Canvas _cvCoRef;
+    private Canvas _canvas;
     private Canvas canvas {
         get {
-            if (_cvCoRef == null) {
-                _cvCoRef = GetComponentInParent<Canvas>();
+            if (_canvas == null) {
+                _canvas = GetComponentInParent<Canvas>();
             }
-            return _cvCoRef;
+            return _canvas;
         }
     }
 
@@ -177,9 +177,9 @@ public class UIResearchWindow : MonoBehaviour
         // The distances are measured from the leaf centre. Example: a leaf 100 wide and a popup
         // 300 wide give a popup centre 50 + 150 = 200 away and a far edge 50 + 300 = 350 away.
         _popUpWidth = (pnlPopUp.transform as RectTransform).sizeDelta.x;
-        float _leafWidth = (pnlLeafPrefab.transform as RectTransform).sizeDelta.x * 0.5f;
-        _leafCenterToPopupCenterDistance = _leafWidth + (_popUpWidth * 0.5f);
-        _leafCenterToPopupFarEdgeDistance = _leafWidth + _popUpWidth;
+        float leafHalfWidth = (pnlLeafPrefab.transform as RectTransform).sizeDelta.x * 0.5f;
+        _leafCenterToPopupCenterDistance = leafHalfWidth + (_popUpWidth * 0.5f);
+        _leafCenterToPopupFarEdgeDistance = leafHalfWidth + _popUpWidth;
 
         // The popup and highlighter start out hidden until a leaf is hovered.
         ResearchLeaf_OnPointerExit();
@@ -226,7 +226,7 @@ public class UIResearchWindow : MonoBehaviour
         }
         // The popup follows the leaf every frame because the tree can scroll or zoom while it is
         // open.
-        if (tmpLeaf != null && pnlPopUp.activeSelf)
+        if (hoveredLeaf != null && pnlPopUp.activeSelf)
         {
             RefreshPopUpPosition();
         }
@@ -461,7 +461,6 @@ public class UIResearchWindow : MonoBehaviour
             btnPause.spriteState = pausedSpriteState;
         }
         RefreshShowResearching();
-        ResearchManager rm = GameLogic.instance.ResearchManager;
     }
 
     void ResetCostAndTimer()
@@ -494,13 +493,13 @@ public class UIResearchWindow : MonoBehaviour
         // The popup opens to the right unless its far edge would pass the screen width, in which
         // case it moves to the left side of the leaf. The distances are in canvas units, so they
         // are scaled to pixels here.
-        if ((tmpLeaf.position.x + cvScale * _leafCenterToPopupFarEdgeDistance) < Screen.width)
+        if ((hoveredLeaf.position.x + cvScale * _leafCenterToPopupFarEdgeDistance) < Screen.width)
         {
-            pnlPopUp.transform.position = tmpLeaf.position + (Vector3.right * cvScale * _leafCenterToPopupCenterDistance);
+            pnlPopUp.transform.position = hoveredLeaf.position + (Vector3.right * cvScale * _leafCenterToPopupCenterDistance);
         }
         else
         {
-            pnlPopUp.transform.position = tmpLeaf.position + (Vector3.left * cvScale * _leafCenterToPopupCenterDistance);
+            pnlPopUp.transform.position = hoveredLeaf.position + (Vector3.left * cvScale * _leafCenterToPopupCenterDistance);
         }
     }
 
@@ -539,7 +538,7 @@ public class UIResearchWindow : MonoBehaviour
     public void ResearchLeaf_OnPointerEnter(ResearchNode researchNode, Transform leafTransform)
     {
         pnlPopUp.SetActive(true);
-        tmpLeaf = leafTransform;
+        hoveredLeaf = leafTransform;
         RefreshPopUpPosition();
 
         highlighterTransform.gameObject.SetActive(true);
