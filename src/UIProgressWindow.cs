@@ -572,12 +572,12 @@ public class UIProgressWindow : MonoBehaviour
 		// that case pins the view to the top instead.
 		if (selectedScrollRect.verticalScrollbar.size < 1f)
 		{
-			float num = 1f / (1f - selectedScrollRect.verticalScrollbar.size);
-			// Maps the selected row index to a scroll position. With scrollbar size 0.5, num is 2:
+			float elementViewCount = 1f / (1f - selectedScrollRect.verticalScrollbar.size);
+			// Maps the selected row index to a scroll position. With scrollbar size 0.5, elementViewCount is 2:
 			// row 0 of 5 gives -0.5 + 2 * 1 = 1.5, clamped to 1 (top); the last row gives -0.5,
 			// clamped to 0 (bottom); the middle row gives 0.5. The result is always clamped to the
 			// 0..1 range.
-			selectedScrollRect.verticalNormalizedPosition = Mathf.Clamp(-0.5f * (num - 1f) + num * (1f - (float)selected / ((float)selectedRowList.Count - 1f)), 0f, 1f);
+			selectedScrollRect.verticalNormalizedPosition = Mathf.Clamp(-0.5f * (elementViewCount - 1f) + elementViewCount * (1f - (float)selected / ((float)selectedRowList.Count - 1f)), 0f, 1f);
 		}
 		else
 		{
@@ -1047,16 +1047,16 @@ public class UIProgressWindow : MonoBehaviour
 		// Assumes the template is a child of this parent and that every other child has a
 		// UITowerPanel. The array leaves one slot out, for the template.
 		_TowerPanelArray = new UITowerPanel[parent.childCount - 1];
-		int num = 0;
-		int num2 = 0;
-		while (num < parent.childCount)
+		int childIndex = 0;
+		int panelIndex = 0;
+		while (childIndex < parent.childCount)
 		{
-			Transform child = parent.GetChild(num);
+			Transform child = parent.GetChild(childIndex);
 			if (child != _TowerTemplate.transform)
 			{
-				_TowerPanelArray[num2++] = child.GetComponent<UITowerPanel>();
+				_TowerPanelArray[panelIndex++] = child.GetComponent<UITowerPanel>();
 			}
-			num++;
+			childIndex++;
 		}
 		for (int i = 0; i < _TowerPanelArray.Length; i++)
 		{
@@ -1175,16 +1175,16 @@ public class UIProgressWindow : MonoBehaviour
 		Transform parent = _EnemyTemplate.transform.parent;
 		// Same layout rule as the tower panels: the template plus one UIEnemyPanel per sibling.
 		_EnemyPanelArray = new UIEnemyPanel[parent.childCount - 1];
-		int num = 0;
-		int num2 = 0;
-		while (num < parent.childCount)
+		int childIndex = 0;
+		int panelIndex = 0;
+		while (childIndex < parent.childCount)
 		{
-			Transform child = parent.GetChild(num);
+			Transform child = parent.GetChild(childIndex);
 			if (child != _EnemyTemplate.transform)
 			{
-				_EnemyPanelArray[num2++] = child.GetComponent<UIEnemyPanel>();
+				_EnemyPanelArray[panelIndex++] = child.GetComponent<UIEnemyPanel>();
 			}
-			num++;
+			childIndex++;
 		}
 		for (int i = 0; i < _EnemyPanelArray.Length; i++)
 		{
@@ -1372,17 +1372,17 @@ public class UIProgressWindow : MonoBehaviour
 		}
 		pnlTowerPlaceholder.SetActive(towerDict.Count == 0);
 		pnlTowerBackground.SetActive(towerDict.Count != 0);
-		int num = RefreshRows(towerRowList, towerDict);
-		txtTowerTotalDrain.text = num.ToString();
-		int num2 = RefreshRows(buildingRowList, buildingDict);
-		txtBuildingTotalDrain.text = num2.ToString();
-		int num3 = num + num2;
+		int towerDrain = RefreshRows(towerRowList, towerDict);
+		txtTowerTotalDrain.text = towerDrain.ToString();
+		int buildingDrain = RefreshRows(buildingRowList, buildingDict);
+		txtBuildingTotalDrain.text = buildingDrain.ToString();
+		int totalDrain = towerDrain + buildingDrain;
 		// Rounds the fill up, so any nonzero drain shows at least one step. For example, a drain
 		// of 7 with a limit of 20 and a max value of 10 gives ceil(3.5) = 4.
-		sliDrain.value = Mathf.Ceil((float)num3 * sliDrain.maxValue / (float)_Player.structures.StructuresCapacityLimit);
+		sliDrain.value = Mathf.Ceil((float)totalDrain * sliDrain.maxValue / (float)_Player.structures.StructuresCapacityLimit);
 		// These material names are looked up by TextMeshPro at runtime, so they have to match
 		// material assets by name.
-		txtTotalDrain.text = $"<material=\"Gidole Red Standard\">{num3}</material>/<material=\"Gidole Yellow Standard\">{_Player.structures.StructuresCapacityLimit}</material>";
+		txtTotalDrain.text = $"<material=\"Gidole Red Standard\">{totalDrain}</material>/<material=\"Gidole Yellow Standard\">{_Player.structures.StructuresCapacityLimit}</material>";
 		if (base.gameObject.activeSelf)
 		{
 			// Coroutines cannot start on an inactive object. Clamping waits for the end of the
@@ -1432,7 +1432,7 @@ public class UIProgressWindow : MonoBehaviour
 
 	private int RefreshRows(List<UICapacityRow> rows, Dictionary<StructureSettings, UICapacityRow> structDict)
 	{
-		int num = 0;
+		int totalDrain = 0;
 		for (int i = 0; i < rows.Count; i++)
 		{
 			// Only the first structDict.Count rows hold live data. The rest are reset and hidden
@@ -1440,14 +1440,14 @@ public class UIProgressWindow : MonoBehaviour
 			if (i < structDict.Count)
 			{
 				rows[i].gameObject.SetActive(value: true);
-				num += rows[i].RefreshRow();
+				totalDrain += rows[i].RefreshRow();
 				continue;
 			}
 			rows[i].Count = 0;
 			rows[i].Structure = null;
 			rows[i].gameObject.SetActive(value: false);
 		}
-		return num;
+		return totalDrain;
 	}
 
 	/// <summary>
