@@ -46,17 +46,17 @@ public class UserInterfaceTerminalCommands : TerminalCommands
 		}
 		if (parameters.Length == 2)
 		{
-			string text = parameters[0];
-			string text2 = parameters[1];
-			if (text == "spawner")
+			string option = parameters[0];
+			string operation = parameters[1];
+			if (option == "spawner")
 			{
-				if (text2 == "show")
+				if (operation == "show")
 				{
 					userInterface.ShowSpawner();
 					outputOrError = null;
 					return TerminalCommandReturnValue.Success;
 				}
-				if (text2 == "hide")
+				if (operation == "hide")
 				{
 					userInterface.HideSpawner();
 					outputOrError = null;
@@ -65,9 +65,9 @@ public class UserInterfaceTerminalCommands : TerminalCommands
 				outputOrError = utils.ErrorWithUsage("Invalid operation!", command, "{0} (show|hide)\n{0} spawner (show|hide)\n{0} keyboard (enable|disable)");
 				return TerminalCommandReturnValue.Error;
 			}
-			if (text == "keyboard")
+			if (option == "keyboard")
 			{
-				if (text2 == "enable")
+				if (operation == "enable")
 				{
 					// Sets the global keyboard mode, switching which branch the scene input
 					// helpers read (mouse raycasts or controller position).
@@ -75,7 +75,7 @@ public class UserInterfaceTerminalCommands : TerminalCommands
 					outputOrError = null;
 					return TerminalCommandReturnValue.Success;
 				}
-				if (text2 == "disable")
+				if (operation == "disable")
 				{
 					MainLogic.KeyboardInput = false;
 					outputOrError = null;
