@@ -183,18 +183,18 @@ public class UIPortalInfo : UIUnitControlBlock
 
                 if( !isPartActivated )
                 {
-                    float a, b;
-                    portal.GetPartResources( i, out a, out b );
+                    float collected, target;
+                    portal.GetPartResources( i, out collected, out target );
 
                     // Both amounts are truncated to int before comparing, so 9.7 of 10 shows as
                     // "9/10" in orange and 10.0 of 10 shows plain.
-                    if( (int)a < (int)b )
+                    if( (int)collected < (int)target )
                     {
-                        column.txtCollectableResource.text = string.Format( "<material=\"Gidole Orange Standard\">{0}</material>/{1}", (int)a, (int)b );
+                        column.txtCollectableResource.text = string.Format( "<material=\"Gidole Orange Standard\">{0}</material>/{1}", (int)collected, (int)target );
                     }
                     else
                     {
-                        column.txtCollectableResource.text = string.Format( "{0}/{1}", (int)a, (int)b );                        
+                        column.txtCollectableResource.text = string.Format( "{0}/{1}", (int)collected, (int)target );                        
                     }                            
                 }
             }
