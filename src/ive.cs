@@ -33,9 +33,9 @@ public class UIIHedBuildings : UIIHedGroupDB
 				{
 					// Unlocked entries show the normal button and locked ones the greyed button.
 					// Each row keeps exactly one of the two active.
-					bool flag = GameLogic.instance.player.structures.IsStructureUnlocked((BuildingSettings)_ItemDBArray[i].Settings);
-					_ItemDBArray[i].BtnItem.gameObject.SetActive(flag);
-					_ItemDBArray[i].BtnLockedItem.gameObject.SetActive(!flag);
+					bool unlocked = GameLogic.instance.player.structures.IsStructureUnlocked((BuildingSettings)_ItemDBArray[i].Settings);
+					_ItemDBArray[i].BtnItem.gameObject.SetActive(unlocked);
+					_ItemDBArray[i].BtnLockedItem.gameObject.SetActive(!unlocked);
 				}
 			}
 		}
@@ -46,16 +46,16 @@ public class UIIHedBuildings : UIIHedGroupDB
 		base.Init(IHedWindow);
 		// This Init runs after base.Init, so these settings are compared against the already
 		// resolved item settings.
-		UnitSettings unitSettings = GameLogic.instance.gameSettings.Building(EStructure.Prison);
-		UnitSettings unitSettings2 = GameLogic.instance.gameSettings.Building(EStructure.Maintainer);
+		UnitSettings prisonSettings = GameLogic.instance.gameSettings.Building(EStructure.Prison);
+		UnitSettings maintainerSettings = GameLogic.instance.gameSettings.Building(EStructure.Maintainer);
 		for (int i = 0; i < _ItemDBArray.Length; i++)
 		{
 			UIIHedItemDB uIIHedItemDB = _ItemDBArray[i];
-			if (uIIHedItemDB.Settings == unitSettings)
+			if (uIIHedItemDB.Settings == prisonSettings)
 			{
 				_PrisonItem = uIIHedItemDB.gameObject;
 			}
-			else if (uIIHedItemDB.Settings == unitSettings2)
+			else if (uIIHedItemDB.Settings == maintainerSettings)
 			{
 				_MaintainerItem = uIIHedItemDB.gameObject;
 			}
@@ -284,15 +284,15 @@ public class UIIHedGroupDB : UIIHedDatabase
 	{
 		// The navigator is told how many items are visible right before each move, so its wrapping
 		// and limits match the current unlock state.
-		int num = 0;
+		int activeCount = 0;
 		for (int i = 0; i < _ItemDBArray.Length; i++)
 		{
 			if (_ItemDBArray[i].gameObject.activeSelf)
 			{
-				num++;
+				activeCount++;
 			}
 		}
-		uicgn.ElementCount = num;
+		uicgn.ElementCount = activeCount;
 	}
 
 	private void Controller_RefreshSelected(int selected)
@@ -328,19 +328,19 @@ public class UIIHedGroupDB : UIIHedDatabase
 		{
 			// The navigator's index counts only active items, so it is mapped back to an array
 			// index the same way as in Controller_RefreshSelected.
-			int num = uiConsoleGridNavigator.Selected;
+			int itemIndex = uiConsoleGridNavigator.Selected;
 			for (int i = 0; i < _ItemDBArray.Length; i++)
 			{
 				if (!_ItemDBArray[i].gameObject.activeSelf)
 				{
-					num++;
+					itemIndex++;
 				}
-				if (i >= num)
+				if (i >= itemIndex)
 				{
 					break;
 				}
 			}
-			_ItemDBArray[num].BtnItem.onClick.Invoke();
+			_ItemDBArray[itemIndex].BtnItem.onClick.Invoke();
 		}
 	}
 }
@@ -697,9 +697,9 @@ public class UIIHedTowers : UIIHedGroupDB
 			{
 				if (_ItemDBArray[i] != _Template)
 				{
-					bool flag = GameLogic.instance.player.structures.IsStructureUnlocked((TowerSettings)_ItemDBArray[i].Settings);
-					_ItemDBArray[i].BtnItem.gameObject.SetActive(flag);
-					_ItemDBArray[i].BtnLockedItem.gameObject.SetActive(!flag);
+					bool unlocked = GameLogic.instance.player.structures.IsStructureUnlocked((TowerSettings)_ItemDBArray[i].Settings);
+					_ItemDBArray[i].BtnItem.gameObject.SetActive(unlocked);
+					_ItemDBArray[i].BtnLockedItem.gameObject.SetActive(!unlocked);
 				}
 			}
 		}
