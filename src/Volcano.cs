@@ -135,9 +135,9 @@ public class Volcano : MonoBehaviour, IShooter, ISaveLoad
 		{
 			obj.SetActive(false);
 		};
-		GameObject gameObject = new GameObject("ImpactPosition");
-		gameObject.transform.parent = base.gameObject.transform;
-		_impactPosition = gameObject.AddComponent<TargetDummy>();
+		GameObject impactPositionObject = new GameObject("ImpactPosition");
+		impactPositionObject.transform.parent = base.gameObject.transform;
+		_impactPosition = impactPositionObject.AddComponent<TargetDummy>();
 		_BulletProjectileBallistic.Init(_spawnAngle, this, _impactPosition);
 		if (!gameLoading)
 		{
@@ -224,21 +224,21 @@ public class Volcano : MonoBehaviour, IShooter, ISaveLoad
 	{
 		// Reports only when at least one structure was hit and every structure met before the
 		// first dead one is still alive.
-		bool flag = false;
+		bool reportImpact = false;
 		foreach (IHealth item in victimsHit)
 		{
 			if (!(item is StructureController))
 			{
 				continue;
 			}
-			flag = true;
+			reportImpact = true;
 			if (!((StructureController)item).IsAlive())
 			{
-				flag = false;
+				reportImpact = false;
 				break;
 			}
 		}
-		if (flag)
+		if (reportImpact)
 		{
 			MessageManager.instance.AddMessage(ScriptLocalization.Get("Alerts/VolcanoImpactHeader"), ScriptLocalization.Get("Alerts/VolcanoImpactBody"), _VolcanicRock.transform.position, sprVolcano);
 			GameLogic.instance.miniMapRenderer.ShowWarning(_VolcanicRock.transform);
