@@ -359,7 +359,7 @@ public class UpdaterUpdate : MonoBehaviour
 
         if (TryGetDefaultGroup(out group) == false)
         {
-            group = new GroupAll<TElementType>(0);
+            group = new GroupAll<TElementType>(Updater.PRIORITY_DEFAULT);
             _DefaultGroups.Add(typeof(TElementType), group);
         }
 
@@ -523,7 +523,7 @@ public class UpdaterUpdate : MonoBehaviour
         private const int ELEMENTS_STATE_START_SIZE = 4;
         private const int ELEMENTS_STATE_GROW_MULTIPLIER = 2;
 
-        public GroupDefault(int priority = 0) : base(priority)
+        public GroupDefault(int priority = Updater.PRIORITY_DEFAULT) : base(priority)
         {
             this._profileName = typeof(TElementType).Name;
         }

@@ -13,7 +13,7 @@ public class Updater_A_test : MonoBehaviour, Updater.IElement
         {
             // The group is static and created once, so every instance of this type shares a single
             // group.
-            upd = Updater.CreateGroupAll<Updater_A_test>(0);
+            upd = Updater.CreateGroupAll<Updater_A_test>(Updater.PRIORITY_DEFAULT);
         }
 
         if(upd != null)

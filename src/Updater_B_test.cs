@@ -11,7 +11,7 @@ public class Updater_B_test : MonoBehaviour, Updater.IElement
     {
         // Each instance creates its own group, so there is one group per object instead of a
         // shared one.
-        upd = Updater.CreateGroupAll<Updater_B_test>(0);
+        upd = Updater.CreateGroupAll<Updater_B_test>(Updater.PRIORITY_DEFAULT);
         
         if(upd != null)
         { 
