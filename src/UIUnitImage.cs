@@ -231,10 +231,10 @@ public class UIUnitImage : UIUnitControlBlock, IPointerEnterHandler, IPointerExi
             sc = _unit as StructureController;
             // Prev and next are shown only when GetNextStructure returns a structure other than
             // this one.
-            bool newStructure = sc != ps.GetNextStructure(sc);
+            bool hasOtherOfSameType = sc != ps.GetNextStructure(sc);
 
-            btnNext.gameObject.SetActive(newStructure);
-            btnPrev.gameObject.SetActive(newStructure);
+            btnNext.gameObject.SetActive(hasOtherOfSameType);
+            btnPrev.gameObject.SetActive(hasOtherOfSameType);
         }
         else
         {
