@@ -308,7 +308,7 @@ public class UISceneInput
                 pointerValid = true;
                 // Two casts: the first may hit units, terrain or blockers; the second ignores
                 // interactive objects to give the ground point beneath them.
-                Physics.Raycast(ray, out rayHit, Camera.main.farClipPlane, (int)pointerMask);
+                Physics.Raycast(ray, out rayHit, Camera.main.farClipPlane, pointerMask);
                 Physics.Raycast(ray, out terrainRay, Camera.main.farClipPlane, terrainMask);
             }
             else
