@@ -14,11 +14,11 @@ public static class UISceneInputUtilUnit
 		{
 			if (collider.attachedRigidbody != null)
 			{
-				GameObject gameObject = ((Component)collider.attachedRigidbody).gameObject;
-				iUnit = gameObject.GetComponent<IUnit>();
+				GameObject rigidbodyObject = ((Component)collider.attachedRigidbody).gameObject;
+				iUnit = rigidbodyObject.GetComponent<IUnit>();
 				if (iUnit == null)
 				{
-					unitProxy = gameObject.GetComponent<IUnitProxy>();
+					unitProxy = rigidbodyObject.GetComponent<IUnitProxy>();
 					if (unitProxy != null)
 					{
 						iUnit = unitProxy.unit;
@@ -27,11 +27,11 @@ public static class UISceneInputUtilUnit
 			}
 			else
 			{
-				GameObject gameObject2 = ((Component)collider).gameObject;
-				iUnit = gameObject2.GetComponentInParent<IUnit>();
+				GameObject colliderObject = ((Component)collider).gameObject;
+				iUnit = colliderObject.GetComponentInParent<IUnit>();
 				if (iUnit == null)
 				{
-					unitProxy = gameObject2.GetComponentInParent<IUnitProxy>();
+					unitProxy = colliderObject.GetComponentInParent<IUnitProxy>();
 					if (unitProxy != null)
 					{
 						iUnit = unitProxy.unit;
@@ -58,13 +58,13 @@ public static class UISceneInputUtilUnit
 		{
 			if (collider.attachedRigidbody != null)
 			{
-				GameObject gameObject = ((Component)collider.attachedRigidbody).gameObject;
-				iUnitProxy = gameObject.GetComponent<IUnitProxy>();
+				GameObject rigidbodyObject = ((Component)collider.attachedRigidbody).gameObject;
+				iUnitProxy = rigidbodyObject.GetComponent<IUnitProxy>();
 			}
 			else
 			{
-				GameObject gameObject2 = ((Component)collider).gameObject;
-				iUnitProxy = gameObject2.GetComponentInParent<IUnitProxy>();
+				GameObject colliderObject = ((Component)collider).gameObject;
+				iUnitProxy = colliderObject.GetComponentInParent<IUnitProxy>();
 			}
 		}
 		if (iUnitProxy == null || iUnitProxy.unit == null || !iUnitProxy.unit.isInteractive)
