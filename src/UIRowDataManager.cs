@@ -147,7 +147,7 @@ public class UIRowDataManager : UIUnitControlBlock
 			RepairController repair = _unit as RepairController;
 			repair.OnIsUpgradedChanged += RepairRefresh;
 			repair.OnStructuresBeingRepairedCountChanged += RepairRefresh;
-			// The bool argument is ignored; it only selects the overload that reads the live
+			// The isUpgraded bool is ignored; it only selects the overload that reads the live
 			// repair count.
 			RepairRefresh(repair, true);
 		}
@@ -216,7 +216,7 @@ public class UIRowDataManager : UIUnitControlBlock
 		}
 	}
 
-	private void RepairRefresh(RepairController repair, bool whatever)
+	private void RepairRefresh(RepairController repair, bool isUpgraded)
 	{
 		this.RepairRefresh (repair, repair.structuresBeingRepairedCount);
 	}
