@@ -131,24 +131,24 @@ public class UIActionBarManager : MonoBehaviour
         {
             return;
         }
-        bool isPortalActive = false;
+        bool portalTogglesUsable = false;
         if (GameLogic.instance != null)
         {
             // Feeds the gauge population over populationTarget, for example 300 of 400 gives 0.75;
             // the gauge clamps anything above 1.
             uiPopulationIndicator.slider_OnValueChanged(((float)GameLogic.instance.player.resources.population/ (float)GameLogic.instance.player.resources.populationTarget));
-            // Despite the name, this is true when there is no portal or the portal is not active,
-            // and only then are the three portal toggles usable.
-            isPortalActive = GameLogic.instance.player.structures.Portal == null || !GameLogic.instance.player.structures.Portal.isPortalActive;
+            // The three portal toggles are usable only when there is no portal or the portal is
+            // not active.
+            portalTogglesUsable = GameLogic.instance.player.structures.Portal == null || !GameLogic.instance.player.structures.Portal.isPortalActive;
         }
 
-        tglPortalStages.interactable = isPortalActive;
-        tglPortalResources.interactable = isPortalActive;
-        tglCreatureCapture.interactable = isPortalActive;
+        tglPortalStages.interactable = portalTogglesUsable;
+        tglPortalResources.interactable = portalTogglesUsable;
+        tglCreatureCapture.interactable = portalTogglesUsable;
 
         // The group's allowSwitchOff flag doubles as the record of which state was last applied,
         // so each branch runs once per change rather than every frame.
-        if (!isPortalActive && !tglPortalResources.group.allowSwitchOff)
+        if (!portalTogglesUsable && !tglPortalResources.group.allowSwitchOff)
         {
             //Allow toggles to be unselected, and make all toggles off
             tglPortalResources.group.allowSwitchOff = true;
@@ -156,7 +156,7 @@ public class UIActionBarManager : MonoBehaviour
             tglPortalResources.isOn = false;
             tglCreatureCapture.isOn = false;
         }
-        else if (isPortalActive && tglPortalResources.group.allowSwitchOff)
+        else if (portalTogglesUsable && tglPortalResources.group.allowSwitchOff)
         {
             tglPortalStages.isOn = true;
             tglPortalResources.group.allowSwitchOff = false;
