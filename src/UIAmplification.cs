@@ -414,7 +414,7 @@ public class UIAmplification : UIUnitControlBlock
     void SetStructureIcons(IEnumerable<StructureSettings> structures, UIAmpStructure[] pnlArray)
     {
         int counter = 0;
-        UIAmpStructure imgO = null;
+        UIAmpStructure ampStructure = null;
 
         foreach (StructureSettings structure in structures)
         {
@@ -424,19 +424,19 @@ public class UIAmplification : UIUnitControlBlock
                 return;
             }
 
-            imgO = pnlArray[counter];
+            ampStructure = pnlArray[counter];
 
-            imgO.gameObject.SetActive(true);
+            ampStructure.gameObject.SetActive(true);
             // Structures whose research is unfinished show their disabled icon.
             if (GameLogic.instance.ResearchManager.IsResearchComplete(structure.researchUnlock))
             {
-                imgO.imgIcon.sprite = structure.icon;
+                ampStructure.imgIcon.sprite = structure.icon;
             }
             else
             {
-                imgO.imgIcon.sprite = structure.disabledIcon;
+                ampStructure.imgIcon.sprite = structure.disabledIcon;
             }
-            imgO.txtName.text = structure.localizedName;
+            ampStructure.txtName.text = structure.localizedName;
 
             counter++;
         }
