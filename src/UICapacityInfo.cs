@@ -19,10 +19,10 @@ public class UICapacityInfo : UIUnitControlBlock
         // A null unit or non-structure settings leaves the panel and text unchanged.
         if (unit != null)
         {
-            var aus = unit.settings as StructureSettings;
-            if (aus != null)
+            var structureSettings = unit.settings as StructureSettings;
+            if (structureSettings != null)
             {               
-                if (aus.structureCapacity == 0)
+                if (structureSettings.structureCapacity == 0)
                 {
                     // Once deactivated the panel stays off; SetUnit does not reactivate it for a
                     // later structure.
@@ -30,7 +30,7 @@ public class UICapacityInfo : UIUnitControlBlock
                 }
                 else
                 {
-                    txtCapacity.text = $"<sprite=\"Capacity\" index=0>{aus.structureCapacity}";
+                    txtCapacity.text = $"<sprite=\"Capacity\" index=0>{structureSettings.structureCapacity}";
                 }
             }
         }
