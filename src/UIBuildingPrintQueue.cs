@@ -47,7 +47,7 @@ public class UIBuildingPrintQueue : UIUnitControlBlock
     private UIPanelSlide firstButtonSlide;
 
     [SerializeField]
-    private ButtonData[] buttons = new ButtonData[5];
+    private ButtonData[] buttons = new ButtonData[BuildingPrintControllerBase.PRINT_QUEUE_MAX_COUNT];
 
     private BuildingPrintControllerBase building;
 

@@ -36,7 +36,7 @@ public class UIConsolePrintQueue : UIUnitControlBlock
     private Slider sliPrintingBar;
 
     [SerializeField]
-    private ButtonData[] buttons = new ButtonData[5];
+    private ButtonData[] buttons = new ButtonData[BuildingPrintControllerBase.PRINT_QUEUE_MAX_COUNT];
 
     private BuildingPrintControllerBase building;
 
