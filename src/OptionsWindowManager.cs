@@ -814,11 +814,11 @@ public class OptionsWindowManager : MainMenuUIWindow
                 _TglBloom.isOn = _UIManager.Logic.Profile.bloom;
                 OnBloomValueChanged_Handler(_TglBloom.isOn);
                 
-                // Index 2 is the default terrain pixel error and must exist in
+                // The default terrain pixel error index must exist in
                 // _TerrainPixelErrorValueArray.
-                _UIManager.Logic.Profile.terrainPixelError = 2;
-                _UIManager.Logic.Profile.actualTerrainPixelError = _TerrainPixelErrorValueArray[2];
-                _TerrainPixelErrorDropdown.SelectItem(2);
+                _UIManager.Logic.Profile.terrainPixelError = PlayerProfile.DEFAULT_TERRAIN_PIXEL_ERROR;
+                _UIManager.Logic.Profile.actualTerrainPixelError = _TerrainPixelErrorValueArray[PlayerProfile.DEFAULT_TERRAIN_PIXEL_ERROR];
+                _TerrainPixelErrorDropdown.SelectItem(PlayerProfile.DEFAULT_TERRAIN_PIXEL_ERROR);
                 OnTerrainPixelErrorChanged_Handler(_TerrainPixelErrorDropdown.ItemSelected);
 
                 _UIManager.Logic.Profile.terrainBasemapDistance = true;
@@ -837,21 +837,21 @@ public class OptionsWindowManager : MainMenuUIWindow
         {
             // Assigning the sliders raises their handlers, which apply the mixer volume and flag
             // the profile for saving.
-            _SliMasterVolume.value = 70;
-            _SliMusicVolume.value = 20;
-            _SliSFXVolume.value = 70;
-            _SliAmbientVolume.value = 50;
-            _SliVoiceVolume.value = 50;
-            _SliUIVolume.value = 50;
+            _SliMasterVolume.value = PlayerProfile.DEFAULT_MASTER_VOLUME;
+            _SliMusicVolume.value = PlayerProfile.DEFAULT_MUSIC_VOLUME;
+            _SliSFXVolume.value = PlayerProfile.DEFAULT_SFX_VOLUME;
+            _SliAmbientVolume.value = PlayerProfile.DEFAULT_AMBIENT_VOLUME;
+            _SliVoiceVolume.value = PlayerProfile.DEFAULT_VOICE_VOLUME;
+            _SliUIVolume.value = PlayerProfile.DEFAULT_UI_VOLUME;
         }
         else if (_ControlsContent.activeSelf == true)
         {
-            _SliMouseCameraDragSpeed.value = 50;
-            _SliMouseCameraRotateSpeed.value = 50;
-            _SliMouseCameraZoomSpeed.value = 50;
-            _SliEdgeScrollSpeed.value = 50;
-            _SliKeysCameraDragSpeed.value = 50;
-            _TglEdgeScrollEnabled.isOn = true;
+            _SliMouseCameraDragSpeed.value = PlayerProfile.DEFAULT_SENSITIVITY;
+            _SliMouseCameraRotateSpeed.value = PlayerProfile.DEFAULT_SENSITIVITY;
+            _SliMouseCameraZoomSpeed.value = PlayerProfile.DEFAULT_SENSITIVITY;
+            _SliEdgeScrollSpeed.value = PlayerProfile.DEFAULT_SENSITIVITY;
+            _SliKeysCameraDragSpeed.value = PlayerProfile.DEFAULT_SENSITIVITY;
+            _TglEdgeScrollEnabled.isOn = PlayerProfile.DEFAULT_EDGE_SCROLL_ENABLED;
         }
         else if (_HotkeysContent.activeSelf == true)
         {
