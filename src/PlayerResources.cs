@@ -96,9 +96,9 @@ public class PlayerResources : ISaveLoad
 				_unlimitedUsableResources = value;
 
 				if (_unlimitedUsableResources) {
-                    usableResources = new UsableResources() { resourceA = 99999, resourceB = 99999, resourceC = 99999 };
+                    usableResources = new UsableResources() { resourceA = UNLIMITED_USABLE_RESOURCES_VALUE, resourceB = UNLIMITED_USABLE_RESOURCES_VALUE, resourceC = UNLIMITED_USABLE_RESOURCES_VALUE };
 				} else {
-                    usableResources = new UsableResources() { resourceA = 1000, resourceB = 1000, resourceC = 1000 };
+                    usableResources = new UsableResources() { resourceA = LIMITED_USABLE_RESOURCES_VALUE, resourceB = LIMITED_USABLE_RESOURCES_VALUE, resourceC = LIMITED_USABLE_RESOURCES_VALUE };
                 }
 			}
 		}
@@ -289,8 +289,7 @@ public class PlayerResources : ISaveLoad
 	public bool AreUsableResourcesAvailable( UsableResources amount ) {
 		if( !unlimitedUsableResources ) {
 			UsableResources remainder = usableResources - amount;
-			bool enoughResources =  remainder.allNonNegative;
-			return enoughResources;
+			return remainder.allNonNegative;
 		} else {
 			return true;
 		}
