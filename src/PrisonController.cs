@@ -73,17 +73,17 @@ public class PrisonController : BuildingController {
 		if (UIManager.instance.UISceneInput == null) return;
 		
 		if (this.IsTrapSelected) {
-			// Action slot 0 is the deploy-trap action while the trap is selected.
-			if (UIManager.instance.mode == UISceneInput.Mode.Relocating) this.actionStates[0] = ActState.Active;
-			else if (this.CanDeployTrap()) this.actionStates[0] = ActState.Enabled;
-			else this.actionStates[0] = ActState.Disabled;
+			// The Relocate action slot is the deploy-trap action while the trap is selected.
+			if (UIManager.instance.mode == UISceneInput.Mode.Relocating) this.actionStates[(int)EAction.Relocate] = ActState.Active;
+			else if (this.CanDeployTrap()) this.actionStates[(int)EAction.Relocate] = ActState.Enabled;
+			else this.actionStates[(int)EAction.Relocate] = ActState.Disabled;
 		}
 	}
 
 	public override void RefreshActionStates() {
-		this.actionStates[6] = ActState.Enabled;
-		if (this.CanDockTrap()) this.actionStates[7] = ActState.Enabled;
-		else this.actionStates[7] = ActState.Disabled;
+		this.actionStates[(int)EAction.FocusOnTrap] = ActState.Enabled;
+		if (this.CanDockTrap()) this.actionStates[(int)EAction.DockPrisonTrap] = ActState.Enabled;
+		else this.actionStates[(int)EAction.DockPrisonTrap] = ActState.Disabled;
 		base.RefreshActionStates();
 	}
 
