@@ -354,7 +354,7 @@ public class NavigationManager : MonoBehaviour
         // The distance is at least 1, so a source and ground at the same height still give a cast
         // of non-zero length.
         float distance = Mathf.Max(1f, source.y - groundHeight);
-        RaycastHit[] hits = Physics.SphereCastAll(
+        return Physics.SphereCastAll(
             source,
             radius,
             Vector3.down,
@@ -362,7 +362,6 @@ public class NavigationManager : MonoBehaviour
             placementObstacleMask,
             QueryTriggerInteraction.Ignore
         );
-        return hits;
     }
 
     /// <summary>
