@@ -32,7 +32,7 @@ public class RadarController : BuildingController {
 		get {
 			// Returns 0 when the structure has no radar subsettings; otherwise the upgraded value
 			// applies only after Upgrade has run.
-			return this.radarSubsettings != (RadarSubsettings)null ? (!this.IsUpgraded ? this.radarSubsettings.hiveCountdownShowTimeIncrease : this.radarSubsettings.upgradedHiveCountdownShowTimeIncrease) : 0;
+			return this.radarSubsettings != null ? (!this.IsUpgraded ? this.radarSubsettings.hiveCountdownShowTimeIncrease : this.radarSubsettings.upgradedHiveCountdownShowTimeIncrease) : 0;
 		}
 	}
 
