@@ -129,7 +129,7 @@ public class MoleEsterController : MonoBehaviour, IHealth, IIdentifiable,IMover,
 
         // The trail is copied from the rock prefab and attached beside the held rock model. This
         // lets it play while the rock is still in hand, before the thrown projectile takes over.
-        GameObject trail = Instantiate(_Rock.transform.Find ("Trail").gameObject) as GameObject;
+        GameObject trail = Instantiate(_Rock.transform.Find ("Trail").gameObject);
         trail.transform.parent = _RockModel.transform.parent;
         trail.transform.localPosition = Vector3.zero;
         _RockTrail = trail.GetComponentInChildren<ParticleSystem> ();
@@ -389,8 +389,8 @@ public class MoleEsterController : MonoBehaviour, IHealth, IIdentifiable,IMover,
     {
         Vector3 myPos = transform.position;
 
-        int fixedCount = 100;
-        List<StructureController> closeStructures = new List<StructureController>(fixedCount);
+        int candidatesLeft = 100;
+        List<StructureController> closeStructures = new List<StructureController>(candidatesLeft);
         StructureController farStructure = null;
         float farStructureSquaredRelativeDistance = float.PositiveInfinity;
 
@@ -408,10 +408,10 @@ public class MoleEsterController : MonoBehaviour, IHealth, IIdentifiable,IMover,
             if (structureSquaredDistance >= _preferredSquaredDistance.x && structureSquaredDistance <= _preferredSquaredDistance.y)
             {
                 closeStructures.Add(structure);
-                fixedCount--;
+                candidatesLeft--;
                 // Collect at most 100 in-range candidates. The scan stops once the list is full,
                 // so structures later in the list are never looked at.
-                if (fixedCount == 0)
+                if (candidatesLeft == 0)
                     break;
             }
             else
