@@ -27,12 +27,10 @@ namespace MathExt.Curves
 			// Projects the offset onto the horizontal source-to-target line; for example, halfway
 			// along gives 0.5. Source and target at the same horizontal position make the divisor
 			// zero.
-			var up = position - source;
-			var rt = target - source;
-			rt.y = 0;
-			var z = Vector3.Dot(up, rt)/rt.sqrMagnitude;
-			
-			return z;
+			var offset = position - source;
+			var direction = target - source;
+			direction.y = 0;
+			return Vector3.Dot(offset, direction)/direction.sqrMagnitude;
 		}
 
 
