@@ -21,8 +21,8 @@ public class NeutralEnemyZone : MonoBehaviour, ISaveLoad
     /// </summary>
     void OnTriggerStay(Collider Other)
     {
-        var Player = Other.attachedRigidbody.GetComponent<StructureController>();
-        if (Player != null && Player.isOperational)
+        var structure = Other.attachedRigidbody.GetComponent<StructureController>();
+        if (structure != null && structure.isOperational)
         {
             GameLogic.instance.neutralEnemiesManager.RemoveZone(this);
             Remove();
