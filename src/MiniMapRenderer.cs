@@ -938,11 +938,11 @@ public class MiniMapRenderer: MonoBehaviour{
 			
 			int arrayIndex = wrapper.index * 4;
 			// The height of the icon follows whether its target layer is currently shown.
-			float hiddenHeight = _offsetY + (_OffsetShownArray[(int)Offset] ? ICON_OFFSET : HIDDEN_OFFSET);
-			_VertexArray[arrayIndex].y = hiddenHeight; 
-			_VertexArray[arrayIndex + 1].y = hiddenHeight; 
-			_VertexArray[arrayIndex + 2].y = hiddenHeight; 
-			_VertexArray[arrayIndex + 3].y = hiddenHeight; 
+			float height = _offsetY + (_OffsetShownArray[(int)Offset] ? ICON_OFFSET : HIDDEN_OFFSET);
+			_VertexArray[arrayIndex].y = height; 
+			_VertexArray[arrayIndex + 1].y = height; 
+			_VertexArray[arrayIndex + 2].y = height; 
+			_VertexArray[arrayIndex + 3].y = height; 
 		}
 	}
 	
@@ -1231,9 +1231,9 @@ public class MiniMapRenderer: MonoBehaviour{
 		_UnitArray[toIndex] = _UnitArray[fromIndex];
 		_UnitArray[fromIndex] = _Temp;
 		
-		float units = _UnitRadiusArray[toIndex];
+		float _radiusTemp = _UnitRadiusArray[toIndex];
 		_UnitRadiusArray[toIndex] = _UnitRadiusArray[fromIndex];
-		_UnitRadiusArray[fromIndex] = units;
+		_UnitRadiusArray[fromIndex] = _radiusTemp;
 		
 		//switch index references
 		IndexWrapper _IndexWrapperTemp = _IndexArray[toIndex];
@@ -1314,22 +1314,22 @@ public class MiniMapRenderer: MonoBehaviour{
 		}
 		
 		Vector3 pos = Trans.position;
-		float hiddenHeight = _offsetY + (_OffsetShownArray[(int)ArrayOffset] ? ICON_OFFSET : HIDDEN_OFFSET);
+		float height = _offsetY + (_OffsetShownArray[(int)ArrayOffset] ? ICON_OFFSET : HIDDEN_OFFSET);
 		
 		_VertexArray[index].x = pos.x - size; 
-		_VertexArray[index].y = hiddenHeight; 
+		_VertexArray[index].y = height; 
 		_VertexArray[index].z = pos.z - size; 
 		
 		_VertexArray[index + 1].x = pos.x + size; 
-		_VertexArray[index + 1].y = hiddenHeight; 
+		_VertexArray[index + 1].y = height; 
 		_VertexArray[index + 1].z = pos.z - size; 
 		
 		_VertexArray[index + 2].x = pos.x - size; 
-		_VertexArray[index + 2].y = hiddenHeight; 
+		_VertexArray[index + 2].y = height; 
 		_VertexArray[index + 2].z = pos.z + size; 
 		
 		_VertexArray[index + 3].x = pos.x + size; 
-		_VertexArray[index + 3].y = hiddenHeight; 
+		_VertexArray[index + 3].y = height; 
 		_VertexArray[index + 3].z = pos.z + size; 
 		
 		_UVArray[index].x = _UVMappingArray[(int)Icon, 0].x;
