@@ -92,15 +92,15 @@ public class RhinoController : EnemyController
     /// </summary>
     private float _nextDistanceCheckTimer;
 
-    private static int animStatePreChargingID = Animator.StringToHash("PreCharging");
+    private static int animStatePreChargingID = Animator.StringToHash(ANIM_STATE_PRECHARGING_NAME);
 
-    private static int animStateChargingID = Animator.StringToHash("Charging");
+    private static int animStateChargingID = Animator.StringToHash(ANIM_STATE_CHARGING_NAME);
 
-    private static int animChargingID = Animator.StringToHash("charging");
+    private static int animChargingID = Animator.StringToHash(ANIM_CHARGING_NAME);
 
-    private static int animPreChargingID = Animator.StringToHash("precharging");
+    private static int animPreChargingID = Animator.StringToHash(ANIM_PRECHARGING_NAME);
 
-    private static int animChargingSpeedID = Animator.StringToHash("charging_speed");
+    private static int animChargingSpeedID = Animator.StringToHash(ANIM_CHARGING_SPEED_NAME);
 
     /// <summary>
     /// Reused buffer of two corners so the per-frame rotation needs no allocation.
@@ -195,18 +195,18 @@ public class RhinoController : EnemyController
                     _nextDistanceCheckTimer -= deltaTime;
                     if (_nextDistanceCheckTimer <= 0f)
                     {
-                        bool flag = targetStructure != null && targetStructure.CanBeAttacked();
+                        bool canAttackTarget = targetStructure != null && targetStructure.CanBeAttacked();
                         // remainingDistance is a cheap pre-filter; the exact path length is summed
                         // from the corners next.
-                        if (flag && !characterMover.pathPending && characterMover.pathStatus == NavMeshPathStatus.PathComplete && characterMover.isMovingToDestination && characterMover.remainingDistance <= _chargingDistance)
+                        if (canAttackTarget && !characterMover.pathPending && characterMover.pathStatus == NavMeshPathStatus.PathComplete && characterMover.isMovingToDestination && characterMover.remainingDistance <= _chargingDistance)
                         {
                             Vector3[] corners = characterMover.path.corners;
-                            float num = 0f;
+                            float pathLength = 0f;
                             for (int i = 1; i < corners.Length; i++)
                             {
-                                num += Vector3.Distance(corners[i - 1], corners[i]);
+                                pathLength += Vector3.Distance(corners[i - 1], corners[i]);
                             }
-                            if (num <= _chargingDistance)
+                            if (pathLength <= _chargingDistance)
                             {
                                 timeToNextAttack = attackInterval;
                                 timeToStartCharging = _preChargingTime;
@@ -217,7 +217,7 @@ public class RhinoController : EnemyController
                             // Waits for the time needed to close the gap at current speed.
                             // Example: 30 m of path, 20 m charge distance and speed 5 give 2 s
                             // before the next check.
-                            _nextDistanceCheckTimer = (num - _chargingDistance) / characterMover.speed;
+                            _nextDistanceCheckTimer = (pathLength - _chargingDistance) / characterMover.speed;
                         }
                     }
                 }
@@ -263,8 +263,8 @@ public class RhinoController : EnemyController
                     }
                     UpdateNavAgentAcceleration();
                     UpdateAnimatorChargingSpeed();
-                    bool flag2 = targetStructure != null && targetStructure.CanBeAttacked();
-                    if (flag2)
+                    bool canAttackTarget = targetStructure != null && targetStructure.CanBeAttacked();
+                    if (canAttackTarget)
                     {
                         // The charge hit replaces a normal attack, and the attack timer restarts
                         // so the next regular attack waits a full interval.
@@ -394,12 +394,12 @@ public class RhinoController : EnemyController
         // under two corners or that corner is the current position.
         if (2 <= characterMover.path.GetCornersNonAlloc(_chargeCorners))
         {
-            Vector2 vector = new Vector2(position.x, position.z);
-            Vector2 vector2 = new Vector2(_chargeCorners[1].x, _chargeCorners[1].z);
-            if (!Mathf.Approximately(Vector2.Distance(vector, vector2), 0f))
+            Vector2 position2D = new Vector2(position.x, position.z);
+            Vector2 corner2D = new Vector2(_chargeCorners[1].x, _chargeCorners[1].z);
+            if (!Mathf.Approximately(Vector2.Distance(position2D, corner2D), 0f))
             {
-                Vector2 vector3 = (vector2 - vector).normalized;
-                Vector3 forward = new Vector3(vector3.x, 0f, vector3.y);
+                Vector2 direction2D = (corner2D - position2D).normalized;
+                Vector3 forward = new Vector3(direction2D.x, 0f, direction2D.y);
                 Quaternion to = Quaternion.LookRotation(forward);
                 base.transform.rotation = Quaternion.RotateTowards(base.transform.rotation, to, characterMover.angularSpeed * deltaTime);
             }
@@ -416,12 +416,12 @@ public class RhinoController : EnemyController
         {
             return;
         }
-        bool flag = GameLogic.isLoadingSaving;
+        bool loadingOrSaving = GameLogic.isLoadingSaving;
         switch (newSubState)
         {
             case SubState.Normal:
                 {
-                    if (!flag)
+                    if (!loadingOrSaving)
                     {
                         RestoreNavAgentState();
                         CheckNavAgentVelocity();
@@ -437,16 +437,15 @@ public class RhinoController : EnemyController
                     // visible.
                     if (subState == SubState.PreCharging || subState == SubState.Charging)
                     {
-                        UnityEvent unityEvent = onEndCharging;
-                        if (unityEvent != null)
+                        if (onEndCharging != null)
                         {
-                            unityEvent.Invoke();
+                            onEndCharging.Invoke();
                         }
                     }
                     break;
                 }
             case SubState.PreCharging:
-                if (!flag)
+                if (!loadingOrSaving)
                 {
                     RestoreNavAgentState();
                     CheckNavAgentVelocity();
@@ -458,15 +457,14 @@ public class RhinoController : EnemyController
                 isInvulnerable = false;
                 if (rendererEvents.isVisible)
                 {
-                    UnityEvent unityEvent4 = onStartCharging;
-                    if (unityEvent4 != null)
+                    if (onStartCharging != null)
                     {
-                        unityEvent4.Invoke();
+                        onStartCharging.Invoke();
                     }
                 }
                 break;
             case SubState.Charging:
-                if (!flag)
+                if (!loadingOrSaving)
                 {
                     SetNavAgentState(_chargingNavAgentData);
                     // Charging cancels any freeze, and Freeze is ignored while winding up or
@@ -479,7 +477,7 @@ public class RhinoController : EnemyController
                 isInvulnerable = _chargingInvulnerable;
                 break;
             case SubState.Charged:
-                if (!flag)
+                if (!loadingOrSaving)
                 {
                     RestoreNavAgentState();
                     CheckNavAgentVelocity();
@@ -493,10 +491,9 @@ public class RhinoController : EnemyController
                 }
                 if (subState == SubState.PreCharging || subState == SubState.Charging)
                 {
-                    UnityEvent unityEvent3 = onEndCharging;
-                    if (unityEvent3 != null)
+                    if (onEndCharging != null)
                     {
-                        unityEvent3.Invoke();
+                        onEndCharging.Invoke();
                     }
                 }
                 break;
