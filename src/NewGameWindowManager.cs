@@ -92,20 +92,20 @@ public class NewGameWindowManager : MainMenuUIWindow
 
         _windowClosing = true;
         MainMenuUIManager.KeyDownControlRemove(InputControl);
-        float timer;
-        timer = _Animator.GetCurrentAnimatorStateInfo(0).normalizedTime;
+        float currentClipTime;
+        currentClipTime = _Animator.GetCurrentAnimatorStateInfo(0).normalizedTime;
         // Starts the reverse clip where the current one stands, e.g. open at 0.3 means close
         // starts at 0.7. A finished clip (time 1 or more) gives 0.
-        float num = Mathf.Max(1f - timer, 0);
+        float deltaClipTime = Mathf.Max(1f - currentClipTime, 0);
         int hash = _Animator.GetCurrentAnimatorStateInfo(0).shortNameHash;
         // In any other state no clip is played, and _windowClosing stays set until ResetWindow.
         if (hash == openWindowClip)
         {
-            _Animator.Play(closeWindowClip, 0, num);
+            _Animator.Play(closeWindowClip, 0, deltaClipTime);
         }
         else if (hash == fadeInContent)
         {
-            _Animator.Play(fadeOutContent, 0, num);
+            _Animator.Play(fadeOutContent, 0, deltaClipTime);
         }
     }
 
