@@ -222,13 +222,13 @@ public class NevidnaVevericaController : MonoBehaviour, IIdentifiable, IUnit, IS
 
         if (!_hasSpawned)
         {
-            var RandomDestination = this.RandomDestination();
+            var spawnPosition = this.RandomDestination();
 
             // RandomDestination returns the current position when sampling fails, so this means no
             // valid point was found; it retries next frame.
-            if (RandomDestination != transform.position)
+            if (spawnPosition != transform.position)
             {
-                transform.position = GameLogic.instance.navigationManager.GetGroundPoint(NavigationManager.SamplingType.TerrainRaycast, RandomDestination);
+                transform.position = GameLogic.instance.navigationManager.GetGroundPoint(NavigationManager.SamplingType.TerrainRaycast, spawnPosition);
                 gameObject.SetActive(true);
                 _CharacterMover.enabled = true;
                 _hasSpawned = true;
