@@ -318,9 +318,9 @@ public class PrisonTrapMover : MonoBehaviour, IColliderTriggerComponent, ITerrai
 					{
 						Vector2		toTrapDir2D		= new Vector2(prisonTrap.transform.position.x, prisonTrap.transform.position.z) - new Vector2(prisonTrap.prison.transform.position.x, prisonTrap.prison.transform.position.z);
 						toTrapDir2D.Normalize();
-						float		distanceMultiplier		= prisonTrap.prison.radius + prisonTrap.radius;
-						distanceMultiplier				*= WAIT_TO_DOCK_DISTANCE_MULTIPLIER;
-						Vector2		targetOffset2D		= toTrapDir2D * distanceMultiplier;
+						float		waitDistance		= prisonTrap.prison.radius + prisonTrap.radius;
+						waitDistance				*= WAIT_TO_DOCK_DISTANCE_MULTIPLIER;
+						Vector2		targetOffset2D		= toTrapDir2D * waitDistance;
 						Vector2		target2D			= new Vector2(prisonTrap.prison.transform.position.x, prisonTrap.prison.transform.position.z) + targetOffset2D;
 						target				= new Vector3(target2D.x, prisonTrap.prison.transform.position.y, target2D.y);
 					}
