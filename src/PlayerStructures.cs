@@ -323,8 +323,7 @@ public class PlayerStructures : ISaveLoad
 				var settings = gameSettings.player.LegendarySettings;
 				foreach (var capacity in settings.EnergyCapacityPerLevel)
 				{
-					var newValue = (int) capacity;
-					energyPerLevel.Add(newValue);
+					energyPerLevel.Add((int) capacity);
 				}
 			}
 			else
