@@ -19,7 +19,6 @@ public class PrefabLoaderUnitScaled : PrefabLoader
         base.OnLoad(inactiveInstance);
         // With no unit above it, the instance keeps unit scale. Otherwise it is scaled per axis,
         // e.g. radius 2 and ratio (1,0.5,1) give (2,1,2).
-        Vector3 sc = unit == null ? Vector3.one : unit.radius * ratio;
-        inactiveInstance.transform.localScale = sc;
+        inactiveInstance.transform.localScale = unit == null ? Vector3.one : unit.radius * ratio;
     }
 }
