@@ -371,11 +371,11 @@ public class MeteorManager : MonoBehaviour, IShooter, ISaveLoad
         for (int i = 0; i < _Meteor.Length; i++)
         {
             _meteorScale_Save[i] = UnityEngine.Random.Range(_minMeteorScale, _maxMeteorScale);
-            int t = i;
+            int meteorIndex = i;
 
             // Each meteor spawns at its own offset from the group spawn time. Coroutines wait on
             // game play time, not frames.
-            CoroutineHelper.CheckedStartCoroutine(this, () => SpawnCoroutine(spawnTime + _ImpactTimeArray[t], t));
+            CoroutineHelper.CheckedStartCoroutine(this, () => SpawnCoroutine(spawnTime + _ImpactTimeArray[meteorIndex], meteorIndex));
 
         }
 
@@ -742,8 +742,8 @@ public class MeteorManager : MonoBehaviour, IShooter, ISaveLoad
                     // gets its scale and motion back and its projectile resumes.
                     if (spawnTime + _ImpactTimeArray[i] > GameLogic.instance.playTime)
                     {
-                        int t = i;
-                        CoroutineHelper.CheckedStartCoroutine(this, () => SpawnCoroutine(spawnTime + _ImpactTimeArray[t], t));
+                        int meteorIndex = i;
+                        CoroutineHelper.CheckedStartCoroutine(this, () => SpawnCoroutine(spawnTime + _ImpactTimeArray[meteorIndex], meteorIndex));
                     }
                     else
                     {
