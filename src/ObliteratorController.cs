@@ -351,8 +351,8 @@ public class ObliteratorController : BuildingController
 	#endregion
 
 
-	protected static int animOpenedHash = Animator.StringToHash("opened");
-	protected static int animStateOpenIdleHash = Animator.StringToHash("OpenIdle");
+	protected static int animOpenedHash = Animator.StringToHash(ANIM_OPENED_NAME);
+	protected static int animStateOpenIdleHash = Animator.StringToHash(ANIM_STATE_OPEN_IDLE_NAME);
 
 	[SerializeField]
 	private GameObject _FlightObstacle;

@@ -129,13 +129,13 @@ public class PrisonTrap : PooledMonoBehaviour, IIdentifiable, IMover, IUnitProxy
     protected const string ANIM_STATE_CLOSE_NAME = "Close";
     const string ANIM_OPEN_NAME = "open";
     const string ANIM_DOCK_NAME = "dock";
-    protected static int animStateIdleID = Animator.StringToHash("Idle");
-    protected static int animStateDockedID = Animator.StringToHash("Docked");
-    protected static int animStateIdleOpenID = Animator.StringToHash("IdleOpen");
-    protected static int animStateOpenID = Animator.StringToHash("Open");
-    protected static int animStateCloseID = Animator.StringToHash("Close");
-    static int animOpenID = Animator.StringToHash("open");
-    static int animDockID = Animator.StringToHash("dock");
+    protected static int animStateIdleID = Animator.StringToHash(ANIM_STATE_IDLE_NAME);
+    protected static int animStateDockedID = Animator.StringToHash(ANIM_STATE_DOCKED_NAME);
+    protected static int animStateIdleOpenID = Animator.StringToHash(ANIM_STATE_IDLE_OPEN_NAME);
+    protected static int animStateOpenID = Animator.StringToHash(ANIM_STATE_OPEN_NAME);
+    protected static int animStateCloseID = Animator.StringToHash(ANIM_STATE_CLOSE_NAME);
+    static int animOpenID = Animator.StringToHash(ANIM_OPEN_NAME);
+    static int animDockID = Animator.StringToHash(ANIM_DOCK_NAME);
 
     protected bool awaked;
 
