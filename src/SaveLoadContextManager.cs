@@ -959,7 +959,7 @@ public partial class SaveLoadContextManager : ISerializable
         info.AddValue("lc", _locationList.Count, typeof(int));
         for (int i = 0; i < _locationList.Count; i++)
         {
-            info.AddValue("L" + i.ToString(), (string)_locationList[i], typeof(string));
+            info.AddValue("L" + i.ToString(), _locationList[i], typeof(string));
         }
     }
     #endregion
@@ -1025,12 +1025,12 @@ public partial class SaveLoadContextManager : ISerializable
 
             foreach(DictionaryEntry o in ocEntry.ObjectFieldList)
             {
-                ObjectField locationString = o.Value as ObjectField;
+                ObjectField savedField = o.Value as ObjectField;
                 sb.Append(o.Key);
                 sb.Append(" (");
-                sb.Append(locationString.parameterType);
+                sb.Append(savedField.parameterType);
                 sb.Append(") = ");
-                sb.AppendLine(locationString.parameterValue);
+                sb.AppendLine(savedField.parameterValue);
             }
 
             if (includeRawData && ocEntry != null)
@@ -1050,7 +1050,7 @@ public partial class SaveLoadContextManager : ISerializable
             sb.AppendLine("--- Location List ----");
             for (int i = 0; i < _locationList.Count; i++)
             {
-                string ls = (string)_locationList[i];
+                string ls = _locationList[i];
                 sb.Append(i);
                 sb.Append(": ");
                 sb.AppendLine(ls);
