@@ -1195,10 +1195,8 @@ public class HiveNormalAttackStrategy : HiveAttackStrategy
                 // set empties, so the two sides stay balanced.
                 overrideTargetEnemiesSkipModifier -= aiHivesSettings.startEnemiesSkipAttackTower
                     - aiHivesSettings.startEnemiesSkipAttackTowerIfHiveUnderAttack;
-            }
-
-            if (attackableTowersHittingHive.Count == 1)
                 UpdateWantsToBeHyperactive();
+            }
         }
     }
 
