@@ -509,7 +509,7 @@ public class SaveLoadManager : MonoBehaviour
 					fileStream.Read(byteArray, 0, byteArray.Length);
 
                     //Save off and deserialize the header so we can verify its integrity
-                    IFormatter headerFormatter = new BinaryFormatter(null, new StreamingContext(StreamingContextStates.All));
+                    IFormatter headerFormatter = new BinaryFormatter(null, new StreamingContext(StreamingContextStates.All)) { Binder = new SaveGameBinder() };
                     var header = (SaveLoadContextManager.Header)headerFormatter.Deserialize(new MemoryStream(byteArray));
 
                     //Continue to save it for later
@@ -545,7 +545,7 @@ public class SaveLoadManager : MonoBehaviour
 						//create a file stream that can be deserialized
 						MemoryStream ms2 = new MemoryStream(byteArray);
 						//and the lock this file stream to the context list
-                        IFormatter formatter = new BinaryFormatter(null, new StreamingContext(StreamingContextStates.All, header));
+                        IFormatter formatter = new BinaryFormatter(null, new StreamingContext(StreamingContextStates.All, header)) { Binder = new SaveGameBinder() };
                         //And finally deserialize it into a _ctxManager
                         _ctxManager = (SaveLoadContextManager)formatter.Deserialize(ms2);
 					}
@@ -581,6 +581,21 @@ public class SaveLoadManager : MonoBehaviour
             stream.SetLength(length);
             stream.Seek(pos, SeekOrigin.Begin);
             return hash;
+        }
+    }
+
+    /// <summary>
+    /// Binds only the three types a savegame is written with; every saved value is kept in them as
+    /// a string or a number. A file that names any other type is refused before anything is built.
+    /// </summary>
+    class SaveGameBinder : SerializationBinder
+    {
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            Type type = Type.GetType(typeName + ", " + assemblyName);
+            if (type != typeof(SaveLoadContextManager) && type != typeof(SaveLoadContextManager.Header) && type != typeof(OC))
+                throw new SerializationException("Type not allowed in a savegame: " + typeName);
+            return type;
         }
     }
     public float LoadingProgress

@@ -67,6 +67,33 @@ public class SaveRulesTests
 
         Assert.True(saveLoad.LoadFailed);
         Assert.Equal(new UsableResources(150, 0, 0), UnityEngine.Object.FindObjectOfType<Player>().resources.usableResources);
+
+        // A save whose header names a type that no save is written with is refused before that type is built.
+        var header = new MemoryStream();
+        new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(header, new NotASaveType());
+        var file = new MemoryStream();
+        file.WriteByte(9);
+        file.Write(new byte[20], 0, 20);
+        file.Write(BitConverter.GetBytes((int)header.Length), 0, 4);
+        header.WriteTo(file);
+        File.WriteAllBytes(saves.GetSaveFilePath("foreign"), file.ToArray());
+        NotASaveType.built = false;
+        RulesWorld.Run(saveLoad.LoadGameState(saves.GetSaveFilePath("foreign"), null));
+
+        Assert.True(saveLoad.LoadFailed);
+        Assert.False(NotASaveType.built);
+    }
+
+    [Serializable]
+    class NotASaveType : System.Runtime.Serialization.ISerializable
+    {
+        public static bool built;
+
+        public NotASaveType() { }
+
+        NotASaveType(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) { built = true; }
+
+        public void GetObjectData(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) { }
     }
 
     [Fact]
