@@ -197,9 +197,9 @@ public class PlayerResources : ISaveLoad
 
     #region Public Methods
     /// <summary>
-    /// Order matters here. Population is set before its target, and collectables before their
-    /// target. Each setter's notification compares against the starting default of zero. This must
-    /// be called before any producer call, since the managers are created here.
+    /// Order matters here. Population is set before its target, and collectables after their
+    /// target, which caps them. Each setter's notification compares against the starting default
+    /// of zero. This must be called before any producer call, since the managers are created here.
     /// </summary>
     public void Init( int startingPopulation, int populationTarget, UsableResources startingUsableResources, CollectableResources startingCollectableResources, CollectableResources collectableResourcesTarget ) {
 		_Logic = GameLogic.instance;
@@ -208,8 +208,8 @@ public class PlayerResources : ISaveLoad
 		this.populationTarget = populationTarget;
 		usableResources = startingUsableResources;
 		TotalUsableResources = startingUsableResources;
-		collectableResources = startingCollectableResources;
 		this.collectableResourcesTarget = collectableResourcesTarget;
+		collectableResources = startingCollectableResources;
 
 		_ResourceProducerManager = new PlayerResourceProducerManager( this );
 		_PopulationProducerManager = new PlayerPopulationProducerManager( this );

@@ -58,6 +58,11 @@ public class ResourceRulesTests
         Assert.Equal(new CollectableResources(1000f), resources.collectableResources);
         Assert.True(resources.AreAllCollectableResourcesTargetsReached());
         Assert.Equal(2, targetsReachedChanges);
+
+        // Starting collectables are kept up to their target.
+        resources = new PlayerResources();
+        resources.Init(0, 0, UsableResources.zero, new CollectableResources(200, 0, 0, 1500), new CollectableResources(1000f));
+        Assert.Equal(new CollectableResources(200, 0, 0, 1000), resources.collectableResources);
     }
 
     static ResourceProducer Producer(PlayerResources resources, Sector sector)
